@@ -1,0 +1,9 @@
+using System.Text;
+
+namespace CyviVia.ReportingServices
+{
+    public interface IFileIO
+    {
+        IStreamWriter GetStreamWriterInstance(string path, bool append, Encoding encoding);
+    }
+}

@@ -1,0 +1,9 @@
+namespace CyviVia.ReportingServices
+{
+    public enum ReportServiceChartType
+    {
+        NONE,
+        PIE,
+        BAR
+    }
+}

@@ -1,0 +1,4 @@
+namespace PanelManager.CoreAnonSoftDistrib {
+    [global::System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.0.30319.17929")]
+    public delegate void SynchronizeDirectoryWithDbCompletedEventHandler(object sender, System.ComponentModel.AsyncCompletedEventArgs e);
+}
