@@ -23,7 +23,7 @@ namespace DorteRen.Database
     		private bool 
     			m_bAttrib = true,
     			m_bCheckChildren = true;
-    		SolneNix.QuabeRex.SingleDatabase m_DB;
+    		DorteRen.Database.SingleDatabase m_DB;
     		string[] m_ImageNames = null;
     
     		private bool m_bComputerOnly = false;
@@ -35,7 +35,7 @@ namespace DorteRen.Database
     		private System.Drawing.Color m_oColor = System.Drawing.Color.DarkBlue;
     		private bool m_bOverride = false;
     
-    		private DorteRen.Database.Common.ArrowTreeView CATree;
+    		private DorteRen.Utility.ArrowTreeView CATree;
     
     		string m_OtherRoot = "";
     		public string OtherRoot
@@ -186,7 +186,7 @@ namespace DorteRen.Database
     		private void InitializeComponent()
     		{
     			System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(CompAttrPicker));
-    			this.CATree = new DorteRen.Database.Common.ArrowTreeView();
+    			this.CATree = new DorteRen.Utility.ArrowTreeView();
     			this.SuspendLayout();
     			// 
     			// CATree
@@ -273,7 +273,7 @@ namespace DorteRen.Database
     			set{m_bAttrib = value;}
     		}
     
-    		public SolneNix.QuabeRex.SingleDatabase DB
+    		public DorteRen.Database.SingleDatabase DB
     		{
     			get{return m_DB;}
     			set{m_DB = value;}

@@ -12,7 +12,7 @@ namespace DorteRen.Database
 {
 	public class CompAttrPicker2 : UserControl
 	{
-		private ArrowTreeView CATree;
+		private DorteRen.Utility.ArrowTreeView CATree;
 		private System.ComponentModel.IContainer components;
 
 		public enum ROOTTYPES {COMPUTER,ASSET,DEVICE};
@@ -317,7 +317,7 @@ namespace DorteRen.Database
 		{
 			this.components = new System.ComponentModel.Container();
 			System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(CompAttrPicker2));
-			this.CATree = new DorteRen.Database.Common.ArrowTreeView();
+			this.CATree = new DorteRen.Utility.ArrowTreeView();
 			this.imageList1 = new System.Windows.Forms.ImageList(this.components);
 			this.SuspendLayout();
 			// 

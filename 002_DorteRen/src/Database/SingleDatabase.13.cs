@@ -10,7 +10,7 @@ namespace DorteRen.Database
     /// Class for the LEMDPI database
     /// </summary>
 
-    public class SingleDatabase : SolneNix.QuabeRex.QuabeRex
+    public partial class SingleDatabase : SolneNix.QuabeRex.QuabeRex
     {
         #region Preferred Servers
         /// <summary>
@@ -1110,13 +1110,5 @@ namespace DorteRen.Database
             return null;
         }
         #endregion
-
-        /// <summary>
-        /// Console user name
-        /// </summary>
-        public string ConsoleUser
-        {
-            get;set;
-        }
 	}
 }

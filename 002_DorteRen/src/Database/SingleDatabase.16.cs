@@ -15,7 +15,6 @@ namespace DorteRen.Database
 {
 	public partial class SingleDatabase:QuabeRex
 	{
-		public const string GROUPDIV="\\\\";
 
 		public UDDGroup GetUDDGroup(string sFullPath)
 		{

@@ -2,7 +2,6 @@ using System;
 using System.Data;
 using System.Data.Common;
 using SolneNix.QuabeRex;
-using SolneNix.DPI_Logging;
 using DorteRen.Utility;
 using DorteRen.Database;
 using Microsoft.Win32;

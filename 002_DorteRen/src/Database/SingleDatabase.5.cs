@@ -3,8 +3,6 @@ using System.Web;
 using System.Data.OleDb;
 using System.ComponentModel;
 using System.Windows.Forms;
-using OPCE.Database;
-using OPCE.Utility;
 using Microsoft.Win32;
 using CyviVia.ManagementSuite.Database;
 using SolneNix.QuabeRex;

@@ -8,12 +8,6 @@ namespace DorteRen.Database
 {
     public partial class SingleDatabase : SolneNix.QuabeRex.QuabeRex
     {
-        public string ConsoleUser
-        {
-            get;
-            set;
-        }
-
         public int AddDeliveryMethod(bool bOverwrite, int iUser, int iMulticastOptions_Idn, int iType, string sName, string sDescription,
             int iBandwidthOptions, int iHideAllFeedback, int iAllowCancel, int iShowFullUI,
             int iOnlyDownloadFromPeer, int iUseDynamicBandwidth, int iMinDynamicBandwidth, int iPeerPacketDelay, int iSourcePacketDelay,

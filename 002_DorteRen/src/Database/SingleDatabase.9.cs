@@ -7,7 +7,7 @@ namespace DorteRen.Database
     /// <summary>
     /// Derived database instance for MP 11.0.0
     /// </summary>
-    public class SingleDatabase : SolneNix.QuabeRex.QuabeRex
+    public partial class SingleDatabase : SolneNix.QuabeRex.QuabeRex
     {
 
         public int AddAPMUser(string sName, int iType)

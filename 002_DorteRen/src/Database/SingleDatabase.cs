@@ -7,13 +7,10 @@ using SolneNix.QuabeRex;
 using DorteRen.Licensing;
 using DorteRen.WinConsole;
 using DorteRen.Database;
-using DorteRen.Database.Exceptions;
 using System.Windows.Forms;
-using package.core;
 using System.Data;
 using System.Data.OleDb;
 using DorteRen.Database.Properties;
-using DorteRen.Constraints;
 
 
 namespace DorteRen.Database

@@ -1,4 +1,3 @@
-using LDMGRDatabase;
 
 namespace DorteRen.Database
 {

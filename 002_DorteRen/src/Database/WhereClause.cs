@@ -1,5 +1,4 @@
 using System;
-using Utility;
 using CyviVia.ManagementSuite.Database;
 using System.Collections;
 
