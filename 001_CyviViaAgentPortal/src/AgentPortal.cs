@@ -300,6 +300,7 @@ namespace CyviVia.AgentPortal
 					localStreamReader.Close();
 					localProcess.WaitForExit();
 					bSuccess=(localProcess.ExitCode==0);
+					i++;
 				}
 				catch(Exception ex)
 				{
@@ -343,6 +344,8 @@ namespace CyviVia.AgentPortal
 						{
 							data[i++] = s;
 						}
+						else
+							i++;
 					}
                 }
                 catch(Exception ex)
