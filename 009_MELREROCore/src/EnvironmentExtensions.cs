@@ -135,13 +135,13 @@ namespace MELRERO.Core
                 var error = Marshal.GetLastWin32Error();
                 if (error != WindowsConstants.ERROR_MORE_DATA)
                 {
-                    throw new Win32Exception(error, string.Format(CultureInfo.CurrentCulture, Resources.Win32ErrorGetComputerName_1, nameFormat));
+                    throw new Win32Exception(error, string.Format(CultureInfo.CurrentCulture, Resources.Win32ErrorGetComputerName_1, error));
                 }
 
                 lpBuffer = new char[dwSize];
                 if (!GetComputerNameEx(nameFormat, lpBuffer, ref dwSize))
                 {
-                    throw new Win32Exception(Marshal.GetLastWin32Error(), string.Format(CultureInfo.CurrentCulture, Resources.Win32ErrorGetComputerName_1, nameFormat));
+                    throw new Win32Exception(Marshal.GetLastWin32Error(), string.Format(CultureInfo.CurrentCulture, Resources.Win32ErrorGetComputerName_1, Marshal.GetLastWin32Error()));
                 }
             }
 
@@ -258,13 +258,13 @@ namespace MELRERO.Core
                 var error = Marshal.GetLastWin32Error();
                 if (error != WindowsConstants.ERROR_MORE_DATA)
                 {
-                    return new Win32Exception(error, string.Format(CultureInfo.CurrentCulture, Resources.Win32ErrorGetUserName_1, nameFormat));
+                    return new Win32Exception(error, string.Format(CultureInfo.CurrentCulture, Resources.Win32ErrorGetUserName_1, error));
                 }
 
                 name = new char[size];
                 if (!GetUserNameEx(nameFormat, name, ref size))
                 {
-                    return new Win32Exception(error, string.Format(CultureInfo.CurrentCulture, Resources.Win32ErrorGetUserName_1, nameFormat));
+                    return new Win32Exception(Marshal.GetLastWin32Error(), string.Format(CultureInfo.CurrentCulture, Resources.Win32ErrorGetUserName_1, Marshal.GetLastWin32Error()));
                 }
             }
 

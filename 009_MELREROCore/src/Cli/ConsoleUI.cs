@@ -57,7 +57,7 @@ namespace MELRERO.Core.Cli
 
       try
       {
-        _numLines = Console.WindowHeight - 7;
+        _numLines = Console.WindowHeight > 7 ? Console.WindowHeight - 7 : throw new System.IO.IOException( "No console window to draw on." );
       }
       catch (System.IO.IOException)
       {
@@ -405,7 +405,7 @@ namespace MELRERO.Core.Cli
         Console.SetCursorPosition( 0, Console.WindowHeight - 3 );
 
         string progressText
-          = string.Format( CultureInfo.CurrentCulture, Core.Properties.Resources.ConsoleUIPercentComplete, (object)percentComplete );
+          = string.Format( CultureInfo.CurrentCulture, Core.Properties.Resources.ConsoleUIPercentComplete, CurrentTask, (object)percentComplete );
 
         uint _numBars = ( uint ) ( Console.WindowWidth - progressText.Length - 1 );
 
