@@ -9,7 +9,10 @@ dotnet build Product.sln -c Debug -nologo -v q || { echo "build failed"; echo "0
 RUNNER=$(ls ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe 2>/dev/null | head -1)
 [ -n "$RUNNER" ] || { echo "xunit.runner.console 2.9.3 not restored"; echo "0 passed, 1 failed"; exit 1; }
 STARTED_DB=0
-if [ -x scripts/db.sh ]; then bash scripts/db.sh start && STARTED_DB=1; fi
+if [ -x scripts/db.sh ]; then
+  bash scripts/db.sh status >/dev/null 2>&1 || STARTED_DB=1
+  bash scripts/db.sh start || { echo "database did not start"; echo "0 passed, 1 failed"; exit 1; }
+fi
 OUT=$(mktemp -d)
 RC=0
 for dll in tests/*/bin/Debug/net48/*.Tests.dll; do

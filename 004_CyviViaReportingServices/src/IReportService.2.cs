@@ -6,6 +6,14 @@ using CyviVia.DataServices;
 
 namespace CyviVia.ReportingServices
 {
+    public enum DefaultParameterAction
+    {
+        Load,
+        Save,
+        LoadSave,
+        DoNothing = 9,
+    };
+
     /// <summary>
     /// IReportService Interface
     /// </summary>
@@ -233,6 +241,8 @@ namespace CyviVia.ReportingServices
         /// <param name="strDefaultName">Default Name</param>
         /// <param name="table">DataTable</param>
         void PromptAndSaveAsCSV(string strDefaultName, DataTable table);
+
+        void SaveAsCSV(string strCSVData, string strPath, IFileIO io);
 
         /// <summary>
         /// Converts datatable to comma separated string value.

@@ -426,7 +426,7 @@ namespace CyviVia.ReportingServices
         public void ImportStandardReports()
         {
             string applicationPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
-            string reportPath = Path.Combine(applicationPath, @"reporting\cannedreports");
+            string reportPath = Path.Combine(applicationPath, "reporting", "cannedreports");
             string[] ldmsFiles = Directory.GetFiles(reportPath, "*.ldms");
             foreach (string exportFile in ldmsFiles )
             {
@@ -687,6 +687,7 @@ namespace CyviVia.ReportingServices
                                 if ( !schedulable )
                                 {
                                     DeleteTaskByCfgId( reportData.TaskCfgData.cfgid  );
+                                    continue;
                                 }
                             }
 

@@ -41,14 +41,11 @@ namespace CyviVia.ReportingServices
         {
             try
             {
-                // For a local file the directory comes back starting with the six characters
-                // file:\, which are cut off; file:\C:\App becomes C:\App.
-                string path = Path.GetDirectoryName(Assembly.GetAssembly(typeof(ReportServiceProvider)).CodeBase);
-                // get rid of "file:///"  
-                path = path.Remove(0, 6);
+                // The directory of this assembly, taken from its file: URI.
+                string path = Path.GetDirectoryName(new Uri(Assembly.GetAssembly(typeof(ReportServiceProvider)).CodeBase).LocalPath);
                 // The assembly is loaded from beside this one, not through the normal probing
                 // path.
-                return Assembly.LoadFrom(path + "\\" + szDllName);
+                return Assembly.LoadFrom(Path.Combine(path, szDllName));
             }
             catch (Exception e)
             {

@@ -1,0 +1,8 @@
+namespace CyviVia.ManagementSuite.Data
+{
+    public enum CoreSyncActionEnum
+    {
+        Update,
+        Delete
+    }
+}

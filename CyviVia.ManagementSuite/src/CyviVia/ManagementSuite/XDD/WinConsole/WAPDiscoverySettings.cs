@@ -1,0 +1,10 @@
+/*
+ * Settings of wireless-access-point discovery.
+ */
+namespace CyviVia.ManagementSuite.XDD.WinConsole
+{
+    public class WAPDiscoverySettings : DiscoverySettings
+    {
+        public override string FilePrefix { get { return "WAPDiscovery_"; } }
+    }
+}

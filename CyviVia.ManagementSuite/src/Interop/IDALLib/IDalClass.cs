@@ -1,0 +1,115 @@
+/*
+ * The suite's data-access layer for saved queries: turns a query's filter and columns into SQL and
+ * tells the display mask of each column. Columns are named "Table.Column"; the filter (BNF) is kept
+ * as the SQL condition over those names.
+ */
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Linq;
+
+namespace Interop.IDALLib
+{
+    public class IDalClass
+    {
+        public const string DateMask = "MM/dd/yyyy HH:mm";
+
+        private readonly CyviVia.ManagementSuite.Database.Database _db;
+
+        public IDalClass(CyviVia.ManagementSuite.Database.Database db)
+        {
+            _db = db;
+        }
+
+        private CyviVia.ManagementSuite.Database.Database Connect(string connStr)
+        {
+            return string.IsNullOrEmpty(connStr) || connStr == _db.ConnectionString ? _db : new CyviVia.ManagementSuite.Database.Database(connStr);
+        }
+
+        /// <summary>
+        /// One row of masks, one per column: a date mask for date and time columns, empty for the
+        /// rest.
+        /// </summary>
+        public Array GetMasks(string connStr, ref object columns)
+        {
+            object[] cols = (object[])columns;
+            string[,] masks = new string[1, cols.Length];
+            for (int i = 0; i < cols.Length; i++)
+            {
+                string[] parts = cols[i].ToString().Split('.');
+                DataRow type = Connect(connStr).ExecuteRowP(
+                    "select data_type from information_schema.columns where lower(table_name) = lower(?) and lower(column_name) = lower(?)",
+                    parts[0], parts[parts.Length - 1]);
+                string dataType = type == null ? string.Empty : type[0].ToString();
+                masks[0, i] = dataType.StartsWith("timestamp") || dataType == "date" ? DateMask : string.Empty;
+            }
+            return masks;
+        }
+
+        /// <summary>
+        /// The SQL of a saved query: display and sort attributes and the filter named by their
+        /// metadata paths (see MetaQuery). Group columns and flags are not used by this layer.
+        /// </summary>
+        public string GetSQL(string connStr, object bnf, ref object sortColumns, ref object groupColumns, ref object displayColumns, int flags)
+        {
+            return new MetaQuery(Connect(connStr)).Build(bnf as string,
+                ToStrings(sortColumns), ToStrings(displayColumns));
+        }
+
+        private static string[] ToStrings(object columns)
+        {
+            object[] items = columns as object[];
+            return items == null ? null : Array.ConvertAll(items, c => c == null ? "" : c.ToString());
+        }
+
+        /// <summary>
+        /// Deletes the devices with the given Computer_Idn values (an object[]) and every row of
+        /// theirs: all base tables with a Computer_Idn column, the Computer table last, in one
+        /// transaction.
+        /// </summary>
+        public void DeleteDevices(string connStr, ref object computerIdns)
+        {
+            CyviVia.ManagementSuite.Database.Database db = Connect(connStr);
+            DataTable tables = db.ExecuteDataTableP(
+                "SELECT C.TABLE_NAME FROM INFORMATION_SCHEMA.COLUMNS C, INFORMATION_SCHEMA.TABLES T " +
+                "WHERE C.TABLE_SCHEMA = T.TABLE_SCHEMA AND C.TABLE_NAME = T.TABLE_NAME AND T.TABLE_TYPE = 'BASE TABLE' " +
+                "AND UPPER(C.COLUMN_NAME) = 'COMPUTER_IDN' AND UPPER(C.TABLE_NAME) <> 'COMPUTER'");
+            db.BeginTransaction();
+            try
+            {
+                foreach (object idn in (object[])computerIdns)
+                {
+                    foreach (DataRow table in tables.Rows)
+                        db.ExecuteNonQueryP("DELETE FROM " + table[0] + " WHERE Computer_Idn = ?", idn);
+                    db.ExecuteNonQueryP("DELETE FROM Computer WHERE Computer_Idn = ?", idn);
+                }
+                db.CommitTransaction();
+            }
+            catch
+            {
+                db.RollbackTransaction();
+                throw;
+            }
+        }
+
+        /// <summary>
+        /// select display[i] as "alias[i]" from the columns' tables where filter order by sort.
+        /// </summary>
+        public string GetSQLWithAlias(string connStr, object bnf, ref object sortColumns, ref object aliasColumns, ref object displayColumns, int flags)
+        {
+            object[] display = (object[])displayColumns;
+            object[] alias = (object[])aliasColumns;
+            List<string> select = new List<string>();
+            for (int i = 0; i < display.Length; i++)
+                select.Add(display[i] + " as \"" + (i < alias.Length ? alias[i] : display[i]).ToString().Replace("\"", "\"\"") + "\"");
+            IEnumerable<string> tables = display.Select(c => c.ToString().Split('.')[0]).Distinct(StringComparer.OrdinalIgnoreCase);
+            string sql = "select " + string.Join(", ", select) + " from " + string.Join(", ", tables);
+            if (bnf != null && bnf.ToString().Trim().Length > 0)
+                sql += " where " + bnf;
+            object[] sort = sortColumns as object[];
+            if (sort != null && sort.Length > 0)
+                sql += " order by " + string.Join(", ", sort);
+            return sql;
+        }
+    }
+}
