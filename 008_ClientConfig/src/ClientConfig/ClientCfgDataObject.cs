@@ -13,7 +13,7 @@ using System.Xml;
 using System.Collections;
 using System.IO;
 
-using CyviVia.AgentConfig.ConfigWriter;
+using CyviVia.AgentConfig;
 using CyviVia.ManagementSuite.PanelObjectInterface;
 
 using CyviVia.ManagementSuite.Data.InvComposite;

@@ -130,7 +130,7 @@ namespace ClientConfig
 			return true;
 		} // ValidatePanel
 
-		public bool InitXmlDoc(PanelManager pm)
+		public bool InitXmlDoc(CyviVia.ManagementSuite.PanelObjectInterface.PanelManager pm)
 		{
 			bool result = false;
 			// A null manager fails before the document is touched, leaving settings, root and tag

@@ -10,6 +10,7 @@ using System.Xml.Serialization;
 
 using CyviVia.ManagementSuite;
 using CyviVia.ManagementSuite.Diagnostics;
+using RollingLog = CyviVia.ManagementSuite.Diagnostics.RollingLog;
 using CyviVia.ManagementSuite.Database;
 using CyviVia.ManagementSuite.Data;
 using CyviVia.ManagementSuite.AlertBiz;

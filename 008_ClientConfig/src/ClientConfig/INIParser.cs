@@ -3,9 +3,10 @@ using System.Collections;
 using System.Runtime.InteropServices;
 namespace ClientConfig
 {
-	public class INIParser
+	public partial class INIParser
 	{
 		#region dll function
+#if WINDOWS
 		[DllImport("kernel32.dll")]
 		private static extern bool WritePrivateProfileString(
 			string lpApplicationName,
@@ -53,6 +54,7 @@ namespace ClientConfig
             byte[] lpszReturnBuffer,
             string lpFileName
             );
+#endif
 	#endregion
         public INIParser( string siniFileName, string ssectionName )
         {

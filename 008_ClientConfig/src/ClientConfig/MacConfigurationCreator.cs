@@ -12,6 +12,7 @@ using System.Diagnostics; // for access to trace object
 using CyviVia.ManagementSuite.Data;
 using CyviVia.ManagementSuite.Database;
 using CyviVia.ManagementSuite.Diagnostics;
+using RollingLog = CyviVia.ManagementSuite.Diagnostics.RollingLog;
 
 namespace ClientConfig
 {

@@ -5,6 +5,7 @@ using System.Diagnostics;
 using CyviVia.ManagementSuite.Database;
 using CyviVia.ManagementSuite;
 using CyviVia.ManagementSuite.Diagnostics;
+using RollingLog = CyviVia.ManagementSuite.Diagnostics.RollingLog;
 
 namespace ClientConfig
 {

@@ -1,6 +1,7 @@
 using System.Diagnostics.CodeAnalysis;
 using System.Xml;
 using CyviVia.AgentConfig;
+using ConfigSettings = CyviVia.AgentConfig.ConfigSettings;
 using CyviVia.ManagementSuite.Diagnostics;
 using CyviVia.ManagementSuite.KeyValue;
 

@@ -72,7 +72,7 @@ namespace ClientConfig
 			if(l!=null&&l.Count>0)
 			{
 				XmlAttributeCollection c=l.Item(0).Attributes;
-				XmlNode n=c.GetNamedItem(ServerDataObject.csRebootOptions);
+				XmlNode n=c.GetNamedItem(ServerRebootDataObject.csRebootOptions);
 				if(n!=null)
 					n.Value=_type;
 			}
@@ -86,7 +86,7 @@ namespace ClientConfig
 			if(l!=null&&l.Count>0)
 			{
 				XmlAttributeCollection c=l.Item(0).Attributes;
-				XmlNode n=c.GetNamedItem(ServerDataObject.csRebootOptions);
+				XmlNode n=c.GetNamedItem(ServerRebootDataObject.csRebootOptions);
 				if(n!=null)
 					_type=n.Value;
 			}

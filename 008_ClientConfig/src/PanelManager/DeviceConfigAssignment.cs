@@ -6,6 +6,7 @@ using CyviVia.ManagementSuite.Database;
 using Bnf = CyviVia.ManagementSuite.Database.Bnf;
 using CyviVia.ManagementSuite.WinConsole;
 using CyviVia.ManagementSuite.Diagnostics;
+using RollingLog = CyviVia.ManagementSuite.Diagnostics.RollingLog;
 using System.Collections.Generic;
 
 namespace PanelManager

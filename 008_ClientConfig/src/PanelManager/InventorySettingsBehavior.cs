@@ -1,11 +1,11 @@
 using System;
 using System.Linq;
 using System.Diagnostics;
-using SimpleMsi;
 using CyviVia.ManagementSuite.Data;
 using CyviVia.ManagementSuite.Data.Utils;
 using CyviVia.ManagementSuite.Database;
 using CyviVia.ManagementSuite.Diagnostics;
+using RollingLog = CyviVia.ManagementSuite.Diagnostics.RollingLog;
 using System.Xml;
 using System.Xml.Serialization;
 using CommonAgentSettingsProvider;

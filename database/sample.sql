@@ -1,0 +1,146 @@
+-- Sample rows for trying the jobs by hand: scripts/db.sh start --sample (or reset --sample).
+-- A few managed computers with their inventory, the inventory metadata that describes it, a console
+-- user, an organisation tree (business units), saved queries, report definitions and settings.
+-- MP_Activation stays empty: nothing is licensed.
+
+-- ==================== 002_DorteRen ====================
+INSERT INTO METASYSTEMS (METASYSTEMS_IDN, SYSTEM_IDN, MDVERSION, MDMODIFIED) VALUES (0, 0, '10.0.0', localtimestamp);
+
+INSERT INTO Computer (Computer_Idn, DeviceId, DeviceName, DisplayName, Type, LoginName, LastUpdInvSvr) VALUES
+    (1, '{6F9619FF-8B86-D011-B42D-00C04FC964F1}', 'WS-ALPHA', 'WS-ALPHA', 'Workstation', 'alice', localtimestamp),
+    (2, '{6F9619FF-8B86-D011-B42D-00C04FC964F2}', 'WS-BRAVO', 'WS-BRAVO', 'Workstation', 'bob', localtimestamp),
+    (3, '{6F9619FF-8B86-D011-B42D-00C04FC964F3}', 'SRV-CORE', 'SRV-CORE', 'Server', 'admin', localtimestamp),
+    (4, 'Unassigned', 'LAPTOP-NEW', 'LAPTOP-NEW', 'Workstation', NULL, NULL);
+INSERT INTO Operating_System (Computer_Idn, Name, Version) VALUES
+    (1, 'Windows 10 Enterprise', '10.0.19045'), (2, 'Windows 11 Pro', '10.0.22631'), (3, 'Windows Server 2019', '10.0.17763');
+INSERT INTO NetworkSoftware (NetworkSoftware_Idn, Computer_Idn) VALUES (1, 1), (2, 2), (3, 3);
+INSERT INTO TCP (Computer_Idn, NetworkSoftware_Idn, Address, SubnetMask, HostName) VALUES
+    (1, 1, '10.0.0.11', '255.255.255.0', 'ws-alpha'), (2, 2, '10.0.0.12', '255.255.255.0', 'ws-bravo'),
+    (3, 3, '10.0.0.2', '255.255.255.0', 'srv-core');
+
+-- Metadata: Computer > OS, Computer > Network > TCPIP; attribute types are SingleDatabase.ATTR_TYPE (4 = VARCHAR, 2 = DATETIME).
+INSERT INTO METAOBJECTS (METAOBJECTS_IDN, OBJECTNAME, OBJTYPE, INVDATA, RELTBL, TBLRESET, DEF, ENU) VALUES
+    (1, 'Computer', 0, 1, 0, 0, 'Computer', 'Computer'),
+    (2, 'OS', 0, 1, 0, 0, 'OS', 'OS'),
+    (3, 'Network', 0, 1, 0, 0, 'Network', 'Network'),
+    (4, 'TCPIP', 0, 1, 0, 0, 'TCPIP', 'TCPIP');
+INSERT INTO METAOBJRELATIONS (METAOBJRELATIONS_IDN, PARENTREL_IDN, METAOBJECTS_IDN, BITMAP) VALUES
+    (1, 0, 1, 'computer.bmp'), (2, 1, 2, 'os.bmp'), (3, 1, 3, 'network.bmp'), (4, 3, 4, 'tcpip.bmp');
+INSERT INTO METAATTRIBUTES (METAATTRIBUTES_IDN, ATTRNAME, LENGTH, DATATYPE, DISPLAYMASK, DEF, ENU) VALUES
+    (1, 'DeviceName', 255, 4, NULL, 'Device Name', 'Device Name'),
+    (2, 'DisplayName', 255, 4, NULL, 'Display Name', 'Display Name'),
+    (3, 'Type', 255, 4, NULL, 'Type', 'Type'),
+    (4, 'LoginName', 255, 4, NULL, 'Login Name', 'Login Name'),
+    (5, 'LastUpdInvSvr', 8, 2, NULL, 'Last Update by Inventory Server', 'Last Update by Inventory Server'),
+    (6, 'Name', 255, 4, NULL, 'Name', 'Name'),
+    (7, 'Version', 255, 4, NULL, 'Version', 'Version'),
+    (8, 'Address', 255, 4, NULL, 'Address', 'Address'),
+    (9, 'SubnetMask', 255, 4, NULL, 'Subnet Mask', 'Subnet Mask'),
+    (10, 'HostName', 255, 4, NULL, 'Host Name', 'Host Name');
+INSERT INTO METAOBJATTRRELATIONS (METAOBJATTRRELATIONS_IDN, METAATTRIBUTES_IDN, METAOBJRELATIONS_IDN, TABLENAME, PARENTTABLE, PKEY, DISPORDER, SCAN, ROLLUP, TRACKHIST, IDENTITYATTRIBUTE, RELATIONSHIPTYPE, REQUIREDATTR, ISKEY) VALUES
+    (1, 1, 1, 'Computer', NULL, 0, 1, 1, 1, 0, 0, 0, 0, 1),
+    (2, 2, 1, 'Computer', NULL, 0, 2, 1, 1, 0, 0, 0, 0, 0),
+    (3, 3, 1, 'Computer', NULL, 0, 3, 1, 1, 0, 0, 0, 0, 0),
+    (4, 4, 1, 'Computer', NULL, 0, 4, 1, 1, 0, 0, 0, 0, 0),
+    (5, 5, 1, 'Computer', NULL, 0, 5, 1, 1, 0, 0, 0, 0, 0),
+    (6, 6, 2, 'Operating_System', 'Computer', 0, 1, 1, 1, 0, 0, 0, 0, 1),
+    (7, 7, 2, 'Operating_System', 'Computer', 0, 2, 1, 1, 0, 0, 0, 0, 0),
+    (8, 8, 4, 'TCP', 'NetworkSoftware', 0, 1, 1, 1, 0, 0, 0, 0, 1),
+    (9, 9, 4, 'TCP', 'NetworkSoftware', 0, 2, 1, 1, 0, 0, 0, 0, 0),
+    (10, 10, 4, 'TCP', 'NetworkSoftware', 0, 3, 1, 1, 0, 0, 0, 0, 0);
+
+-- A console user with a scope of all machines.
+INSERT INTO Scope (Scope_Idn, Name, Description, ScopeType, BNF, ParentScope_Idn) VALUES
+    (1, 'All machines', 'Every managed computer', 0, NULL, 0);
+INSERT INTO ScopeComputer (Scope_Idn, Computer_Idn) VALUES (1, 1), (1, 2), (1, 3);
+INSERT INTO ConsoleUser (ConsoleUser_Idn, UserName, Name, Email, Rights, Scope_Idn) VALUES
+    (1, 'CORE\Administrator', 'Administrator', 'admin@localhost', -1, 1);
+INSERT INTO ConsoleUserScope (ConsoleUser_Idn, Scope_Idn) VALUES (1, 1);
+
+-- Device groups and saved queries.
+INSERT INTO CustomGroup (CustomGroup_Idn, Name, Type, ParentCustomGroup_Idn, ConsoleUser_Idn, Publish, ReadOnly) VALUES
+    (1, 'Workstations', 0, 0, 1, 1, 0), (2, 'Queries', 1, 0, 1, 1, 0);
+INSERT INTO CustomGroupComputer (CustomGroup_Idn, Member_Idn) VALUES (1, 1), (1, 2);
+INSERT INTO Query (Query_Idn, ConsoleUser_Idn, QueryType, Name, Filter, QuerySQL) VALUES
+    (1, 1, 0, 'All workstations', '"Computer"."Type" = "Workstation"', 'SELECT Computer_Idn FROM Computer WHERE Type = ''Workstation'''),
+    (2, 1, 0, 'All servers', '"Computer"."Type" = "Server"', 'SELECT Computer_Idn FROM Computer WHERE Type = ''Server''');
+INSERT INTO QueryFields (Query_Idn, BNFFields, DispName, Qualifier) VALUES
+    (1, 'Computer.Device Name', 'Device Name', NULL), (1, 'Computer.OS.Name', 'OS Name', NULL),
+    (2, 'Computer.Device Name', 'Device Name', NULL);
+INSERT INTO QuerySort (Query_Idn, BNFSort) VALUES (1, 'Computer.Device Name'), (2, 'Computer.Device Name');
+INSERT INTO CustomGroupQuery (CustomGroup_Idn, Member_Idn) VALUES (2, 1), (2, 2);
+INSERT INTO MP_Query (MP_Query_Idn, Name, QueryString) VALUES
+    (1, 'Network devices', 'SELECT MP_AC_Devices_Idn FROM MP_AC_Devices');
+INSERT INTO MP_AC_Devices (MP_AC_Devices_Idn, DeviceName) VALUES (1, 'SWITCH-01'), (2, 'PRINTER-01');
+
+-- Organisation (business units): one org type with two levels.
+INSERT INTO MP_BU_OrgType (MP_BU_OrgType_Idn, TypeName) VALUES (1, 'Company');
+INSERT INTO MP_BU_Levels (MP_BU_Levels_Idn, MP_BU_OrgType_Idn, LevelA, LevelName) VALUES (1, 1, 1, 'Division'), (2, 1, 2, 'Department');
+INSERT INTO MP_BU_Fields (MP_BU_Fields_Idn, MP_BU_OrgType_Idn, FieldName, MP_BU_Type) VALUES (1, 1, 'Computer.Login Name', 0);
+INSERT INTO MP_BU_Maps (MP_BU_Maps_Idn, MP_BU_Levels_Idn, MP_BU_OrgType_Idn, BUName, Parent_Idn, Imported) VALUES
+    (1, 1, 1, 'Engineering', 0, 0), (2, 2, 1, 'Development', 1, 0), (3, 2, 1, 'Operations', 1, 0), (4, 1, 1, 'Sales', 0, 0);
+INSERT INTO MP_BU_Map_Values (MP_BU_Map_Values_Idn, MP_BU_Maps_Idn, Value) VALUES (1, 2, 'alice'), (2, 3, 'admin'), (3, 4, 'bob');
+
+-- Reports.
+INSERT INTO DPIReportType (ReportTypeIdn, Name) VALUES (1, 'Inventory'), (2, 'Licensing');
+INSERT INTO DPIReportList (ReportIdn, ReportTypeIdn, ReportName, Description, URL, Options) VALUES
+    (1, 1, 'Computer list', 'Every managed computer', 'MP_ComputerList.aspx', NULL),
+    (2, 1, 'Operating systems', 'Computers by operating system', 'MP_OSList.aspx', NULL);
+INSERT INTO MP_Report (MP_Report_Idn, GUID, Product, SubGroup, Name, Description, URL, SampleUrl, Type, Data, Summary) VALUES
+    (1, '{0B1E3C2A-0000-4000-8000-000000000001}', 'ERP', 'Inventory', 'Computer list', 'Every managed computer', 'MP_ComputerList.aspx', NULL, 0, NULL, 'Device name, type and operating system'),
+    (2, '{0B1E3C2A-0000-4000-8000-000000000002}', 'ERP', 'Inventory', 'Operating systems', 'Computers by operating system', 'MP_OSList.aspx', NULL, 0, NULL, 'Count of computers per operating system');
+
+-- Settings: mail goes to the SMTP sink, started with "scripts/smtpsink.sh start 587" (MPEmail sends only to
+-- ports 25, 465 and 587, and Mono's SmtpClient refuses the default credentials that port 25 asks for).
+INSERT INTO MP_Configuration (Name, Value) VALUES
+    ('ERP_SMTPSERVER', '127.0.0.1'), ('ERP_SMTPPORT', '587'), ('ERP_SMTPSSL', '0'),
+    ('ERP_SMTPFROM', 'reports@localhost'), ('ERP_SMTPUSER', ''), ('ERP_SMTPLOGIN', '0'), ('ERP_SMTPPASSWORD', '');
+INSERT INTO MP_Tokens (MP_Tokens_Idn, TName, Title, Value) VALUES (1, 'COMPANY', 'Company name', 'Example Company');
+
+-- ==================== end of 002_DorteRen ====================
+
+-- ==================== 006_DorteRenERP (ERP console) ====================
+-- Rights: role "ERP administrators" (a custom group of type 19) holds view, edit and deploy on the
+-- ERP console's permission definition (1000003); CORE\Administrator is in it, CORE\Guest is not.
+INSERT INTO ConsoleUser (ConsoleUser_Idn, UserName, Name, Email, Rights, Scope_Idn) VALUES
+    (2, 'CORE\Guest', 'Guest', 'guest@localhost', 0, 1);
+INSERT INTO LDRight (LDRight_Idn, Id) VALUES (1, 0), (2, 1), (3, 2);
+INSERT INTO PermissionGroup (PermissionGroup_Idn, Id, Name) VALUES (1, 1000000, 'Data Analytics');
+INSERT INTO PermissionDefinition (PermissionDefinition_Idn, Id, Name, PermissionGroup_Idn) VALUES
+    (1, 1000003, 'Executive Report Pack Administration', 1);
+INSERT INTO Permission (Permission_Idn, PermissionDefinition_Idn) VALUES (1, 1);
+INSERT INTO PermissionRight (Permission_Idn, LDRight_Idn) VALUES (1, 1), (1, 2), (1, 3);
+INSERT INTO CustomGroup (CustomGroup_Idn, Name, Type, ParentCustomGroup_Idn, ConsoleUser_Idn, Publish, ReadOnly) VALUES
+    (10, 'ERP administrators', 19, 0, 1, 0, 1);
+INSERT INTO CustomGroupPermission (CustomGroup_Idn, Member_Idn) VALUES (10, 1);
+INSERT INTO CustomGroupConsoleUser (CustomGroup_Idn, Member_Idn) VALUES (10, 1);
+
+-- Run Reports: a report of the user's own and an empty user group.
+INSERT INTO MP_Report (MP_Report_Idn, GUID, Product, SubGroup, Name, Description, URL, SampleUrl, Type, Data, Summary) VALUES
+    (3, '{0B1E3C2A-0000-4000-8000-000000000003}', 'User', '', 'My workstations', 'Workstations and their users', 'Report_Wrapper_Frame.aspx?cr=[ID]', '', 'TEXT',
+     '<REPORTS NAME="My workstations" PRODUCT="User" SUBGROUP="" DESCRIPTION="Workstations and their users" URL="Report_Wrapper_Frame.aspx?cr=[ID]" SAMPLEURL="" TYPE="TEXT" SUMMARY="0"><REPORT TYPE="TEXT"><REPORTTITLE>My workstations</REPORTTITLE><PAGETITLE>My workstations</PAGETITLE><WHERE>"Computer"."Type" = ''Workstation''</WHERE><LDPRODUCT>DS_COMPUTER</LDPRODUCT><FIELD>Computer."Device Name"</FIELD><FIELD>Computer."Login Name"</FIELD><COLUMNHDR CSS="">Device Name</COLUMNHDR><COLUMNHDR CSS="">Login Name</COLUMNHDR><SORT>Computer."Device Name"</SORT></REPORT></REPORTS>', '0'),
+    (4, '{0B1E3C2A-0000-4000-8000-000000000004}', 'User', 'Monthly', '', '', '', '', '', '', '0');
+
+-- Manage Reports: an ERP report group (product 7) holding one saved report.
+INSERT INTO MP_AddOn_Groups (MP_AddOn_Groups_Idn, GroupName, IsDisabled, MP_AddOn_Types_Idn, ParentMP_AddOn_Groups_Idn, Product_Idn, SystemGroup) VALUES
+    (20, 'Monthly reports', 0, NULL, NULL, 7, 0);
+INSERT INTO MP_Reports_Members (MP_Addon_Groups_Idn, ReportIdn) VALUES (20, 1);
+
+-- Include/Exclude Lists: a list on the computer type.
+INSERT INTO MP_IEAttrs (MP_IEAttrs_Idn, TableName, Attribute, SourceTable, SourceColumn) VALUES
+    (1, 'Computer', 'Computer.Type', 'Computer', 'Type');
+INSERT INTO MP_IncExc (IncExcIdn, IncName, Description, IEAttrsIdn1, IEAttrsIdn2) VALUES
+    (1, 'Workstations only', 'Leaves the servers out', 1, NULL);
+INSERT INTO MP_IEValues (MP_IEValues_Idn, MP_IEAttrs_Idn, Value) VALUES (1, 1, 'Workstation'), (2, 1, 'Server');
+INSERT INTO MP_IncExcMembers (IncExcIdn, MP_IEValues_Idn, Included) VALUES (1, 1, 1), (1, 2, 0);
+
+-- Power Sort: operating systems in the order reports list them.
+INSERT INTO MP_SortAttrs (Attribute, TableName) VALUES ('Computer.OS.Name', 'MP_Sort_OSName');
+INSERT INTO MP_Sort_OSName (SortValue, OrderIdn) VALUES ('Windows Server 2019', 1), ('Windows 11 Pro', 2);
+
+-- Monitor Tasks: two scheduled tasks, the first one monitored.
+INSERT INTO LD_TASK (LD_TASK_IDN, TASK_NAME, Name, CONSOLEUSER_IDN, TASK_STATUS) VALUES
+    (1, 'Deploy office suite', 'Deploy office suite', 1, 0),
+    (2, 'Inventory scan', 'Inventory scan', 1, 0);
+INSERT INTO MP_MonitorTask (MP_MonitorTask_Idn, TaskIdn, TaskName, TaskType) VALUES (1, 1, 'Deploy office suite', 0);
+-- ==================== end of 006_DorteRenERP ====================
