@@ -1021,6 +1021,7 @@ namespace ClientConfig
 				SaveReferencedItems(failIfCoresDontMatch, whatToSave);
 			}
 
+			ResolveDefaultStatus(); // before the row is written, so a default flag it sets is stored
 			try
 			{
 				base.OnSaveToDB(failIfCoresDontMatch, whatToSave);
@@ -1036,8 +1037,6 @@ namespace ClientConfig
 			}
 
 			CollectAuditingInfo();
-
-			ResolveDefaultStatus();
 
 			BuildFiles(whatToSave);
 		}

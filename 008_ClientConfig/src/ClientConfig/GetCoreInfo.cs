@@ -328,6 +328,8 @@ namespace ClientConfig
         {
             try
             {
+                // Off Windows the core's LDLOGON share is its own ldlogon folder; names keep the share's backslashes.
+                if (path.StartsWith(@"\\") && Path.DirectorySeparatorChar == '/') return Array.ConvertAll(Directory.GetFiles(DB.LDLogonPath, condition), f => f.Replace('/', '\\'));
                 return Directory.GetFiles(path, condition);
             }
             catch

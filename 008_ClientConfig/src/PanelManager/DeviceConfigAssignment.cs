@@ -30,7 +30,7 @@ namespace PanelManager
                         .Select(s => s.Trim())
                         .Where(s => { int scopeIdn; return int.TryParse(s, out scopeIdn); }));
                     getAssignedDevicesSql += " AND c.computer_idn in (select computer_idn from scopecomputer where scope_idn in (" + safeScopeIDs + "))";
-                    dataTable = DBCache.db.ExecuteDataTableP(getAssignedDevicesSql, new object[] { configIdn, scopeIDs });
+                    dataTable = DBCache.db.ExecuteDataTableP(getAssignedDevicesSql, new object[] { configIdn });
                 }
                 else
                 {
