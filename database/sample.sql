@@ -87,8 +87,8 @@ INSERT INTO DPIReportList (ReportIdn, ReportTypeIdn, ReportName, Description, UR
     (1, 1, 'Computer list', 'Every managed computer', 'MP_ComputerList.aspx', NULL),
     (2, 1, 'Operating systems', 'Computers by operating system', 'MP_OSList.aspx', NULL);
 INSERT INTO MP_Report (MP_Report_Idn, GUID, Product, SubGroup, Name, Description, URL, SampleUrl, Type, Data, Summary) VALUES
-    (1, '{0B1E3C2A-0000-4000-8000-000000000001}', 'ERP', 'Inventory', 'Computer list', 'Every managed computer', 'MP_ComputerList.aspx', NULL, 0, NULL, 'Device name, type and operating system'),
-    (2, '{0B1E3C2A-0000-4000-8000-000000000002}', 'ERP', 'Inventory', 'Operating systems', 'Computers by operating system', 'MP_OSList.aspx', NULL, 0, NULL, 'Count of computers per operating system');
+    (1, '{0B1E3C2A-0000-4000-8000-000000000001}', 'ERP', 'Inventory', 'Computer list', 'Every managed computer', 'MP_ComputerList.aspx', NULL, 'TEXT', NULL, 'Device name, type and operating system'),
+    (2, '{0B1E3C2A-0000-4000-8000-000000000002}', 'ERP', 'Inventory', 'Operating systems', 'Computers by operating system', 'MP_OSList.aspx', NULL, 'TEXT', NULL, 'Count of computers per operating system');
 
 -- Settings: mail goes to the SMTP sink, started with "scripts/smtpsink.sh start 587" (MPEmail sends only to
 -- ports 25, 465 and 587, and Mono's SmtpClient refuses the default credentials that port 25 asks for).
@@ -144,3 +144,26 @@ INSERT INTO LD_TASK (LD_TASK_IDN, TASK_NAME, Name, CONSOLEUSER_IDN, TASK_STATUS)
     (2, 'Inventory scan', 'Inventory scan', 1, 0);
 INSERT INTO MP_MonitorTask (MP_MonitorTask_Idn, TaskIdn, TaskName, TaskType) VALUES (1, 1, 'Deploy office suite', 0);
 -- ==================== end of 006_DorteRenERP ====================
+
+-- ==================== 003_DorteRen / 007_DorteRenERP (report web site) ====================
+-- Report menu entries: a standard report (option form MP_Report_Wrapper.aspx, runner mp_report_run.aspx)
+-- and an SLM licence-compliance report computed by the plug-in class DorteRen.ERP.SLMReportByVendor in
+-- bin/DorteRenERP.dll (option form Report_Wrapper2.aspx, runner MP_Report_Run2.aspx).
+INSERT INTO MP_Report (MP_Report_Idn, GUID, Product, SubGroup, Name, Description, URL, SampleUrl, Type, Data, Summary) VALUES
+    (101, '{0B1E3C2A-0000-4000-8000-000000000101}', 'Asset Control', 'Devices', 'Devices by type', 'Every device with its type and login name',
+     'MP_Report_Wrapper.aspx?cr=[ID]', '', 2,
+     '<REPORTS NAME="Devices by type" PRODUCT="Asset Control" SUBGROUP="Devices" DESCRIPTION="Every device with its type and login name" URL="MP_Report_Wrapper.aspx?cr=[ID]"><REPORT TYPE="DETAIL"><REPORTTITLE>Devices by type</REPORTTITLE><PAGETITLE>Devices by type</PAGETITLE><SHOWDATE>false</SHOWDATE><FIELD>Computer."Device Name"</FIELD><FIELD>Computer."Type"</FIELD><FIELD>Computer."Login Name"</FIELD><COLUMNHDR>Device Name</COLUMNHDR><COLUMNHDR>Type</COLUMNHDR><COLUMNHDR>Login Name</COLUMNHDR><SORT>Computer."Type"</SORT></REPORT></REPORTS>', '0'),
+    (102, '{0B1E3C2A-0000-4000-8000-000000000102}', 'ERP', 'Software licences', 'Licence compliance by vendor', 'Installations against licences per vendor',
+     'Report_Wrapper_Frame2.aspx?cr=[ID]', '', 2,
+     '<REPORTS NAME="Licence compliance by vendor" PRODUCT="ERP" SUBGROUP="Software licences" DESCRIPTION="Installations against licences per vendor" URL="Report_Wrapper_Frame2.aspx?cr=[ID]"><REPORT TYPE="DETAIL"><REPORTTITLE>Licence compliance by vendor</REPORTTITLE><PAGETITLE>Licence compliance by vendor</PAGETITLE><ISERP>true</ISERP><NODAL>true</NODAL><SHOWDATE>false</SHOWDATE><SHOWDEPART>false</SHOWDEPART><DLLNAME>DorteRenERP</DLLNAME><DLLCLASS>DorteRen.ERP.SLMReportByVendor</DLLCLASS><REPORTRUNFILE>MP_Report_Run2.aspx</REPORTRUNFILE></REPORT></REPORTS>', '0');
+-- Software licence compliance (SLM reports): two vendors' products in the catalogue, their licences.
+INSERT INTO SLM_Manufacturer (SLM_Manufacturer_Idn, Name) VALUES (1, 'Acme Soft'), (2, 'Globex');
+INSERT INTO Product (Product_Idn, Title, Version, Publisher, DADefined, Manufacturer_Idn, Orig_Manufacturer_Idn) VALUES
+    (501, 'Acme Office', '2.0', 'Acme Soft', 1, 1, 1),
+    (502, 'Globex Draw', '7.1', 'Globex', 1, 2, 2);
+INSERT INTO MP_LicSoftware (SoftwareId, Vendor, ProductName, Version) VALUES
+    (1, 'Acme Soft', 'Acme Office', '2.0'),
+    (2, 'Globex', 'Globex Draw', '7.1');
+INSERT INTO SLM_SoftwareLicense (SLM_SoftwareLicense_Idn, Name, PriProdAssociation, Quantity, PurchaseQuantity) VALUES
+    (1, 'Acme Office site licence', 501, 5, 5);
+-- ==================== end of 003_DorteRen / 007_DorteRenERP ====================

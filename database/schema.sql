@@ -3,6 +3,8 @@
 -- Names are unquoted, so PostgreSQL folds them to lower case and the product's mixed-case SQL
 -- (METAOBJECTS, Computer, [Computer_Idn]) finds them. A table's own id (<Table>_Idn) is a serial:
 -- the code inserts without it and reads the new id back with SELECT MAX(...).
+-- Strings are citext (stubs/OleDb/compat.sql): they compare, sort and group ignoring case, as with
+-- SQL Server's default collation that the product's SQL counts on.
 -- Licences stay in force: MP_Activation is created empty, and no Account.Tenant table exists
 -- (its presence would make every licence check answer yes).
 --
@@ -13,12 +15,12 @@
 -- Inventory: the managed computers and the child tables the sample metadata points at.
 CREATE TABLE Computer (
     Computer_Idn serial PRIMARY KEY,
-    DeviceId varchar(255),
-    DeviceName varchar(255),
-    DisplayName varchar(255),
-    Type varchar(255),
-    ScanType varchar(255),
-    LoginName varchar(255),
+    DeviceId citext,
+    DeviceName citext,
+    DisplayName citext,
+    Type citext,
+    ScanType citext,
+    LoginName citext,
     LastUpdInvSvr timestamp,
     HWLastScanDate timestamp,
     SWLastScanDate timestamp
@@ -26,8 +28,8 @@ CREATE TABLE Computer (
 CREATE TABLE Operating_System (
     Operating_System_Idn serial PRIMARY KEY,
     Computer_Idn int,
-    Name varchar(255),
-    Version varchar(255)
+    Name citext,
+    Version citext
 );
 CREATE TABLE NetworkSoftware (
     NetworkSoftware_Idn serial PRIMARY KEY,
@@ -37,9 +39,9 @@ CREATE TABLE TCP (
     TCP_Idn serial PRIMARY KEY,
     Computer_Idn int,
     NetworkSoftware_Idn int,
-    Address varchar(255),
-    SubnetMask varchar(255),
-    HostName varchar(255)
+    Address citext,
+    SubnetMask citext,
+    HostName citext
 );
 
 -- Inventory metadata: objects (tree through METAOBJRELATIONS), attributes, and where each
@@ -47,41 +49,41 @@ CREATE TABLE TCP (
 CREATE TABLE METASYSTEMS (
     METASYSTEMS_IDN serial PRIMARY KEY,
     SYSTEM_IDN int,
-    MDVERSION varchar(255),
+    MDVERSION citext,
     MDMODIFIED timestamp,
     LASTSLMCOMPLIANCEDATE timestamp
 );
 CREATE TABLE METAOBJECTS (
     METAOBJECTS_IDN serial PRIMARY KEY,
-    OBJECTNAME varchar(255),
+    OBJECTNAME citext,
     OBJTYPE int,
     INVDATA int,
     RELTBL int,
     TBLRESET int,
-    DEF varchar(255), ENU varchar(255), FRA varchar(255), DEU varchar(255), JPN varchar(255),
-    CHS varchar(255), PTB varchar(255), ESP varchar(255), CHT varchar(255), RUS varchar(255), KOR varchar(255)
+    DEF citext, ENU citext, FRA citext, DEU citext, JPN citext,
+    CHS citext, PTB citext, ESP citext, CHT citext, RUS citext, KOR citext
 );
 CREATE TABLE METAOBJRELATIONS (
     METAOBJRELATIONS_IDN serial PRIMARY KEY,
     PARENTREL_IDN int,
     METAOBJECTS_IDN int,
-    BITMAP varchar(255)
+    BITMAP citext
 );
 CREATE TABLE METAATTRIBUTES (
     METAATTRIBUTES_IDN serial PRIMARY KEY,
-    ATTRNAME varchar(255),
+    ATTRNAME citext,
     LENGTH int,
     DATATYPE int,
-    DISPLAYMASK varchar(255),
-    DEF varchar(255), ENU varchar(255), FRA varchar(255), DEU varchar(255), JPN varchar(255),
-    CHS varchar(255), PTB varchar(255), ESP varchar(255), CHT varchar(255), RUS varchar(255), KOR varchar(255)
+    DISPLAYMASK citext,
+    DEF citext, ENU citext, FRA citext, DEU citext, JPN citext,
+    CHS citext, PTB citext, ESP citext, CHT citext, RUS citext, KOR citext
 );
 CREATE TABLE METAOBJATTRRELATIONS (
     METAOBJATTRRELATIONS_IDN serial PRIMARY KEY,
     METAATTRIBUTES_IDN int,
     METAOBJRELATIONS_IDN int,
-    TABLENAME varchar(255),
-    PARENTTABLE varchar(255),
+    TABLENAME citext,
+    PARENTTABLE citext,
     PKEY int,
     DISPORDER int,
     SCAN int,
@@ -96,13 +98,13 @@ CREATE TABLE METAOBJATTRRELATIONS (
     ISKEY int,
     FOREIGNRELATIONSHIP_IDN int,
     AM_SECTIONS_IDN int,
-    INPUTMASK varchar(255)
+    INPUTMASK citext
 );
 CREATE TABLE UNMODELEDDATA (
     UNMODELEDDATA_IDN serial PRIMARY KEY,
     COMPUTER_IDN int,
     METAOBJATTRRELATIONS_IDN int,
-    DATASTRING text,
+    DATASTRING citext,
     DATAINT int,
     DATADATE timestamp,
     DATABLOB bytea
@@ -110,29 +112,29 @@ CREATE TABLE UNMODELEDDATA (
 
 -- Name/value settings (SMTP settings ERP_SMTP*, ...).
 CREATE TABLE MP_Configuration (
-    Name varchar(255),
-    Value text
+    Name citext,
+    Value citext
 );
 
 -- Local product activation: stays empty here (no key file, so nothing is licensed).
 CREATE TABLE MP_Activation (
     MP_Activation_Idn serial PRIMARY KEY,
-    KeyFile text,
+    KeyFile citext,
     ActivationDate timestamp,
-    ServerId varchar(255)
+    ServerId citext
 );
 
 -- The other tables named in the part's SQL (columns as the SQL names them; types from use).
 CREATE TABLE ActiveDirectory (
     ActiveDirectory_Idn serial PRIMARY KEY,
-    SecureData text,
-    ServicePath text
+    SecureData citext,
+    ServicePath citext
 );
 
 CREATE TABLE ActiveDirectoryGroup (
     ActiveDirectoryGroup_Idn serial PRIMARY KEY,
     ActiveDirectory_Idn int,
-    GroupGuid varchar(255),
+    GroupGuid citext,
     Rights int,
     Type int
 );
@@ -145,38 +147,38 @@ CREATE TABLE ActiveDirectoryScope (
 
 CREATE TABLE AgentBehavior (
     AgentBehavior_Idn serial PRIMARY KEY,
-    BehaviorType varchar(255),
+    BehaviorType citext,
     BehaviorXML bytea,
     ConsoleUser_Idn int,
-    Guid varchar(255),
-    LastSavedBy varchar(255),
+    Guid citext,
+    LastSavedBy citext,
     LastSavedDate timestamp,
-    Name varchar(255),
-    Notes text,
+    Name citext,
+    Notes citext,
     Revision int,
-    SourceCore varchar(255),
+    SourceCore citext,
     SyncEnabled int
 );
 
 CREATE TABLE Alias (
     Alias_Idn serial PRIMARY KEY,
-    NewTitle text,
-    NewVendor varchar(255),
-    OriginalTitle text,
-    OriginalVendor varchar(255)
+    NewTitle citext,
+    NewVendor citext,
+    OriginalTitle citext,
+    OriginalVendor citext
 );
 
 CREATE TABLE AM_STATICLISTS (
-    LISTVALUE text,
+    LISTVALUE citext,
     METAOBJATTRRELATIONS_IDN int
 );
 
 CREATE TABLE APM_LDAP_SERVER (
     APM_LDAP_SERVER_IDN serial PRIMARY KEY,
-    LDAP_PASSWORD varchar(255),
+    LDAP_PASSWORD citext,
     LDAP_SECURITY int,
-    LDAP_SERVER_URL varchar(255),
-    LDAP_USERNAME varchar(255)
+    LDAP_SERVER_URL citext,
+    LDAP_USERNAME citext
 );
 
 CREATE TABLE APM_POL_TG_MACHS (
@@ -191,22 +193,22 @@ CREATE TABLE APM_POL_TG_USERS (
 
 CREATE TABLE APM_POLICY_CFG (
     APM_POLICY_CFG_IDN serial PRIMARY KEY,
-    POLICY_CAT varchar(255),
-    POLICY_CMD_LINE varchar(255),
-    POLICY_GUID varchar(255),
-    POLICY_INFO text,
-    POLICY_NAME varchar(255),
+    POLICY_CAT citext,
+    POLICY_CMD_LINE citext,
+    POLICY_GUID citext,
+    POLICY_INFO citext,
+    POLICY_NAME citext,
     POLICY_PKG_TYPE int
 );
 
 CREATE TABLE APM_POLICY_QUERY (
     APM_POLICY_QUERY_IDN serial PRIMARY KEY,
     LDAP_SERVER_DBID int,
-    Name varchar(255),
-    QUERYATTR varchar(255),
-    QUERYCMD text,
-    QUERYROOT varchar(255),
-    QUERY_NAME varchar(255),
+    Name citext,
+    QUERYATTR citext,
+    QUERYCMD citext,
+    QUERYROOT citext,
+    QUERY_NAME citext,
     QUERY_TYPE int
 );
 
@@ -221,9 +223,9 @@ CREATE TABLE APM_POLICY_STATUS (
 
 CREATE TABLE APM_POLICY_USERS (
     APM_POLICY_USERS_IDN serial PRIMARY KEY,
-    CANONICAL_NAME varchar(255),
+    CANONICAL_NAME citext,
     OBJECT_TYPE int,
-    USER_NAME varchar(255)
+    USER_NAME citext
 );
 
 CREATE TABLE APM_TG_POLICIES (
@@ -236,25 +238,25 @@ CREATE TABLE APM_TG_POLICIES (
     POLICY_TG_DATE_CREATED timestamp,
     POLICY_TG_FREQUENCY int,
     POLICY_TG_INTERVAL int,
-    POLICY_TG_NAME varchar(255),
+    POLICY_TG_NAME citext,
     POLICY_TG_TYPE int,
     TARGET_TYPE int
 );
 
 CREATE TABLE ApmCommandLines (
     ApmCommandLines_Idn serial PRIMARY KEY,
-    cmdLine text,
-    cmdLine70 text,
-    cmdLine80 text,
-    cmdLine85 text,
-    cmdLine87 text,
+    cmdLine citext,
+    cmdLine70 citext,
+    cmdLine80 citext,
+    cmdLine85 citext,
+    cmdLine87 citext,
     LD_TASK_IDN int,
-    version varchar(255)
+    version citext
 );
 
 CREATE TABLE ApmTaskMarshaledData (
     ApmTaskMarshaledData_Idn serial PRIMARY KEY,
-    Identifier varchar(255),
+    Identifier citext,
     MarshaledData bytea,
     NodeType int,
     OptionalNode int
@@ -270,7 +272,7 @@ CREATE TABLE ApmTaskObjects (
 CREATE TABLE ClientConfig (
     ClientConfig_Idn serial PRIMARY KEY,
     DefaultConfig int,
-    Name varchar(255),
+    Name citext,
     OsType int,
     ProductType int,
     Settings bytea
@@ -279,10 +281,10 @@ CREATE TABLE ClientConfig (
 CREATE TABLE ConsoleUser (
     ConsoleUser_Idn serial PRIMARY KEY,
     AdRights int,
-    Email varchar(255),
-    Groups varchar(255),
+    Email citext,
+    Groups citext,
     LastLogin timestamp,
-    Name varchar(255),
+    Name citext,
     OnFriday int,
     OnMonday int,
     OnSaturday int,
@@ -294,7 +296,7 @@ CREATE TABLE ConsoleUser (
     Scope_Idn int,
     StartHour timestamp,
     StopHour timestamp,
-    UserName varchar(255),
+    UserName citext,
     UseTimeFilter int,
     Zoned int
 );
@@ -311,14 +313,14 @@ CREATE TABLE ConsoleUserScope (
 
 CREATE TABLE CoreConfiguration (
     CoreConfiguration_Idn serial PRIMARY KEY,
-    ConfigurationName varchar(255),
-    ConfigurationValue varchar(255)
+    ConfigurationName citext,
+    ConfigurationValue citext
 );
 
 CREATE TABLE CustomGroup (
     CustomGroup_Idn serial PRIMARY KEY,
     ConsoleUser_Idn int,
-    Name varchar(255),
+    Name citext,
     ParentCustomGroup_Idn int,
     Publish int,
     ReadOnly int,
@@ -360,13 +362,13 @@ CREATE TABLE CustomGroupQuery (
 
 CREATE TABLE CustomGroupTypeEnum (
     CustomGroupTypeEnum_Idn serial PRIMARY KEY,
-    Name varchar(255),
+    Name citext,
     Type int
 );
 
 CREATE TABLE DA_Manufacturer (
     DA_Manufacturer_Idn serial PRIMARY KEY,
-    ManufacturerName varchar(255)
+    ManufacturerName citext
 );
 
 CREATE TABLE DA_ProductLookup (
@@ -381,31 +383,31 @@ CREATE TABLE DA_ProductLookup (
 
 CREATE TABLE DA_ProductLookupValue (
     DA_ProductLookupValue_Idn serial PRIMARY KEY,
-    Value text
+    Value citext
 );
 
 CREATE TABLE DA_ProductName (
     DA_ProductName_Idn serial PRIMARY KEY,
-    ProductName varchar(255)
+    ProductName citext
 );
 
 CREATE TABLE DA_ProductVersion (
     DA_ProductVersion_Idn serial PRIMARY KEY,
-    ProductVersion varchar(255)
+    ProductVersion citext
 );
 
 CREATE TABLE DashBoardCfg (
     DashBoardCfg_Idn serial PRIMARY KEY,
     ConsoleUser_Idn int,
     FrameID int,
-    RptASP varchar(255),
-    RptParams text
+    RptASP citext,
+    RptParams citext
 );
 
 CREATE TABLE DashBoardWidget (
     DashBoardWidget_Idn serial PRIMARY KEY,
     ConsoleUser_Idn int,
-    ReportName varchar(255),
+    ReportName citext,
     WidgetColumn int,
     WidgetOrder int
 );
@@ -420,12 +422,12 @@ CREATE TABLE DeliveryMethod (
     BandwidthOptions int,
     ClientDowngrade int,
     ConsoleUser_Idn int,
-    CustomMessage text,
+    CustomMessage citext,
     CustomMessageTimeout int,
     DefaultTimeoutAction int,
     DeferralSnoozeTime timestamp,
     DelayUntilLogin int,
-    Description text,
+    Description citext,
     DiscoveryMethod int,
     DiscoveryRetries int,
     DiscoveryTimeout int,
@@ -437,7 +439,7 @@ CREATE TABLE DeliveryMethod (
     MaximumNumberOfDeferrals int,
     MinDynamicBandwidth int,
     MulticastOptions_Idn int,
-    Name varchar(255),
+    Name citext,
     OnlyDownloadFromPeer int,
     OSDowngrade int,
     PeerPacketDelay int,
@@ -454,36 +456,36 @@ CREATE TABLE DeliveryMethod (
 
 CREATE TABLE DEVICEGROUPINFO (
     DEVICEGROUPINFO_IDN serial PRIMARY KEY,
-    DEVICEGROUPCOMMENT text,
+    DEVICEGROUPCOMMENT citext,
     DEVICEGROUPINFO_MASK int,
-    GROUPID varchar(255),
-    GROUPNAME varchar(255)
+    GROUPID citext,
+    GROUPNAME citext
 );
 
 CREATE TABLE DistributionTaskLog (
     DistributionTaskLog_Idn serial PRIMARY KEY,
     COMPUTER_IDN int,
     LD_Task_Idn int,
-    LogData text
+    LogData citext
 );
 
 CREATE TABLE DPI_SQL_QUERY (
     QUERY_ID int,
-    QUERY_NAME varchar(255),
-    QUERY_TEXT text
+    QUERY_NAME citext,
+    QUERY_TEXT citext
 );
 
 CREATE TABLE DPIReportList (
-    Description text,
+    Description citext,
     Options int,
     ReportIdn int,
-    ReportName varchar(255),
+    ReportName citext,
     ReportTypeIdn int,
-    URL text
+    URL citext
 );
 
 CREATE TABLE DPIReportType (
-    Name varchar(255),
+    Name citext,
     ReportTypeIdn int
 );
 
@@ -492,25 +494,25 @@ CREATE TABLE EventLog_LogCats (
 );
 
 CREATE TABLE EventLog_LogNames (
-    LogName varchar(255)
+    LogName citext
 );
 
 CREATE TABLE EventLog_LogSources (
-    LogSource varchar(255)
+    LogSource citext
 );
 
 CREATE TABLE FileInfo (
     FileInfo_Idn serial PRIMARY KEY,
     Action int,
     Discovered timestamp,
-    FileName varchar(255),
+    FileName citext,
     FileSize int,
     PatchAction int,
     ScanMethod int,
-    Title text,
+    Title citext,
     UserEdit int,
-    Vendor varchar(255),
-    Version varchar(255),
+    Vendor citext,
+    Version citext,
     Virtual int
 );
 
@@ -520,18 +522,18 @@ CREATE TABLE History (
 
 CREATE TABLE KeyValue (
     KeyValue_Idn serial PRIMARY KEY,
-    ApplicationName varchar(255),
+    ApplicationName citext,
     ByteValue bytea,
     IntValue int,
-    KeyName varchar(255),
+    KeyName citext,
     KeyType int,
-    StringValue text,
+    StringValue citext,
     TimeStamp timestamp
 );
 
 CREATE TABLE KeyValueStringArray (
     KeyValue_Idn int,
-    StringValue text
+    StringValue citext
 );
 
 CREATE TABLE LD_LDAP_TARGETS (
@@ -545,21 +547,21 @@ CREATE TABLE LD_LDAP_TARGETS (
 CREATE TABLE LD_MESSAGE (
     LD_MESSAGE_IDN serial PRIMARY KEY,
     MAC_RETCODE int,
-    MESSAGE text
+    MESSAGE citext
 );
 
 CREATE TABLE LD_SCHEDULE_EXE (
     LD_SCHEDULE_EXE_IDN serial PRIMARY KEY,
-    EXE_CLSID varchar(255),
-    EXE_NAME varchar(255),
-    EXE_UNC varchar(255),
-    IGSCLIENT_ASSEMBLY varchar(255),
-    IGSCLIENT_CLASS varchar(255),
-    IGSSERVER_ASSEMBLY varchar(255),
-    IGSSERVER_CLASS varchar(255),
-    STHClientAssembly varchar(255),
-    STHClientClass varchar(255),
-    STHServerClassId varchar(255)
+    EXE_CLSID citext,
+    EXE_NAME citext,
+    EXE_UNC citext,
+    IGSCLIENT_ASSEMBLY citext,
+    IGSCLIENT_CLASS citext,
+    IGSSERVER_ASSEMBLY citext,
+    IGSSERVER_CLASS citext,
+    STHClientAssembly citext,
+    STHClientClass citext,
+    STHServerClassId citext
 );
 
 CREATE TABLE LD_TASK (
@@ -570,7 +572,7 @@ CREATE TABLE LD_TASK (
     DAY_MONTH_FLAGS int,
     DAY_WEEK_FLAGS int,
     DELIVERYMETHOD_IDN int,
-    GroupTag varchar(255),
+    GroupTag citext,
     ISPUBLIC int,
     LAST_END timestamp,
     LAST_MODIFIED timestamp,
@@ -580,18 +582,18 @@ CREATE TABLE LD_TASK (
     LD_TASK_CONFIG_IDN int,
     LimitByAllowedMachines int,
     MAX_RETRIES int,
-    Name varchar(255),
+    Name citext,
     NEXT_START timestamp,
     PACKAGE_IDN int,
     PROCESSING_CHECKPOINT int,
     QUERY_IDN int,
     QUERY_TYPE int,
-    REMOTE_OBJECT_HASH varchar(255),
-    REMOTE_OBJECT_NAME varchar(255),
+    REMOTE_OBJECT_HASH citext,
+    REMOTE_OBJECT_NAME citext,
     RESCHEDULE_TYPE int,
     ScopeUser_Idn int,
     SKELETON_COMPLETE int,
-    TASK_NAME varchar(255),
+    TASK_NAME citext,
     TASK_REBOOT_MACHINES int,
     TASK_STATUS int,
     TASK_WAKE_MACHINES int,
@@ -601,7 +603,7 @@ CREATE TABLE LD_TASK (
 
 CREATE TABLE LD_TASK_CONFIG (
     LD_TASK_CONFIG_IDN serial PRIMARY KEY,
-    CFG_NAME varchar(255),
+    CFG_NAME citext,
     CFG_PARAMS bytea,
     LD_SCHEDULE_EXE_IDN int
 );
@@ -609,12 +611,12 @@ CREATE TABLE LD_TASK_CONFIG (
 CREATE TABLE LD_TASK_MACHINE (
     APM_POLICY_USERS_IDN int,
     COMPUTER_IDN int,
-    CUSTOM_MESSAGE text,
+    CUSTOM_MESSAGE citext,
     LD_TASK_IDN int,
     MAC_RETCODE int,
     MAC_STATUS int,
     MAC_WOKE_UP int,
-    RETCODE_MESSAGE text,
+    RETCODE_MESSAGE citext,
     SOURCE_IDN int,
     SOURCE_TYPE int,
     STATUS_TIME timestamp
@@ -623,13 +625,13 @@ CREATE TABLE LD_TASK_MACHINE (
 CREATE TABLE LD_TASK_SMTP (
     LD_TASK_SMTP_IDN serial PRIMARY KEY,
     AuthenticationProtocol int,
-    Host varchar(255),
+    Host citext,
     LD_TASK_IDN int,
-    Password varchar(255),
+    Password citext,
     Port int,
-    ReplyEmail varchar(255),
+    ReplyEmail citext,
     SendUsing int,
-    UserName varchar(255),
+    UserName citext,
     UseSsl int
 );
 
@@ -645,7 +647,7 @@ CREATE TABLE LDRight (
 
 CREATE TABLE LDTaskCoreState (
     LDTaskCoreState_Idn serial PRIMARY KEY,
-    Description text,
+    Description citext,
     LastHashClearTime timestamp
 );
 
@@ -655,8 +657,8 @@ CREATE TABLE METABLOCKED (
 
 CREATE TABLE METAEQUIVALENTS (
     METAEQUIVALENTS_IDN serial PRIMARY KEY,
-    EQUIVFQA varchar(255),
-    INPUTFQA varchar(255)
+    EQUIVFQA citext,
+    INPUTFQA citext
 );
 
 CREATE TABLE MobileDeviceAttributes (
@@ -665,7 +667,7 @@ CREATE TABLE MobileDeviceAttributes (
 
 CREATE TABLE MP_AC_Devices (
     MP_AC_Devices_Idn serial PRIMARY KEY,
-    DeviceName varchar(255)
+    DeviceName citext
 );
 
 CREATE TABLE MP_AC_Groups_MemsCS (
@@ -694,11 +696,11 @@ CREATE TABLE MP_AC_Groups_MemsWMI (
 CREATE TABLE MP_AddOn_Config (
     MP_AddOn_Config_Idn serial PRIMARY KEY,
     Active int,
-    Config text,
-    Description text,
+    Config citext,
+    Description citext,
     MP_AddOn_Types_Idn int,
-    Name varchar(255),
-    Product varchar(255),
+    Name citext,
+    Product citext,
     RunOrder int,
     SystemConfig int,
     Product_Idn int
@@ -710,7 +712,7 @@ CREATE TABLE MP_AddOn_Config_Reload (
 
 CREATE TABLE MP_AddOn_Groups (
     MP_AddOn_Groups_Idn serial PRIMARY KEY,
-    GroupName varchar(255),
+    GroupName citext,
     IsDisabled int,
     MP_AddOn_Types_Idn int,
     ParentMP_AddOn_Groups_Idn int,
@@ -724,7 +726,7 @@ CREATE TABLE MP_AddOn_Groups_Exec (
     MP_AddOn_Groups_Exec_Idn serial PRIMARY KEY,
     Computer_Idn int,
     MP_AddOn_Groups_Idn int,
-    PriorGroups varchar(255)
+    PriorGroups citext
 );
 
 CREATE TABLE MP_AddOn_Groups_Members (
@@ -736,15 +738,15 @@ CREATE TABLE MP_AddOn_Groups_Members (
 CREATE TABLE MP_AddOn_Log (
     EntryDate timestamp,
     LogCount int,
-    Message text,
-    Module varchar(255),
-    Product varchar(255)
+    Message citext,
+    Module citext,
+    Product citext
 );
 
 CREATE TABLE MP_AddOn_Scheduled (
     MP_AddOn_Scheduled_Idn serial PRIMARY KEY,
     MP_AddOn_Config_Idn int,
-    TASK_NAME varchar(255)
+    TASK_NAME citext
 );
 
 CREATE TABLE MP_Addon_Targets (
@@ -757,11 +759,11 @@ CREATE TABLE MP_Addon_Targets (
 
 CREATE TABLE MP_AddOn_Types (
     MP_AddOn_Types_Idn serial PRIMARY KEY,
-    Class varchar(255),
-    Dll varchar(255),
-    Icon varchar(255),
-    Name varchar(255),
-    Params text
+    Class citext,
+    Dll citext,
+    Icon citext,
+    Name citext,
+    Params citext
 );
 
 CREATE TABLE MP_Addresses_Groups (
@@ -769,8 +771,8 @@ CREATE TABLE MP_Addresses_Groups (
 );
 
 CREATE TABLE MP_Application (
-    FK_Parent_GUID varchar(255),
-    GUID varchar(255)
+    FK_Parent_GUID citext,
+    GUID citext
 );
 
 CREATE TABLE MP_Barcode_History (
@@ -780,7 +782,7 @@ CREATE TABLE MP_Barcode_History (
 
 CREATE TABLE MP_BU_Fields (
     MP_BU_Fields_Idn serial PRIMARY KEY,
-    FieldName varchar(255),
+    FieldName citext,
     MP_BU_OrgType_Idn int,
     MP_BU_Type int
 );
@@ -788,7 +790,7 @@ CREATE TABLE MP_BU_Fields (
 CREATE TABLE MP_BU_Levels (
     MP_BU_Levels_Idn serial PRIMARY KEY,
     LevelA int,
-    LevelName varchar(255),
+    LevelName citext,
     MP_BU_OrgType_Idn int
 );
 
@@ -796,12 +798,12 @@ CREATE TABLE MP_BU_Map_Values (
     MP_BU_Map_Values_Idn serial PRIMARY KEY,
     BU_Maps_Idn int,
     MP_BU_Maps_Idn int,
-    Value text
+    Value citext
 );
 
 CREATE TABLE MP_BU_Maps (
     MP_BU_Maps_Idn serial PRIMARY KEY,
-    BUName varchar(255),
+    BUName citext,
     Imported int,
     LastImported timestamp,
     MP_BU_Levels_Idn int,
@@ -811,27 +813,27 @@ CREATE TABLE MP_BU_Maps (
 
 CREATE TABLE MP_BU_OrgType (
     MP_BU_OrgType_Idn serial PRIMARY KEY,
-    TypeName varchar(255)
+    TypeName citext
 );
 
 CREATE TABLE MP_ConsoleExtender (
     MP_ConsoleExtender_Idn serial PRIMARY KEY,
-    CmdLine text,
-    DisplayName varchar(255),
+    CmdLine citext,
+    DisplayName citext,
     DisplayOrder int,
     EnabledAction int,
-    Executable varchar(255),
-    GroupName varchar(255),
-    Product varchar(255),
-    QueryString text,
+    Executable citext,
+    GroupName citext,
+    Product citext,
+    QueryString citext,
     Separator int
 );
 
 CREATE TABLE MP_EXEC_MACHINE (
     CBAStatus int,
-    CommandText text,
-    DeviceID varchar(255),
-    DeviceName varchar(255),
+    CommandText citext,
+    DeviceID citext,
+    DeviceName citext,
     Duration int,
     EndDate timestamp,
     ExecScript_Idn int,
@@ -841,18 +843,18 @@ CREATE TABLE MP_EXEC_MACHINE (
 
 CREATE TABLE MP_IEAttrs (
     MP_IEAttrs_Idn serial PRIMARY KEY,
-    Attribute varchar(255),
-    SourceColumn varchar(255),
-    SourceTable varchar(255),
-    TableName varchar(255)
+    Attribute citext,
+    SourceColumn citext,
+    SourceTable citext,
+    TableName citext
 );
 
 CREATE TABLE MP_IncExc (
-    Description text,
+    Description citext,
     IEAttrsIdn1 int,
     IEAttrsIdn2 int,
     IncExcIdn int,
-    IncName varchar(255)
+    IncName citext
 );
 
 CREATE TABLE MP_ProductCost (
@@ -871,27 +873,27 @@ CREATE TABLE MP_ProductLookup (
     ComplianceType int,
     LicCount int,
     Product_Idn int,
-    Value text
+    Value citext
 );
 
 CREATE TABLE MP_Query (
     MP_Query_Idn serial PRIMARY KEY,
-    Name varchar(255),
-    QueryString text
+    Name citext,
+    QueryString citext
 );
 
 CREATE TABLE MP_Report (
     MP_Report_Idn serial PRIMARY KEY,
-    Data text,
-    Description text,
-    GUID varchar(255),
-    Name varchar(255),
-    Product varchar(255),
-    SampleUrl text,
-    SubGroup varchar(255),
-    Summary text,
+    Data citext,
+    Description citext,
+    GUID citext,
+    Name citext,
+    Product citext,
+    SampleUrl citext,
+    SubGroup citext,
+    Summary citext,
     Type int,
-    URL text
+    URL citext
 );
 
 CREATE TABLE MP_ReportMain_Members (
@@ -905,7 +907,7 @@ CREATE TABLE MP_Reports_Members (
 
 CREATE TABLE MP_ROI (
     MP_ROI_Idn serial PRIMARY KEY,
-    CFG_NAME varchar(255),
+    CFG_NAME citext,
     PkgType int,
     TIME2CREATE int,
     TIME2INSTALL int
@@ -913,12 +915,12 @@ CREATE TABLE MP_ROI (
 
 CREATE TABLE MP_SC_Configuration (
     MP_SC_Configuration_Idn serial PRIMARY KEY,
-    Name varchar(255),
-    Value text
+    Name citext,
+    Value citext
 );
 
 CREATE TABLE MP_Sched_Log (
-    LastStatus varchar(255),
+    LastStatus citext,
     MAC_RETCODE int,
     MAC_STATUS int
 );
@@ -943,7 +945,7 @@ CREATE TABLE MP_SCRIPT_PRODUCT (
 CREATE TABLE MP_SCRIPTNAME (
     MP_SCRIPTNAME_Idn serial PRIMARY KEY,
     PackageType int,
-    ScriptName varchar(255)
+    ScriptName citext
 );
 
 CREATE TABLE MP_ScriptProduct (
@@ -965,23 +967,23 @@ CREATE TABLE MP_SNMP_Config_WMIGr (
 );
 
 CREATE TABLE MP_SoftwareApproved (
-    SoftwareProduct varchar(255)
+    SoftwareProduct citext
 );
 
 CREATE TABLE MP_Tokens (
     MP_Tokens_Idn serial PRIMARY KEY,
-    Title text,
-    TName varchar(255),
-    Value text
+    Title citext,
+    TName citext,
+    Value citext
 );
 
 CREATE TABLE MP_UDDConfig (
     MP_UDDConfig_Idn serial PRIMARY KEY,
-    AdvancedName varchar(255),
+    AdvancedName citext,
     ClientConfig_Idn int,
     ConfigType int,
-    Name varchar(255),
-    QueryString text
+    Name citext,
+    QueryString citext
 );
 
 CREATE TABLE MP_UDDEnabled (
@@ -991,13 +993,13 @@ CREATE TABLE MP_UDDEnabled (
 
 CREATE TABLE MP_UDDExcluded (
     MP_UDDExcluded_Idn serial PRIMARY KEY,
-    ExcValue varchar(255)
+    ExcValue citext
 );
 
 CREATE TABLE MP_ViewState (
     LastAccessed timestamp,
     Value bytea,
-    ViewStateId varchar(255)
+    ViewStateId citext
 );
 
 CREATE TABLE MulticastOptions (
@@ -1018,46 +1020,46 @@ CREATE TABLE MulticastOptions (
 CREATE TABLE OSDSettings (
     OSDSettings_Idn serial PRIMARY KEY,
     Script_Idn int,
-    Settings text
+    Settings citext
 );
 
 CREATE TABLE PACKAGE (
     PACKAGE_IDN serial PRIMARY KEY,
     BACKGROUND int,
-    COMMAND_LINE text,
+    COMMAND_LINE citext,
     CONSOLEUSER_IDN int,
-    DESCRIPTION text,
+    DESCRIPTION citext,
     DesktopShortcut int,
     EnableVirtualAppShortcuts int,
     HEAL_OPTIONS int,
     INSTALL int,
     IsCyviviaVirtualApp2 int,
-    LegacyApmCmdLine text,
-    LegacyApmGuid varchar(255),
-    LegacyApmName varchar(255),
-    Name varchar(255),
+    LegacyApmCmdLine citext,
+    LegacyApmGuid citext,
+    LegacyApmName citext,
+    Name citext,
     PACKAGE_FILES_HASH_IDN int,
-    PACKAGE_GUID varchar(255),
+    PACKAGE_GUID citext,
     PRE_REQ_QUERY_IDN int,
     ReturnCodeTemplate_Idn int,
     RunAs int,
     RunMSIExecDirectly int,
-    ShortcutName varchar(255),
-    ShortcutPath varchar(255),
+    ShortcutName citext,
+    ShortcutPath citext,
     TYPE int,
     Uninstall_IDN int
 );
 
 CREATE TABLE PACKAGE_DETECTION (
     ITEM_ORDER int,
-    NAME varchar(255),
+    NAME citext,
     PACKAGE_IDN int,
-    VALUE text
+    VALUE citext
 );
 
 CREATE TABLE PACKAGE_FILES (
     PACKAGE_FILES_IDN serial PRIMARY KEY,
-    COMMAND_LINE text,
+    COMMAND_LINE citext,
     FLAGS int,
     PACKAGE_FILES_HASH_IDN int,
     PACKAGE_IDN int
@@ -1066,8 +1068,8 @@ CREATE TABLE PACKAGE_FILES (
 CREATE TABLE PACKAGE_FILES_HASH (
     PACKAGE_FILES_HASH_IDN serial PRIMARY KEY,
     FILE_SIZE int,
-    FULL_PATH text,
-    HASH varchar(255)
+    FULL_PATH citext,
+    HASH citext
 );
 
 CREATE TABLE PACKAGE_RELATIONSHIPS (
@@ -1079,22 +1081,22 @@ CREATE TABLE PACKAGE_RELATIONSHIPS (
 
 CREATE TABLE PACKAGE_RPM_DEPENDENCIES (
     PACKAGE_RPM_DEPENDENCIES_IDN serial PRIMARY KEY,
-    LibraryName varchar(255),
-    LibraryToken varchar(255),
-    LibraryType varchar(255),
-    LibraryVersion varchar(255),
+    LibraryName citext,
+    LibraryToken citext,
+    LibraryType citext,
+    LibraryVersion citext,
     PACKAGE_RPM_INFO_IDN int
 );
 
 CREATE TABLE PACKAGE_RPM_INFO (
     PACKAGE_RPM_INFO_IDN serial PRIMARY KEY,
-    HashCode varchar(255),
-    RPMName varchar(255)
+    HashCode citext,
+    RPMName citext
 );
 
 CREATE TABLE PACKAGE_RPM_LIB_EX (
     PACKAGE_RPM_LIB_EX_IDN serial PRIMARY KEY,
-    LibraryName varchar(255)
+    LibraryName citext
 );
 
 CREATE TABLE Permission (
@@ -1105,7 +1107,7 @@ CREATE TABLE Permission (
 CREATE TABLE PermissionDefinition (
     PermissionDefinition_Idn serial PRIMARY KEY,
     Id int,
-    Name varchar(255),
+    Name citext,
     PermissionGroup_Idn int
 );
 
@@ -1118,7 +1120,7 @@ CREATE TABLE PermissionDefinitionRight (
 CREATE TABLE PermissionGroup (
     PermissionGroup_Idn serial PRIMARY KEY,
     Id int,
-    Name varchar(255)
+    Name citext
 );
 
 CREATE TABLE PermissionRight (
@@ -1130,18 +1132,18 @@ CREATE TABLE PermissionRight (
 CREATE TABLE PreferredServer (
     PreferredServer_Idn serial PRIMARY KEY,
     ConsoleUser_Idn int,
-    Credentials text,
-    Description text,
-    HttpTestUri varchar(255),
-    ServerName varchar(255),
+    Credentials citext,
+    Description citext,
+    HttpTestUri citext,
+    ServerName citext,
     TestingOptions int
 );
 
 CREATE TABLE PreferredServerIPLimit (
     PreferredServerIPLimit_Idn serial PRIMARY KEY,
-    EndingIPAddress varchar(255),
+    EndingIPAddress citext,
     PreferredServer_Idn int,
-    StartingIPAddress varchar(255)
+    StartingIPAddress citext
 );
 
 CREATE TABLE Product (
@@ -1150,23 +1152,23 @@ CREATE TABLE Product (
     DADefined int,
     DataSourceType int,
     Discovered timestamp,
-    EsidSuiteName varchar(255),
+    EsidSuiteName citext,
     FileMatching int,
     Ignore int,
     LDMSProduct int,
     LicenseSuite_Idn int,
-    MainExe varchar(255),
+    MainExe citext,
     Manufacturer_Idn int,
-    OriginalID varchar(255),
+    OriginalID citext,
     Orig_Manufacturer_Idn int,
-    OS varchar(255),
+    OS citext,
     ProductGroup_Idn int,
-    ProductGUID varchar(255),
-    ProductName varchar(255),
-    Publisher varchar(255),
+    ProductGUID citext,
+    ProductName citext,
+    Publisher citext,
     QueryIdn int,
-    Title text,
-    Version varchar(255),
+    Title citext,
+    Version citext,
     VersionBuild int,
     VersionMaint int,
     VersionMajor int,
@@ -1196,7 +1198,7 @@ CREATE TABLE ProductFile (
 
 CREATE TABLE ProductGroup (
     ProductGroup_Idn serial PRIMARY KEY,
-    Title text,
+    Title citext,
     Product_Idn int
 );
 
@@ -1208,22 +1210,22 @@ CREATE TABLE ProductGroupScope (
 
 CREATE TABLE ProductHash (
     ProductHash_Idn serial PRIMARY KEY,
-    ProductHash varchar(255),
+    ProductHash citext,
     Product_Idn int
 );
 
 CREATE TABLE ProductLicense (
     ProductLicense_Idn serial PRIMARY KEY,
-    LicenseNumber varchar(255),
-    Location varchar(255),
-    Note varchar(255),
-    OrderNumber varchar(255),
-    Owner varchar(255),
+    LicenseNumber citext,
+    Location citext,
+    Note citext,
+    OrderNumber citext,
+    Owner citext,
     ProductLicenseType int,
     PurchaseDate timestamp,
     Quantity int,
-    Reseller varchar(255),
-    SerialNumber varchar(255),
+    Reseller citext,
+    SerialNumber citext,
     UnitPrice numeric(19,4),
     Product_Idn int,
     CustomGroupProduct_Idn int
@@ -1232,23 +1234,23 @@ CREATE TABLE ProductLicense (
 CREATE TABLE Query (
     Query_Idn serial PRIMARY KEY,
     ConsoleUser_Idn int,
-    Filter text,
-    Name varchar(255),
-    QuerySQL text,
+    Filter citext,
+    Name citext,
+    QuerySQL citext,
     QueryType int
 );
 
 CREATE TABLE QueryFields (
     QueryFields_Idn serial PRIMARY KEY,
-    BNFFields text,
-    DispName varchar(255),
-    Qualifier varchar(255),
+    BNFFields citext,
+    DispName citext,
+    Qualifier citext,
     Query_Idn int
 );
 
 CREATE TABLE QueryGroup (
     QueryGroup_Idn serial PRIMARY KEY,
-    Name varchar(255),
+    Name citext,
     Parent_Idn int
 );
 
@@ -1260,38 +1262,38 @@ CREATE TABLE QueryGroupMember (
 
 CREATE TABLE QuerySort (
     QuerySort_Idn serial PRIMARY KEY,
-    BNFSort text,
+    BNFSort citext,
     Query_Idn int
 );
 
 CREATE TABLE QueryTypeEnum (
     QueryTypeEnum_Idn serial PRIMARY KEY,
-    Name varchar(255),
+    Name citext,
     QueryType int
 );
 
 CREATE TABLE Report (
     Report_Idn serial PRIMARY KEY,
-    ChartField varchar(255),
+    ChartField citext,
     ChartType int,
     ConsoleUser_Idn int,
-    Description text,
-    DialogRef text,
+    Description citext,
+    DialogRef citext,
     IsCanned int,
-    Layout text,
-    Name varchar(255),
+    Layout citext,
+    Name citext,
     Query_Idn int,
     ReportTemplateType int,
     RPTBlob bytea,
-    Title text,
+    Title citext,
     Type int
 );
 
 CREATE TABLE ReportTemplate (
     ReportTemplate_Idn serial PRIMARY KEY,
-    Description text,
+    Description citext,
     Template bytea,
-    Title text
+    Title citext
 );
 
 CREATE TABLE ScheduledQueries (
@@ -1303,11 +1305,11 @@ CREATE TABLE ScheduledQueries (
 
 CREATE TABLE Scope (
     Scope_Idn serial PRIMARY KEY,
-    BNF varchar(255),
-    Description text,
+    BNF citext,
+    Description citext,
     Directory_Idn int,
     LastResolution timestamp,
-    Name varchar(255),
+    Name citext,
     ParentScope_Idn int,
     ScopeType int
 );
@@ -1320,8 +1322,8 @@ CREATE TABLE ScopeComputer (
 CREATE TABLE Script (
     Script_Idn serial PRIMARY KEY,
     ConsoleUser_Idn int,
-    Description text,
-    FileName varchar(255),
+    Description citext,
+    FileName citext,
     IsMBCSScript int,
     Private int,
     ScriptType int
@@ -1329,31 +1331,31 @@ CREATE TABLE Script (
 
 CREATE TABLE SLM_ActiveDirectory (
     SLM_ActiveDirectory_Idn serial PRIMARY KEY,
-    SecureData text,
-    ServicePath text
+    SecureData citext,
+    ServicePath citext
 );
 
 CREATE TABLE SLM_ADGROUPDENIED (
     SLM_ADGROUPDENIED_Idn serial PRIMARY KEY,
-    ADGROUPGUID varchar(255),
+    ADGROUPGUID citext,
     PRODUCT_Idn int
 );
 
 CREATE TABLE SLM_ADGROUPSDENIEDFILE (
     SLM_ADGROUPSDENIEDFILE_Idn serial PRIMARY KEY,
-    ADGROUPGUID varchar(255)
+    ADGROUPGUID citext
 );
 
 CREATE TABLE SLM_ADMemberof (
     SLM_ADMemberof_Idn serial PRIMARY KEY,
-    MemberOfDistinguishedName text,
+    MemberOfDistinguishedName citext,
     MySelf_Idn int
 );
 
 CREATE TABLE SLM_ADObject (
     SLM_ADObject_Idn serial PRIMARY KEY,
     ClassType int,
-    DistinguishedName text,
+    DistinguishedName citext,
     GroupType int,
     IsBuiltinDomain int,
     IsComputer int,
@@ -1362,10 +1364,10 @@ CREATE TABLE SLM_ADObject (
     IsGroup int,
     IsOU int,
     IsSecurityGroup int,
-    Name varchar(255),
-    ObjectGUID varchar(255),
-    ObjPath text,
-    ParentDistinguishedName text
+    Name citext,
+    ObjectGUID citext,
+    ObjPath citext,
+    ParentDistinguishedName citext
 );
 
 CREATE TABLE SLM_APPDENIEDBYADGROUP (
@@ -1380,14 +1382,14 @@ CREATE TABLE SLM_APPDENIEDBYLDGROUP (
 
 CREATE TABLE SLM_DENIEDFILESBYADGROUP (
     SLM_DENIEDFILESBYADGROUP_Idn serial PRIMARY KEY,
-    ADGROUPGUID varchar(255),
+    ADGROUPGUID citext,
     FileInfo_Idn int
 );
 
 CREATE TABLE SLM_DENIEDFILESBYLDGROUP (
     SLM_DENIEDFILESBYLDGROUP_Idn serial PRIMARY KEY,
     FileInfo_Idn int,
-    LDGROUPGUID varchar(255)
+    LDGROUPGUID citext
 );
 
 CREATE TABLE SLM_LDGROUPDENIED (
@@ -1423,7 +1425,7 @@ CREATE TABLE SLM_LicenseUpgradeREF (
 
 CREATE TABLE SLM_Manufacturer (
     SLM_Manufacturer_Idn serial PRIMARY KEY,
-    Name varchar(255)
+    Name citext
 );
 
 CREATE TABLE SLM_ManufacturerMap (
@@ -1440,12 +1442,12 @@ CREATE TABLE SLM_SoftwareLicense (
     SLM_SoftwareLicense_Idn serial PRIMARY KEY,
     ComputerGroup_Idn int,
     LiceConsumpMode int,
-    Name varchar(255),
+    Name citext,
     PriProdAssociation int,
-    PriProdAssoName varchar(255),
+    PriProdAssoName citext,
     PurchaseQuantity int,
     Quantity int,
-    ShipAddr1 varchar(255),
+    ShipAddr1 citext,
     SoftwareLicenseType int
 );
 
@@ -1455,7 +1457,7 @@ CREATE TABLE TaskAllowedMachines (
 );
 
 CREATE TABLE TaskBnfMacros (
-    BnfMacros text,
+    BnfMacros citext,
     LD_TASK_IDN int
 );
 
@@ -1468,10 +1470,10 @@ CREATE TABLE TaskContent (
 );
 
 CREATE TABLE TaskFiles (
-    DestinationPath text,
-    Hash varchar(255),
+    DestinationPath citext,
+    Hash citext,
     LD_TASK_IDN int,
-    SourceUri text
+    SourceUri citext
 );
 
 CREATE TABLE TaskPolicy (
@@ -1479,54 +1481,54 @@ CREATE TABLE TaskPolicy (
     APMFrequency int,
     APMPeriodicPeriod int,
     APMType int,
-    Description text,
-    FULL_PATH text,
-    Guid varchar(255),
-    HASH varchar(255),
+    Description citext,
+    FULL_PATH citext,
+    Guid citext,
+    HASH citext,
     LD_TASK_IDN int,
-    LegacyApmCmdLine text,
-    Name varchar(255)
+    LegacyApmCmdLine citext,
+    Name citext
 );
 
 CREATE TABLE TrustedCerts (
     TrustedCerts_Idn serial PRIMARY KEY,
-    CertKey varchar(255),
-    Computer varchar(255),
+    CertKey citext,
+    Computer citext,
     Computer_Idn int,
     Created timestamp,
-    Hash varchar(255),
-    Organization varchar(255)
+    Hash citext,
+    Organization citext
 );
 
 CREATE TABLE UNMANAGEDNODES (
     UNMANAGEDNODES_IDN serial PRIMARY KEY,
     AMT int,
-    AMTGuid varchar(255),
+    AMTGuid citext,
     ARPDISCOVERED int,
     CBAPRESENT int,
-    CMMGUID varchar(255),
+    CMMGUID citext,
     CMMSLIMPORT int,
     CMMSNMPPORT int,
-    CURRENTUSER varchar(255),
+    CURRENTUSER citext,
     DEVICEGROUPINFO_IDN int,
     ENCRYPTIONLEVEL int,
     FIRSTSCANTIME timestamp,
-    IPADDRESS varchar(255),
-    IPMIGUID varchar(255),
+    IPADDRESS citext,
+    IPMIGUID citext,
     LASTSCANTIME timestamp,
-    MANUFACTURER varchar(255),
+    MANUFACTURER citext,
     MOVE_STATUS int,
-    NODENAME varchar(255),
+    NODENAME citext,
     NUMBEROFSCAN int,
-    OSNAME varchar(255),
-    PHYSADDRESS varchar(255),
+    OSNAME citext,
+    PHYSADDRESS citext,
     SIGNALSTRENGTH int,
-    SUBNETMASK varchar(255),
+    SUBNETMASK citext,
     VIRTUALHOST int,
     WAPDISCOVERED int,
     WAPEXCEPTION int,
     WORKFLOWSTATUSID int,
-    WORKGROUP varchar(255),
+    WORKGROUP citext,
     XDDEXCEPTION int
 );
 
@@ -1535,7 +1537,7 @@ CREATE TABLE Vulnerability (
     Alert int,
     AutoFix int,
     Compliance int,
-    Vul_ID varchar(255)
+    Vul_ID citext
 );
 
 -- ==================== end of 002_DorteRen ====================
@@ -1544,83 +1546,83 @@ CREATE TABLE Vulnerability (
 -- Common columns of the suite's stored objects: Name, Guid, ConsoleUser_Idn (owner), LastSavedBy,
 -- LastSavedDate, Revision. Flags are smallint (0/1).
 -- Core tables made by the blocks above get the columns used here.
-ALTER TABLE Computer ADD COLUMN IF NOT EXISTS QualifiedUser varchar(255);
-ALTER TABLE Operating_System ADD COLUMN IF NOT EXISTS OSType varchar(255);
-ALTER TABLE LD_TASK ADD COLUMN IF NOT EXISTS Name varchar(255), ADD COLUMN IF NOT EXISTS Guid varchar(64),
-  ADD COLUMN IF NOT EXISTS ConsoleUser_Idn int, ADD COLUMN IF NOT EXISTS LastSavedBy varchar(255),
+ALTER TABLE Computer ADD COLUMN IF NOT EXISTS QualifiedUser citext;
+ALTER TABLE Operating_System ADD COLUMN IF NOT EXISTS OSType citext;
+ALTER TABLE LD_TASK ADD COLUMN IF NOT EXISTS Name citext, ADD COLUMN IF NOT EXISTS Guid citext,
+  ADD COLUMN IF NOT EXISTS ConsoleUser_Idn int, ADD COLUMN IF NOT EXISTS LastSavedBy citext,
   ADD COLUMN IF NOT EXISTS LastSavedDate timestamp, ADD COLUMN IF NOT EXISTS Revision int DEFAULT 0,
   ADD COLUMN IF NOT EXISTS TaskType int DEFAULT 0, ADD COLUMN IF NOT EXISTS UI int DEFAULT 0, ADD COLUMN IF NOT EXISTS consoleuserid int DEFAULT 0,
   ADD COLUMN IF NOT EXISTS ScopeUser_Idn int DEFAULT 0, ADD COLUMN IF NOT EXISTS userGroupId int DEFAULT 0, ADD COLUMN IF NOT EXISTS packageid int DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS Overrides text, ADD COLUMN IF NOT EXISTS ClientPolicyXml text;
+  ADD COLUMN IF NOT EXISTS Overrides citext, ADD COLUMN IF NOT EXISTS ClientPolicyXml citext;
 ALTER TABLE LD_TASK_MACHINE ADD COLUMN IF NOT EXISTS MAC_RETCODE int;
-ALTER TABLE PACKAGE ADD COLUMN IF NOT EXISTS Name varchar(255), ADD COLUMN IF NOT EXISTS Guid varchar(64),
-  ADD COLUMN IF NOT EXISTS ConsoleUser_Idn int, ADD COLUMN IF NOT EXISTS LastSavedBy varchar(255),
+ALTER TABLE PACKAGE ADD COLUMN IF NOT EXISTS Name citext, ADD COLUMN IF NOT EXISTS Guid citext,
+  ADD COLUMN IF NOT EXISTS ConsoleUser_Idn int, ADD COLUMN IF NOT EXISTS LastSavedBy citext,
   ADD COLUMN IF NOT EXISTS LastSavedDate timestamp, ADD COLUMN IF NOT EXISTS Revision int DEFAULT 0,
   ADD COLUMN IF NOT EXISTS Type int DEFAULT 0, ADD COLUMN IF NOT EXISTS EnableVirtualAppShortcuts int DEFAULT 0,
   ADD COLUMN IF NOT EXISTS IsCyviviaVirtualApp2 int DEFAULT 0, ADD COLUMN IF NOT EXISTS EnableLoggedOffUserInstall int DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS PrimaryFile varchar(1024);
-ALTER TABLE Vulnerability ADD COLUMN IF NOT EXISTS Name varchar(255), ADD COLUMN IF NOT EXISTS Guid varchar(64),
-  ADD COLUMN IF NOT EXISTS ConsoleUser_Idn int, ADD COLUMN IF NOT EXISTS LastSavedBy varchar(255),
+  ADD COLUMN IF NOT EXISTS PrimaryFile citext;
+ALTER TABLE Vulnerability ADD COLUMN IF NOT EXISTS Name citext, ADD COLUMN IF NOT EXISTS Guid citext,
+  ADD COLUMN IF NOT EXISTS ConsoleUser_Idn int, ADD COLUMN IF NOT EXISTS LastSavedBy citext,
   ADD COLUMN IF NOT EXISTS LastSavedDate timestamp, ADD COLUMN IF NOT EXISTS Revision int DEFAULT 0,
   ADD COLUMN IF NOT EXISTS Type int DEFAULT 0, ADD COLUMN IF NOT EXISTS Status int DEFAULT 0, ADD COLUMN IF NOT EXISTS Severity int DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS Platform varchar(64), ADD COLUMN IF NOT EXISTS Category varchar(64), ADD COLUMN IF NOT EXISTS PublishDate timestamp,
-  ADD COLUMN IF NOT EXISTS AutoFix int DEFAULT 0, ADD COLUMN IF NOT EXISTS AutofixScopes varchar(1024);
+  ADD COLUMN IF NOT EXISTS Platform citext, ADD COLUMN IF NOT EXISTS Category citext, ADD COLUMN IF NOT EXISTS PublishDate timestamp,
+  ADD COLUMN IF NOT EXISTS AutoFix int DEFAULT 0, ADD COLUMN IF NOT EXISTS AutofixScopes citext;
 
 -- Reboot state and scan time the agent reports (the core table named after the agent).
 CREATE TABLE CyviVia (Computer_Idn int, RebootNeeded smallint DEFAULT 0, FileDate timestamp);
-CREATE TABLE LDAP_QUERY (LDAP_QUERY_IDN serial PRIMARY KEY, LDAP_PATH varchar(1024), FILTER varchar(2048));
+CREATE TABLE LDAP_QUERY (LDAP_QUERY_IDN serial PRIMARY KEY, LDAP_PATH citext, FILTER citext);
 
 -- Task groups and the task targets besides computers (LD_TASK_MACHINE.MAC_RETCODE: 1001 waiting, 0 done, 1002 download failed).
 CREATE TABLE LD_TASK_GROUP (LD_TASK_GROUP_IDN serial PRIMARY KEY,
-  Name varchar(255), Guid varchar(64), ConsoleUser_Idn int, LastSavedBy varchar(255), LastSavedDate timestamp, Revision int DEFAULT 0, parentID int DEFAULT 0);
+  Name citext, Guid citext, ConsoleUser_Idn int, LastSavedBy citext, LastSavedDate timestamp, Revision int DEFAULT 0, parentID int DEFAULT 0);
 CREATE TABLE LD_TASK_LDAP (LD_TASK_IDN int NOT NULL, APM_POLICY_USERS_IDN int NOT NULL);
 CREATE TABLE LD_TASK_QUERY (LD_TASK_IDN int NOT NULL, QUERY_TYPE int, QUERY_IDN int);
 CREATE TABLE Targets (Targets_Idn serial PRIMARY KEY,
-  Name varchar(255), Guid varchar(64), ConsoleUser_Idn int, LastSavedBy varchar(255), LastSavedDate timestamp, Revision int DEFAULT 0, Items text);
+  Name citext, Guid citext, ConsoleUser_Idn int, LastSavedBy citext, LastSavedDate timestamp, Revision int DEFAULT 0, Items citext);
 
 -- Patch content: vulnerabilities/bulletins (Type 1 = bulletin; Status 1 subscribed, 2 scanning), their
 -- patches, custom groups of them, filters, what agents' scans still detect, application reports, settings.
-CREATE TABLE Patch (Patch_Idn serial PRIMARY KEY, Vulnerability_Idn int, Name varchar(255));
+CREATE TABLE Patch (Patch_Idn serial PRIMARY KEY, Vulnerability_Idn int, Name citext);
 CREATE TABLE CustomGroupVulnerability (CustomGroup_Idn int, Member_Idn int);
 CREATE TABLE FilterDefinition (FilterDefinition_Idn serial PRIMARY KEY,
-  Name varchar(255), Guid varchar(64), ConsoleUser_Idn int, LastSavedBy varchar(255), LastSavedDate timestamp, Revision int DEFAULT 0,
-  IsPatchCampaignFilter smallint DEFAULT 0, MinimumSeverity int DEFAULT 0, Platform varchar(64), Category varchar(64));
+  Name citext, Guid citext, ConsoleUser_Idn int, LastSavedBy citext, LastSavedDate timestamp, Revision int DEFAULT 0,
+  IsPatchCampaignFilter smallint DEFAULT 0, MinimumSeverity int DEFAULT 0, Platform citext, Category citext);
 CREATE TABLE DetectedVulnerability (Computer_Idn int, Vulnerability_Idn int);
-CREATE TABLE AppMonReport (Computer_Idn int, Vul_ID varchar(255), GoodReports int DEFAULT 0, BadReports int DEFAULT 0, FirstReportDate timestamp, LastReportDate timestamp);
-CREATE TABLE PatchSettings (Name varchar(255) PRIMARY KEY, Value varchar(1024));
+CREATE TABLE AppMonReport (Computer_Idn int, Vul_ID citext, GoodReports int DEFAULT 0, BadReports int DEFAULT 0, FirstReportDate timestamp, LastReportDate timestamp);
+CREATE TABLE PatchSettings (Name citext PRIMARY KEY, Value citext);
 
 -- Patch automation: templates, campaigns, steps, their computers and vulnerabilities, alerts, queued commands.
 CREATE TABLE PatchCampaignTemplate (PatchCampaignTemplate_Idn serial PRIMARY KEY,
-  Name varchar(255), Guid varchar(64), ConsoleUser_Idn int, LastSavedBy varchar(255), LastSavedDate timestamp, Revision int DEFAULT 0,
-  State int DEFAULT 0, FilterDefinition_Idn int DEFAULT 0, Configuration text);
+  Name citext, Guid citext, ConsoleUser_Idn int, LastSavedBy citext, LastSavedDate timestamp, Revision int DEFAULT 0,
+  State int DEFAULT 0, FilterDefinition_Idn int DEFAULT 0, Configuration citext);
 CREATE TABLE PatchCampaign (PatchCampaign_Idn serial PRIMARY KEY,
-  Name varchar(255), Guid varchar(64), ConsoleUser_Idn int, LastSavedBy varchar(255), LastSavedDate timestamp, Revision int DEFAULT 0,
-  State int DEFAULT 0, StartDate timestamp, EndDate timestamp, PatchCampaignTemplate_Idn int, RepairTaskGroup_Idn int, Configuration text);
+  Name citext, Guid citext, ConsoleUser_Idn int, LastSavedBy citext, LastSavedDate timestamp, Revision int DEFAULT 0,
+  State int DEFAULT 0, StartDate timestamp, EndDate timestamp, PatchCampaignTemplate_Idn int, RepairTaskGroup_Idn int, Configuration citext);
 CREATE TABLE PatchCampaignStep (PatchCampaignStep_Idn serial PRIMARY KEY,
-  Name varchar(255), Guid varchar(64), ConsoleUser_Idn int, LastSavedBy varchar(255), LastSavedDate timestamp, Revision int DEFAULT 0,
-  PatchCampaign_Idn int, Identifier varchar(64), RunOrder int DEFAULT 0, State int DEFAULT 0, StartDate timestamp, EndDate timestamp,
-  Targets_Idn int, TaskId int, SuccessfulDevices int DEFAULT 0, DeploymentSuccessRate int DEFAULT 0, StepTemplate text);
+  Name citext, Guid citext, ConsoleUser_Idn int, LastSavedBy citext, LastSavedDate timestamp, Revision int DEFAULT 0,
+  PatchCampaign_Idn int, Identifier citext, RunOrder int DEFAULT 0, State int DEFAULT 0, StartDate timestamp, EndDate timestamp,
+  Targets_Idn int, TaskId int, SuccessfulDevices int DEFAULT 0, DeploymentSuccessRate int DEFAULT 0, StepTemplate citext);
 -- Column order matters: the code reads this table's columns by position.
 CREATE TABLE PatchCampaignStepComputer (PatchCampaignStepComputer_Idn serial PRIMARY KEY,
-  PatchCampaignStep_Idn int, Name varchar(255), Computer_Idn int, IPAddress varchar(64), ComputerOwner varchar(255), OSName varchar(255),
+  PatchCampaignStep_Idn int, Name citext, Computer_Idn int, IPAddress citext, ComputerOwner citext, OSName citext,
   TotalPatchesSucceeded int DEFAULT 0, TotalPatchesFailed int DEFAULT 0, TotalPatchesFailedDownload int DEFAULT 0, TotalPatchesUnknown int DEFAULT 0,
-  RebootNeeded smallint DEFAULT 0, Guid varchar(64), ConsoleUser_Idn int, LastSavedBy varchar(255), LastSavedDate timestamp, Revision int DEFAULT 0,
-  Notes text, RemoteConsole varchar(255));
+  RebootNeeded smallint DEFAULT 0, Guid citext, ConsoleUser_Idn int, LastSavedBy citext, LastSavedDate timestamp, Revision int DEFAULT 0,
+  Notes citext, RemoteConsole citext);
 CREATE TABLE PatchCampaignStepVulnerability (PatchCampaignStepVulnerability_Idn serial PRIMARY KEY,
-  Name varchar(255), Guid varchar(64), ConsoleUser_Idn int, LastSavedBy varchar(255), LastSavedDate timestamp, Revision int DEFAULT 0,
-  Vulnerability_Idn int, Vul_ID varchar(255), VulGuid varchar(64), PatchCampaign_Idn int, PatchCampaignStep_Idn int,
+  Name citext, Guid citext, ConsoleUser_Idn int, LastSavedBy citext, LastSavedDate timestamp, Revision int DEFAULT 0,
+  Vulnerability_Idn int, Vul_ID citext, VulGuid citext, PatchCampaign_Idn int, PatchCampaignStep_Idn int,
   IsWindowsVulnerability smallint DEFAULT 0, IsWindowsUpdate smallint DEFAULT 0, DeploymentSuccessRate int DEFAULT 0, TotalDeploys int DEFAULT 0,
   AcceptanceCriteria int DEFAULT 0, ApprovalType int DEFAULT 0, Autofix smallint DEFAULT 0, GoodReports int DEFAULT 0, BadReports int DEFAULT 0,
   FirstReportDate timestamp, LastReportDate timestamp, CountPatchAlreadyDeployed int DEFAULT 0, CountPatchNotApplicable int DEFAULT 0, ComplianceRate int DEFAULT 0);
 CREATE TABLE PatchCampaignStepComputerVulnerability (PatchCampaignStepComputerVulnerability_Idn serial PRIMARY KEY,
-  Name varchar(255), Guid varchar(64), ConsoleUser_Idn int, LastSavedBy varchar(255), LastSavedDate timestamp, Revision int DEFAULT 0,
-  PatchCampaignStepVulnerability_Idn int, Computer_Idn int, InstallStatus int DEFAULT 0, AffectedComputersStatus int DEFAULT 0, Patch varchar(255));
+  Name citext, Guid citext, ConsoleUser_Idn int, LastSavedBy citext, LastSavedDate timestamp, Revision int DEFAULT 0,
+  PatchCampaignStepVulnerability_Idn int, Computer_Idn int, InstallStatus int DEFAULT 0, AffectedComputersStatus int DEFAULT 0, Patch citext);
 CREATE TABLE PatchCampaignAlert (PatchCampaignAlert_Idn serial PRIMARY KEY,
-  Name varchar(255), Guid varchar(64), ConsoleUser_Idn int, LastSavedBy varchar(255), LastSavedDate timestamp, Revision int DEFAULT 0,
+  Name citext, Guid citext, ConsoleUser_Idn int, LastSavedBy citext, LastSavedDate timestamp, Revision int DEFAULT 0,
   AlertType int, ReceiverType int, ReceiverId int, CreatedDate timestamp);
 CREATE TABLE PatchAutomationCommand (PatchAutomationCommand_Idn serial PRIMARY KEY,
-  Name varchar(255), Guid varchar(64), ConsoleUser_Idn int, LastSavedBy varchar(255), LastSavedDate timestamp, Revision int DEFAULT 0,
-  Status int DEFAULT 0, ReceiverId int, StartTime timestamp, CommandData text, Notes text);
+  Name citext, Guid citext, ConsoleUser_Idn int, LastSavedBy citext, LastSavedDate timestamp, Revision int DEFAULT 0,
+  Status int DEFAULT 0, ReceiverId int, StartTime timestamp, CommandData citext, Notes citext);
 -- ===== Part 005: end =====
 
 -- ==================== 008_ClientConfig (PanelManager: agent configurations) ====================
@@ -1629,18 +1631,18 @@ CREATE TABLE PatchAutomationCommand (PatchAutomationCommand_Idn serial PRIMARY K
 -- types as numbers (002 inserts them as number literals too).
 CREATE TABLE Tenant (
     Tenant_Idn serial PRIMARY KEY,
-    Name varchar(255),
-    UniqueId varchar(64)
+    Name citext,
+    UniqueId citext
 );
 
 ALTER TABLE ClientConfig
-    ADD COLUMN IF NOT EXISTS LinuxPrerequisitesLocation varchar(255),
+    ADD COLUMN IF NOT EXISTS LinuxPrerequisitesLocation citext,
     ADD COLUMN IF NOT EXISTS Tenant_Idn int CONSTRAINT R_Tenant REFERENCES Tenant (Tenant_Idn),
     ADD COLUMN IF NOT EXISTS Revision int NOT NULL DEFAULT 0,
     ADD COLUMN IF NOT EXISTS LastSavedDate timestamp,
-    ADD COLUMN IF NOT EXISTS LastSavedBy varchar(255),
+    ADD COLUMN IF NOT EXISTS LastSavedBy citext,
     ADD COLUMN IF NOT EXISTS ConsoleUser_Idn int,
-    ADD COLUMN IF NOT EXISTS Guid varchar(255);
+    ADD COLUMN IF NOT EXISTS Guid citext;
 
 ALTER TABLE AgentBehavior ALTER COLUMN BehaviorType TYPE int USING BehaviorType::int;
 
@@ -1648,30 +1650,30 @@ ALTER TABLE AgentBehavior ALTER COLUMN BehaviorType TYPE int USING BehaviorType:
 CREATE TABLE ClientCfgComputer (
     ClientConfig_Idn int REFERENCES ClientConfig (ClientConfig_Idn) ON DELETE CASCADE,
     Computer_Idn int,
-    ReportedName varchar(255),
-    ReportedVersion varchar(64),
+    ReportedName citext,
+    ReportedVersion citext,
     MarkedForUpgrade int DEFAULT 0
 );
 CREATE VIEW ClientCfgComputer_V AS SELECT * FROM ClientCfgComputer;
 
 -- What the device list of a configuration shows (DeviceConfigAssignment.GetAssignedDevices).
-ALTER TABLE Computer ADD COLUMN IF NOT EXISTS PrimaryOwner varchar(255), ADD COLUMN IF NOT EXISTS HWMonitoringType int;
-ALTER TABLE Operating_System ADD COLUMN IF NOT EXISTS OSTYPE varchar(255);
-ALTER TABLE CyviVia ADD COLUMN IF NOT EXISTS TargetAgentVer varchar(64), ADD COLUMN IF NOT EXISTS AgentVersion varchar(64);
+ALTER TABLE Computer ADD COLUMN IF NOT EXISTS PrimaryOwner citext, ADD COLUMN IF NOT EXISTS HWMonitoringType int;
+ALTER TABLE Operating_System ADD COLUMN IF NOT EXISTS OSTYPE citext;
+ALTER TABLE CyviVia ADD COLUMN IF NOT EXISTS TargetAgentVer citext, ADD COLUMN IF NOT EXISTS AgentVersion citext;
 
 -- Portal (desktop manager) configurations; Notes tells the base configuration ("Base") from copies.
 CREATE TABLE CM_CONFIG (
     CM_CONFIG_Idn serial PRIMARY KEY,
-    Name varchar(255),
-    Description varchar(255),
+    Name citext,
+    Description citext,
     AddLinkToDesktop int DEFAULT 0,
     AddLinkToStartMenu int DEFAULT 0,
     AddLinkToLDProgramGroup int DEFAULT 0,
-    ClientCfgXML text,
-    Notes text,
-    Guid varchar(255),
+    ClientCfgXML citext,
+    Notes citext,
+    Guid citext,
     ConsoleUser_Idn int,
-    LastSavedBy varchar(255),
+    LastSavedBy citext,
     LastSavedDate timestamp,
     Revision int DEFAULT 0
 );
@@ -1679,22 +1681,22 @@ CREATE TABLE CM_CONFIG (
 -- The console's audit trail.
 CREATE TABLE AuditTrail (
     AuditTrail_Idn serial PRIMARY KEY,
-    UserName varchar(255),
-    MachineName varchar(255),
-    Area varchar(255),
-    EventName varchar(255),
-    ItemName varchar(255),
-    OldValue varchar(255),
-    NewValue varchar(255),
-    SubOperations text,
-    CoreName varchar(255),
+    UserName citext,
+    MachineName citext,
+    Area citext,
+    EventName citext,
+    ItemName citext,
+    OldValue citext,
+    NewValue citext,
+    SubOperations citext,
+    CoreName citext,
     EventTime timestamp
 );
 
 -- Rights of console users other than the administrator (console user 1).
 CREATE TABLE ConsoleUserRight (
     ConsoleUser_Idn int,
-    RightName varchar(64)
+    RightName citext
 );
 -- ==================== end of 008_ClientConfig ====================
 
@@ -1707,13 +1709,13 @@ CREATE TABLE MP_ComputerCache (
 -- Software licence monitoring results the reports read.
 CREATE TABLE MP_LicSoftware (
     SoftwareId serial PRIMARY KEY,
-    Vendor varchar(255),
-    ProductName varchar(255),
-    Version varchar(255)
+    Vendor citext,
+    ProductName citext,
+    Version citext
 );
 CREATE TABLE SLM_ComputerGroup (
     SLM_ComputerGroup_Idn serial PRIMARY KEY,
-    GroupName varchar(255)
+    GroupName citext
 );
 CREATE TABLE SLM_ComputerGroupResolution (
     SLM_ComputerGroup_Idn int,
@@ -1741,9 +1743,9 @@ CREATE TABLE SLM_UnusedLicense (
 -- Vulnerabilities detected per computer (a view in the full product; a plain table here).
 CREATE TABLE CVDetectedV (
     Computer_Idn int,
-    Vul_ID varchar(255),
-    SuiteName varchar(255),
-    Version varchar(255)
+    Vul_ID citext,
+    SuiteName citext,
+    Version citext
 );
 -- ==================== end of 003_DorteRen / 007_DorteRenERP ====================
 
@@ -1752,13 +1754,13 @@ CREATE TABLE CVDetectedV (
 -- (bytes), the chart type is kept as text ("1", "2", "Bar2D", "Pie2D"); a new report is not canned,
 -- not synchronised, at revision 0, with a new Guid.
 ALTER TABLE Report ALTER COLUMN Layout TYPE bytea USING convert_to(Layout, 'UTF8');
-ALTER TABLE Report ALTER COLUMN ChartType TYPE varchar(50);
+ALTER TABLE Report ALTER COLUMN ChartType TYPE citext;
 ALTER TABLE Report ALTER COLUMN IsCanned SET DEFAULT 0;
 ALTER TABLE Report ADD COLUMN ReportType int;
 ALTER TABLE Report ADD COLUMN SyncEnabled int NOT NULL DEFAULT 0;
-ALTER TABLE Report ADD COLUMN Guid varchar(64) NOT NULL DEFAULT gen_random_uuid()::text;
+ALTER TABLE Report ADD COLUMN Guid citext NOT NULL DEFAULT gen_random_uuid()::text;
 ALTER TABLE Report ADD COLUMN LastSavedDate timestamp;
-ALTER TABLE Report ADD COLUMN SourceCore varchar(255);
+ALTER TABLE Report ADD COLUMN SourceCore citext;
 ALTER TABLE Report ADD COLUMN Revision int NOT NULL DEFAULT 0;
 
 -- Reports in report groups (CustomGroup rows of the report type).
@@ -1776,13 +1778,13 @@ CREATE TABLE ConsoleUserTeam (
 -- One row per report run.
 CREATE TABLE ReportUsage (
     ReportUsage_Idn serial PRIMARY KEY,
-    Name varchar(255),
-    Description text,
+    Name citext,
+    Description citext,
     StartTime timestamp,
-    Type varchar(50),
-    ScheduleType varchar(50),
-    UserName varchar(255),
-    RunMode varchar(50)
+    Type citext,
+    ScheduleType citext,
+    UserName citext,
+    RunMode citext
 );
 
 -- The columns of a saved query, in order: "Table.Column", its alias and its sort position.
@@ -1790,17 +1792,17 @@ CREATE TABLE QueryColumn (
     QueryColumn_Idn serial PRIMARY KEY,
     Query_Idn int,
     ColumnOrder int,
-    ColumnName varchar(255),
-    Alias varchar(255),
+    ColumnName citext,
+    Alias citext,
     SortOrder int
 );
 
 -- Changes waiting to be copied to the other cores.
 CREATE TABLE CoreSyncRequest (
     CoreSyncRequest_Idn serial PRIMARY KEY,
-    ObjectType varchar(255),
-    ObjectGuid varchar(64),
-    Action varchar(20),
+    ObjectType citext,
+    ObjectGuid citext,
+    Action citext,
     RequestTime timestamp
 );
 -- ==================== end of 004_CyviViaReportingServices ====================
@@ -1810,7 +1812,7 @@ CREATE TABLE CoreSyncRequest (
 CREATE TABLE MP_IEValues (
     MP_IEValues_Idn serial PRIMARY KEY,
     MP_IEAttrs_Idn int,
-    Value varchar(255)
+    Value citext
 );
 CREATE TABLE MP_IncExcMembers (
     IncExcIdn int,
@@ -1819,26 +1821,46 @@ CREATE TABLE MP_IncExcMembers (
 );
 -- Power Sort: the attributes with a sort order, each with its own table of (SortValue, OrderIdn).
 CREATE TABLE MP_SortAttrs (
-    Attribute varchar(255),
-    TableName varchar(255)
+    Attribute citext,
+    TableName citext
 );
 CREATE TABLE MP_Sort_OSName (
-    SortValue varchar(255),
+    SortValue citext,
     OrderIdn int
 );
 -- Scheduled tasks the console monitors (TaskType 0: a task of LD_TASK).
 CREATE TABLE MP_MonitorTask (
     MP_MonitorTask_Idn serial PRIMARY KEY,
     TaskIdn int,
-    TaskName varchar(255),
+    TaskName citext,
     TaskType int
 );
 -- Columns the console's SQL needs on tables of the 002 block: the report type is stored by name
 -- ('TEXT', 'QUERY', 'SUMMARY'); saved-report options are text; group memberships name the report
 -- and the console user.
-ALTER TABLE MP_Report ALTER COLUMN Type TYPE varchar(255);
-ALTER TABLE DPIReportList ALTER COLUMN Options TYPE text;
+ALTER TABLE MP_Report ALTER COLUMN Type TYPE citext;
+ALTER TABLE DPIReportList ALTER COLUMN Options TYPE citext;
 ALTER TABLE MP_Reports_Members ADD COLUMN ReportIdn int;
 ALTER TABLE CustomGroupConsoleUser ADD COLUMN CustomGroup_Idn int;
 ALTER TABLE CustomGroupConsoleUser ADD COLUMN Member_Idn int;
 -- ==================== end of 006_DorteRenERP / 007_DorteRenERP ====================
+
+-- ==================== 003_DorteRen (report web site: cores a report may roll up, DorteRen.ERP.MultiCoreDB) ====================
+CREATE TABLE MP_MultiCore (
+    Core citext PRIMARY KEY,
+    Server citext,
+    DatabaseName citext,
+    ConnectionString citext
+);
+-- Saved reports (DorteRen.Database.ReportListDatabase / ReportItem): runner URL and the chosen options.
+CREATE TABLE MP_ReportList (
+    MP_ReportList_Idn serial PRIMARY KEY,
+    ReportName citext,
+    Description citext,
+    URL citext,
+    Options citext,
+    ReportTypeIdn int
+);
+-- The SLM reports (007, run by the site) read a licence's secondary product too.
+ALTER TABLE SLM_SoftwareLicense ADD COLUMN IF NOT EXISTS SecProdAssociation int;
+-- ==================== end of 003_DorteRen ====================

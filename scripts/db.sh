@@ -3,7 +3,9 @@
 # Listens on 127.0.0.1:55432 only; data in run/pgdata (git-ignored); database, user and password "ldms".
 # Loads stubs/OleDb/compat.sql (SQL Server dialect helpers), database/schema.sql and, with --sample,
 # database/sample.sql. The database is rebuilt when one of those files (or the --sample choice) changes.
-#   scripts/db.sh start [--sample]   start (initialise on first use), load the scripts if changed
+#   scripts/db.sh start [--sample] [--fresh]
+#                                    start (initialise on first use), load the scripts if changed;
+#                                    --fresh loads them again anyway (an empty database for a test run)
 #   scripts/db.sh stop [--force]     stop the server, unless another live process that ran "start"
 #                                    (e.g. a second test run) still uses it; --force stops it anyway
 #   scripts/db.sh reset [--sample]   drop the database and load the scripts again (server left running)
@@ -19,8 +21,11 @@ SOCK=$RUN/pgsock
 LOG=$RUN/postgres.log
 STAMP=$RUN/pgdata.loaded
 SCRIPTS="stubs/OleDb/compat.sql database/schema.sql"
-SAMPLE=0
-for a in "$@"; do [ "$a" = "--sample" ] && SAMPLE=1; done
+SAMPLE=0; FRESH=0
+for a in "$@"; do
+  [ "$a" = "--sample" ] && SAMPLE=1
+  [ "$a" = "--fresh" ] && FRESH=1
+done
 [ $SAMPLE = 1 ] && SCRIPTS="$SCRIPTS database/sample.sql"
 
 # The server refuses to run as root: run it as the postgres user then.
@@ -118,7 +123,7 @@ case "$1" in
     odbc_driver
     start_server
     W=$(wanted_stamp)
-    if [ "$(cat "$STAMP" 2>/dev/null)" != "$W" ]; then
+    if [ $FRESH = 1 ] || [ "$(cat "$STAMP" 2>/dev/null)" != "$W" ]; then
       rm -f "$STAMP"; load_db; echo "$W" >"$STAMP"
     fi
     { live_holders "$PPID"; echo "$PPID"; } >"$HOLDERS.new"; mv "$HOLDERS.new" "$HOLDERS"

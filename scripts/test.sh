@@ -11,7 +11,7 @@ RUNNER=$(ls ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.conso
 STARTED_DB=0
 if [ -x scripts/db.sh ]; then
   bash scripts/db.sh status >/dev/null 2>&1 || STARTED_DB=1
-  bash scripts/db.sh start || { echo "database did not start"; echo "0 passed, 1 failed"; exit 1; }
+  bash scripts/db.sh start --fresh || { echo "database did not start"; echo "0 passed, 1 failed"; exit 1; }
 fi
 OUT=$(mktemp -d)
 RC=0

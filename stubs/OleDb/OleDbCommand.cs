@@ -62,7 +62,7 @@ namespace System.Data.OleDb
         public OleDbDataReader ExecuteReader()
         {
             OdbcCommand cmd = ToOdbc(false);
-            try { return new OleDbDataReader(cmd.ExecuteReader()); }
+            try { return new OleDbDataReader(cmd.ExecuteReader(), CommandText); }
             catch (OdbcException e) { throw new OleDbException(e); }
         }
 

@@ -29,9 +29,9 @@ namespace System.Data.OleDb
             set
             {
                 DbConnectionStringBuilder b = new DbConnectionStringBuilder { ConnectionString = value ?? "" };
-                if (!b.ContainsKey("Provider") || string.IsNullOrEmpty(b["Provider"].ToString()))
+                if (!string.IsNullOrEmpty(value) && (!b.ContainsKey("Provider") || string.IsNullOrEmpty(b["Provider"].ToString())))
                     throw new ArgumentException("An OLE DB Provider was not specified in the ConnectionString.  An example would be, 'Provider=SQLOLEDB;'.");
-                connectionString = value;
+                connectionString = value ?? "";
             }
         }
 

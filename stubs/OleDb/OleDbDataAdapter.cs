@@ -30,19 +30,44 @@ namespace System.Data.OleDb
         /// <summary>Adds the result's rows to the data set's first table (named "Table", made when missing).</summary>
         public int Fill(DataSet dataSet)
         {
+            int before = dataSet.Tables.Count;
             using (OdbcDataAdapter da = new OdbcDataAdapter(SelectCommand.ToOdbc(false)))
             {
-                try { return da.Fill(dataSet); }
+                try
+                {
+                    int rows = da.Fill(dataSet);
+                    for (int i = before; i < dataSet.Tables.Count; i++)
+                        NameColumns(dataSet.Tables[i]);
+                    return rows;
+                }
                 catch (OdbcException e) { throw new OleDbException(e); }
             }
         }
 
         public int Fill(DataTable dataTable)
         {
+            bool newColumns = dataTable.Columns.Count == 0;
             using (OdbcDataAdapter da = new OdbcDataAdapter(SelectCommand.ToOdbc(false)))
             {
-                try { return da.Fill(dataTable); }
+                try
+                {
+                    int rows = da.Fill(dataTable);
+                    if (newColumns)
+                        NameColumns(dataTable);
+                    return rows;
+                }
                 catch (OdbcException e) { throw new OleDbException(e); }
+            }
+        }
+
+        // the columns' names as the statement spells them
+        private void NameColumns(DataTable table)
+        {
+            foreach (DataColumn c in table.Columns)
+            {
+                string name = SqlDialect.ColumnName(SelectCommand.CommandText, c.ColumnName);
+                if (name != c.ColumnName)
+                    c.ColumnName = name;
             }
         }
 
@@ -66,10 +91,12 @@ namespace System.Data.OleDb
     public sealed class OleDbDataReader : IDisposable
     {
         private readonly OdbcDataReader reader;
+        private readonly string sql;
 
-        internal OleDbDataReader(OdbcDataReader reader)
+        internal OleDbDataReader(OdbcDataReader reader, string sql)
         {
             this.reader = reader;
+            this.sql = sql;
         }
 
         public int FieldCount
@@ -89,7 +116,7 @@ namespace System.Data.OleDb
 
         public string GetName(int i)
         {
-            return reader.GetName(i);
+            return SqlDialect.ColumnName(sql, reader.GetName(i));
         }
 
         public bool Read()

@@ -6,11 +6,12 @@
  *                                created with unquoted names, so a bracketed simple name is the same
  *                                name lower-cased; a bracketed name with other characters keeps its case)
  *   WITH (NOLOCK), (nolock)   -> removed (PostgreSQL readers never block)
- *   INSERT t(..) / DELETE t   -> INSERT INTO t(..) / DELETE FROM t
+ *   INSERT t(..) / DELETE t   -> INSERT INTO t(..) / DELETE FROM t (at the start of a statement)
  *   COUNT(...)                -> CAST(COUNT(...) AS int) (SQL Server's COUNT is an int, PostgreSQL's a bigint)
  *   @@IDENTITY                -> lastval()
  *   CREATE/ALTER TABLE column types (nvarchar, datetime, bit, image, ...) and IDENTITY(1,1)
- * String literals, quoted names and comments are left as they are.
+ * String literals, quoted names and comments are left as they are. ColumnName gives a result
+ * column back the spelling the statement uses (PostgreSQL returns unquoted names in lower case).
  */
 using System.Collections.Generic;
 using System.Text;
@@ -23,8 +24,9 @@ namespace System.Data.OleDb
         private const char Mark = '\u0001';
 
         private static readonly Regex NoLock = new Regex(@"(\bWITH\s*)?\(\s*NOLOCK\s*\)", RegexOptions.IgnoreCase);
-        private static readonly Regex InsertWithoutInto = new Regex(@"\bINSERT\s+(?!INTO\b)(?=[A-Za-z_\u0001])", RegexOptions.IgnoreCase);
-        private static readonly Regex DeleteWithoutFrom = new Regex(@"\bDELETE\s+(?!FROM\b)(?=[A-Za-z_\u0001])", RegexOptions.IgnoreCase);
+        // only where a statement starts, so that e.g. ON DELETE CASCADE stays
+        private static readonly Regex InsertWithoutInto = new Regex(@"(^|;)(\s*)INSERT\s+(?!INTO\b)(?=[A-Za-z_\u0001])", RegexOptions.IgnoreCase);
+        private static readonly Regex DeleteWithoutFrom = new Regex(@"(^|;)(\s*)DELETE\s+(?!FROM\b)(?=[A-Za-z_\u0001])", RegexOptions.IgnoreCase);
         private static readonly Regex Identity = new Regex(@"@@IDENTITY\b", RegexOptions.IgnoreCase);
         private static readonly Regex Count = new Regex(@"\bCOUNT\s*\(", RegexOptions.IgnoreCase);
         private static readonly Regex TableDdl = new Regex(@"^\s*(CREATE\s+TABLE|ALTER\s+TABLE)\b", RegexOptions.IgnoreCase);
@@ -53,8 +55,8 @@ namespace System.Data.OleDb
             string s = Mask(sql, kept);
 
             s = NoLock.Replace(s, "");
-            s = InsertWithoutInto.Replace(s, "INSERT INTO ");
-            s = DeleteWithoutFrom.Replace(s, "DELETE FROM ");
+            s = InsertWithoutInto.Replace(s, "$1$2INSERT INTO ");
+            s = DeleteWithoutFrom.Replace(s, "$1$2DELETE FROM ");
             s = Identity.Replace(s, "lastval()");
             s = WrapCounts(s);
             if (TableDdl.IsMatch(s))
@@ -63,6 +65,17 @@ namespace System.Data.OleDb
                 s = ColumnType.Replace(s, MapColumnType);
             }
             return Unmask(s, kept);
+        }
+
+        /// <summary>A result column's name as the statement spells it: PostgreSQL hands back unquoted names in
+        /// lower case, SQL Server as written (SELECT DeviceName ... gives "DeviceName", not "devicename").</summary>
+        public static string ColumnName(string sql, string name)
+        {
+            if (string.IsNullOrEmpty(sql) || string.IsNullOrEmpty(name) || name != name.ToLowerInvariant())
+                return name;
+            string code = Regex.Replace(sql, "'(''|[^'])*'", "''");
+            Match m = Regex.Match(code, @"(?<!\w)" + Regex.Escape(name) + @"(?!\w)", RegexOptions.IgnoreCase);
+            return m.Success ? m.Value : name;
         }
 
         private static string MapColumnType(Match m)

@@ -13,3 +13,7 @@ CREATE OR REPLACE FUNCTION sqlserver_concat(a text, b text) RETURNS text
   LANGUAGE sql IMMUTABLE AS 'SELECT a || b';
 DROP OPERATOR IF EXISTS + (text, text);
 CREATE OPERATOR + (LEFTARG = text, RIGHTARG = text, FUNCTION = sqlserver_concat);
+
+-- Strings that compare ignoring case, as with SQL Server's default collation (database/schema.sql
+-- declares its string columns citext).
+CREATE EXTENSION IF NOT EXISTS citext SCHEMA public;

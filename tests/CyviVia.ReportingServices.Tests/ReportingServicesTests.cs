@@ -93,7 +93,7 @@ public class ReportingServicesTests
         Report report = _service.CreateReport(UserId, "E\"" + _tag, "to export", Layout("e", "select 1"));
         string csv = Path.Combine(Path.GetTempPath(), _tag + ".csv");
         _service.ExportToCSV(csv, "select Name, Description from Report where Report_Idn = ?", Db, new FileIO(), report.ReportIdn);
-        Assert.Equal("\"name\",\"description\"" + Environment.NewLine + "\"E\"\"" + _tag + "\",\"to export\"" + Environment.NewLine, File.ReadAllText(csv));
+        Assert.Equal("\"Name\",\"Description\"" + Environment.NewLine + "\"E\"\"" + _tag + "\",\"to export\"" + Environment.NewLine, File.ReadAllText(csv));
 
         string ldms = Path.Combine(Path.GetTempPath(), _tag + ".ldms");
         _service.ExportReport(report.ReportIdn, ldms, "");
