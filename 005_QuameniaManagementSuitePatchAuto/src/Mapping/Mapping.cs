@@ -32,7 +32,7 @@ namespace Quamenia.ManagementSuite.PatchAutomation.Services.Mapping
             CreateMap<PatchCampaignStepTemplate, IPatchCampaignStep>()
                 .As<PatchCampaignStep>();
 
-            CreateMap<PatchCampaignTemplate, PatchCampaign>()
+            CreateMap<PatchCampaignTemplate, Domain.PatchCampaign.Instance.PatchCampaign>()
                 .ForPath(pct => pct.PatchCampaignTemplate_Idn, opt => opt.MapFrom(a => a.ID))
                 .ForPath(pct => pct.TableName, opt => opt.Ignore())
                 .ForPath(pct => pct.ClassName, opt => opt.Ignore())

@@ -1,8 +1,6 @@
 using Quamenia.ManagementSuite.PatchAutomation.Common.Execution;
-using Quamenia.ManagementSuite.PatchAutomation.Common.Jobs;
 using Quamenia.ManagementSuite.PatchAutomation.Domain.PatchCampaign.Instance;
 using Quamenia.ManagementSuite.PatchAutomation.Infrastructure.DataAccess.Repositories.Base;
-using Quamenia.ManagementSuite.PatchAutomation.Infrastructure.DataAccess.Repositories.Base.DAO;
 using Quamenia.ManagementSuite.PatchAutomation.Services.Base;
 using CyviVia.ManagementSuite.Data;
 using CyviVia.ManagementSuite.Database;

@@ -1,6 +1,5 @@
 using Quamenia.ManagementSuite.PatchAutomation.Common.Resources;
 using Quamenia.ManagementSuite.PatchAutomation.Domain.Common;
-using Quamenia.ManagementSuite.PatchAutomation.Domain.Interfaces.Template;
 using Quamenia.ManagementSuite.PatchAutomation.Domain.PatchCampaign.Instance;
 using Quamenia.ManagementSuite.PatchAutomation.Domain.PatchCampaign.Template;
 using Quamenia.ManagementSuite.PatchAutomation.Infrastructure;

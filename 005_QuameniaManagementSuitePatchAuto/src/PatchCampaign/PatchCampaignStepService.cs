@@ -14,6 +14,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Data;
+using CommandType = Quamenia.ManagementSuite.PatchAutomation.Common.Common.CommandType;
 using System.Linq;
 
 namespace Quamenia.ManagementSuite.PatchAutomation.Services.PatchCampaign

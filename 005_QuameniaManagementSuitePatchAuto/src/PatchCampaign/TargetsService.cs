@@ -1,10 +1,10 @@
-using Quamenia.ManagementSuite.PatchAutomation.Domain.Interfaces.PatchCampaign;
 using CyviVia.ManagementSuite.Data;
 using CyviVia.ManagementSuite.Database;
 using CyviVia.ManagementSuite.SoftwareDistribution.Business;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
+using Task = CyviVia.ManagementSuite.SoftwareDistribution.Business.Task;
 
 namespace Quamenia.ManagementSuite.PatchAutomation.Services.PatchCampaign
 {

@@ -1,6 +1,5 @@
 using Quamenia.ManagementSuite.PatchAutomation.Common.Resources;
 using Quamenia.ManagementSuite.PatchAutomation.Domain;
-using Quamenia.ManagementSuite.PatchAutomation.Domain.Interfaces.PatchCampaign;
 using Quamenia.ManagementSuite.PatchAutomation.Services.PatchCampaign;
 using CyviVia.ManagementSuite.Database;
 using CyviVia.ManagementSuite.PatchBiz;

@@ -1,7 +1,7 @@
 /*
  * Starts a campaign from a template. It sets the template's state to Draft and saves it through
- * the template service. Only if that save succeeds does it ask the command factory for a Create
- * command on the same template, stamped with the current local time. CanExecute always returns
+ * the template service. Only if that save succeeds does it ask the command factory for a
+ * CreatePatchCampaign command on the same template, stamped with the current local time. CanExecute always returns
  * true, so a template in any state is accepted.
  */
 using System;
@@ -70,7 +70,7 @@ namespace Quamenia.ManagementSuite.PatchAutomation.Services.Execution.Commands
 		/// DateTime.Now passes the local clock time at this call. A false result from the factory
 		/// becomes Failed even though the template is already saved as Draft.
 		/// </summary>
-		private bool CreateCommand() => _commandFactory.CreatePatchCampaignTemplateCommand(Receiver, CommandType.Create, DateTime.Now);
+		private bool CreateCommand() => _commandFactory.CreatePatchCampaignTemplateCommand(Receiver, CommandType.CreatePatchCampaign, DateTime.Now);
 		#endregion
 	}
 }

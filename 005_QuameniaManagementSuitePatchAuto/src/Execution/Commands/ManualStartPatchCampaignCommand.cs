@@ -16,7 +16,7 @@ namespace Quamenia.ManagementSuite.PatchAutomation.Services.Execution.Commands
     [Serializable]
     public class ManualStartPatchCampaignCommand : StartPatchCampaignCommand
     {
-        public ManualStartPatchCampaignCommand(PatchCampaign patchCampaign)
+        public ManualStartPatchCampaignCommand(Domain.PatchCampaign.Instance.PatchCampaign patchCampaign)
             : base(patchCampaign)
         { }
 
@@ -46,6 +46,8 @@ namespace Quamenia.ManagementSuite.PatchAutomation.Services.Execution.Commands
         protected override CommandStatus ExecuteInternal()
         {
             var step = GetStep();
+            if (step == null)
+                return CommandStatus.Failed;
 
             // This is read before the step is saved as Resuming, so it reflects the step as found.
             // A null step gives false, since null never equals Created.

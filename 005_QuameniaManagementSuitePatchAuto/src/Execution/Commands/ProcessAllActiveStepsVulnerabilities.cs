@@ -6,8 +6,8 @@ using System;
 using System.Runtime.Serialization;
 using Quamenia.ManagementSuite.PatchAutomation.Common;
 using Quamenia.ManagementSuite.PatchAutomation.Common.Execution;
+using Quamenia.ManagementSuite.PatchAutomation.Common.Common;
 using Quamenia.ManagementSuite.PatchAutomation.Domain.Common;
-using Quamenia.ManagementSuite.PatchAutomation.Domain.PatchCampaign.Extensions;
 
 namespace Quamenia.ManagementSuite.PatchAutomation.Services.Execution.Commands
 {

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using Quamenia.ManagementSuite.PatchAutomation.Common;
 using Quamenia.ManagementSuite.PatchAutomation.Domain.Common;
-using Quamenia.ManagementSuite.PatchAutomation.Domain.Exceptions;
 using Quamenia.ManagementSuite.PatchAutomation.Domain.PatchCampaign.Instance;
 using Ninject;
 using Quamenia.ManagementSuite.PatchAutomation.Common.Execution;

@@ -6,7 +6,6 @@ using Quamenia.ManagementSuite.PatchAutomation.Common.Common;
 using Quamenia.ManagementSuite.PatchAutomation.Common.Execution;
 using Quamenia.ManagementSuite.PatchAutomation.Common.Resources;
 using CyviVia.ManagementSuite.Data;
-using CyviVia.ManagementSuite.Data.ETargets;
 using CyviVia.ManagementSuite.SoftwareDistribution.Business;
 using CyviVia.SWD.Package.Data;
 using Ninject;

@@ -78,7 +78,7 @@ namespace Quamenia.ManagementSuite.PatchAutomation.Services.Execution.Commands
 
         protected override CommandStatus ExecuteInternal()
         {
-            if (!_patchCampaignStepService.UpdateStepVulnerabilitiesData(PatchCampaignStep))
+            if (!_patchCampaignStepService.UpdateStepVulnerabilitiesData(PatchCampaignStep, true))
             {
                 PatchAutomationLog.Log.Warn($"{nameof(ValidatePatchCampaignStepCommand)} Could not update step vulnerabilities {Receiver.Name} (ID:{ReceiverId})");
                 return CommandStatus.NotExecuted;

@@ -11,6 +11,109 @@ namespace SolneNix.QuabeRex
     public class DalWrapper
     {
         private IDalClass m_dal;
+        private string m_sLanguage = "ENU";
+        private System.Data.DataTable m_Queries;
+
+        /// <summary>
+        /// True when the report supplies its own SQL (its WHERE text is the whole statement) and its own
+        /// column masks (Masks) instead of the data-access layer building them from attribute paths.
+        /// </summary>
+        public bool NoDAL;
+
+        /// <summary>The column masks of a NoDAL report: [0, i] the display mask, [1, i] the type (INT, DATE, DATETIME or text).</summary>
+        public string[,] Masks;
+
+        /// <summary>Binds this wrapper to the data-access layer of the database the connection string names.</summary>
+        public void LoadLanguage(string sConString, string sLanguage)
+        {
+            m_dal = new CyviVia.ManagementSuite.Database.Database(sConString).IDal;
+            m_sLanguage = sLanguage;
+        }
+
+        /// <summary>Lets go of the database connection (the next call binds again).</summary>
+        public void ConClear()
+        {
+            m_Queries = null;
+        }
+
+        /// <summary>
+        /// The masks of the columns: [0, i] the display mask and [1, i] "DATE" for dates, "" for the rest; for a
+        /// NoDAL report the report's own masks.
+        /// </summary>
+        public string[,] GetMasks(string sConString, string[] sCols)
+        {
+            if (NoDAL && Masks != null) return Masks;
+            object cols = sCols;
+            Array dal = m_dal.GetMasks(sConString, ref cols);
+            string[,] masks = new string[2, sCols.Length];
+            for (int i = 0; i < sCols.Length; i++)
+            {
+                masks[0, i] = Convert.ToString(dal.GetValue(0, i));
+                masks[1, i] = masks[0, i].Length > 0 ? "DATE" : "";
+            }
+            return masks;
+        }
+
+        /// <summary>GetMasks of fields given as [i, 0] attribute, [i, 1] qualifier.</summary>
+        public string[,] GetMasks(string sConString, string[,] aFields)
+        {
+            return GetMasks(sConString, Attributes(aFields));
+        }
+
+        /// <summary>GetERPSQL of fields given as [i, 0] attribute, [i, 1] qualifier.</summary>
+        public string GetERPSQL(string sConString, string sWhere, string[] sSort, string[] sGroup, string[,] aDisplay, int iNum)
+        {
+            return GetERPSQL(sConString, sWhere, sSort, sGroup, Attributes(aDisplay), iNum);
+        }
+
+        private static string[] Attributes(string[,] aFields)
+        {
+            string[] a = new string[aFields.GetLength(0)];
+            for (int i = 0; i < a.Length; i++) a[i] = aFields[i, 0];
+            return a;
+        }
+
+        /// <summary>A number as the column shows it: INT with its numeric mask, DATE as seconds since 1970 in the date mask.</summary>
+        public string FormatInteger(int iValue, string sType, string sMask)
+        {
+            if (sType == "DATE")
+                return new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc).AddSeconds(iValue).ToLocalTime().ToString(IDalClass.DateMask);
+            return sMask.Length > 0 ? iValue.ToString(sMask) : iValue.ToString();
+        }
+
+        /// <summary>The SQL of an ERP report: its own statement when NoDAL, else as GetSQL builds it.</summary>
+        public string GetERPSQL(string sConString, string sWhere, string[] sSort, string[] sGroup, string[] sDisplay, int iNum)
+        {
+            return NoDAL ? sWhere : GetSQL(sConString, sWhere, sSort, sGroup, sDisplay, iNum);
+        }
+
+        /// <summary>Reads the console's saved queries (Query: id and name), for GetFieldsEx and GetCount.</summary>
+        public void OpenQuerySet(string sConString)
+        {
+            var db = new CyviVia.ManagementSuite.Database.Database(sConString);
+            m_Queries = db.ExecuteDataTableP("SELECT Query_Idn, Name FROM Query ORDER BY Name");
+        }
+
+        /// <summary>The saved queries as [field, row]: field 0 the id, field 1 the name (iRow -1: every row).</summary>
+        public Array GetFieldsEx(int iRow, int iFlags)
+        {
+            int n = GetCount();
+            int first = iRow < 0 ? 0 : iRow;
+            int count = iRow < 0 ? n : Math.Min(1, n - first);
+            object[,] a = new object[2, count];
+            for (int i = 0; i < count; i++)
+            {
+                a[0, i] = m_Queries.Rows[first + i][0];
+                a[1, i] = m_Queries.Rows[first + i][1];
+            }
+            return a;
+        }
+
+        /// <summary>How many saved queries OpenQuerySet read.</summary>
+        public int GetCount()
+        {
+            return m_Queries == null ? 0 : m_Queries.Rows.Count;
+        }
 
         /// <summary>A wrapper on the data-access layer of the database the connection string names.</summary>
         public static DalWrapper BuildDalWrapper(string sConString)
@@ -23,6 +126,7 @@ namespace SolneNix.QuabeRex
         /// <summary>SELECT the display attributes WHERE the filter ORDER BY the sort attributes (see MetaQuery).</summary>
         public string GetSQL(string sConString, string sWhere, string[] sSort, string[] sGroup, string[] sDisplay, int iNum)
         {
+            if (NoDAL) return sWhere;
             object sort = sSort, group = sGroup, display = sDisplay;
             return m_dal.GetSQL(sConString, sWhere, ref sort, ref group, ref display, iNum);
         }

@@ -1,4 +1,3 @@
-using Quamenia.ManagementSuite.PatchAutomation.Common.Jobs;
 using Quamenia.ManagementSuite.PatchAutomation.Domain.PatchCampaign.Instance;
 using Quamenia.ManagementSuite.PatchAutomation.Domain.PatchCampaign.Template;
 using Quamenia.ManagementSuite.PatchAutomation.Infrastructure.DataAccess;
@@ -13,7 +12,9 @@ namespace Quamenia.ManagementSuite.PatchAutomation.Domain.Common
             switch (patchCampaignTemplate.State)
             {
                 case PatchCampaignTemplate.TemplateState.DRAFT:
-                    if (input == CommandAction.Compile || input == CommandAction.Cancel)
+                    if (input == CommandAction.Compile || input == CommandAction.Cancel
+                        || input == CommandAction.Create || input == CommandAction.Edit
+                        || input == CommandAction.Delete || input == CommandAction.PausePatchCampaignTemplate)
                     {
                         return true;
 
@@ -22,7 +23,16 @@ namespace Quamenia.ManagementSuite.PatchAutomation.Domain.Common
                 case PatchCampaignTemplate.TemplateState.DEPLOYED:
                     if (input == CommandAction.Activate 
                         || input == CommandAction.Discard 
+                        || input == CommandAction.Create || input == CommandAction.Edit
+                        || input == CommandAction.Delete || input == CommandAction.PausePatchCampaignTemplate
                         || (input == CommandAction.Archive && !patchCampaignTemplate.HasActiveInstance()))
+                    {
+                        return true;
+
+                    }
+                    break;
+                case TemplateState.Paused:
+                    if (input == CommandAction.ResumePatchCampaignTemplate || input == CommandAction.Edit || input == CommandAction.Delete)
                     {
                         return true;
 
@@ -47,5 +57,85 @@ namespace Quamenia.ManagementSuite.PatchAutomation.Domain.Common
             return DatabaseExtensions.Count<PatchCampaign.Instance.PatchCampaign>(DBCache.db, sqlSearch, patchCampaignTemplate.ID, (int)PatchCampaignState.DEPLOYING) > 0;
         }
 
+    }
+}
+
+namespace Quamenia.ManagementSuite.PatchAutomation.Domain.Common
+{
+    using System;
+    using System.Linq;
+    using Quamenia.ManagementSuite.PatchAutomation.Domain.PatchCampaign.Instance;
+
+    public static class PatchCampaignExtensions
+    {
+        private static readonly RunState[] Finished = { RunState.Completed, RunState.Disabled };
+        private static readonly RunState[] Running = { RunState.InProgress, RunState.Quarantine, RunState.Resuming };
+
+        /// <summary>Whether the campaign, in its state and with its steps as they are, accepts the action.</summary>
+        public static bool VerifyState(this IPatchCampaign patchCampaign, CommandAction input)
+        {
+            if (Finished.Contains(patchCampaign.State))
+                return false;
+            var steps = patchCampaign.Steps ?? Enumerable.Empty<IPatchCampaignStep>();
+            switch (input)
+            {
+                case CommandAction.Start:
+                    return !steps.Any(s => Running.Contains(s.State));
+                case CommandAction.Cancel:
+                case CommandAction.Stop:
+                    return steps.Any(s => s.State == RunState.Scheduled);
+                case CommandAction.Finalize:
+                    return !steps.Any(s => Running.Contains(s.State) || s.State == RunState.Scheduled);
+                case CommandAction.Edit:
+                case CommandAction.Delete:
+                    return true;
+            }
+            return false;
+        }
+    }
+
+    public static class PatchCampaignStepExtensions
+    {
+        /// <summary>Whether the step, in its state, accepts the action.</summary>
+        public static bool VerifyState(this IPatchCampaignStep patchCampaignStep, CommandAction input)
+        {
+            switch (input)
+            {
+                case CommandAction.PatchCampaignStart:
+                    return new[] { RunState.NotStarted, RunState.Pending, RunState.Created, RunState.Resuming, RunState.Scheduled, RunState.Retry, RunState.Failed }
+                        .Contains(patchCampaignStep.State);
+                case CommandAction.Pause:
+                    return new[] { RunState.InProgress, RunState.Quarantine, RunState.Scheduled, RunState.Resuming }.Contains(patchCampaignStep.State);
+                case CommandAction.Confirm:
+                    return patchCampaignStep.State == RunState.Quarantine;
+                case CommandAction.Approve:
+                case CommandAction.Finalize:
+                    return patchCampaignStep.State == RunState.Quarantine || patchCampaignStep.State == RunState.InProgress;
+            }
+            return false;
+        }
+
+        /// <summary>
+        /// The state the step is in now: a finished or held step keeps its state; a step due later is
+        /// Created if it never ran, else Scheduled; a step that is due is InProgress.
+        /// </summary>
+        public static RunState CalculateRunState(this IPatchCampaignStep patchCampaignStep)
+        {
+            switch (patchCampaignStep.State)
+            {
+                case RunState.Completed:
+                case RunState.Quarantine:
+                case RunState.Cancelled:
+                case RunState.Stopped:
+                case RunState.Disabled:
+                    return patchCampaignStep.State;
+            }
+            if (patchCampaignStep.StartDate.HasValue && patchCampaignStep.StartDate.Value > DateTime.Now)
+            {
+                bool neverRan = patchCampaignStep.TaskId == null && patchCampaignStep.State != RunState.Resuming && patchCampaignStep.State != RunState.Scheduled;
+                return neverRan ? RunState.Created : RunState.Scheduled;
+            }
+            return RunState.InProgress;
+        }
     }
 }

@@ -1,0 +1,219 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using CyviVia.ManagementSuite.Data;
+using CyviVia.ManagementSuite.Database;
+using CyviVia.ManagementSuite.SoftwareDistribution.Business;
+using Ninject;
+using Quamenia.ManagementSuite.PatchAutomation.Common.Common;
+using Quamenia.ManagementSuite.PatchAutomation.Common.Execution;
+using Quamenia.ManagementSuite.PatchAutomation.Domain.Common;
+using Quamenia.ManagementSuite.PatchAutomation.Domain.PatchCampaign.Alert;
+using Quamenia.ManagementSuite.PatchAutomation.Domain.PatchCampaign.Instance;
+using Quamenia.ManagementSuite.PatchAutomation.Domain.PatchCampaign.Template;
+using Quamenia.ManagementSuite.PatchAutomation.Services.Execution;
+using Quamenia.ManagementSuite.PatchAutomation.Services.Execution.Commands;
+using Quamenia.ManagementSuite.PatchAutomation.Services.IoC;
+using Quamenia.ManagementSuite.PatchAutomation.Services.PatchCampaign;
+using Xunit;
+using Campaign = Quamenia.ManagementSuite.PatchAutomation.Domain.PatchCampaign.Instance.PatchCampaign;
+
+namespace Quamenia.ManagementSuite.PatchAutomation.Services.Tests
+{
+    /// <summary>
+    /// The sample core the jobs run against: two computers and one bulletin in a custom group, on a
+    /// patch-automation schema emptied first (queued commands run against the whole table).
+    /// </summary>
+    public class SampleCore
+    {
+        public const int ComputerA = 9101, ComputerB = 9102, BulletinGroup = 9100;
+        public readonly int BulletinId;
+
+        public SampleCore()
+        {
+            var db = DBCache.db;
+            foreach (var table in new[] { "PatchAutomationCommand", "PatchCampaignAlert", "PatchCampaignStepComputerVulnerability", "PatchCampaignStepVulnerability",
+                                          "PatchCampaignStepComputer", "PatchCampaignStep", "PatchCampaign", "PatchCampaignTemplate", "DetectedVulnerability" })
+                db.ExecuteNonQueryP("DELETE FROM " + table);
+            db.ExecuteNonQueryP("DELETE FROM CustomGroupVulnerability WHERE CustomGroup_Idn = ?", BulletinGroup);
+            db.ExecuteNonQueryP("DELETE FROM Vulnerability WHERE Vul_ID = ?", "PA-TEST-001");
+            foreach (var (id, name, ip) in new[] { (ComputerA, "pa-test-a", "127.0.0.11"), (ComputerB, "pa-test-b", "127.0.0.12") })
+            {
+                foreach (var table in new[] { "Computer", "Operating_System", "TCP", "CyviVia" })
+                    db.ExecuteNonQueryP("DELETE FROM " + table + " WHERE Computer_Idn = ?", id);
+                db.ExecuteNonQueryP("INSERT INTO Computer (Computer_Idn, DisplayName, DeviceName, QualifiedUser) VALUES (?, ?, ?, ?)", id, name, name, "LOCAL\\tester");
+                db.ExecuteNonQueryP("INSERT INTO Operating_System (Computer_Idn, OSType) VALUES (?, ?)", id, "Windows 10");
+                db.ExecuteNonQueryP("INSERT INTO TCP (Computer_Idn, Address) VALUES (?, ?)", id, ip);
+                db.ExecuteNonQueryP("INSERT INTO CyviVia (Computer_Idn, RebootNeeded, FileDate) VALUES (?, 0, ?)", id, DateTime.Now);
+            }
+            BulletinId = db.ExecuteInsert("Vulnerability", new[] { "Name", "Vul_ID", "Type", "Status", "Severity", "Platform", "Category", "PublishDate" },
+                new object[] { "Sample bulletin", "PA-TEST-001", 1, 1, 3, "Windows", "Security", DateTime.Now.AddDays(-1) });
+            db.ExecuteNonQueryP("INSERT INTO CustomGroupVulnerability (CustomGroup_Idn, Member_Idn) VALUES (?, ?)", BulletinGroup, BulletinId);
+        }
+    }
+
+    public class PatchAutomationTests : IClassFixture<SampleCore>
+    {
+        private readonly ICommandFactory _factory = Kernel.Instance.Get<ICommandFactory>();
+        private readonly IPatchAutomationCommandService _commands = Kernel.Instance.Get<IPatchAutomationCommandService>();
+        private readonly IPatchCampaignTemplateService _templates = Kernel.Instance.Get<IPatchCampaignTemplateService>();
+        private readonly IPatchCampaignService _campaigns = Kernel.Instance.Get<IPatchCampaignService>();
+        private readonly IPatchCampaignStepService _steps = Kernel.Instance.Get<IPatchCampaignStepService>();
+        private readonly IPatchCampaignStepVulnerabilityService _stepVulnerabilities = Kernel.Instance.Get<IPatchCampaignStepVulnerabilityService>();
+        private readonly PatchAutomationCommandDispatcher _dispatcher;
+
+        public PatchAutomationTests(SampleCore core)
+        {
+            _dispatcher = new PatchAutomationCommandDispatcher(_commands);
+        }
+
+        private static int NewTargets(int computerIdn, string name)
+        {
+            var targets = new ETargets { Name = name };
+            targets.Add(ETargets.Machine, computerIdn, name);
+            Assert.NotEqual("", targets.SaveToDB());
+            return targets.ID;
+        }
+
+        private PatchCampaignTemplate NewTemplate(string name, int delayedDays, params (int computer, TimeSpan runTime)[] steps)
+        {
+            var template = new PatchCampaignTemplate { Name = name };
+            var config = template.PatchCampaignConfiguration;
+            config.Type = PatchCampaignType.PatchCampaignSinglePatch;
+            config.GroupIDs = new List<int> { SampleCore.BulletinGroup };
+            config.AutomaticallyAddContent = true;
+            config.DelayedDays = delayedDays;
+            int order = 1;
+            foreach (var (computer, runTime) in steps)
+                config.PatchSteps.Add(new PatchCampaignStepTemplate
+                {
+                    Name = "Step " + order, RunOrder = order++, RunTime = runTime, Targets_Idn = NewTargets(computer, name + " targets " + order)
+                });
+            Assert.True(_templates.Save(template));
+            return template;
+        }
+
+        private PatchAutomation.Domain.Execution.PatchAutomationCommand LastCommand(string typeName)
+            => _commands.GetByCriteria("e.Name LIKE @1 ORDER BY e.PatchAutomationCommand_Idn DESC", false, "%." + typeName).First();
+
+        private Campaign CampaignOf(PatchCampaignTemplate template) => _campaigns.GetAllByCampaignTemplateId(template.ID).Single();
+
+        private PatchCampaignStep Step(Campaign campaign, int runOrder) => _steps.GetByCampaign(campaign.ID).Single(s => s.RunOrder == runOrder);
+
+        private static void AgentReports(int taskId) =>
+            DBCache.db.ExecuteNonQueryP("UPDATE LD_TASK_MACHINE SET MAC_RETCODE = 0 WHERE LD_TASK_IDN = ?", taskId);
+
+        [Fact]
+        public void PA1_template_is_created_paused_resumed_and_deleted_and_a_refused_command_says_why()
+        {
+            var template = NewTemplate("PA1 template", 30, (SampleCore.ComputerA, TimeSpan.FromHours(1)));
+
+            Assert.True(_factory.CreatePatchCampaignTemplateCommand(template, CommandType.Create));
+            _dispatcher.RunDueCommands();
+            Assert.Equal(TemplateState.Draft, _templates.GetById(template.ID, true).State);
+            Assert.Equal(CommandStatus.Success, LastCommand(nameof(CreatePatchCampaignCommand)).Status);
+            Assert.Single(_campaigns.GetAllByCampaignTemplateId(template.ID));
+
+            _factory.CreatePatchCampaignTemplateCommand(template, CommandType.Pause);
+            _dispatcher.RunDueCommands();
+            Assert.Equal(TemplateState.Paused, _templates.GetById(template.ID, true).State);
+
+            _factory.CreatePatchCampaignTemplateCommand(template, CommandType.Resume);
+            _dispatcher.RunDueCommands();
+            Assert.Equal(TemplateState.Active, _templates.GetById(template.ID, true).State);
+
+            _factory.CreatePatchCampaignTemplateCommand(template, CommandType.Resume);
+            _dispatcher.RunDueCommands();
+            var refused = LastCommand(nameof(ResumePatchCampaignTemplateCommand));
+            Assert.Equal(CommandStatus.NotExecuted, refused.Status);
+            Assert.Contains("Receiver State:Active", refused.Notes);
+
+            _factory.CreatePatchCampaignTemplateCommand(template, CommandType.Delete);
+            _dispatcher.RunDueCommands();
+            Assert.Null(_templates.GetById(template.ID, true));
+        }
+
+        [Fact]
+        public void PA2_PA3_campaign_runs_both_steps_through_deploy_validate_approve_and_finalizes()
+        {
+            var template = NewTemplate("PA2 template", 0, (SampleCore.ComputerA, TimeSpan.FromHours(1)), (SampleCore.ComputerB, TimeSpan.FromHours(1)));
+            _factory.CreatePatchCampaignTemplateCommand(template, CommandType.Create);
+            _factory.CreatePatchCampaignTemplateCommand(template, CommandType.Pause);
+            _factory.CreatePatchCampaignTemplateCommand(template, CommandType.Resume);
+            _dispatcher.RunDueCommands();
+            Assert.Equal(TemplateState.Active, _templates.GetById(template.ID, true).State);
+
+            // Created and started at its start date: step 1 deployed to computer A.
+            var campaign = CampaignOf(template);
+            Assert.Equal(RunState.Enabled, campaign.State);
+            var step1 = Step(campaign, 1);
+            Assert.Equal(RunState.InProgress, step1.State);
+            Assert.Equal(new[] { SampleCore.ComputerA }, _campaigns.LoadComputerIdnsFromTask(step1.TaskId.Value));
+            Assert.Contains(SchedulerService.StartedTasks, t => t.TaskId == step1.TaskId);
+            Assert.Equal(RunState.NotStarted, Step(campaign, 2).State);
+
+            // The agent reports; at the end of the step's run time it is validated and waits for approval.
+            AgentReports(step1.TaskId.Value);
+            _dispatcher.RunDueCommands(DateTime.Now.AddMinutes(61));
+            Assert.Equal(RunState.Quarantine, Step(campaign, 1).State);
+            Assert.Equal(AcceptanceCriteria.Passed, _stepVulnerabilities.GetByStepId(step1.ID).Single().AcceptanceCriteria);
+
+            // Approved: step 1 completes, its bulletin moves on and step 2 deploys to computer B.
+            _steps.CreateApproveStepCommand(Step(campaign, 1));
+            _dispatcher.RunDueCommands();
+            Assert.Equal(RunState.Completed, Step(campaign, 1).State);
+            var step2 = Step(campaign, 2);
+            Assert.Equal(RunState.InProgress, step2.State);
+            Assert.Equal("PA-TEST-001", _stepVulnerabilities.GetByStepId(step2.ID).Single().Vul_ID);
+            Assert.Contains(SchedulerService.StartedTasks, t => t.TaskId == step2.TaskId);
+
+            // Finalizing the campaign while step 2 runs is refused.
+            _factory.CreatePatchCampaignCommand(CampaignOf(template), CommandType.Finalize);
+            _dispatcher.RunDueCommands();
+            var refused = LastCommand(nameof(FinalizePatchCampaignCommand));
+            Assert.Equal(CommandStatus.NotExecuted, refused.Status);
+            Assert.Contains("Receiver State:Enabled", refused.Notes);
+
+            // Step 2 validated and approved: the last step queues the campaign's finalize.
+            AgentReports(step2.TaskId.Value);
+            _dispatcher.RunDueCommands(DateTime.Now.AddMinutes(61));
+            _steps.CreateApproveStepCommand(Step(campaign, 2));
+            _dispatcher.RunDueCommands();
+            Assert.Equal(RunState.Completed, Step(campaign, 2).State);
+            var finished = CampaignOf(template);
+            Assert.Equal(RunState.Completed, finished.State);
+            Assert.NotNull(finished.EndDate);
+        }
+
+        [Fact]
+        public void PA4_vulnerabilities_of_a_running_step_and_of_all_active_steps_are_processed()
+        {
+            var template = NewTemplate("PA4 template", 0, (SampleCore.ComputerA, TimeSpan.FromDays(1)));
+            _factory.CreatePatchCampaignTemplateCommand(template, CommandType.Create);
+            _dispatcher.RunDueCommands();
+            var step = Step(CampaignOf(template), 1);
+            Assert.Equal(RunState.InProgress, step.State);
+            AgentReports(step.TaskId.Value);
+
+            Assert.True(_steps.CreateProcessStepComand(step));
+            Assert.True(_factory.CreateNoReceiverCommand(CommandType.ProcessPatchCampaignStep));
+            _dispatcher.RunDueCommands();
+
+            Assert.Equal(CommandStatus.Finished, LastCommand(nameof(ProcessPatchCampaignStepVulnerabilitiesCommand)).Status);
+            Assert.Equal(CommandStatus.Finished, LastCommand(nameof(ProcessAllActiveStepsVulnerabilities)).Status);
+            var vulnerability = _stepVulnerabilities.GetByStepId(step.ID).Single();
+            Assert.Equal(100, vulnerability.DeploymentSuccessRate);
+            Assert.Equal(AcceptanceCriteria.NotDefined, vulnerability.AcceptanceCriteria);
+            Assert.Equal(100, _steps.GetById(step.ID).DeploymentSuccessRate);
+            var alerts = Kernel.Instance.Get<Alerting.IAlertService>().GetAlertsForCampaignStep(step.ID).Select(a => a.AlertType).ToList();
+            Assert.Equal(2, alerts.Count(a => a == AlertType.ProcessVulnerabilitiesSucceeded));
+        }
+
+        [Fact]
+        public void Recurrent_campaigns_start_on_the_second_Tuesday_plus_the_delay_and_download_time()
+        {
+            Assert.Equal(new DateTime(2026, 12, 10, 3, 0, 0), Utils.GetPatchTuesdayWithDelay(2026, 12, 2, TimeSpan.FromHours(3)));
+            Assert.Equal(new DateTime(2027, 1, 12), Utils.GetPatchTuesdayWithDelay(2027, 1, 0, TimeSpan.Zero));
+        }
+    }
+}
