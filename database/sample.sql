@@ -167,3 +167,28 @@ INSERT INTO MP_LicSoftware (SoftwareId, Vendor, ProductName, Version) VALUES
 INSERT INTO SLM_SoftwareLicense (SLM_SoftwareLicense_Idn, Name, PriProdAssociation, Quantity, PurchaseQuantity) VALUES
     (1, 'Acme Office site licence', 501, 5, 5);
 -- ==================== end of 003_DorteRen / 007_DorteRenERP ====================
+
+-- ==================== 005_QuameniaManagementSuitePatchAuto (patch-campaign automation) ====================
+-- Agent data of WS-ALPHA and WS-BRAVO (owner, OS type, reboot state), their directory entries, two
+-- subscribed bulletins with a patch each in custom group 100, a patch-campaign filter, and the patch
+-- notification mail settings (to the SMTP sink: scripts/smtpsink.sh start 587).
+UPDATE Computer SET QualifiedUser = 'EXAMPLE\' || LoginName WHERE Computer_Idn IN (1, 2, 3);
+UPDATE Operating_System SET OSType = Name WHERE Computer_Idn IN (1, 2, 3);
+INSERT INTO CyviVia (Computer_Idn, RebootNeeded, FileDate) VALUES (1, 0, localtimestamp), (2, 1, localtimestamp), (3, 0, localtimestamp);
+INSERT INTO APM_POLICY_USERS (CANONICAL_NAME, OBJECT_TYPE, USER_NAME) VALUES
+    ('example.local/Workstations/WS-BRAVO', 1, 'CN=WS-BRAVO,OU=Workstations,DC=example,DC=local');
+INSERT INTO Vulnerability (Name, Vul_ID, Type, Status, Severity, Platform, Category, PublishDate) VALUES
+    ('Sample browser update', 'SAMPLE-2026-001', 1, 1, 3, 'Windows', 'Security', localtimestamp - interval '2 days'),
+    ('Sample office update', 'SAMPLE-2026-002', 1, 1, 2, 'Windows', 'Security', localtimestamp - interval '1 day');
+INSERT INTO Patch (Vulnerability_Idn, Name)
+    SELECT Vulnerability_Idn, lower(Vul_ID) || '.msu' FROM Vulnerability WHERE Vul_ID LIKE 'SAMPLE-2026-%';
+INSERT INTO CustomGroupVulnerability (CustomGroup_Idn, Member_Idn)
+    SELECT 100, Vulnerability_Idn FROM Vulnerability WHERE Vul_ID LIKE 'SAMPLE-2026-%';
+INSERT INTO FilterDefinition (Name, IsPatchCampaignFilter, MinimumSeverity, Platform, Category)
+    VALUES ('Windows security bulletins', 1, 2, 'Windows', 'Security');
+INSERT INTO PatchSettings (Name, Value) VALUES
+    ('NotificationSettingsSenderAddress', 'patchautomation@localhost'), ('SMTPServer', '127.0.0.1'), ('SMTPPort', '587'),
+    ('NotificationSettingsUseSSL', '0');
+-- Tasks are saved without an id: the serial continues after the sample tasks above.
+SELECT setval(pg_get_serial_sequence('ld_task', 'ld_task_idn'), (SELECT MAX(LD_TASK_IDN) FROM LD_TASK));
+-- ==================== end of 005_QuameniaManagementSuitePatchAuto ====================

@@ -3,6 +3,9 @@
  *   template <name> <computerIdn>                                              saves a one-step template deploying to that computer
  *   queue <templateId> <Create|Edit|Delete|Pause|Resume|CreatePatchCampaign>  queues a command on a saved template
  *   run                                                                        runs the commands that are due and prints each outcome
+ *   campaign [seconds]   with the dispatcher program running (scripts/dispatcher.sh start): checks rights, lists the
+ *                        filters, sends a test mail, saves a two-step template over WS-ALPHA and WS-BRAVO (sample rows),
+ *                        queues its commands and prints the views as the dispatcher moves the campaign on
  * Commands are kept in the database of the "LDMS" connection string.
  */
 using System;
@@ -59,7 +62,9 @@ internal static class Program
                 Console.WriteLine($"  {c.ID} {c.Name.Split('.').Last()} receiver {c.ReceiverId}: {c.Status} {(c.Status == CommandStatus.NotExecuted ? c.Notes : "")}");
             return 0;
         }
-        Console.WriteLine("usage: template <name> <computerIdn> | queue <templateId> <Create|Edit|Delete|Pause|Resume|CreatePatchCampaign> | run");
+        if (args.Length >= 1 && args[0] == "campaign")
+            return Campaign.Run(args.Length > 1 ? int.Parse(args[1]) : 120);
+        Console.WriteLine("usage: template <name> <computerIdn> | queue <templateId> <Create|Edit|Delete|Pause|Resume|CreatePatchCampaign> | run | campaign [seconds]");
         return 2;
     }
 }

@@ -26,8 +26,8 @@ namespace Quamenia.ManagementSuite.PatchAutomation.Services.Tests
     /// </summary>
     public class SampleCore
     {
-        public const int ComputerA = 9101, ComputerB = 9102, BulletinGroup = 9100;
-        public readonly int BulletinId;
+        public const int ComputerA = 9101, ComputerB = 9102, BulletinGroup = 9100, ScopeA = 9100;
+        public readonly int BulletinId, DirectoryObjectB;
 
         public SampleCore()
         {
@@ -46,6 +46,11 @@ namespace Quamenia.ManagementSuite.PatchAutomation.Services.Tests
                 db.ExecuteNonQueryP("INSERT INTO TCP (Computer_Idn, Address) VALUES (?, ?)", id, ip);
                 db.ExecuteNonQueryP("INSERT INTO CyviVia (Computer_Idn, RebootNeeded, FileDate) VALUES (?, 0, ?)", id, DateTime.Now);
             }
+            db.ExecuteNonQueryP("DELETE FROM APM_POLICY_USERS WHERE CANONICAL_NAME = ?", "example.test/pa-test-b");
+            DirectoryObjectB = db.ExecuteInsert("APM_POLICY_USERS", new[] { "CANONICAL_NAME", "OBJECT_TYPE", "USER_NAME" },
+                new object[] { "example.test/pa-test-b", 1, "CN=pa-test-b,OU=Workstations,DC=example,DC=test" });
+            db.ExecuteNonQueryP("DELETE FROM ScopeComputer WHERE Scope_Idn = ?", ScopeA);
+            db.ExecuteNonQueryP("INSERT INTO ScopeComputer (Scope_Idn, Computer_Idn) VALUES (?, ?)", ScopeA, ComputerA);
             BulletinId = db.ExecuteInsert("Vulnerability", new[] { "Name", "Vul_ID", "Type", "Status", "Severity", "Platform", "Category", "PublishDate" },
                 new object[] { "Sample bulletin", "PA-TEST-001", 1, 1, 3, "Windows", "Security", DateTime.Now.AddDays(-1) });
             db.ExecuteNonQueryP("INSERT INTO CustomGroupVulnerability (CustomGroup_Idn, Member_Idn) VALUES (?, ?)", BulletinGroup, BulletinId);
@@ -62,8 +67,11 @@ namespace Quamenia.ManagementSuite.PatchAutomation.Services.Tests
         private readonly IPatchCampaignStepVulnerabilityService _stepVulnerabilities = Kernel.Instance.Get<IPatchCampaignStepVulnerabilityService>();
         private readonly PatchAutomationCommandDispatcher _dispatcher;
 
+        private readonly SampleCore _core;
+
         public PatchAutomationTests(SampleCore core)
         {
+            _core = core;
             _dispatcher = new PatchAutomationCommandDispatcher(_commands);
         }
 
@@ -207,6 +215,112 @@ namespace Quamenia.ManagementSuite.PatchAutomation.Services.Tests
             Assert.Equal(100, _steps.GetById(step.ID).DeploymentSuccessRate);
             var alerts = Kernel.Instance.Get<Alerting.IAlertService>().GetAlertsForCampaignStep(step.ID).Select(a => a.AlertType).ToList();
             Assert.Equal(2, alerts.Count(a => a == AlertType.ProcessVulnerabilitiesSucceeded));
+        }
+
+        [Fact]
+        public void PA5_dispatcher_run_waits_for_a_commands_start_time_processes_active_steps_and_stops_on_signal()
+        {
+            var template = NewTemplate("PA5 template", 30, (SampleCore.ComputerA, TimeSpan.FromHours(1)));
+            DateTime startTime = DateTime.Now.AddSeconds(2);
+            Assert.True(_factory.CreatePatchCampaignTemplateCommand(template, CommandType.Pause, startTime));
+            int lastProcessing = _commands.GetByCriteria("e.Name LIKE @1", false, "%." + nameof(ProcessAllActiveStepsVulnerabilities)).Select(c => c.ID).DefaultIfEmpty().Max();
+
+            var run = new System.Threading.Thread(() => _dispatcher.RunUntilStopped(TimeSpan.FromHours(1)));
+            run.Start();
+            var pause = LastCommand(nameof(PausePatchCampaignTemplateCommand));
+            for (int i = 0; i < 100 && pause.Status == CommandStatus.Unresolved; i++)
+            {
+                System.Threading.Thread.Sleep(100);
+                pause = _commands.GetById(pause.ID);
+            }
+            Common.DispatcherController.SendCommandAction(Common.DispatcherCommands.STOP);
+            Assert.True(run.Join(TimeSpan.FromSeconds(10)));
+
+            Assert.Equal(CommandStatus.Finished, pause.Status);
+            Assert.True(pause.LastSavedDate >= startTime.AddMilliseconds(-1));
+            Assert.Equal(TemplateState.Paused, _templates.GetById(template.ID, true).State);
+            var processing = LastCommand(nameof(ProcessAllActiveStepsVulnerabilities));
+            Assert.True(processing.ID > lastProcessing);
+            Assert.Equal(CommandStatus.Finished, processing.Status);
+        }
+
+        [Fact]
+        public void PA6_console_views_show_the_campaign_steps_devices_vulnerabilities_and_affected_computers()
+        {
+            var template = NewTemplate("PA6 template", 0, (SampleCore.ComputerA, TimeSpan.FromDays(1)));
+            _factory.CreatePatchCampaignTemplateCommand(template, CommandType.Create);
+            _dispatcher.RunDueCommands();
+            var reporting = Kernel.Instance.Get<IPatchCampaignReportingService>();
+
+            var campaign = reporting.GetPatchCampaignModels(template).Single().Campaign;
+            var step = reporting.GetPatchCampaignStepModels(campaign).Single().Step;
+            Assert.Equal(RunState.InProgress, step.State);
+            var device = reporting.GetPatchCampaignDeviceModels(step.ID).Single();
+            Assert.Equal(("127.0.0.11", "LOCAL\\tester", "Windows 10"), (device.IpAddress, device.Owner, device.OS));
+            var vulnerability = reporting.GetPatchCampaignVulnerabilityModels(step.ID, campaign).Single();
+            Assert.Equal("PA-TEST-001", vulnerability.VulId);
+            var affected = Kernel.Instance.Get<IPatchCampaignStepAffectedComputersService>().GetStepAffectedComputersStatusForVul(step.ID, _core.BulletinId);
+            Assert.Equal(AffectedComputersStatus.ActionNeeded, affected.PatchCampaignStepAffectedComputersList.Single().AffectedComputersStatus);
+
+            AgentReports(step.TaskId.Value);
+            _steps.CreateProcessStepComand(_steps.GetById(step.ID));
+            _dispatcher.RunDueCommands();
+            Assert.Equal(100, reporting.GetPatchCampaignVulnerabilityModels(step.ID, campaign).Single().DeploymentSuccessRate);
+            affected = Kernel.Instance.Get<IPatchCampaignStepAffectedComputersService>().GetStepAffectedComputersStatusForVul(step.ID, _core.BulletinId);
+            Assert.Equal(AffectedComputersStatus.Completed, affected.PatchCampaignStepAffectedComputersList.Single().AffectedComputersStatus);
+        }
+
+        [Fact]
+        public void PA6_lookups_resolve_targets_keep_filters_check_rights_and_send_mail()
+        {
+            var targets = new ETargets { Name = "PA6 targets" };
+            targets.Add(ETargets.Machine, SampleCore.ComputerA, "pa-test-a");
+            targets.Add(ETargets.LdapObject, _core.DirectoryObjectB, "pa-test-b");
+            targets.Add(ETargets.Scope, SampleCore.ScopeA, "scope");
+            Assert.Equal(new[] { SampleCore.ComputerA, SampleCore.ComputerB, SampleCore.ComputerA },
+                Kernel.Instance.Get<ITargetsService>().GetTargetsToComputer(targets).Select(m => m.Id).ToArray());
+
+            var filters = Kernel.Instance.Get<IFilterDefinitionService>();
+            var filter = filters.GetByIdOrCreate(0);
+            filter.Name = "PA6 filter";
+            Assert.True(filters.Save(filter));
+            Assert.True(filters.GetByIdOrCreate(filter.ID).IsPatchCampaignFilter);
+            filters.DeleteFilters(filters.GetAll().Where(f => f.Name == "PA6 filter").ToList());
+            Assert.DoesNotContain(filters.GetAll(), f => f.Name == "PA6 filter");
+
+            DBCache.db.ExecuteNonQueryP("DELETE FROM ConsoleUserRight WHERE ConsoleUser_Idn = ?", 9100);
+            DBCache.db.ExecuteNonQueryP("INSERT INTO ConsoleUserRight (ConsoleUser_Idn, RightName) VALUES (?, ?)", 9100, "LDMS_RIGHTS_PATCH_VIEWER");
+            try
+            {
+                DBCache.CurrentUserIdn = 9100;
+                Assert.Equal((true, false, false), (Utils.HasViewRights, Utils.HasEditRights, Utils.HasDeployRights));
+            }
+            finally
+            {
+                DBCache.CurrentUserIdn = 1;
+            }
+
+            string subject = "PA6 test mail " + Guid.NewGuid();
+            string root = System.IO.Path.GetFullPath(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../.."));
+            bool sinkWasRunning = System.IO.File.Exists(System.IO.Path.Combine(root, "run/smtpsink.pid"));
+            Sink(root, "start 587");
+            try
+            {
+                Assert.True(new Notifications.NotificationService().SendTestEmail(new[] { "admin@localhost" }, subject, "body", "pa@localhost", "127.0.0.1", 587, false, "", ""));
+                Assert.Contains(System.IO.Directory.GetFiles(System.IO.Path.Combine(root, "run/mail"), "*.eml"), f => System.IO.File.ReadAllText(f).Contains(subject));
+            }
+            finally
+            {
+                if (!sinkWasRunning)
+                    Sink(root, "stop");
+            }
+            Assert.False(new Notifications.NotificationService().SendTestEmail(new[] { "admin@localhost" }, subject, "body", "pa@localhost", "127.0.0.1", 2525, false, "", ""));
+        }
+
+        private static void Sink(string root, string args)
+        {
+            using (var p = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("bash", "scripts/smtpsink.sh " + args) { WorkingDirectory = root, UseShellExecute = false }))
+                p.WaitForExit();
         }
 
         [Fact]

@@ -12,7 +12,7 @@ namespace CyviVia.ManagementSuite.UserManagement.Business
         {
             if (DBCache.CurrentUserIdn == 1)
                 return true;
-            return DBCache.db.ExecuteScalarP("SELECT COUNT(*) FROM ConsoleUserRight WHERE ConsoleUser_Idn = ? AND RightName = ?", DBCache.CurrentUserIdn, right.ToString()) > 0;
+            return DBCache.db.ExecuteScalarP("SELECT COUNT(*) FROM ConsoleUserRight WHERE ConsoleUser_Idn = ? AND RightName = ?", 0, DBCache.CurrentUserIdn, right.ToString()) > 0;
         }
 
         /// <summary>True when the user holds the right, or the other right given with it.</summary>

@@ -1,8 +1,12 @@
 using System;
 using System.Linq;
 using Quamenia.ManagementSuite.PatchAutomation.Common;
+using Quamenia.ManagementSuite.PatchAutomation.Common.Common;
 using Quamenia.ManagementSuite.PatchAutomation.Common.Execution;
 using Quamenia.ManagementSuite.PatchAutomation.Domain.Execution;
+using Quamenia.ManagementSuite.PatchAutomation.Services.Execution.Commands;
+using Quamenia.ManagementSuite.PatchAutomation.Services.IoC;
+using Ninject;
 
 namespace Quamenia.ManagementSuite.PatchAutomation.Services.Execution
 {
@@ -35,6 +39,34 @@ namespace Quamenia.ManagementSuite.PatchAutomation.Services.Execution
                     Run(command);
                     ran++;
                 }
+            }
+        }
+
+        /// <summary>
+        /// The dispatcher's run: runs the due commands, then sleeps until the next queued start time, a
+        /// DATA_WAS_CHANGED signal or the next processing of all active steps (queued every processPeriod),
+        /// until DispatcherController is sent STOP.
+        /// </summary>
+        public void RunUntilStopped(TimeSpan processPeriod)
+        {
+            var commandFactory = Kernel.Instance.Get<ICommandFactory>();
+            DispatcherController.StopRequested = false;
+            DateTime nextProcessing = DateTime.Now;
+            while (!DispatcherController.StopRequested)
+            {
+                if (DateTime.Now >= nextProcessing)
+                {
+                    commandFactory.CreateNoReceiverCommand(CommandType.ProcessPatchCampaignStep);
+                    nextProcessing = DateTime.Now + processPeriod;
+                }
+                RunDueCommands();
+                DateTime wakeUp = _commandService.GetByStatus(CommandStatus.Unresolved)
+                    .Select(c => c.StartTime ?? DateTime.Now)
+                    .Concat(new[] { nextProcessing })
+                    .Min();
+                TimeSpan wait = wakeUp - DateTime.Now;
+                if (wait > TimeSpan.Zero)
+                    DispatcherController.CommandsChanged.WaitOne(wait);
             }
         }
 
