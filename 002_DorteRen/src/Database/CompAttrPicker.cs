@@ -114,7 +114,7 @@ namespace DorteRen.Database
     			this.InitializeComponent();
     			this.Init();
     
-    			this.DB = new SingleDatabase(DorteRen.Database.Common.LDMS.ConnectionString);
+    			this.DB = new SingleDatabase(DorteRen.Database.LDMS.ConnectionString);
     		}
     
     		public CompAttrPicker(SingleDatabase db)

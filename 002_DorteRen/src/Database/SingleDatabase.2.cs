@@ -753,13 +753,13 @@ namespace DorteRen.Database
 		{
 			string sSQL = "";
 
-			if(this.Version >= DBVERSION.LDMS_8_5)
+			if(LDMS.Version >= DBVERSION.LDMS_8_5)
 			{
-				if(this.Version >= DBVERSION.LDMS_9_0)
+				if(LDMS.Version >= DBVERSION.LDMS_9_0)
 				{
-					if(this.Version >= DBVERSION.LDMS_9_6)
+					if(LDMS.Version >= DBVERSION.LDMS_9_6)
 					{
-						if(this.Version >= DBVERSION.LDMS_9_61)
+						if(LDMS.Version >= DBVERSION.LDMS_9_61)
 						{
 							try
 							{

@@ -4,7 +4,6 @@ using SolneNix.QuabeRex;
 
 using CyviVia.ManagementSuite.Database;
 
-using CyviVia.ManagementSuite.Information;
 
 namespace DorteRen.Database
 {

@@ -824,7 +824,7 @@ namespace DorteRen.Database
 		TimeSpan m_rollupwait = new TimeSpan ( 0, 20, 0 );
 			
 
-		CyviViaDatabase cyviviadb = null;
+		CyviVia.ManagementSuite.Database.CyviViaDatabase cyviviadb = null;
 		#endregion Variables
 	}
 

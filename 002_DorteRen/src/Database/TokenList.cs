@@ -138,7 +138,7 @@ namespace DorteRen.Database
 
 				xmldoc.AppendChild (xmlRoot);
 
-				return FileStuff.SaveTextFile (sFile, XmlStuff.ConvertXmlDocToString (xmldoc));
+				return MPFile.SaveTextFile (sFile, XmlStuff.ConvertXmlDocToString (xmldoc));
 			}
 			catch (Exception)
 			{

@@ -8,7 +8,7 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.Data;
 using CyviVia.ManagementSuite.Diagnostics;
-using CyviVia.ManagementSuite.Information;
+using CyviVia.ManagementSuite.Database;
 
 namespace DorteRen.Database.Common
 {

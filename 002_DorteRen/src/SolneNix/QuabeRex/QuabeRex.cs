@@ -41,6 +41,8 @@ namespace SolneNix.QuabeRex
         ///	Management Suite Database.
         ///</summary>
         public static int NOT_EXIST = -1;
+        /// <summary>The table that holds inventory values without a table of their own.</summary>
+        public const string UNMODELEDTABLE = "UNMODELEDDATA";
         ///<summary>
         /// Constants to specify the type of database being accessed (DataMart or Monitoring Production)
         ///</summary>

@@ -1,0 +1,130 @@
+/*
+ * Where the core is, read from the program's configuration file: the connection string
+ * (<connectionStrings> name "LDMS"), the core server's name (appSettings "CoreServer", else this
+ * host), the core's install folder (appSettings "LDMainPath", else the program's folder), the
+ * language code (appSettings "Language", else ENU) and the core's version (appSettings "LDMSVersion",
+ * e.g. "9.6", else the newest). Also wipes secrets from memory once used.
+ */
+using System;
+using System.Configuration;
+using System.IO;
+using CyviVia.ManagementSuite.Database;
+
+namespace DorteRen.Database
+{
+    public static class LDMS
+    {
+        /// <summary>Named core versions, as values of the schema version.</summary>
+        public static class LDMSVERSION
+        {
+            public const DBVERSION Crux = DBVERSION.LDMS_9_61;
+        }
+
+        public static class VERSIONS
+        {
+            /// <summary>The first version at or above 8.8 that DBVERSION names.</summary>
+            public const DBVERSION CYVIVIA_8_8_0_0 = DBVERSION.LDMS_9_0;
+        }
+
+        private static string Setting(string sName)
+        {
+            try
+            {
+                return ConfigurationManager.AppSettings[sName];
+            }
+            catch (ConfigurationException)
+            {
+                return null;
+            }
+        }
+
+        /// <summary>The core database's connection string; "" when the configuration names none.</summary>
+        public static string ConnectionString
+        {
+            get
+            {
+                ConnectionStringSettings cs = ConfigurationManager.ConnectionStrings["LDMS"];
+                return cs == null ? "" : cs.ConnectionString;
+            }
+        }
+
+        /// <summary>The connection string QuabeRex falls back on when given none.</summary>
+        public static string ConnectionString2
+        {
+            get { return ConnectionString; }
+        }
+
+        public static string CoreServer
+        {
+            get { return GetCoreServerName(); }
+        }
+
+        public static string GetCoreServerName()
+        {
+            string s = Setting("CoreServer");
+            return string.IsNullOrEmpty(s) ? System.Net.Dns.GetHostName() : s;
+        }
+
+        public static string GetCoreServerName(SingleDatabase db)
+        {
+            return GetCoreServerName();
+        }
+
+        /// <summary>The core's install folder, ending in a directory separator.</summary>
+        public static string GetLDMainPath()
+        {
+            string s = Setting("LDMainPath");
+            if (string.IsNullOrEmpty(s)) s = AppDomain.CurrentDomain.BaseDirectory;
+            if (!s.EndsWith("\\") && !s.EndsWith("/")) s += Path.DirectorySeparatorChar;
+            return s;
+        }
+
+        public static bool IsOracle
+        {
+            get { return ConnectionString.ToUpper().StartsWith("PROVIDER=ORAOLEDB.ORACLE"); }
+        }
+
+        public static string Language
+        {
+            get
+            {
+                string s = Setting("Language");
+                return string.IsNullOrEmpty(s) ? "ENU" : s.ToUpper();
+            }
+        }
+
+        public static DBVERSION Version
+        {
+            get
+            {
+                Version v;
+                if (!System.Version.TryParse(Setting("LDMSVersion") ?? "", out v))
+                    return DBVERSION.LDMS_9_61;
+                if (v >= new Version(9, 61) || v >= new Version(9, 6, 1)) return DBVERSION.LDMS_9_61;
+                if (v >= new Version(9, 6)) return DBVERSION.LDMS_9_6;
+                if (v >= new Version(9, 0)) return DBVERSION.LDMS_9_0;
+                return DBVERSION.LDMS_8_5;
+            }
+        }
+
+        /// <summary>Overwrites a secret's characters (unless the string is interned) and drops the reference.</summary>
+        public static unsafe void EraseString(ref string s)
+        {
+            if (s != null && string.IsInterned(s) == null)
+            {
+                fixed (char* p = s)
+                {
+                    for (int i = 0; i < s.Length; i++) p[i] = '\0';
+                }
+            }
+            s = null;
+        }
+
+        public static void EraseStringArray(ref string[] a)
+        {
+            if (a != null)
+                for (int i = 0; i < a.Length; i++) EraseString(ref a[i]);
+            a = null;
+        }
+    }
+}

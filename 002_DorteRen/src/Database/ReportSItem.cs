@@ -1,0 +1,9 @@
+namespace DorteRen.Database
+{
+    public class ReportSItem
+    {
+        public ReportSItem(System.Data.DataRow dr)
+        {
+        }
+    }
+}

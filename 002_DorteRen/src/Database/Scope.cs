@@ -1,0 +1,23 @@
+using System;
+using System.Data;
+using SolneNix.QuabeRex;
+
+namespace DorteRen.Database
+{
+    /// <summary>A console scope (a Scope row): the query (BNF) that limits the devices a user sees.</summary>
+    public class Scope
+    {
+        public int ID = QuabeRex.NOT_EXIST;
+        public string Name = "";
+        public int ScopeType = QuabeRex.NOT_EXIST;
+        public string BNF = "";
+
+        public Scope(DataRow dr)
+        {
+            ID = QuabeRex.GetInt(dr["Scope_Idn"]);
+            Name = dr["Name"].ToString().TrimEnd();
+            ScopeType = Convert.IsDBNull(dr["ScopeType"]) ? QuabeRex.NOT_EXIST : Convert.ToInt32(dr["ScopeType"]);
+            BNF = dr["BNF"].ToString();
+        }
+    }
+}
