@@ -124,15 +124,17 @@ INSERT INTO MP_Report (MP_Report_Idn, GUID, Product, SubGroup, Name, Description
 -- Manage Reports: an ERP report group (product 7) holding one saved report.
 INSERT INTO MP_AddOn_Groups (MP_AddOn_Groups_Idn, GroupName, IsDisabled, MP_AddOn_Types_Idn, ParentMP_AddOn_Groups_Idn, Product_Idn, SystemGroup) VALUES
     (20, 'Monthly reports', 0, NULL, NULL, 7, 0);
-INSERT INTO MP_Reports_Members (MP_Addon_Groups_Idn, ReportIdn) VALUES (20, 1);
+INSERT INTO MP_ReportList (MP_ReportList_Idn, ReportName, Description, URL, Options, ReportTypeIdn) VALUES
+    (1, 'Monthly computer list', 'Every managed computer, mailed monthly', 'MP_Report_Exec.aspx?RunReport=1', '', 1);
+INSERT INTO MP_Reports_Members (MP_Addon_Groups_Idn, MP_ReportList_Idn) VALUES (20, 1);
 
 -- Include/Exclude Lists: a list on the computer type.
 INSERT INTO MP_IEAttrs (MP_IEAttrs_Idn, TableName, Attribute, SourceTable, SourceColumn) VALUES
-    (1, 'Computer', 'Computer.Type', 'Computer', 'Type');
+    (1, 'MPComputerType', 'Computer.Type', 'Computer', 'Type');
 INSERT INTO MP_IncExc (IncExcIdn, IncName, Description, IEAttrsIdn1, IEAttrsIdn2) VALUES
     (1, 'Workstations only', 'Leaves the servers out', 1, NULL);
-INSERT INTO MP_IEValues (MP_IEValues_Idn, MP_IEAttrs_Idn, Value) VALUES (1, 1, 'Workstation'), (2, 1, 'Server');
-INSERT INTO MP_IncExcMembers (IncExcIdn, MP_IEValues_Idn, Included) VALUES (1, 1, 1), (1, 2, 0);
+INSERT INTO MPComputerType (MPComputerType_Idn, Type) VALUES (1, 'Workstation'), (2, 'Server');
+INSERT INTO MPIncComputerType (IncExcIdn, MPComputerType_Idn, Type) VALUES (1, 1, 1), (1, 2, 2);
 
 -- Power Sort: operating systems in the order reports list them.
 INSERT INTO MP_SortAttrs (Attribute, TableName) VALUES ('Computer.OS.Name', 'MP_Sort_OSName');
@@ -146,13 +148,14 @@ INSERT INTO MP_MonitorTask (MP_MonitorTask_Idn, TaskIdn, TaskName, TaskType) VAL
 -- ==================== end of 006_DorteRenERP ====================
 
 -- ==================== 003_DorteRen / 007_DorteRenERP (report web site) ====================
--- Report menu entries: a standard report (option form MP_Report_Wrapper.aspx, runner mp_report_run.aspx)
+-- Report menu entries: a standard report (option form MP_Report_Wrapper.aspx, runner mp_report_run.aspx, its
+-- second REPORT gives the SQL of the child rows shown under each device)
 -- and an SLM licence-compliance report computed by the plug-in class DorteRen.ERP.SLMReportByVendor in
 -- bin/DorteRenERP.dll (option form Report_Wrapper2.aspx, runner MP_Report_Run2.aspx).
 INSERT INTO MP_Report (MP_Report_Idn, GUID, Product, SubGroup, Name, Description, URL, SampleUrl, Type, Data, Summary) VALUES
     (101, '{0B1E3C2A-0000-4000-8000-000000000101}', 'Asset Control', 'Devices', 'Devices by type', 'Every device with its type and login name',
      'MP_Report_Wrapper.aspx?cr=[ID]', '', 2,
-     '<REPORTS NAME="Devices by type" PRODUCT="Asset Control" SUBGROUP="Devices" DESCRIPTION="Every device with its type and login name" URL="MP_Report_Wrapper.aspx?cr=[ID]"><REPORT TYPE="DETAIL"><REPORTTITLE>Devices by type</REPORTTITLE><PAGETITLE>Devices by type</PAGETITLE><SHOWDATE>false</SHOWDATE><FIELD>Computer."Device Name"</FIELD><FIELD>Computer."Type"</FIELD><FIELD>Computer."Login Name"</FIELD><COLUMNHDR>Device Name</COLUMNHDR><COLUMNHDR>Type</COLUMNHDR><COLUMNHDR>Login Name</COLUMNHDR><SORT>Computer."Type"</SORT></REPORT></REPORTS>', '0'),
+     '<REPORTS NAME="Devices by type" PRODUCT="Asset Control" SUBGROUP="Devices" DESCRIPTION="Every device with its type and login name" URL="MP_Report_Wrapper.aspx?cr=[ID]"><REPORT TYPE="DETAIL"><REPORTTITLE>Devices by type</REPORTTITLE><PAGETITLE>Devices by type</PAGETITLE><SHOWDATE>false</SHOWDATE><DISPLAYTOTALS>false</DISPLAYTOTALS><FIELD>Computer."Device Name"</FIELD><FIELD>Computer."Type"</FIELD><FIELD>Computer."Login Name"</FIELD><COLUMNHDR>Device Name</COLUMNHDR><COLUMNHDR>Type</COLUMNHDR><COLUMNHDR>Login Name</COLUMNHDR><SORT>Computer."Type"</SORT></REPORT><REPORT TYPE="DETAIL"><WHERE>SELECT A0.DeviceName AS "Device Name", B.Name AS "Operating System", B.Version FROM Computer A0, Operating_System B WHERE A0.Computer_Idn = B.Computer_Idn ORDER BY A0.DeviceName</WHERE></REPORT></REPORTS>', '0'),
     (102, '{0B1E3C2A-0000-4000-8000-000000000102}', 'ERP', 'Software licences', 'Licence compliance by vendor', 'Installations against licences per vendor',
      'Report_Wrapper_Frame2.aspx?cr=[ID]', '', 2,
      '<REPORTS NAME="Licence compliance by vendor" PRODUCT="ERP" SUBGROUP="Software licences" DESCRIPTION="Installations against licences per vendor" URL="Report_Wrapper_Frame2.aspx?cr=[ID]"><REPORT TYPE="DETAIL"><REPORTTITLE>Licence compliance by vendor</REPORTTITLE><PAGETITLE>Licence compliance by vendor</PAGETITLE><ISERP>true</ISERP><NODAL>true</NODAL><SHOWDATE>false</SHOWDATE><SHOWDEPART>false</SHOWDEPART><DLLNAME>DorteRenERP</DLLNAME><DLLCLASS>DorteRen.ERP.SLMReportByVendor</DLLCLASS><REPORTRUNFILE>MP_Report_Run2.aspx</REPORTRUNFILE></REPORT></REPORTS>', '0');

@@ -73,7 +73,7 @@ CREATE TABLE METAATTRIBUTES (
     METAATTRIBUTES_IDN serial PRIMARY KEY,
     ATTRNAME citext,
     LENGTH int,
-    DATATYPE int,
+    DATATYPE citext,
     DISPLAYMASK citext,
     DEF citext, ENU citext, FRA citext, DEU citext, JPN citext,
     CHS citext, PTB citext, ESP citext, CHT citext, RUS citext, KOR citext
@@ -1808,16 +1808,16 @@ CREATE TABLE CoreSyncRequest (
 -- ==================== end of 004_CyviViaReportingServices ====================
 
 -- ==================== 006_DorteRenERP / 007_DorteRenERP (ERP console, SLM reports) ====================
--- Include/exclude lists: the values of a list's attribute, and which of them a list includes (1) or excludes (0).
-CREATE TABLE MP_IEValues (
-    MP_IEValues_Idn serial PRIMARY KEY,
-    MP_IEAttrs_Idn int,
-    Value citext
+-- Include/exclude lists on the sample attribute Computer.Type (source Computer.Type): its values
+-- (MP<Table><Column>) and each list's decisions on them (MPInc<Table><Column>: Type 1 included, 2 excluded).
+CREATE TABLE MPComputerType (
+    MPComputerType_Idn serial PRIMARY KEY,
+    Type citext
 );
-CREATE TABLE MP_IncExcMembers (
+CREATE TABLE MPIncComputerType (
     IncExcIdn int,
-    MP_IEValues_Idn int,
-    Included int
+    MPComputerType_Idn int,
+    Type int
 );
 -- Power Sort: the attributes with a sort order, each with its own table of (SortValue, OrderIdn).
 CREATE TABLE MP_SortAttrs (
@@ -1836,11 +1836,9 @@ CREATE TABLE MP_MonitorTask (
     TaskType int
 );
 -- Columns the console's SQL needs on tables of the 002 block: the report type is stored by name
--- ('TEXT', 'QUERY', 'SUMMARY'); saved-report options are text; group memberships name the report
--- and the console user.
+-- ('TEXT', 'QUERY', 'SUMMARY'); group memberships name the saved report (MP_ReportList) and the console user.
 ALTER TABLE MP_Report ALTER COLUMN Type TYPE citext;
-ALTER TABLE DPIReportList ALTER COLUMN Options TYPE citext;
-ALTER TABLE MP_Reports_Members ADD COLUMN ReportIdn int;
+ALTER TABLE MP_Reports_Members ADD COLUMN MP_ReportList_Idn int;
 ALTER TABLE CustomGroupConsoleUser ADD COLUMN CustomGroup_Idn int;
 ALTER TABLE CustomGroupConsoleUser ADD COLUMN Member_Idn int;
 -- ==================== end of 006_DorteRenERP / 007_DorteRenERP ====================

@@ -66,6 +66,19 @@ namespace DorteRen.Database
             return DalWrapper.BuildDalWrapper(sCon).GetSQL(sCon, sWhere, null, null, sAttributes, 0);
         }
 
+        /// <summary>The same, sorted by the given attributes.</summary>
+        public string BuildSQL(string[] sAttributes, string sWhere, string[] sSort)
+        {
+            string sCon = m_db.GetConString();
+            return DalWrapper.BuildDalWrapper(sCon).GetSQL(sCon, sWhere, sSort, null, sAttributes, 0);
+        }
+
+        /// <summary>An attribute path without its double quotes (Computer."Device Name" -> Computer.Device Name).</summary>
+        public static string RemoveDoubleQuotesFromBNF(string sBNF)
+        {
+            return sBNF == null ? null : sBNF.Replace("\"", "");
+        }
+
         /// <summary>Reloads the metadata when it changed since it was read.</summary>
         public void UpdateModified()
         {

@@ -1,6 +1,6 @@
 /*
  * Where the core is, read from the program's configuration file: the connection string
- * (<connectionStrings> name "LDMS"), the core server's name (appSettings "CoreServer", else this
+ * (<connectionStrings> name "LDMS", handed out protected), the core server's name (appSettings "CoreServer", else this
  * host), the core's install folder (appSettings "LDMainPath", else the program's folder), the
  * language code (appSettings "Language", else ENU) and the core's version (appSettings "LDMSVersion",
  * e.g. "9.6", else the newest). Also wipes secrets from memory once used.
@@ -38,8 +38,7 @@ namespace DorteRen.Database
             }
         }
 
-        /// <summary>The core database's connection string; "" when the configuration names none.</summary>
-        public static string ConnectionString
+        private static string PlainConnectionString
         {
             get
             {
@@ -48,10 +47,41 @@ namespace DorteRen.Database
             }
         }
 
+        /// <summary>The core database's connection string, protected for the current user as the
+        /// core hands it out (QuabeRex and ODatabase unprotect it); "" when the configuration names none.</summary>
+        public static string ConnectionString
+        {
+            get
+            {
+                string s = PlainConnectionString;
+                return s.Length == 0 ? "" : SecureUtility.Protect(ref s);
+            }
+        }
+
         /// <summary>The connection string QuabeRex falls back on when given none.</summary>
         public static string ConnectionString2
         {
             get { return ConnectionString; }
+        }
+
+        /// <summary>The database server the configured connection string names (its Data Source without the port).</summary>
+        public static string Server
+        {
+            get { return ConnectionPart("Data Source").Split(',')[0]; }
+        }
+
+        /// <summary>The database the configured connection string names (its Initial Catalog).</summary>
+        public static string DB
+        {
+            get { return ConnectionPart("Initial Catalog"); }
+        }
+
+        private static string ConnectionPart(string sKey)
+        {
+            var b = new System.Data.Common.DbConnectionStringBuilder();
+            b.ConnectionString = PlainConnectionString;
+            object o;
+            return b.TryGetValue(sKey, out o) ? Convert.ToString(o) : "";
         }
 
         public static string CoreServer
@@ -81,7 +111,7 @@ namespace DorteRen.Database
 
         public static bool IsOracle
         {
-            get { return ConnectionString.ToUpper().StartsWith("PROVIDER=ORAOLEDB.ORACLE"); }
+            get { return PlainConnectionString.ToUpper().StartsWith("PROVIDER=ORAOLEDB.ORACLE"); }
         }
 
         public static string Language

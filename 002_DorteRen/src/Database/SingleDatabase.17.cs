@@ -16,7 +16,7 @@ namespace DorteRen.Database
 									Column_Set_Group, Product_Group, LDSM_Static_Server_Group, LDSM_Dynamic_Server_Group, Chassis_Group};
 		public enum UNMODSIZE {VARCHAR = 255, INT = 4, DATETIME = 8, BLOB = 16};
 		public enum UNMODCOL {DATASTRING, DATAINT, DATADATE, DATABLOB};
-		public enum SLMCOMPLIANCETYPE {YES = 1, NO = 2, ALL = 3};
+		public enum SLMCOMPLIANCETYPE {YES = 1, NO = 2, ALL = 3, COMPLIANT = YES, NONCOMPLIANT = NO, BOTH = ALL};
 
 	}
 

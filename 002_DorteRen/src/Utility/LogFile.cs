@@ -9,7 +9,7 @@ namespace DorteRen.Utility
 {
     public class LogFile
     {
-        public enum LOG_TYPE { BASE, LOG_INFORMATION, ERROR }
+        public enum LOG_TYPE { BASE, LOG_INFORMATION, ERROR, WARNING, INFORMATION }
 
         private readonly string m_Path;
         private StreamWriter m_Writer;
@@ -49,7 +49,8 @@ namespace DorteRen.Utility
         {
             lock (m_Lock)
             {
-                if (m_Writer != null) m_Writer.Close();
+                // From a finalizer the file may already be closed by its own finalizer (nothing is buffered: AutoFlush).
+                try { if (m_Writer != null) m_Writer.Close(); } catch (ObjectDisposedException) { }
                 m_Writer = null;
             }
         }

@@ -466,7 +466,7 @@ namespace DorteRen.ERP
 				if(filePath==null || filePath.Length==0)
 					filePath = Server.MapPath("files") + "\\";
 
-				Utility.LogFile log = new Utility.LogFile(@"C:\inetpub\wwwroot\remote\report\files\error.log");
+				Utility.LogFile log = new Utility.LogFile(Server.MapPath("files/error.log"));
 
 				if(DisplayGraph())
 				{

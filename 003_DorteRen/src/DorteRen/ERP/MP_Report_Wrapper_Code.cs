@@ -16,7 +16,6 @@ using SolneNix.Utility;
 using DorteRen.Utility;
 using DorteRen.Database;
 using DorteRen.Web;
-using DorteRen.ERP.ExpandableGrid;
 
 namespace DorteRen.ERP
 {

@@ -675,7 +675,7 @@ namespace DorteRen.ERP
 				if(sSaveDirectory==null || sSaveDirectory.Length==0)
 					sSaveDirectory=Server.MapPath("files") + @"\"; 
 				
-				LogFile l = new LogFile(@"C:\inetpub\wwwroot\remote\report\files\error.log");
+				LogFile l = new LogFile(Server.MapPath("files/error.log"));
 
 				if (DisplayGraph())
 				{

@@ -11,9 +11,6 @@ using DorteRen.Database;
 using SolneNix.Web;
 using SolneNix.Utility;
 using DorteRen.Utility;
-using DorteRen.XF.Functions;
-using QuabeRex;
-using DorteRen.ERP.Functions;
 
 
 namespace DorteRen.Web

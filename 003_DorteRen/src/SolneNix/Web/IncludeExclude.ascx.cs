@@ -57,7 +57,7 @@ namespace SolneNix.Web
 
 			m_ConString = (string)Session["connectString"];
 			if (m_ConString == null || m_ConString.Length == 0)
-				m_ConString = QuabeRex.GetReadonlyConString;
+				m_ConString = SolneNix.QuabeRex.QuabeRex.GetReadonlyConString;
 
 			oDB = new IncExcSDatabase(m_ConString);
 			dbRT = new ReportSDatabase(m_ConString);

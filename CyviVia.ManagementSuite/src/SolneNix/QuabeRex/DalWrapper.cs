@@ -23,10 +23,16 @@ namespace SolneNix.QuabeRex
         /// <summary>The column masks of a NoDAL report: [0, i] the display mask, [1, i] the type (INT, DATE, DATETIME or text).</summary>
         public string[,] Masks;
 
+        /// <summary>The core's database; callers hand on their connection string protected (SecureUtility), as QuabeRex keeps it.</summary>
+        private static CyviVia.ManagementSuite.Database.Database OpenCore(string sConString)
+        {
+            return new CyviVia.ManagementSuite.Database.Database(CyviVia.ManagementSuite.Database.SecureUtility.UnProtect(sConString));
+        }
+
         /// <summary>Binds this wrapper to the data-access layer of the database the connection string names.</summary>
         public void LoadLanguage(string sConString, string sLanguage)
         {
-            m_dal = new CyviVia.ManagementSuite.Database.Database(sConString).IDal;
+            m_dal = OpenCore(sConString).IDal;
             m_sLanguage = sLanguage;
         }
 
@@ -44,7 +50,7 @@ namespace SolneNix.QuabeRex
         {
             if (NoDAL && Masks != null) return Masks;
             object cols = sCols;
-            Array dal = m_dal.GetMasks(sConString, ref cols);
+            Array dal = m_dal.GetMasks(CyviVia.ManagementSuite.Database.SecureUtility.UnProtect(sConString), ref cols);
             string[,] masks = new string[2, sCols.Length];
             for (int i = 0; i < sCols.Length; i++)
             {
@@ -90,7 +96,7 @@ namespace SolneNix.QuabeRex
         /// <summary>Reads the console's saved queries (Query: id and name), for GetFieldsEx and GetCount.</summary>
         public void OpenQuerySet(string sConString)
         {
-            var db = new CyviVia.ManagementSuite.Database.Database(sConString);
+            var db = OpenCore(sConString);
             m_Queries = db.ExecuteDataTableP("SELECT Query_Idn, Name FROM Query ORDER BY Name");
         }
 
@@ -119,7 +125,7 @@ namespace SolneNix.QuabeRex
         public static DalWrapper BuildDalWrapper(string sConString)
         {
             DalWrapper dw = new DalWrapper();
-            dw.m_dal = new CyviVia.ManagementSuite.Database.Database(sConString).IDal;
+            dw.m_dal = OpenCore(sConString).IDal;
             return dw;
         }
 
@@ -128,7 +134,7 @@ namespace SolneNix.QuabeRex
         {
             if (NoDAL) return sWhere;
             object sort = sSort, group = sGroup, display = sDisplay;
-            return m_dal.GetSQL(sConString, sWhere, ref sort, ref group, ref display, iNum);
+            return m_dal.GetSQL(CyviVia.ManagementSuite.Database.SecureUtility.UnProtect(sConString), sWhere, ref sort, ref group, ref display, iNum);
         }
 
         /// <summary>

@@ -1,0 +1,96 @@
+using System.Collections.Generic;
+using System.Net;
+using System.Net.Http;
+using System.Text.RegularExpressions;
+using Xunit;
+
+namespace DorteRen.Web.Tests
+{
+    [Collection("site")]
+    public class ReportSiteTests
+    {
+        private readonly SiteFixture m_Site;
+
+        public ReportSiteTests(SiteFixture site)
+        {
+            m_Site = site;
+        }
+
+        private string Get(string page)
+        {
+            using (var c = new HttpClient())
+                return c.GetStringAsync(m_Site.BaseUrl + page).Result;
+        }
+
+        private string Post(string page, Dictionary<string, string> form)
+        {
+            using (var c = new HttpClient())
+            {
+                HttpResponseMessage r = c.PostAsync(m_Site.BaseUrl + page, new FormUrlEncodedContent(form)).Result;
+                return r.Content.ReadAsStringAsync().Result;
+            }
+        }
+
+        // WEB-1: the report menu lists the stored reports by category, each linking to its option form.
+        [Fact]
+        public void ReportMenuListsStoredReports()
+        {
+            string html = Get("Report_List.aspx");
+            Assert.Contains("Devices by type", html);
+            Assert.Contains("MP_Report_Wrapper.aspx?cr=101", html);
+            Assert.Contains("Report_Wrapper_Frame2.aspx?cr=102", html);
+        }
+
+        // WEB-2: the option form of a report shows its title and the toolbar's Run button.
+        [Fact]
+        public void OptionFormShowsReport()
+        {
+            string html = Get("MP_Report_Wrapper.aspx?cr=101");
+            Assert.Contains("Devices by type", html);
+            Assert.Contains("RunLinkButton", html);
+        }
+
+        // WEB-2: an unknown report id ends in the page's own error message.
+        [Fact]
+        public void UnknownReportGivesError()
+        {
+            string html = Get("MP_Report_Wrapper.aspx?cr=999");
+            Assert.Contains("Error", html);
+            Assert.DoesNotContain("RunLinkButton", html);
+        }
+
+        // WEB-3: the waiting page re-posts the options to the report's runner page.
+        [Fact]
+        public void WaitingPagePostsToRunner()
+        {
+            string html = Post("WaitingPage.aspx", new Dictionary<string, string> { { "cr", "102" }, { "outputFormat", "GRID" } });
+            Assert.Contains("action=\"MP_Report_Run2.aspx\"", html);
+            Assert.Contains("name=\"outputFormat\" value=\"GRID\"", html);
+        }
+
+        // WEB-4: the runner shows the report's rows, and saves them as CSV for download.
+        [Fact]
+        public void RunnerShowsRowsAndExportsCsv()
+        {
+            string html = Post("mp_report_run.aspx", new Dictionary<string, string> { { "cr", "101" }, { "outputFormat", "GRID" } });
+            Assert.Contains("WS-ALPHA", html);
+
+            html = Post("mp_report_run.aspx", new Dictionary<string, string> { { "cr", "101" }, { "outputFormat", "GRID" }, { "outputType", "CSV" }, { "filename", "devices" } });
+            Match link = Regex.Match(html, "href=\"([^\"]*devices\\.csv)\"");
+            Assert.True(link.Success, html);
+            using (var c = new HttpClient())
+            {
+                string csv = c.GetStringAsync(link.Groups[1].Value).Result;
+                Assert.Contains("WS-ALPHA", csv);
+            }
+        }
+
+        // WEB-5 / SLM-1: a report naming a plug-in class runs it from bin and shows its rows.
+        [Fact]
+        public void PluginReportRunsFromBin()
+        {
+            string html = Post("MP_Report_Run2.aspx", new Dictionary<string, string> { { "cr", "102" }, { "outputFormat", "GRID" } });
+            Assert.Contains("Acme Office", html);
+        }
+    }
+}

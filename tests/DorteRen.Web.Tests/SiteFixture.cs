@@ -1,0 +1,115 @@
+using System;
+using System.Data.Odbc;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Http;
+using System.Net.Sockets;
+using System.Text.RegularExpressions;
+using System.Threading;
+using Xunit;
+
+namespace DorteRen.Web.Tests
+{
+    /// <summary>
+    /// Loads the site's sample reports (the 003 block of database/sample.sql) into the database and starts the
+    /// web host on a free port with the site folder, as scripts/website.sh does; removes both afterwards.
+    /// </summary>
+    public class SiteFixture : IDisposable
+    {
+        private const string Odbc = "Driver={PostgreSQL Unicode};Server=127.0.0.1;Port=55432;Database=ldms;Uid=ldms;Pwd=ldms";
+        private readonly Process m_Host;
+        public readonly string BaseUrl;
+        public readonly string Root;
+
+        private readonly bool m_Loaded;
+
+        public SiteFixture()
+        {
+            Root = FindRoot();
+            m_Loaded = RunSql(SampleBlock());
+            // The core's setup records the read-only reporting login (read by the SLM reports), as stubs/CoreSetup does.
+            string cs = "Provider=SQLOLEDB;Data Source=127.0.0.1,55432;Initial Catalog=ldms;User ID=ldms;Password=ldms";
+            Microsoft.Win32.Registry.SetValue(CyviVia.ManagementSuite.Database.CyviViaConnection.ReportingKey, "User", "ldms");
+            Microsoft.Win32.Registry.SetValue(CyviVia.ManagementSuite.Database.CyviViaConnection.ReportingKey, "ConnectionString",
+                CyviVia.ManagementSuite.Database.SecureUtility.Protect(ref cs));
+
+            int port;
+            var l = new TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            port = ((IPEndPoint)l.LocalEndpoint).Port;
+            l.Stop();
+            BaseUrl = "http://127.0.0.1:" + port + "/";
+            var psi = new ProcessStartInfo("mono", "\"" + Path.Combine(Root, "stubs/WebHost/bin/Debug/net48/WebHost.exe") + "\" " + port + " \"" + Path.Combine(Root, "003_DorteRen/site") + "\"")
+            {
+                UseShellExecute = false,
+                RedirectStandardOutput = true,
+                RedirectStandardError = true
+            };
+            psi.EnvironmentVariables["MONO_IOMAP"] = "all";
+            m_Host = Process.Start(psi);
+            m_Host.BeginOutputReadLine();
+            m_Host.BeginErrorReadLine();
+            using (var c = new HttpClient())
+                for (int i = 0; i < 60; i++)
+                {
+                    try
+                    {
+                        if (c.GetAsync(BaseUrl + "report.css").Result.IsSuccessStatusCode) return;
+                    }
+                    catch (Exception) { }
+                    Thread.Sleep(1000);
+                }
+            throw new InvalidOperationException("web host did not answer on " + BaseUrl);
+        }
+
+        public void Dispose()
+        {
+            try { if (!m_Host.HasExited) m_Host.Kill(); } catch (Exception) { }
+            // The rows go again only when this fixture put them there (not when the sample script had loaded them).
+            if (m_Loaded)
+                RunSql("DELETE FROM SLM_SoftwareLicense WHERE SLM_SoftwareLicense_Idn = 1; DELETE FROM MP_LicSoftware WHERE SoftwareId IN (1, 2); " +
+                   "DELETE FROM Product WHERE Product_Idn IN (501, 502); DELETE FROM SLM_Manufacturer WHERE SLM_Manufacturer_Idn IN (1, 2); " +
+                   "DELETE FROM MP_Report WHERE MP_Report_Idn IN (101, 102);");
+        }
+
+        private string SampleBlock()
+        {
+            string all = File.ReadAllText(Path.Combine(Root, "database/sample.sql"));
+            Match m = Regex.Match(all, @"-- =+ 003_DorteRen / 007_DorteRenERP \(report web site\) =+\r?\n(.*?)-- =+ end of 003_DorteRen", RegexOptions.Singleline);
+            Assert.True(m.Success, "sample block of 003 not found");
+            return m.Groups[1].Value;
+        }
+
+        /// <summary>Runs the statements; false when an INSERT found its row there already.</summary>
+        private static bool RunSql(string sql)
+        {
+            bool all = true;
+            using (var con = new OdbcConnection(Odbc))
+            {
+                con.Open();
+                foreach (string statement in Regex.Replace(sql, @"^\s*--.*$", "", RegexOptions.Multiline).Split(';'))
+                {
+                    string s = statement.Trim();
+                    if (s.Length == 0) continue;
+                    using (var cmd = new OdbcCommand(s, con))
+                    {
+                        try { cmd.ExecuteNonQuery(); }
+                        catch (OdbcException) when (s.StartsWith("INSERT", StringComparison.OrdinalIgnoreCase)) { all = false; }
+                    }
+                }
+            }
+            return all;
+        }
+
+        private static string FindRoot()
+        {
+            string d = AppDomain.CurrentDomain.BaseDirectory;
+            while (d != null && !File.Exists(Path.Combine(d, "Product.sln"))) d = Path.GetDirectoryName(d);
+            return d;
+        }
+    }
+
+    [CollectionDefinition("site")]
+    public class SiteCollection : ICollectionFixture<SiteFixture> { }
+}
