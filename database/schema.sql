@@ -1540,6 +1540,9 @@ CREATE TABLE Vulnerability (
     Vul_ID citext
 );
 
+-- History rows are per computer (SingleAttribute writes Computer_Idn, ChangeDate, ...; DeleteComputer clears them).
+ALTER TABLE History ADD COLUMN IF NOT EXISTS Computer_Idn int;
+ALTER TABLE History ADD COLUMN IF NOT EXISTS ChangeDate timestamp;
 -- ==================== end of 002_DorteRen ====================
 
 -- ===== Part 005 (patch-campaign automation) and the suite classes it calls: begin =====
@@ -1862,3 +1865,20 @@ CREATE TABLE MP_ReportList (
 -- The SLM reports (007, run by the site) read a licence's secondary product too.
 ALTER TABLE SLM_SoftwareLicense ADD COLUMN IF NOT EXISTS SecProdAssociation int;
 -- ==================== end of 003_DorteRen ====================
+
+-- ==================== 002_DorteRen ====================
+-- Per-computer tables SingleDatabase.DeleteComputer clears (TableOrder); only the key column is used.
+CREATE TABLE PWM_State_Consumption (Computer_Idn int);
+CREATE TABLE DeviceMonitorComputer (Computer_Idn int);
+CREATE TABLE FileInfoInstance (Computer_Idn int);
+CREATE TABLE PxeHoldingQueue (Computer_Idn int);
+CREATE TABLE CVDetected (Computer_Idn int);
+CREATE TABLE CVResults (Computer_Idn int);
+CREATE TABLE PWM_WEEKLY_HISTORY (Computer_Idn int);
+CREATE TABLE PWM_WEEKLY_USAGE (Computer_Idn int);
+CREATE TABLE PWM_CLIENT_INFO (Computer_Idn int);
+CREATE TABLE PWM_HISTORICAL_DATA (Computer_Idn int);
+-- History rows are per computer (SingleAttribute writes Computer_Idn, ChangeDate, ...; DeleteComputer clears them).
+ALTER TABLE History ADD COLUMN IF NOT EXISTS Computer_Idn int;
+ALTER TABLE History ADD COLUMN IF NOT EXISTS ChangeDate timestamp;
+-- ==================== end of 002_DorteRen ====================

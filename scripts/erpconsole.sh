@@ -3,7 +3,7 @@
 #   scripts/erpconsole.sh [--user NAME]
 # Uses the X display in DISPLAY when there is one, else a virtual one (Xvfb, through xvfb-run).
 # Before it starts, stubs/CoreSetup (stand-in for the core's setup) records the read-only reporting
-# connection in Mono's registry.
+# connection in Mono's registry, and stubs/uxtheme stands in for uxtheme.dll (built with gcc).
 # --user runs it as another console user (appSettings ConsoleUser of a copy of its config file);
 # the sample user CORE\Guest holds no rights on the console and gets the "no rights" message.
 cd "$(dirname "$0")/.." || exit 1
@@ -35,6 +35,10 @@ t.write(sys.argv[1])
 PY
   BIN=$RUNBIN
 fi
+
+# uxtheme.dll (Windows visual styles) stand-in for the arrow tree views: stubs/uxtheme.
+gcc -shared -fPIC -o run/libuxtheme.so stubs/uxtheme/uxtheme.c || exit 1
+export LD_LIBRARY_PATH=$ROOT/run${LD_LIBRARY_PATH:+:$LD_LIBRARY_PATH}
 
 cd "$BIN" || exit 1
 export MONO_IOMAP=all

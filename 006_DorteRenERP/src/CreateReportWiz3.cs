@@ -17,8 +17,6 @@ using DorteRen.WinConsole;
 
 using SolneNix.Utility;
 
-using SolneNix.USAS.BERP;
-using SolneNix.USAS.ADO;
 
 namespace DorteRen.ERP
 {

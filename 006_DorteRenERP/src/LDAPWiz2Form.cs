@@ -5,7 +5,6 @@
  * UpdateForm copies addon values into the controls and UpdateObject copies them back. GoToNext
  * passes the same addon to LDAPWiz3Form and shows it without waiting for it.
  */
-using SolneNix.DPI_Log;
 using SolneNix.Utility;
 using DorteRen.DTS;
 using DorteRen.WinConsole;

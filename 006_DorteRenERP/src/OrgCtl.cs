@@ -1,4 +1,3 @@
-using DorteRen.WinErpFunc;
 using DorteRen.WinConsole;
 using DorteRen.Database;
 using DorteRen.Database.Common;
@@ -6,14 +5,9 @@ using System;
 using System.Windows.Forms;
 using System.Drawing;
 using System.Data;
-using SolneNix.Utilities;
 using SolneNix.QuabeRex;
 using System.Data.SqlClient;
 using System.DirectoryServices;
-using SolneNix.DPI_Functions;
-using SolneNix.DCMClasses;
-using SolneNix.Registry;
-using DorteRen.ERP.SoftwareCost;
 
 namespace DorteRen.ERP {
 	public class OrgCtl : ELToolBarCtl {

@@ -8,10 +8,7 @@
  */
 namespace DorteRen.ERP
 {
-	using SolneNix.DPI_Base;
 	using SolneNix.QuabeRex;
-	using SolneNix.DPI_Errors;
-	using SolneNix.DPI_Types;
 	using DorteRen.Database;
 	using Microsoft.Win32;
 	using System;

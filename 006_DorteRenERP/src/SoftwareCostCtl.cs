@@ -9,11 +9,9 @@
  */
 namespace DorteRen.ERP
 {
-	using SolneNix.DPI_Base;
 	using SolneNix.QuabeRex;
-	using SolneNix.DPI_Errors;
-	using SolneNix.DPI_Types;
 	using DorteRen.SoftwareCost;
+	using DorteRen.WinConsole;
 	using Microsoft.Win32;
 	using System;
 	using System.Drawing;

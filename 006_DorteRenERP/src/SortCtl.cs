@@ -11,6 +11,8 @@ using System;
 using System.Drawing;
 using System.ComponentModel;
 using System.Windows.Forms;
+using DorteRen.WinConsole;
+using DorteRen.Database;
 
 namespace DorteRen.ERP
 {

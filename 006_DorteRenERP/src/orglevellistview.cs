@@ -10,7 +10,6 @@ using System;
 using System.Windows.Forms;
 using Microsoft.Win32;
 using DorteRen.Database;
-using DorteRen.Database.DAL;
 using DorteRen.Utility;
 
 namespace DorteRen.ERP

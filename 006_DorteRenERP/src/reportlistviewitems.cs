@@ -6,7 +6,6 @@
  */
 using System.Windows.Forms;
 using DorteRen.Database;
-using DorteRen.Database.DAL;
 using DorteRen.Utility;
 
 namespace DorteRen.ERP

@@ -10,15 +10,16 @@ namespace DorteRen.Tests
 	[Collection("db")]
 	public class InventoryTests
 	{
-		/// <summary>The Computer object with its "ID" and "Device Name" attributes, as the core's metadata names them.</summary>
+		/// <summary>The Computer object with its "ID" and "Device Name" attributes, as the core's metadata names them
+		/// (no parent table: Computer is the root table DeleteComputer starts from).</summary>
 		private static SingleDatabase WithComputerMetadata()
 		{
 			SingleDatabase db = Db.Open();
 			Assert.True(db.AddObject("Computer", "computer.bmp"), db.LastError);
 			SingleObject so = new SingleObject();
 			so.DB = db;
-			Assert.True(db.AddAttribute(so.GetRelByBNF("Computer"), "ID", "INT", 4, "", "Computer", "Computer_Idn"), db.LastError);
-			Assert.True(db.AddAttribute(so.GetRelByBNF("Computer"), "Device Name", "VARCHAR", 255, "", "Computer", "DeviceName"), db.LastError);
+			Assert.True(db.AddAttribute(so.GetRelByBNF("Computer"), "ID", "INT", 4, "", "Computer", "Computer_Idn", -1, true, ""), db.LastError);
+			Assert.True(db.AddAttribute(so.GetRelByBNF("Computer"), "Device Name", "VARCHAR", 255, "", "Computer", "DeviceName", -1, false, ""), db.LastError);
 			return db;
 		}
 

@@ -74,6 +74,25 @@ namespace DorteRen.Database
         }
 
         /// <summary>An attribute path without its double quotes (Computer."Device Name" -> Computer.Device Name).</summary>
+        /// <summary>BuildSQL of attributes given comma-separated (the report wizard keeps them so).</summary>
+        public string BuildSQL(string sAttributes, string sWhere, string[] sSort)
+        {
+            return BuildSQL(string.IsNullOrEmpty(sAttributes) ? new string[0] : sAttributes.Split(','), sWhere, sSort);
+        }
+
+        /// <summary>Adds the root "Combined" holding the two roots, for reports over computers and devices together.</summary>
+        public void BuildCombined(string sFirst, string sSecond)
+        {
+            if (GetObject("Combined") != null) return;
+            SingleObject combined = new SingleObject("Combined");
+            foreach (string s in new string[] { sFirst, sSecond })
+            {
+                SingleObject so = GetObject(s);
+                if (so != null) combined.Children.Add(so);
+            }
+            m_Objects["Combined"] = combined;
+        }
+
         public static string RemoveDoubleQuotesFromBNF(string sBNF)
         {
             return sBNF == null ? null : sBNF.Replace("\"", "");

@@ -26,6 +26,7 @@ namespace DorteRen.Database
         DTS = 1000000,
         DBDR = 1000001,
         ERP = 1000002,
+        ERP_ADMIN = 1000003,
         CE = 1000004,
         RD = 1000005,
         AC = 1000006,
@@ -54,5 +55,7 @@ namespace DorteRen.Database
         ALL = -1,
         USER = 0,
         REPORT = 1,
+        DEVICE = 0,
+        ANY = -1,
     }
 }

@@ -13,6 +13,9 @@ namespace DorteRen.Database
     public class SingleShared
     {
         public const int NOT_EXIST = -1;
+        /// <summary>Roots of the device and the computer objects.</summary>
+        public const string DEVICEROOT = "Device";
+        public const string COMPUTERROOT = "Computer";
         public const string UNMODELEDDATA = QuabeRex.UNMODELEDTABLE;
         /// <summary>Root of the asset-management objects (see CompAttrPicker2.ROOTNAMES).</summary>
         public const string ASSETMANAGEMENT = "Asset Management";

@@ -21,6 +21,8 @@ namespace DorteRen.Utility
         CyviViaPatch = 11,
         ActivityCenter = 12,
         LDLSADMIN = 13,
-        AUDIT_CONTROLS = 14
+        AUDIT_CONTROLS = 14,
+        // Report products of the ERP console (report wizard, saved queries).
+        DS_COMPUTER = 15, DS_DEVICE = 16, DS_COMBINED = 17, DMS = 18, MSS = 19, ALLPRODUCTS = 20, ANDROMEDA = 21, ASSETCONTROL = 22
     }
 }

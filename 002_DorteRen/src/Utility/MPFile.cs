@@ -9,6 +9,18 @@ namespace DorteRen.Utility
 {
     public static class MPFile
     {
+        /// <summary>Whether a folder exists; with bCreate a missing one is made (bAsk: only after the user agrees).</summary>
+        public static bool CheckDir(string sDir, bool bCreate, bool bAsk)
+        {
+            if (string.IsNullOrEmpty(sDir) || System.IO.Directory.Exists(sDir)) return true;
+            if (!bCreate) return false;
+            if (bAsk && System.Windows.Forms.MessageBox.Show("Create the folder " + sDir + "?", sDir,
+                System.Windows.Forms.MessageBoxButtons.YesNo) != System.Windows.Forms.DialogResult.Yes)
+                return false;
+            try { System.IO.Directory.CreateDirectory(sDir); return true; }
+            catch { return false; }
+        }
+
         public static string LoadTextFile(string sFile)
         {
             try

@@ -1,0 +1,10 @@
+/*
+ * The console screens name the arrow tree view under DorteRen.Database.Common; it is the
+ * DorteRen.Utility.ArrowTreeView of the database library.
+ */
+namespace DorteRen.Database.Common
+{
+	public class ArrowTreeView : DorteRen.Utility.ArrowTreeView
+	{
+	}
+}
