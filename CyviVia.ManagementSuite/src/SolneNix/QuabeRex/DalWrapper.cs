@@ -23,10 +23,18 @@ namespace SolneNix.QuabeRex
         /// <summary>The column masks of a NoDAL report: [0, i] the display mask, [1, i] the type (INT, DATE, DATETIME or text).</summary>
         public string[,] Masks;
 
-        /// <summary>The core's database; callers hand on their connection string protected (SecureUtility), as QuabeRex keeps it.</summary>
+        /// <summary>
+        /// The connection string in clear: the inventory library hands on its string protected (SecureUtility),
+        /// as QuabeRex keeps it; the suite's own callers pass it plain (a plain one always holds a ';').
+        /// </summary>
+        private static string Plain(string sConString)
+        {
+            return string.IsNullOrEmpty(sConString) || sConString.Contains(";") ? sConString : CyviVia.ManagementSuite.Database.SecureUtility.UnProtect(sConString);
+        }
+
         private static CyviVia.ManagementSuite.Database.Database OpenCore(string sConString)
         {
-            return new CyviVia.ManagementSuite.Database.Database(CyviVia.ManagementSuite.Database.SecureUtility.UnProtect(sConString));
+            return new CyviVia.ManagementSuite.Database.Database(Plain(sConString));
         }
 
         /// <summary>Binds this wrapper to the data-access layer of the database the connection string names.</summary>
@@ -134,7 +142,7 @@ namespace SolneNix.QuabeRex
         {
             if (NoDAL) return sWhere;
             object sort = sSort, group = sGroup, display = sDisplay;
-            return m_dal.GetSQL(CyviVia.ManagementSuite.Database.SecureUtility.UnProtect(sConString), sWhere, ref sort, ref group, ref display, iNum);
+            return m_dal.GetSQL(Plain(sConString), sWhere, ref sort, ref group, ref display, iNum);
         }
 
         /// <summary>
