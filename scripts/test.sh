@@ -8,10 +8,13 @@ export MONO_IOMAP=all
 dotnet build Product.sln -c Debug -nologo -v q || { echo "build failed"; echo "0 passed, 1 failed"; exit 1; }
 RUNNER=$(ls ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe 2>/dev/null | head -1)
 [ -n "$RUNNER" ] || { echo "xunit.runner.console 2.9.3 not restored"; echo "0 passed, 1 failed"; exit 1; }
+# uxtheme.dll stand-in for the console's tree views (stubs/uxtheme), found by Mono through LD_LIBRARY_PATH.
+mkdir -p run && gcc -shared -fPIC -o run/libuxtheme.so stubs/uxtheme/uxtheme.c || exit 1
+export LD_LIBRARY_PATH=$ROOT/run${LD_LIBRARY_PATH:+:$LD_LIBRARY_PATH}
 STARTED_DB=0
 if [ -x scripts/db.sh ]; then
   bash scripts/db.sh status >/dev/null 2>&1 || STARTED_DB=1
-  bash scripts/db.sh start --fresh || { echo "database did not start"; echo "0 passed, 1 failed"; exit 1; }
+  bash scripts/db.sh start --fresh --sample || { echo "database did not start"; echo "0 passed, 1 failed"; exit 1; }
 fi
 OUT=$(mktemp -d)
 RC=0

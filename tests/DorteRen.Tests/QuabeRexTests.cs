@@ -43,9 +43,11 @@ namespace DorteRen.Tests
 		public void DetectsTypeAndVersion()
 		{
 			QuabeRex q = Open();
+			string sOld = q.Get_SingleValue("SELECT MDVERSION FROM METASYSTEMS WHERE SYSTEM_IDN = 0");
 			q.Execute_Statement("DELETE FROM METASYSTEMS WHERE SYSTEM_IDN = 0");
-			Assert.Equal(QuabeRex.DB_TYPE.SINGLE, q.Type);
-			Assert.Equal(QuabeRex.DB_VERSION.VER_952, q.Version); // no MDVERSION: told by the tables present (SLM_LicenseUpgradeREF)
+			QuabeRex q0 = Open();
+			Assert.Equal(QuabeRex.DB_TYPE.SINGLE, q0.Type);
+			Assert.Equal(QuabeRex.DB_VERSION.VER_952, q0.Version); // no MDVERSION: told by the tables present (SLM_LicenseUpgradeREF)
 
 			Assert.True(q.Execute_Statement("INSERT INTO METASYSTEMS (METASYSTEMS_IDN, SYSTEM_IDN, MDVERSION) VALUES (0, 0, '9.60.1')"), q.LastError);
 			try
@@ -55,6 +57,8 @@ namespace DorteRen.Tests
 			finally
 			{
 				q.Execute_Statement("DELETE FROM METASYSTEMS WHERE SYSTEM_IDN = 0");
+				if (sOld != null)
+					q.Execute_Param("INSERT INTO METASYSTEMS (METASYSTEMS_IDN, SYSTEM_IDN, MDVERSION) VALUES (0, 0, ?)", new[] { "MDVERSION" }, new[] { sOld });
 			}
 		}
 	}
