@@ -1543,6 +1543,11 @@ CREATE TABLE Vulnerability (
 -- History rows are per computer (SingleAttribute writes Computer_Idn, ChangeDate, ...; DeleteComputer clears them).
 ALTER TABLE History ADD COLUMN IF NOT EXISTS Computer_Idn int;
 ALTER TABLE History ADD COLUMN IF NOT EXISTS ChangeDate timestamp;
+-- Add-on rules may be restricted to the active context (AddonDatabase.AddConfig/UpdateConfig/GetConfig).
+ALTER TABLE MP_AddOn_Config ADD COLUMN IF NOT EXISTS RestrictActiveCtxOption int DEFAULT 0;
+-- Console users inherit the scopes of their console-user groups (SingleDatabase.GetScopesForUser).
+ALTER TABLE ConsoleUserGroup ADD COLUMN IF NOT EXISTS Group_Idn int;
+ALTER TABLE ConsoleUserGroup ADD COLUMN IF NOT EXISTS User_Idn int;
 -- ==================== end of 002_DorteRen ====================
 
 -- ===== Part 005 (patch-campaign automation) and the suite classes it calls: begin =====

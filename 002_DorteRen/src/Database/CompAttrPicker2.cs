@@ -203,7 +203,7 @@ namespace DorteRen.Database
 				SetImage(tnChild,soChild.Bitmap);
 
 				BuildNodes(tnChild,ref soChild);	
-				tn.Nodes.Insert(FindSpot(tn,tnChild.Text,true),tnChild);
+				tn.Nodes.Insert(Math.Max(0, FindSpot(tn,tnChild.Text,true)),tnChild);
 			}
 			BuildAttributes(tn,so);
 		}
@@ -257,7 +257,7 @@ namespace DorteRen.Database
 					SetImage(tn,sType );		
 				}
 
-				tnParent.Nodes.Insert(FindSpot(tnParent,sa.Name,false),tn);
+				tnParent.Nodes.Insert(Math.Max(0, FindSpot(tnParent,sa.Name,false)),tn);
 			}
 		}
 		public int FindSpot(TreeNode parent, string Name, bool IsClass)

@@ -1,0 +1,34 @@
+using System;
+using System.IO;
+using System.Xml;
+using DorteRen.Database.DBSetup;
+using Xunit;
+
+namespace DorteRen.Tests
+{
+	/// <summary>DB-13: a datamart file in the core folder: a table added and saved is found again after reloading.</summary>
+	public class DataMartXmlTests
+	{
+		[Fact]
+		public void AddedTableSurvivesSaveAndReload()
+		{
+			string name = "dbtest_datamart.xml";
+			string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, name);
+			File.WriteAllText(path, "<schema>\r\n</schema>");
+
+			LDDataMartXML dm = new LDDataMartXML(name);
+			XmlElement table = dm.CreateTable("DBTestTable", "test", true, false, "DBTest Thing", "Computer", "Computer", 1, "", false);
+			dm.AddColumn(ref table, "Colour", "Colour", "Varchar", 32, false, true);
+			Assert.True(dm.Add(table));
+			dm.Save();
+
+			LDDataMartXML back = new LDDataMartXML(name);
+			XmlNode found = back.FindTable("DBTest Thing", "Computer");
+			Assert.NotNull(found);
+			Assert.Equal("DBTestTable", found.Attributes["name"].Value);
+			Assert.Null(back.FindTable("DBTest Thing", "Other"));
+			Assert.True(back.DeleteTable("DBTest Thing", "Computer"));
+			File.Delete(path);
+		}
+	}
+}
