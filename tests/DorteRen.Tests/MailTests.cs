@@ -1,0 +1,46 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using DorteRen.Database;
+using Xunit;
+
+namespace DorteRen.Tests
+{
+	/// <summary>DB-11: MPEmail sends with the SMTP settings of MP_Configuration (the sample's: 127.0.0.1:587, the sink).</summary>
+	[Collection("db")]
+	public class MailTests
+	{
+		[Fact]
+		public void SendsThroughTheConfiguredServer()
+		{
+			string root = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../.."));
+			bool running = File.Exists(Path.Combine(root, "run/smtpsink.pid"));
+			if (!running) Sink(root, "start 587");
+			try
+			{
+				SingleDatabase db = Db.Open();
+				MPEmail mail = new MPEmail(db);
+				string subject = "DB-11 " + Guid.NewGuid().ToString("N");
+				mail.To = new System.Collections.Generic.List<string> { "admin@localhost" };
+				mail.Subject = subject;
+				mail.Body = "report";
+				Assert.True(mail.Send());
+				Assert.Contains(Directory.GetFiles(Path.Combine(root, "run/mail"), "*.eml"), f => File.ReadAllText(f).Contains(subject));
+
+				mail.Port = 2525;
+				Assert.False(mail.Send());
+			}
+			finally
+			{
+				if (!running) Sink(root, "stop");
+			}
+		}
+
+		private static void Sink(string root, string args)
+		{
+			using (Process p = Process.Start(new ProcessStartInfo("bash", "scripts/smtpsink.sh " + args) { WorkingDirectory = root, UseShellExecute = false }))
+				p.WaitForExit();
+		}
+	}
+}
