@@ -1,5 +1,5 @@
-using System;
 using System.Data;
+using CyviVia.ManagementSuite.Data;
 using SolneNix.QuabeRex;
 
 namespace DorteRen.Database
@@ -17,7 +17,7 @@ namespace DorteRen.Database
         {
             ID = QuabeRex.GetInt(dr["Query_Idn"]);
             ConsoleUserIdn = QuabeRex.GetInt(dr["ConsoleUser_Idn"]);
-            QueryType = Convert.IsDBNull(dr["QueryType"]) ? QuabeRex.NOT_EXIST : Convert.ToInt32(dr["QueryType"]);
+            QueryType = RowHelper.GetInt(dr, "QueryType", QuabeRex.NOT_EXIST);
             Name = dr["Name"].ToString().TrimEnd();
             UserName = dr["UserName"].ToString().TrimEnd();
         }

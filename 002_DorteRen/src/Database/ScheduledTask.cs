@@ -1,5 +1,5 @@
-using System;
 using System.Data;
+using CyviVia.ManagementSuite.Data;
 using SolneNix.QuabeRex;
 
 namespace DorteRen.Database
@@ -19,7 +19,7 @@ namespace DorteRen.Database
         {
             Idn = QuabeRex.GetInt(dr["LD_TASK_IDN"]);
             TaskName = dr["TASK_NAME"].ToString().TrimEnd();
-            ConsoleUserIdn = Convert.IsDBNull(dr["CONSOLEUSER_IDN"]) ? QuabeRex.NOT_EXIST : Convert.ToInt32(dr["CONSOLEUSER_IDN"]);
+            ConsoleUserIdn = RowHelper.GetInt(dr, "CONSOLEUSER_IDN", QuabeRex.NOT_EXIST);
         }
     }
 }

@@ -1,5 +1,5 @@
-using System;
 using System.Data;
+using CyviVia.ManagementSuite.Data;
 using SolneNix.QuabeRex;
 
 namespace DorteRen.Database
@@ -15,8 +15,8 @@ namespace DorteRen.Database
         public ScheduledTaskMachine(DataRow dr)
         {
             TaskIdn = QuabeRex.GetInt(dr["LD_TASK_IDN"]);
-            ComputerIdn = Convert.IsDBNull(dr["COMPUTER_IDN"]) ? QuabeRex.NOT_EXIST : Convert.ToInt32(dr["COMPUTER_IDN"]);
-            Status = Convert.IsDBNull(dr["MAC_STATUS"]) ? QuabeRex.NOT_EXIST : Convert.ToInt32(dr["MAC_STATUS"]);
+            ComputerIdn = RowHelper.GetInt(dr, "COMPUTER_IDN", QuabeRex.NOT_EXIST);
+            Status = RowHelper.GetInt(dr, "MAC_STATUS", QuabeRex.NOT_EXIST);
             Message = dr["RETCODE_MESSAGE"].ToString();
         }
     }

@@ -1,5 +1,5 @@
-using System;
 using System.Data;
+using CyviVia.ManagementSuite.Data;
 using SolneNix.QuabeRex;
 
 namespace DorteRen.Database
@@ -16,7 +16,7 @@ namespace DorteRen.Database
         {
             ID = QuabeRex.GetInt(dr["Scope_Idn"]);
             Name = dr["Name"].ToString().TrimEnd();
-            ScopeType = Convert.IsDBNull(dr["ScopeType"]) ? QuabeRex.NOT_EXIST : Convert.ToInt32(dr["ScopeType"]);
+            ScopeType = RowHelper.GetInt(dr, "ScopeType", QuabeRex.NOT_EXIST);
             BNF = dr["BNF"].ToString();
         }
     }
