@@ -3,7 +3,7 @@
  * the import and active-rule flags on the shared ERP_LDAPAddon. A LDAPBrowseForm is built once
  * from the inherited AdRoot and AdRootDSE and is reused by Browse to fill the container box.
  * UpdateForm copies addon values into the controls and UpdateObject copies them back. GoToNext
- * passes the same addon to LDAPWiz3Form and shows it without waiting for it.
+ * passes the same addon to LDAPWiz3Form and shows it modally, so the caller refreshes after the sync.
  */
 using SolneNix.Utility;
 using DorteRen.DTS;
@@ -199,8 +199,8 @@ namespace DorteRen.ERP
 
 		#region Wizard Methods
 		/// <summary>
-		/// The next step shows non-modally after base.GoToNext, so this method returns without
-		/// waiting for it.
+		/// The next step shows modally after base.GoToNext, so this method returns once it is
+		/// finished or cancelled.
 		/// </summary>
 		protected override void GoToNext() {
 			LDAPWiz3Form frm = new LDAPWiz3Form();
@@ -209,7 +209,7 @@ namespace DorteRen.ERP
 			frm.UpdateForm();
 			this.SetPosition(this, frm);
 			base.GoToNext();
-			frm.Show(this.Owner);
+			frm.ShowDialog(this.Owner);
 		}
 		public override void UpdateForm() {
 			txtLevel.Text = AddOn.StartContainer;

@@ -176,6 +176,8 @@ namespace DorteRen.ERP
 						AuthenticationTypes.Anonymous);
 				else
 					RootDSE = new DirectoryEntry("LDAP://" + AddOn.Server.Name + "/RootDSE", AddOn.Server.User, EncryptDecrypt.ToInsecureString(AddOn.Server.Password));
+				// Mono's DirectoryEntry binds and reads the root DSE when its Name is first read.
+				_ = RootDSE.Name;
 
 				// With no start container, the search base is defaultNamingContext for anonymous
 				// binds or the server root for credentialed ones. With a container, it is prefixed
@@ -183,7 +185,7 @@ namespace DorteRen.ERP
 				if (AddOn.StartContainer.Length == 0)
 				{
 					if (AddOn.Server.Anonymous)
-						baseEntry = new DirectoryEntry("LDAP://" + (string)RootDSE.Properties["defaultNamingContext"].Value);
+						baseEntry = new DirectoryEntry("LDAP://" + AddOn.Server.Name + "/" + (string)RootDSE.Properties["defaultNamingContext"].Value);
 					else
 						baseEntry = new DirectoryEntry("LDAP://" + AddOn.Server.Name, AddOn.Server.User, EncryptDecrypt.ToInsecureString(AddOn.Server.Password));
 				}
@@ -191,7 +193,7 @@ namespace DorteRen.ERP
 				{
 					if (AddOn.Server.Anonymous)
 						baseEntry = new DirectoryEntry("LDAP://" + 
-							AddOn.StartContainer + "," + 
+							AddOn.Server.Name + "/" + AddOn.StartContainer + "," + 
 							(string)RootDSE.Properties["defaultNamingContext"].Value);
 					else
 						baseEntry = new DirectoryEntry("LDAP://" + 
@@ -207,6 +209,7 @@ namespace DorteRen.ERP
 			catch (Exception ex)
 			{
 				SetText(Properties.Resources.Error1 + ex.Message + ".");
+				EnableItems(true);
 				return;
 			}
 
@@ -218,7 +221,18 @@ namespace DorteRen.ERP
 			dsLookForBaseOU.SearchScope = SearchScope.Subtree;
 			dsLookForBaseOU.PageSize = 100;
 			
-			SearchResultCollection mySearchResultCol = dsLookForBaseOU.FindAll();
+			SearchResultCollection mySearchResultCol;
+			try
+			{
+				mySearchResultCol = dsLookForBaseOU.FindAll();
+			}
+			catch (Exception ex)
+			{
+				// e.g. a start container that is not in the directory
+				SetText(Properties.Resources.Error1 + ex.Message + ".");
+				EnableItems(true);
+				return;
+			}
 			string sDistinguishedName;
 			DirectoryEntry de;
 			foreach (SearchResult mySR in mySearchResultCol)
@@ -327,7 +341,7 @@ namespace DorteRen.ERP
 				SetText(Properties.Resources.Cancelled_by_user);
 
 			// Clean up flags and labels
-			btnSync.Enabled = Next.Enabled = txtMessages.Enabled = true;
+			EnableItems(true);
 		}
 
 		/// <summary>
@@ -408,6 +422,15 @@ namespace DorteRen.ERP
 		private delegate void EnableItemsCallback(bool b);
 		
 		private delegate void SetTextCallback(string text);
+
+		/// <summary>Callable from any thread, like SetText: turns the sync button, Finish and the messages on or off.</summary>
+		private void EnableItems(bool b)
+		{
+			if (btnSync.InvokeRequired)
+				this.Invoke(new EnableItemsCallback(EnableItems), new object[] {b});
+			else
+				btnSync.Enabled = Next.Enabled = txtMessages.Enabled = b;
+		}
 
 		/// <summary>
 		/// Callable from any thread: off the UI thread it re-invokes itself through Invoke, which

@@ -6,6 +6,9 @@ using DorteRen.ERP;
 using DorteRen.WinConsole;
 using Xunit;
 
+// One console user fixture (fixed ids) and one WinForms thread at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace ERPConsole.Tests
 {
 	/// <summary>

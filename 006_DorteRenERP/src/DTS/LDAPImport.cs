@@ -89,6 +89,11 @@ namespace DorteRen.DTS
 				{
 					string value = item.Translate(Property(sr, item.LDAP));
 					SingleAttribute target = new SingleAttribute(db, item.DB);
+					if (target.RelIdn == SingleShared.NOT_EXIST)
+					{
+						Message(item.DB + ": no such inventory attribute.");
+						continue;
+					}
 					string sql = "UPDATE " + target.Table + " SET " + target.Column + " = ? WHERE Computer_Idn IN " +
 						"(SELECT Computer_Idn FROM " + key.Table + " WHERE " + key.Column + " = ?)";
 					if (db.Execute_Param(sql, new string[] { "Value", "Key" }, new object[] { value, keyValue }))

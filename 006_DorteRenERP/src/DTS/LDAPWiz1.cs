@@ -60,6 +60,8 @@ namespace DorteRen.DTS
 				DirectoryEntry dse = chkAnon.Checked
 					? new DirectoryEntry("LDAP://" + server + "/RootDSE", "", "", AuthenticationTypes.Anonymous)
 					: new DirectoryEntry("LDAP://" + server + "/RootDSE", txtUser.Text, txtPassword.Text);
+				// Mono's DirectoryEntry binds and reads the root DSE when its Name is first read.
+				_ = dse.Name;
 				string dc = (string)dse.Properties["defaultNamingContext"].Value;
 				LDAPForm.AdRootDSE = dse;
 				LDAPForm.AdRoot = chkAnon.Checked
