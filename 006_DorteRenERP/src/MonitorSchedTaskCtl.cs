@@ -217,7 +217,7 @@ namespace DorteRen.ERP
 					UserTaskUserNode un = GetUserNode(tn.Task.ConsoleUserIdn);
 					if (un != null)
 					{
-						for (int i = 0; i < un.Nodes.Count; i++)
+						for (int i = un.Nodes.Count - 1; i >= 0; i--)
 						{
 							MonitorTaskNode tn2 = (MonitorTaskNode)un.Nodes[i];
 							if (tn2.MonitorIdn == tn.MonitorIdn)
@@ -229,7 +229,7 @@ namespace DorteRen.ERP
 				else
 				{
 					// Delete from the all tasks node
-					for (int i = 0; i < AllNode.Nodes.Count; i++)
+					for (int i = AllNode.Nodes.Count - 1; i >= 0; i--)
 					{
 						MonitorTaskNode tn2 = (MonitorTaskNode)AllNode.Nodes[i];
 						if (tn2.MonitorIdn == tn.MonitorIdn)
