@@ -67,6 +67,7 @@ namespace DorteRen.ERP
 		/// Empty means no drag is pending; any other value is the dead zone around the last press.
 		/// </summary>
 		private Rectangle rDragFrom = Rectangle.Empty;
+		private bool bWidthSet = false;
 
 		/// <summary>
 		/// Processes Windows messages.
@@ -74,14 +75,16 @@ namespace DorteRen.ERP
 		/// <param name="message">The Windows <see cref="Message" /> to process.</param>
 		protected override void WndProc(ref Message message) {
 
-			// Before every paint in Details view, the last column's width is set to -2, which in
+			// Before a paint in Details view, the last column's width is set to -2, which in
 			// Windows Forms makes it fill the remaining width; base.WndProc still handles every
-			// message.
+			// message. Under Mono setting the width always repaints the list, so the paint that
+			// follows a setting leaves it alone (else the list repaints without end and the
+			// control's tree is never painted).
 			switch(message.Msg) {
 
 				case 0xf : 
 					// WM_PAINT
-					if (this.View == System.Windows.Forms.View.Details && this.Columns.Count > 0)
+					if (this.View == System.Windows.Forms.View.Details && this.Columns.Count > 0 && (bWidthSet = !bWidthSet))
 						this.Columns[this.Columns.Count-1].Width = -2;
 					break;
 			}

@@ -219,8 +219,10 @@ namespace DorteRen.Database
             return Execute_Param("DELETE FROM MP_IncExc WHERE IncExcIdn = ?", new[] { "IncExcIdn" }, new object[] { iIncExc });
         }
 
+        /// <summary>Renames a list; refused (false) for an edit that ends without a name (Esc, or Enter on an unchanged name under Mono).</summary>
         public bool ChangeName(int iIncExc, string sName, string sDescription)
         {
+            if (string.IsNullOrEmpty(sName)) return false;
             return Execute_Param("UPDATE MP_IncExc SET IncName = ?, Description = ? WHERE IncExcIdn = ?",
                 new[] { "IncName", "Description", "IncExcIdn" }, new object[] { sName, sDescription ?? "", iIncExc });
         }
