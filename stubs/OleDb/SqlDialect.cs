@@ -9,6 +9,7 @@
  *   INSERT t(..) / DELETE t   -> INSERT INTO t(..) / DELETE FROM t (at the start of a statement)
  *   COUNT(...)                -> CAST(COUNT(...) AS int) (SQL Server's COUNT is an int, PostgreSQL's a bigint)
  *   @@IDENTITY                -> lastval()
+ *   LIKE ? / LIKE 'x'         -> ... ESCAPE '' (SQL Server's LIKE has no escape character, PostgreSQL's is "\")
  *   CREATE/ALTER TABLE column types (nvarchar, datetime, bit, image, ...) and IDENTITY(1,1)
  * String literals, quoted names and comments are left as they are. ColumnName gives a result
  * column back the spelling the statement uses (PostgreSQL returns unquoted names in lower case).
@@ -28,6 +29,7 @@ namespace System.Data.OleDb
         private static readonly Regex InsertWithoutInto = new Regex(@"(^|;)(\s*)INSERT\s+(?!INTO\b)(?=[A-Za-z_\u0001])", RegexOptions.IgnoreCase);
         private static readonly Regex DeleteWithoutFrom = new Regex(@"(^|;)(\s*)DELETE\s+(?!FROM\b)(?=[A-Za-z_\u0001])", RegexOptions.IgnoreCase);
         private static readonly Regex Identity = new Regex(@"@@IDENTITY\b", RegexOptions.IgnoreCase);
+        private static readonly Regex Like = new Regex(@"\bLIKE\s+(\?|\u0001\d+\u0001)(?!\s*(\+|\|\||ESCAPE\b))", RegexOptions.IgnoreCase);
         private static readonly Regex Count = new Regex(@"\bCOUNT\s*\(", RegexOptions.IgnoreCase);
         private static readonly Regex TableDdl = new Regex(@"^\s*(CREATE\s+TABLE|ALTER\s+TABLE)\b", RegexOptions.IgnoreCase);
         private static readonly Regex IdentityColumn = new Regex(@"\bIDENTITY\s*\(\s*\d+\s*,\s*\d+\s*\)", RegexOptions.IgnoreCase);
@@ -58,6 +60,7 @@ namespace System.Data.OleDb
             s = InsertWithoutInto.Replace(s, "$1$2INSERT INTO ");
             s = DeleteWithoutFrom.Replace(s, "$1$2DELETE FROM ");
             s = Identity.Replace(s, "lastval()");
+            s = Like.Replace(s, "$0 ESCAPE ''");
             s = WrapCounts(s);
             if (TableDdl.IsMatch(s))
             {
