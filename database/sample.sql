@@ -121,11 +121,13 @@ INSERT INTO MP_Report (MP_Report_Idn, GUID, Product, SubGroup, Name, Description
      '<REPORTS NAME="My workstations" PRODUCT="User" SUBGROUP="" DESCRIPTION="Workstations and their users" URL="Report_Wrapper_Frame.aspx?cr=[ID]" SAMPLEURL="" TYPE="TEXT" SUMMARY="0"><REPORT TYPE="TEXT"><REPORTTITLE>My workstations</REPORTTITLE><PAGETITLE>My workstations</PAGETITLE><WHERE>"Computer"."Type" = ''Workstation''</WHERE><LDPRODUCT>DS_COMPUTER</LDPRODUCT><FIELD>Computer."Device Name"</FIELD><FIELD>Computer."Login Name"</FIELD><COLUMNHDR CSS="">Device Name</COLUMNHDR><COLUMNHDR CSS="">Login Name</COLUMNHDR><SORT>Computer."Device Name"</SORT></REPORT></REPORTS>', '0'),
     (4, '{0B1E3C2A-0000-4000-8000-000000000004}', 'User', 'Monthly', '', '', '', '', '', '', '0');
 
--- Manage Reports: an ERP report group (product 7) holding one saved report.
+-- Manage Reports: an ERP report group (product 7) holding one saved report, as the web site saves it (the URL of
+-- the report's page, run by MP_Report_Exec.aspx?RunReport=1, and its options: output file name and type).
 INSERT INTO MP_AddOn_Groups (MP_AddOn_Groups_Idn, GroupName, IsDisabled, MP_AddOn_Types_Idn, ParentMP_AddOn_Groups_Idn, Product_Idn, SystemGroup) VALUES
     (20, 'Monthly reports', 0, NULL, NULL, 7, 0);
 INSERT INTO MP_ReportList (MP_ReportList_Idn, ReportName, Description, URL, Options, ReportTypeIdn) VALUES
-    (1, 'Monthly computer list', 'Every managed computer, mailed monthly', 'MP_Report_Exec.aspx?RunReport=1', '', 1);
+    (1, 'Monthly computer list', 'Every managed computer, mailed monthly', 'http://127.0.0.1:8080/Report_Wrapper_Frame.aspx?cr=3',
+     'filename=Monthly_computer_list&outputType=HTML&EmailType=Link&', 1);
 INSERT INTO MP_Reports_Members (MP_Addon_Groups_Idn, MP_ReportList_Idn) VALUES (20, 1);
 
 -- Include/Exclude Lists: a list on the computer type.
@@ -140,11 +142,15 @@ INSERT INTO MPIncComputerType (IncExcIdn, MPComputerType_Idn, Type) VALUES (1, 1
 INSERT INTO MP_SortAttrs (Attribute, TableName) VALUES ('Computer.OS.Name', 'MP_Sort_OSName');
 INSERT INTO MP_Sort_OSName (SortValue, OrderIdn) VALUES ('Windows Server 2019', 1), ('Windows 11 Pro', 2);
 
--- Monitor Tasks: two scheduled tasks, the first one monitored.
+-- Monitor Tasks: two scheduled tasks of the administrator, to drop on the monitored tasks.
 INSERT INTO LD_TASK (LD_TASK_IDN, TASK_NAME, Name, CONSOLEUSER_IDN, TASK_STATUS) VALUES
     (1, 'Deploy office suite', 'Deploy office suite', 1, 0),
     (2, 'Inventory scan', 'Inventory scan', 1, 0);
-INSERT INTO MP_MonitorTask (MP_MonitorTask_Idn, TaskIdn, TaskName, TaskType) VALUES (1, 1, 'Deploy office suite', 0);
+
+-- Organizations, Scope Synchronization: two scopes of the kinds it reads (ScopeType other than 0 and 1).
+INSERT INTO Scope (Scope_Idn, Name, Description, ScopeType, BNF, ParentScope_Idn) VALUES
+    (2, 'Head office', 'Computers of the head office', 2, NULL, 0),
+    (3, 'Branch offices', 'Computers of the branch offices', 3, NULL, 0);
 -- ==================== end of 006_DorteRenERP ====================
 
 -- ==================== 003_DorteRen / 007_DorteRenERP (report web site) ====================
@@ -170,6 +176,85 @@ INSERT INTO MP_LicSoftware (SoftwareId, Vendor, ProductName, Version) VALUES
 INSERT INTO SLM_SoftwareLicense (SLM_SoftwareLicense_Idn, Name, PriProdAssociation, Quantity, PurchaseQuantity) VALUES
     (1, 'Acme Office site licence', 501, 5, 5);
 -- ==================== end of 003_DorteRen / 007_DorteRenERP ====================
+
+-- ==================== 003_DorteRen WEB-6..10 (query matrix, device summary, upgrade readiness, dashboard) ====================
+-- Console queries counted by the query (matrix) report 103 and listed by its drill-down; the readiness queries of report 105.
+INSERT INTO Query (Query_Idn, ConsoleUser_Idn, QueryType, Name, Filter, QuerySQL) VALUES
+    (11, 1, 0, 'Workstations', '"Computer"."Type" = "Workstation"', 'SELECT A0.Computer_Idn, A0.DeviceName AS "Device Name" FROM Computer A0 WHERE A0.Type = ''Workstation'''),
+    (12, 1, 0, 'Workstations with a login', '"Computer"."Type" = "Workstation" AND "Computer"."Login Name" EXISTS', 'SELECT A0.Computer_Idn, A0.DeviceName AS "Device Name", A0.LoginName AS "Login Name" FROM Computer A0 WHERE A0.Type = ''Workstation'' AND A0.LoginName IS NOT NULL'),
+    (13, 1, 0, 'Servers', '"Computer"."Type" = "Server"', 'SELECT A0.Computer_Idn, A0.DeviceName AS "Device Name" FROM Computer A0 WHERE A0.Type = ''Server'''),
+    (14, 1, 0, 'Servers with a login', '"Computer"."Type" = "Server" AND "Computer"."Login Name" EXISTS', 'SELECT A0.Computer_Idn, A0.DeviceName AS "Device Name", A0.LoginName AS "Login Name" FROM Computer A0 WHERE A0.Type = ''Server'' AND A0.LoginName IS NOT NULL'),
+    (15, 1, 0, 'Readiness: ready', '"Computer"."OS"."Name" LIKE "Windows 11%"', NULL),
+    (16, 1, 0, 'Readiness: upgrade', '"Computer"."OS"."Name" LIKE "Windows 10%"', NULL),
+    (17, 1, 0, 'Readiness: replace', '"Computer"."OS"."Name" LIKE "Windows Server%"', NULL);
+INSERT INTO QueryFields (Query_Idn, BNFFields, DispName, Qualifier) VALUES
+    (11, 'Computer.Device Name', 'Device Name', NULL),
+    (12, 'Computer.Device Name', 'Device Name', NULL), (12, 'Computer.Login Name', 'Login Name', NULL),
+    (13, 'Computer.Device Name', 'Device Name', NULL),
+    (14, 'Computer.Device Name', 'Device Name', NULL), (14, 'Computer.Login Name', 'Login Name', NULL),
+    (15, 'Computer.Device Name', 'Device Name', NULL), (15, 'Computer.OS.Name', 'OS Name', NULL),
+    (16, 'Computer.Device Name', 'Device Name', NULL), (16, 'Computer.OS.Name', 'OS Name', NULL),
+    (17, 'Computer.Device Name', 'Device Name', NULL), (17, 'Computer.OS.Name', 'OS Name', NULL);
+INSERT INTO QuerySort (Query_Idn, BNFSort) VALUES (15, 'Computer.Device Name'), (16, 'Computer.Device Name'), (17, 'Computer.Device Name');
+-- 103: a query (matrix) report: a summary row over one row per device type; the cells count the devices of a console
+-- query, the last column is a VBScript formula over other cells, drawn as a gauge by the script in <Script>.
+-- 104: the device summary (search, device list, one device's attributes); 105: upgrade readiness by console query
+-- (its WHERE is the SQL of one device's detail, MP_QueryDetail2.aspx?cr=105&Value=<device name>);
+-- 106 (named Dashboard): the stored dashboard with a bar chart, a pie chart, a gauge and report 103.
+INSERT INTO MP_Report (MP_Report_Idn, GUID, Product, SubGroup, Name, Description, URL, SampleUrl, Type, Data, Summary) VALUES
+    (103, '{0B1E3C2A-0000-4000-8000-000000000103}', 'Combined', 'Devices', 'Device logins', 'Devices per type and the share with a login',
+     'MP_QRFrame.aspx?cr=[ID]', '', 2,
+     '<REPORTS NAME="Device logins" DESCRIPTION="Devices per type and the share with a login" URL="MP_QRFrame.aspx?cr=[ID]"><REPORT TYPE="QUERY"><REPORTTITLE>Devices</REPORTTITLE><SUBTITLE>!SUMMARY</SUBTITLE><REPORTRUNFILE>MP_QueryReport.aspx</REPORTRUNFILE><COLUMNHDR>Devices</COLUMNHDR><COLUMNHDR>With a login</COLUMNHDR><COLUMNHDR>Share with a login</COLUMNHDR><FIELD>SUM</FIELD><FIELD>SUM</FIELD><FIELD>VBS::Round(::Devices::!SUMMARY::2:: / ::Devices::!SUMMARY::1:: * 100)</FIELD><SCRIPT></SCRIPT><SCRIPT></SCRIPT><SCRIPT>Value &amp; " %"</SCRIPT></REPORT>'
+     || '<REPORT TYPE="QUERY"><REPORTTITLE>Devices</REPORTTITLE><SUBTITLE>Workstations</SUBTITLE><FIELD>Administrator\Workstations</FIELD><FIELD>Administrator\Workstations with a login</FIELD><FIELD ControlType="GasGauge" CriticalPercent="20" WarningPercent="50" SafePercent="80" Width="96" Height="96">VBS::Round(::Devices::Workstations::2:: / ::Devices::Workstations::1:: * 100)</FIELD></REPORT>'
+     || '<REPORT TYPE="QUERY"><REPORTTITLE>Devices</REPORTTITLE><SUBTITLE>Servers</SUBTITLE><FIELD>Administrator\Servers</FIELD><FIELD>Administrator\Servers with a login</FIELD><FIELD ControlType="GasGauge" CriticalPercent="20" WarningPercent="50" SafePercent="80" Width="96" Height="96">VBS::Round(::Devices::Servers::2:: / ::Devices::Servers::1:: * 100)</FIELD></REPORT></REPORTS>', '0'),
+    (104, '{0B1E3C2A-0000-4000-8000-000000000104}', 'Asset Control', 'Devices', 'Device summary', 'Find a device and show its inventory',
+     'MP_SummaryFrame.aspx?cr=[ID]', '', 2,
+     '<REPORTS NAME="Device summary" DESCRIPTION="Find a device and show its inventory" URL="MP_SummaryFrame.aspx?cr=[ID]"><REPORT TYPE="SUMMARY"><REPORTTITLE>Device</REPORTTITLE><FIELD>Computer."Device Name"</FIELD><FIELD>Computer."Type"</FIELD><FIELD>Computer."Login Name"</FIELD><COLUMNHDR>Device Name</COLUMNHDR><COLUMNHDR>Type</COLUMNHDR><COLUMNHDR>Login Name</COLUMNHDR></REPORT>'
+     || '<REPORT TYPE="SUMMARY"><REPORTTITLE>Operating system</REPORTTITLE><FIELD>Computer.OS."Name"</FIELD><FIELD>Computer.OS."Version"</FIELD><COLUMNHDR>Name</COLUMNHDR><COLUMNHDR>Version</COLUMNHDR></REPORT>'
+     || '<REPORT TYPE="SUMMARY"><REPORTTITLE>Network</REPORTTITLE><FIELD>Computer.Network.TCPIP."Address"</FIELD><FIELD>Computer.Network.TCPIP."Host Name"</FIELD><COLUMNHDR>IP Address</COLUMNHDR><COLUMNHDR>Host Name</COLUMNHDR></REPORT></REPORTS>', '0'),
+    (105, '{0B1E3C2A-0000-4000-8000-000000000105}', 'Combined', 'Devices', 'Upgrade readiness', 'Devices ready, to upgrade or to replace, with the cost',
+     'mp_vistareport.aspx?cr=[ID]', '', 2,
+     '<REPORTS NAME="Upgrade readiness" DESCRIPTION="Devices ready, to upgrade or to replace, with the cost" URL="mp_vistareport.aspx?cr=[ID]"><REPORT TYPE="GRAPH"><REPORTTITLE>Upgrade readiness</REPORTTITLE><SUBTITLE>Devices by readiness</SUBTITLE><SORT>Computer."Device Name"</SORT><FIELDMOD></FIELDMOD><FIELDMOD></FIELDMOD><WHERE>SELECT A0.DeviceName AS "Device", B.Name AS "Operating System", B.Version FROM Computer A0, Operating_System B WHERE A0.Computer_Idn = B.Computer_Idn AND A0.DeviceName = ''&lt;COMPUTER&gt;''</WHERE><GOODQUERY>Readiness: ready</GOODQUERY><UPGRADEQUERY>Readiness: upgrade</UPGRADEQUERY><BADQUERY>Readiness: replace</BADQUERY><BADCOST>800</BADCOST></REPORT></REPORTS>', '0'),
+    (106, '{0B1E3C2A-0000-4000-8000-000000000106}', 'User', 'Dashboards', 'Dashboard', 'Devices at a glance',
+     'Dashboard.aspx', '', 2,
+     '<Dashboard><Name value="Devices at a glance" /><Description value="Types, operating systems, logins and the device login report" />'
+     || '<SubReport Name="Devices by type" Type="BarChart" Left="0" Top="0" Width="320" Height="220"><ReportValue Sql="SELECT Type, COUNT(*) FROM Computer GROUP BY Type ORDER BY Type" /></SubReport>'
+     || '<SubReport Name="Operating systems" Type="PieChart" Left="330" Top="0" Width="320" Height="220"><ReportValue Sql="SELECT Name, COUNT(*) FROM Operating_System GROUP BY Name ORDER BY Name" /></SubReport>'
+     || '<SubReport Name="Devices with a login (%)" Type="GasGauge" Left="660" Top="0" Width="180" Height="220"><GasGauge CriticalPercent="20" WarningPercent="50" SafePercent="80" Width="160" Height="160" /><ReportValue Sql="SELECT CAST(100 * COUNT(LoginName) / COUNT(*) AS int) FROM Computer" /></SubReport>'
+     || '<SubReport Name="Device logins" Type="Report" Left="0" Top="230" Width="840" Height="320" /></Dashboard>', '0');
+-- ==================== end of 003_DorteRen WEB-6..10 ====================
+
+-- ==================== 003_DorteRen (report web site: device groups, add-on log, ROI, patch history; WEB-11..13) ====================
+-- Custom group types by name (SingleDatabase.GetGroupTypeNumber): report results become device groups (type 0).
+INSERT INTO CustomGroupTypeEnum (CustomGroupTypeEnum_Idn, Name, Type) VALUES (1, 'Device Group', 0);
+-- Report definitions of the ROI report (hourly rate of an administrator) and the patch task history.
+INSERT INTO MP_Report (MP_Report_Idn, GUID, Product, SubGroup, Name, Description, URL, SampleUrl, Type, Data, Summary) VALUES
+    (111, '{0B1E3C2A-0000-4000-8000-000000000111}', 'Asset Control', 'Software distribution', 'Distribution ROI', 'Time and money saved by software distribution',
+     'ROI.aspx?cr=[ID]', '', 2,
+     '<REPORTS NAME="Distribution ROI" PRODUCT="Asset Control" SUBGROUP="Software distribution" URL="ROI.aspx?cr=[ID]"><REPORT TYPE="DETAIL"><REPORTTITLE>Distribution ROI</REPORTTITLE><HOURLYRATE>50</HOURLYRATE><SHOWDATE>false</SHOWDATE></REPORT></REPORTS>', '0'),
+    (112, '{0B1E3C2A-0000-4000-8000-000000000112}', 'Asset Control', 'Patch', 'Patch task history', 'Outcome of the patch tasks per machine',
+     'MP_Rpt_PatchHistory.aspx?cr=[ID]', '', 2,
+     '<REPORTS NAME="Patch task history" PRODUCT="Asset Control" SUBGROUP="Patch" URL="MP_Rpt_PatchHistory.aspx?cr=[ID]"><REPORT TYPE="DETAIL"><REPORTTITLE>Patch task history</REPORTTITLE><SHOWDATE>false</SHOWDATE></REPORT></REPORTS>', '0');
+-- The add-on log of the database roll-up (DBDR): entries per day.
+INSERT INTO MP_AddOn_Log (EntryDate, LogCount, Message, Module, Product) VALUES
+    ('2026-11-02 08:00', 12, 'Rolled up WS-ALPHA', 'Rollup', 'DBDR'),
+    ('2026-11-03 08:00', 7, 'Rolled up WS-BRAVO', 'Rollup', 'DBDR'),
+    ('2026-12-01 08:00', 5, 'Rolled up SRV-CORE', 'Rollup', 'DBDR');
+-- A distribution script run on the three computers (two succeeded, one failed), with its ROI times in minutes.
+INSERT INTO LD_SCHEDULE_EXE (LD_SCHEDULE_EXE_IDN, EXE_NAME) VALUES (901, 'Execute INI Script');
+INSERT INTO LD_TASK_CONFIG (LD_TASK_CONFIG_IDN, CFG_NAME, LD_SCHEDULE_EXE_IDN) VALUES (901, 'Deploy Acme Office', 901);
+INSERT INTO LD_TASK (LD_TASK_IDN, TASK_NAME, LD_TASK_CONFIG_IDN, TASK_STATUS, LAST_START, LAST_END) VALUES
+    (901, 'Deploy Acme Office', 901, 2, '2026-12-01 09:00', '2026-12-01 09:30');
+INSERT INTO LD_TASK_MACHINE (LD_TASK_IDN, COMPUTER_IDN, MAC_STATUS, MAC_RETCODE) VALUES (901, 1, 2, 0), (901, 2, 2, 0), (901, 3, 3, 1);
+INSERT INTO MP_ROI (MP_ROI_Idn, CFG_NAME, PkgType, TIME2CREATE, TIME2INSTALL) VALUES (901, 'Deploy Acme Office', 1, 30, 20);
+-- A patch task on WS-ALPHA (patched) and WS-BRAVO (failed).
+INSERT INTO MP_TaskMachine (Task_Name, Computer_IDN, Vulnerabilities, Last_Start, Last_End, MAC_Status, MAC_RetCode) VALUES
+    ('Patch MS26-001', 1, 'MS26-001', '2026-12-02 10:00', '2026-12-02 10:20', 2, 0),
+    ('Patch MS26-001', 2, 'MS26-001', '2026-12-02 10:00', '2026-12-02 10:25', 3, 1);
+INSERT INTO MP_ComputerPatch (Computer_IDN, Vul_ID, Detected, Patch, PatchDetected, PatchDetectedDate, PatchInstallStatus) VALUES
+    (1, 'MS26-001', 1, 'kb5000001.msu', 'Yes', '2026-12-02 10:15', 'Done'),
+    (2, 'MS26-001', 1, 'kb5000001.msu', 'No', NULL, 'Failed');
+-- ==================== end of 003_DorteRen (WEB-11..13) ====================
 
 -- ==================== 005_QuameniaManagementSuitePatchAuto (patch-campaign automation) ====================
 -- Agent data of WS-ALPHA and WS-BRAVO (owner, OS type, reboot state), their directory entries, two

@@ -1887,3 +1887,35 @@ CREATE TABLE PWM_HISTORICAL_DATA (Computer_Idn int);
 ALTER TABLE History ADD COLUMN IF NOT EXISTS Computer_Idn int;
 ALTER TABLE History ADD COLUMN IF NOT EXISTS ChangeDate timestamp;
 -- ==================== end of 002_DorteRen ====================
+
+-- ==================== 003_DorteRen (report web site: patch task history, WEB-13) ====================
+-- Per task and machine: the patch task's vulnerabilities and outcome (SolneNix.Web.PatchHistory).
+CREATE TABLE MP_TaskMachine (
+    Task_Name citext,
+    Computer_IDN int,
+    Vulnerabilities citext,
+    Last_Start timestamp,
+    Last_End timestamp,
+    MAC_Status int,
+    MAC_RetCode int
+);
+-- Per computer and vulnerability: detection and patch state.
+CREATE TABLE MP_ComputerPatch (
+    Computer_IDN int,
+    Vul_ID citext,
+    Detected int,
+    Lang citext,
+    LastScanDate timestamp,
+    Patch citext,
+    Reason citext,
+    Expected citext,
+    Found citext,
+    DateDetected timestamp,
+    PatchInstallSucceeded int,
+    PatchDetected citext,
+    PatchDetectedDate timestamp,
+    PatchInstallDate timestamp,
+    PatchInstallStatus citext,
+    Updated timestamp
+);
+-- ==================== end of 003_DorteRen (WEB-13) ====================

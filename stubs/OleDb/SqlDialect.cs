@@ -9,6 +9,8 @@
  *   INSERT t(..) / DELETE t   -> INSERT INTO t(..) / DELETE FROM t (at the start of a statement)
  *   COUNT(...)                -> CAST(COUNT(...) AS int) (SQL Server's COUNT is an int, PostgreSQL's a bigint)
  *   @@IDENTITY                -> lastval()
+ *   AS 'Column Name'          -> AS "Column Name" (a column alias given as a string literal)
+ *   ... UNION ... ORDER BY t.c -> ORDER BY n (SQL Server finds t.c in the first SELECT; PostgreSQL wants its position)
  *   LIKE ? / LIKE 'x'         -> ... ESCAPE '' (SQL Server's LIKE has no escape character, PostgreSQL's is "\")
  *   CREATE/ALTER TABLE column types (nvarchar, datetime, bit, image, ...) and IDENTITY(1,1)
  * String literals, quoted names and comments are left as they are. ColumnName gives a result
@@ -29,6 +31,8 @@ namespace System.Data.OleDb
         private static readonly Regex InsertWithoutInto = new Regex(@"(^|;)(\s*)INSERT\s+(?!INTO\b)(?=[A-Za-z_\u0001])", RegexOptions.IgnoreCase);
         private static readonly Regex DeleteWithoutFrom = new Regex(@"(^|;)(\s*)DELETE\s+(?!FROM\b)(?=[A-Za-z_\u0001])", RegexOptions.IgnoreCase);
         private static readonly Regex Identity = new Regex(@"@@IDENTITY\b", RegexOptions.IgnoreCase);
+        private static readonly Regex UnionOrderBy = new Regex(@"^(?<first>\s*SELECT\s+(?<list>.*?)\s+FROM\b.*\bUNION\b.*\bORDER\s+BY\s+)(?<order>[^()]*)$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
+        private static readonly Regex LiteralAlias = new Regex(@"\bAS\s+\u0001(\d+)\u0001", RegexOptions.IgnoreCase);
         private static readonly Regex Like = new Regex(@"\bLIKE\s+(\?|\u0001\d+\u0001)(?!\s*(\+|\|\||ESCAPE\b))", RegexOptions.IgnoreCase);
         private static readonly Regex Count = new Regex(@"\bCOUNT\s*\(", RegexOptions.IgnoreCase);
         private static readonly Regex TableDdl = new Regex(@"^\s*(CREATE\s+TABLE|ALTER\s+TABLE)\b", RegexOptions.IgnoreCase);
@@ -60,7 +64,14 @@ namespace System.Data.OleDb
             s = InsertWithoutInto.Replace(s, "$1$2INSERT INTO ");
             s = DeleteWithoutFrom.Replace(s, "$1$2DELETE FROM ");
             s = Identity.Replace(s, "lastval()");
+            foreach (Match m in LiteralAlias.Matches(s))
+            {
+                int n = int.Parse(m.Groups[1].Value);
+                if (kept[n].StartsWith("'") && kept[n].Length > 1)
+                    kept[n] = "\"" + kept[n].Substring(1, kept[n].Length - 2).Replace("''", "'").Replace("\"", "\"\"") + "\"";
+            }
             s = Like.Replace(s, "$0 ESCAPE ''");
+            s = UnionOrderBy.Replace(s, OrderByPosition);
             s = WrapCounts(s);
             if (TableDdl.IsMatch(s))
             {
@@ -94,6 +105,21 @@ namespace System.Data.OleDb
             // sizes only stay on the character types
             bool keepSize = !max && (pg == "varchar" || pg == "char");
             return m.Groups["pre"].Value + pg + (keepSize ? size : "");
+        }
+
+        // the ORDER BY items of a UNION that name a column of the first SELECT by its table, as that column's position
+        private static string OrderByPosition(Match m)
+        {
+            string[] list = m.Groups["list"].Value.Split(',');
+            string[] order = m.Groups["order"].Value.Split(',');
+            for (int i = 0; i < order.Length; i++)
+            {
+                Match item = Regex.Match(order[i], @"^\s*(\w+\.\w+)(.*)$");
+                if (!item.Success) continue;
+                int pos = Array.FindIndex(list, c => Regex.IsMatch(c, @"^\s*" + Regex.Escape(item.Groups[1].Value) + @"(\s|$)", RegexOptions.IgnoreCase));
+                if (pos >= 0) order[i] = " " + (pos + 1) + item.Groups[2].Value;
+            }
+            return m.Groups["first"].Value + string.Join(",", order);
         }
 
         // CAST(COUNT(...) AS int) around every COUNT(...), found by its matching parenthesis

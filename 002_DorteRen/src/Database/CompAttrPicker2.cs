@@ -634,7 +634,7 @@ namespace DorteRen.Database
 				if(nd.Checked)
 					Process = true;
 			}
-			else if(nd.IsSelected)
+			else if(CATree.SelectedNode == nd) // not IsSelected: Mono's ShowDialog destroys the tree's handle, and IsSelected needs one
 				Process = true;
 			if(Process)
 			{

@@ -109,6 +109,13 @@ namespace DorteRen.Database
             return s;
         }
 
+        /// <summary>The core's own device id (appSettings "DeviceID", as the core's agent records it); null when not set.</summary>
+        public static string GetMyDeviceID()
+        {
+            string s = Setting("DeviceID");
+            return string.IsNullOrEmpty(s) ? null : s;
+        }
+
         public static bool IsOracle
         {
             get { return PlainConnectionString.ToUpper().StartsWith("PROVIDER=ORAOLEDB.ORACLE"); }

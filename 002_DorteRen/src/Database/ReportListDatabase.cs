@@ -71,6 +71,26 @@ namespace DorteRen.Database
             return Execute_Param("DELETE FROM MP_ReportList WHERE MP_ReportList_Idn = ?", cols, vals);
         }
 
+        /// <summary>Saves a report under its name (the report site's schedule page passes the texts with their
+        /// quotes doubled, as for SQL text): replaces the saved report of that name, else adds one.
+        /// Gives the report's id, or NOT_EXIST with LastError set.</summary>
+        public int SaveReport(string sName, string sDescription, string sURL, string sOptions, int iType)
+        {
+            SetError("");
+            string[] cols = { "Description", "URL", "Options", "ReportTypeIdn", "ReportName" };
+            object[] vals = { sDescription.Replace("''", "'"), sURL.Replace("''", "'"), sOptions.Replace("''", "'"), iType, sName.Replace("''", "'") };
+            string sel = "SELECT MAX(MP_ReportList_Idn) FROM MP_ReportList WHERE ReportName = ?";
+            bool bDone = string.IsNullOrEmpty(Get_Single_Value_Param(sel, new[] { cols[4] }, new[] { vals[4] }))
+                ? Execute_Param("INSERT INTO MP_ReportList (Description, URL, Options, ReportTypeIdn, ReportName) VALUES (?, ?, ?, ?, ?)", cols, vals)
+                : Execute_Param("UPDATE MP_ReportList SET Description = ?, URL = ?, Options = ?, ReportTypeIdn = ? WHERE ReportName = ?", cols, vals);
+            if (!bDone)
+            {
+                if (LastError.Length == 0) SetError("The report " + vals[4] + " was not saved.");
+                return NOT_EXIST;
+            }
+            return System.Convert.ToInt32(Get_Single_Value_Param(sel, new[] { cols[4] }, new[] { vals[4] }));
+        }
+
         /// <summary>Stores a saved report's name, description, URL, type and options.</summary>
         public bool SaveReport(ReportItem item)
         {

@@ -11,6 +11,7 @@ namespace DorteRen.Database
         public string Name = "";
         public int ScopeType = QuabeRex.NOT_EXIST;
         public string BNF = "";
+        public int Type { get { return ScopeType; } }
 
         public Scope(DataRow dr)
         {

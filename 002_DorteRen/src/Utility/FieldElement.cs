@@ -11,6 +11,9 @@ namespace SolneNix.Utility
         public int CriticalPercent;
         public int WarningPercent;
         public int SafePercent;
+        /// <summary>The size of the gauge drawn for the field.</summary>
+        public int Width = 150;
+        public int Height = 150;
 
         public FieldElement() { }
 
@@ -21,6 +24,10 @@ namespace SolneNix.Utility
             int.TryParse(e.GetAttribute("CriticalPercent"), out CriticalPercent);
             int.TryParse(e.GetAttribute("WarningPercent"), out WarningPercent);
             int.TryParse(e.GetAttribute("SafePercent"), out SafePercent);
+            int.TryParse(e.GetAttribute("Width"), out Width);
+            int.TryParse(e.GetAttribute("Height"), out Height);
+            if (Width <= 0) Width = 150;
+            if (Height <= 0) Height = 150;
         }
     }
 }

@@ -23,6 +23,8 @@ namespace DorteRen.Utility
         LDLSADMIN = 13,
         AUDIT_CONTROLS = 14,
         // Report products of the ERP console (report wizard, saved queries).
-        DS_COMPUTER = 15, DS_DEVICE = 16, DS_COMBINED = 17, DMS = 18, MSS = 19, ALLPRODUCTS = 20, ANDROMEDA = 21, ASSETCONTROL = 22
+        DS_COMPUTER = 15, DS_DEVICE = 16, DS_COMBINED = 17, DMS = 18, MSS = 19, ALLPRODUCTS = 20, ANDROMEDA = 21, ASSETCONTROL = 22,
+        // The software-distribution ROI report (report site) names its product so.
+        Inspector = 23
     }
 }

@@ -65,7 +65,22 @@ namespace SolneNix.Utility
         public bool Query;
         public int BreakSort;
         public int MasterChildCount = 1;
+        /// <summary>The hourly rate of an administrator's time (ROI report).</summary>
+        public string HourlyRate = "0";
         public DorteRen.Utility.LDPRODUCT LDProduct = DorteRen.Utility.LDPRODUCT.All;
+        /// <summary>Query (matrix) reports: rows and columns of console queries, pivoted by row or by scope column.</summary>
+        public enum PivotType { NONE = 0, ROW, COLUMN }
+        public PivotType Pivot_Type = PivotType.NONE;
+        public string PivotColumn = "";
+        public List<ColumnElement> ColumnElements = new List<ColumnElement>();
+        public List<RowElement> RowElements = new List<RowElement>();
+        /// <summary>The script run on each field's value (one per field) or on every field of the row.</summary>
+        public string[] Script;
+        public string RowScript = "";
+        public string CoreNames = "";
+        /// <summary>Device summary: the attribute whose value stands for the device, and whether &lt;REPLACE&gt; in the SQL takes it.</summary>
+        public string SummaryAttribute = "";
+        public bool SummaryReplace;
 
         public Report() { }
 
@@ -113,14 +128,27 @@ namespace SolneNix.Utility
             Query = Bool(Text(e, "Query"), Query);
             BreakSort = Int(Text(e, "BreakSort"), BreakSort);
             MasterChildCount = Int(Text(e, "MasterChildCount"), MasterChildCount);
+            s = Text(e, "HourlyRate");
+            if (s.Length > 0) HourlyRate = s;
             LDProduct = Enum<DorteRen.Utility.LDPRODUCT>(Text(e, "LDProduct"), LDProduct);
+            Pivot_Type = Enum<PivotType>(Text(e, "PivotType"), Pivot_Type);
+            PivotColumn = Text(e, "PivotColumn");
+            foreach (XmlElement c in Children(e, "Column"))
+                ColumnElements.Add(new ColumnElement(c));
+            foreach (XmlElement r in Children(e, "Row"))
+                RowElements.Add(new RowElement(r));
+            Script = Texts(e, "Script");
+            RowScript = Text(e, "RowScript");
+            CoreNames = Text(e, "CoreNames");
+            SummaryAttribute = Text(e, "SummaryAttribute");
+            SummaryReplace = Bool(Text(e, "SummaryReplace"), SummaryReplace);
 
             var fields = new List<FieldElement>();
             foreach (XmlElement f in Children(e, "Field"))
                 fields.Add(new FieldElement(f));
             Field = fields.Count > 0 ? fields.ToArray() : null;
             foreach (XmlElement c in Children(e, "ColumnHdr"))
-                ColumnHdr.Add(new ColumnElement(c.InnerText) { Css = c.GetAttribute("Css") });
+                ColumnHdr.Add(new ColumnElement(c.InnerText) { Css = c.GetAttribute("Css"), Query = c.GetAttribute("Query") });
             Sort = Texts(e, "Sort");
             Group = Texts(e, "Group");
             FieldMod = Texts(e, "FieldMod");
@@ -230,7 +258,7 @@ namespace SolneNix.Utility
             Put(e, "OneComputer", OneComputer.ToString()); Put(e, "Query", Query.ToString());
             Put(e, "IncNotExists", IncNotExists.ToString()); Put(e, "ReportPicker3", ReportPicker3.ToString());
             Put(e, "BreakSort", BreakSort.ToString()); Put(e, "MasterChildCount", MasterChildCount.ToString());
-            Put(e, "LDProduct", LDProduct.ToString());
+            Put(e, "LDProduct", LDProduct.ToString()); Put(e, "HourlyRate", HourlyRate);
             if (Field != null)
                 foreach (FieldElement f in Field)
                 {

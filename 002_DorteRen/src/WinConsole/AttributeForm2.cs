@@ -25,6 +25,32 @@ namespace DorteRen.WinConsole
 			Text = "Attributes";
 			StartPosition = FormStartPosition.CenterParent;
 		}
+
+		/// <summary>Mono's ShowDialog destroys the handles when the dialog ends, which drops the tree's selection: keep it.</summary>
+		protected override void DestroyHandle()
+		{
+			TreeNode sel = List.Tree.SelectedNode;
+			base.DestroyHandle();
+			if (sel != null) List.Tree.SelectedNode = sel;
+		}
+
+		// Mono destroys a modal form's window when ShowDialog ends, and its tree view drops the selected
+		// node then; the node picked with OK is put back, so callers read List.SelectedAttribute afterwards.
+		private TreeNode m_Picked;
+
+		protected override void btnOK_Click(object sender, System.EventArgs e)
+		{
+			m_Picked = List.Tree.SelectedNode;
+			base.btnOK_Click(sender, e);
+		}
+
+		public new DialogResult ShowDialog(IWin32Window owner)
+		{
+			DialogResult result = base.ShowDialog(owner);
+			if (!Cancelled)
+				List.Tree.SelectedNode = m_Picked;
+			return result;
+		}
 	}
 
 	/// <summary>Attribute picker that also asks for the name the column is shown under.</summary>

@@ -598,5 +598,26 @@ namespace DorteRen.WinConsole
 		protected virtual void EnableOK()
 		{
 		}
+
+		/// <summary>Mono's ShowDialog disables every open form, the dialog too when its handle was made before it was shown.</summary>
+		protected override void OnShown(EventArgs e)
+		{
+			if (Modal) Enabled = true;
+			base.OnShown(e);
+		}
+
+		/// <summary>
+		/// Mono enables the forms a modal dialog disabled again only when the dialog closes with a result,
+		/// not when it is hidden as OK and Cancel do: a hidden dialog is given its result.
+		/// </summary>
+		protected override void OnVisibleChanged(EventArgs e)
+		{
+			base.OnVisibleChanged(e);
+			if (Modal && !Visible)
+			{
+				DialogResult = DialogResult.None;
+				DialogResult = m_bCancel ? DialogResult.Cancel : DialogResult.OK;
+			}
+		}
 	}
 }

@@ -95,6 +95,34 @@ namespace DorteRen.WinConsole
 			Hide();
 		}
 
+		/// <summary>
+		/// Mono's ShowDialog disables every open form (the page too, when its handle was made before it was
+		/// shown) and enables them again only when a dialog is closed, not when it is hidden as these pages
+		/// are: a shown page takes input, and a page hidden again enables the forms it found disabled.
+		/// </summary>
+		private readonly System.Collections.Generic.List<Form> m_Disabled = new System.Collections.Generic.List<Form>();
+
+		protected override void OnShown(EventArgs e)
+		{
+			if (Modal)
+			{
+				Enabled = true;
+				foreach (Form f in Application.OpenForms)
+					if (f != this && !f.Enabled) m_Disabled.Add(f);
+			}
+			base.OnShown(e);
+		}
+
+		protected override void OnVisibleChanged(EventArgs e)
+		{
+			base.OnVisibleChanged(e);
+			if (!Visible)
+			{
+				foreach (Form f in m_Disabled) f.Enabled = true;
+				m_Disabled.Clear();
+			}
+		}
+
 		/// <summary>Shows the page "to" where "from" is.</summary>
 		public void SetPosition(Form from, Form to)
 		{

@@ -14,7 +14,6 @@ using System.Xml;
 using DorteRen;
 using DorteRen.Database;
 using DorteRen.ERP;
-using DorteRen.HelpDesk;
 using System.Text;
 using System.Security.Cryptography;
 using System.Drawing;

@@ -99,7 +99,7 @@ namespace DorteRen.Web
 
                 group_name[1] = "DorteRen Report Results";
 
-                string[] computers = Computers.Text.Split(",".ToCharArray());
+                string[] computers = Computers.Text.Split(",".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
 
                 if (computers != null && computers.Length > 0)
                 {

@@ -1,6 +1,5 @@
 using System;
 using SolneNix.QuabeRex;
-using SolneNix.Security;
 using System.Web.UI.WebControls;
 using SolneNix.Utility;
 using DorteRen.Web;

@@ -17,7 +17,6 @@ using DorteRen.ERP;
 using System.Drawing.Imaging;
 using System.Collections.Specialized;
 using SolneNix.SWC.Calculation;
-using SolneNix.Comm;
 using System.Data.SqlClient;
 using System.Data.Common;
 using System.Configuration;
@@ -765,7 +764,7 @@ namespace DorteRen.Web
 										string sQueryLink = xmlFile[i].ColumnElements[j].LinkQuery;
 										string sCR = xmlFile[i].ColumnElements[j].CR;
 										sValue += string.Format(" <a href=\"{0}mp_report_run.aspx?cr={1}&Title={2}&RowQuery={3}&Query={4}&CoreServers={5}\"><img border=\"0\" src=\"img/report.gif\"></a>", 
-											sPath, sCR, Request.Server.UrlEncode(sTitle), Request.Server.UrlEncode(sRowQuery), Request.Server.UrlEncode(sQueryLink), m_sMultiCore);
+											sPath, sCR, Server.UrlEncode(sTitle), Server.UrlEncode(sRowQuery), Server.UrlEncode(sQueryLink), m_sMultiCore);
 									}
 									else if (xmlFile[i].ColumnElements[j].LinkSql.Trim().Length > 0)
 									{
@@ -779,12 +778,12 @@ namespace DorteRen.Web
 											{
 												sSqlLink = sSqlLink.Replace("[Scopes]", sScopes);
 												sValue += string.Format(" <a href=\"{0}mp_report_run.aspx?cr={1}&Title={2}&Headers={3}&Sql={4}&CoreServers={5}\"><img border=\"0\" src=\"img/report.gif\"></a>", 
-													sPath, sCR, Request.Server.UrlEncode(sTitle), Request.Server.UrlEncode(sHeaders), Request.Server.UrlEncode(sSqlLink), m_sMultiCore);
+													sPath, sCR, Server.UrlEncode(sTitle), Server.UrlEncode(sHeaders), Server.UrlEncode(sSqlLink), m_sMultiCore);
 											}
 										}
 										else
 											sValue += string.Format(" <a href=\"{0}mp_report_run.aspx?cr={1}&Title={2}&RowQuery={3}&Headers={4}&Sql={5}&CoreServers={6}\"><img border=\"0\" src=\"img/report.gif\"></a>", 
-												sPath, sCR, Request.Server.UrlEncode(sTitle), Request.Server.UrlEncode(sRowQuery), Request.Server.UrlEncode(sHeaders), Request.Server.UrlEncode(sSqlLink), m_sMultiCore);
+												sPath, sCR, Server.UrlEncode(sTitle), Server.UrlEncode(sRowQuery), Server.UrlEncode(sHeaders), Server.UrlEncode(sSqlLink), m_sMultiCore);
 									}
 
 									if (xmlFile[i].ColumnElements[j].ClassName.Length > 0)

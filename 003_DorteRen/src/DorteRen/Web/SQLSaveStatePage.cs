@@ -17,6 +17,12 @@ namespace DorteRen.Web
     {
         public DataTable Dt;
 
+        /// <summary>The text of an HTML fragment without its tags (a report cell's number inside its font/link markup).</summary>
+        protected static string StripHtml(string s)
+        {
+            return Regex.Replace(s ?? "", "<[^>]*>", "").Trim();
+        }
+
         /// <summary>The CREATE TABLE statement of the sheet a table is saved as: "CREATE TABLE [name] ([col] TYPE, ...)".</summary>
         protected virtual string CreateTableFromTable(ref DataTable dt)
         {

@@ -366,7 +366,7 @@ namespace SolneNix.Web
 			}
 			return string.Format("{0}.{1}", tbl, col);
 		}		
-		public void BuildSQL(ref string sSelect, ref string sFrom, ref string sWhere, ref string sOrder, ref string sHeaders, DorteRen.Utility.LDPRODUCT prod)
+		public void BuildSQL(ref string sSelect, ref string sFrom, ref string sWhere, ref string sOrder, ref string sHeaders, DorteRen.Utility.LDPRODUCT prod = DorteRen.Utility.LDPRODUCT.All)
 		{	
 			int iID = 1;
 			if (this.OrgTypes.SelectedValue == null || this.OrgTypes.SelectedValue == "")

@@ -122,7 +122,7 @@ namespace SolneNix.Web
                 sConnectString = Session["connectString"].ToString();
             if (sConnectString.Length == 0)
             {
-                sConnectString = QuabeRex.GetReadonlyConString;
+                sConnectString = SolneNix.QuabeRex.QuabeRex.GetReadonlyConString;
                 Session["connectString"] = sConnectString;
             }
             db = new SingleDatabase(sConnectString);

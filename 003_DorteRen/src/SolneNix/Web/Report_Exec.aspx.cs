@@ -17,8 +17,6 @@ using SolneNix.Utility;
 using DorteRen.Database;
 using DorteRen.Utility;
 using DorteRen.Web;
-using DorteRen.Utility.LicenseKey;
-using SolneNix.Web.UserSettings;
 
 namespace SolneNix.Web
 {
@@ -150,7 +148,7 @@ namespace SolneNix.Web
 							if (m_bLink)
 							{
 								string sPageURL = Request.Url.AbsoluteUri;
-								sPageURL = sPageURL.Substring(0,sPageURL.IndexOf("?"));
+								if (sPageURL.IndexOf("?") >= 0) sPageURL = sPageURL.Substring(0,sPageURL.IndexOf("?"));
 								sPageURL = sPageURL.Substring(0,sPageURL.LastIndexOf("/"));
 								if (m_EmailBody.Length > 0)
 									oMail.Body = m_EmailBody;

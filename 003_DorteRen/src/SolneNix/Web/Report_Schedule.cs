@@ -12,7 +12,6 @@ using System.Xml.XPath;
 
 using DorteRen;
 using DorteRen.Web;
-using DorteRen.ERP.Software;
 using System.Data.SqlClient;
 using SolneNix.QuabeRex;
 using SolneNix.Utility;
@@ -20,10 +19,8 @@ using System.Net;
 using SolneNix.Web;
 using System.Xml;
 using System.IO;
-using System.Web.DynamicData;
-using DorteRen.Registry;
-using DorteRen.ERP.Departments;
 using DorteRen.Utility;
+using DorteRen.SoftwareStore;
 
 namespace SolneNix.Web
 {
@@ -494,7 +491,7 @@ public class Report_Schedule : System.Web.UI.Page
 		if (Operation.Text.ToUpper() == OP_SCHEDULE)
 		{
 			string sNewScript = FileName.Text + ".INI";
-			string sScriptFolder = DorteRen.Database.LDMS.GetLDMainPath() + "SCRIPTS\\";
+			string sScriptFolder = DorteRen.Database.LDMS.GetLDMainPath() + "SCRIPTS" + Path.DirectorySeparatorChar;
 			sNewScript = sScriptFolder + sNewScript;
 			if (!IsInsideFolder(sScriptFolder, sNewScript))
 			{
@@ -543,7 +540,7 @@ public class Report_Schedule : System.Web.UI.Page
 			// Add it to the schedule.  First get the device ID
 
 			string sWho = DorteRen.Database.LDMS.GetMyDeviceID();
-			int myID = QuabeRex.NOT_EXIST;
+			int myID = SolneNix.QuabeRex.QuabeRex.NOT_EXIST;
 			ScheduleDatabase db;
 			db = new ScheduleDatabase(m_ConString);
 			if (db == null) 
@@ -581,7 +578,7 @@ public class Report_Schedule : System.Web.UI.Page
 				string sUser = User.Identity.Name;
 				int iUserIdn = db.GetConsoleUserIdn(sUser);
 
-				if (myID != QuabeRex.NOT_EXIST)
+				if (myID != SolneNix.QuabeRex.QuabeRex.NOT_EXIST)
                     bSuccess = db.RunScript(iUserIdn, FileName.Text + ".INI", new int[] { myID }, FileName.Text + ".INI", dtWhen, false,
                         (ScheduleDatabase.TASK_FREQUENCY)Convert.ToInt32(DistEvery.SelectedValue),
                         Convert.ToInt32(DistRetry.SelectedValue));

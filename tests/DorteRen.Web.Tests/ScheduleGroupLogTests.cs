@@ -1,0 +1,266 @@
+using System;
+using System.Collections.Generic;
+using System.Data.Odbc;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Text.RegularExpressions;
+using Xunit;
+
+namespace DorteRen.Web.Tests
+{
+    /// <summary>WEB-11 to WEB-13: saved and scheduled reports mailed by the scheduler, device groups from report
+    /// results, and the add-on log, ROI and patch history reports, through HTTP to the site as the host runs it.</summary>
+    [Collection("site")]
+    public class ScheduleGroupLogTests
+    {
+        private const string Odbc = "Driver={PostgreSQL Unicode};Server=127.0.0.1;Port=55432;Database=ldms;Uid=ldms;Pwd=ldms";
+        private readonly SiteFixture m_Site;
+
+        public ScheduleGroupLogTests(SiteFixture site)
+        {
+            m_Site = site;
+        }
+
+        /// <summary>Opens the page (GET, or POST of the given fields), then posts its form back with the fields it
+        /// rendered (hidden, text, checked and selected ones) and the given changes, once per step; gives the last answer.</summary>
+        private string PostBack(string page, Dictionary<string, string> first, params Dictionary<string, string>[] steps)
+        {
+            using (var c = new HttpClient(new HttpClientHandler { CookieContainer = new CookieContainer() }))
+            {
+                string url = m_Site.BaseUrl + page;
+                string html = first == null ? c.GetStringAsync(url).Result
+                    : c.PostAsync(url, new FormUrlEncodedContent(first)).Result.Content.ReadAsStringAsync().Result;
+                foreach (Dictionary<string, string> changes in steps)
+                {
+                    var form = new Dictionary<string, string>();
+                    foreach (Match m in Regex.Matches(html, "<input[^>]*>"))
+                    {
+                        string name = Attr(m.Value, "name"), type = Attr(m.Value, "type");
+                        if (name == null || type == "submit" || ((type == "radio" || type == "checkbox") && !m.Value.Contains("checked"))) continue;
+                        form[name] = WebUtility.HtmlDecode(Attr(m.Value, "value") ?? "");
+                    }
+                    foreach (Match m in Regex.Matches(html, "<select name=\"([^\"]*)\"[^>]*>(.*?)</select>", RegexOptions.Singleline))
+                    {
+                        Match o = Regex.Match(m.Groups[2].Value, "<option selected=\"selected\" value=\"([^\"]*)\"");
+                        if (o.Success) form[m.Groups[1].Value] = o.Groups[1].Value;
+                    }
+                    foreach (var kv in changes) form[kv.Key] = kv.Value;
+                    string action = WebUtility.HtmlDecode(Regex.Match(html, "<form[^>]*action=\"([^\"]*)\"").Groups[1].Value);
+                    html = c.PostAsync(new Uri(new Uri(url), action), new FormUrlEncodedContent(form)).Result.Content.ReadAsStringAsync().Result;
+                }
+                return html;
+            }
+        }
+
+        private static string Attr(string tag, string name)
+        {
+            Match m = Regex.Match(tag, " " + name + "=\"([^\"]*)\"");
+            return m.Success ? m.Groups[1].Value : null;
+        }
+
+        private string Get(string page)
+        {
+            using (var c = new HttpClient())
+                return c.GetAsync(m_Site.BaseUrl + page).Result.Content.ReadAsStringAsync().Result;
+        }
+
+        private static void Sql(string sql, params object[] values)
+        {
+            using (var con = new OdbcConnection(Odbc))
+            using (var cmd = new OdbcCommand(sql, con))
+            {
+                con.Open();
+                foreach (object v in values) cmd.Parameters.AddWithValue("p", v);
+                cmd.ExecuteNonQuery();
+            }
+        }
+
+        private static List<string> Rows(string sql, params object[] values)
+        {
+            var rows = new List<string>();
+            using (var con = new OdbcConnection(Odbc))
+            using (var cmd = new OdbcCommand(sql, con))
+            {
+                con.Open();
+                foreach (object v in values) cmd.Parameters.AddWithValue("p", v);
+                using (OdbcDataReader r = cmd.ExecuteReader())
+                    while (r.Read()) rows.Add(r[0] + "|" + (r.FieldCount > 1 ? r[1] : ""));
+            }
+            return rows;
+        }
+
+        private void Run(string what, string args)
+        {
+            using (Process p = Process.Start(new ProcessStartInfo(what, args) { WorkingDirectory = m_Site.Root, UseShellExecute = false }))
+                p.WaitForExit();
+        }
+
+        private Dictionary<string, string> ScheduleForm()
+        {
+            return new Dictionary<string, string> { { "Operation", "Schedule" }, { "cr", "101" }, { "outputFormat", "GRID" },
+                { "URL", m_Site.BaseUrl + "mp_report_run.aspx" } };
+        }
+
+        // WEB-11: a report saved and scheduled from its runner is run by the scheduler, stored and mailed.
+        [Fact]
+        public void ScheduledReportIsRunAndMailed()
+        {
+            string name = "web11_" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            string site = Path.Combine(m_Site.Root, "003_DorteRen/site");
+            bool sink = File.Exists(Path.Combine(m_Site.Root, "run/smtpsink.pid"));
+            if (!sink) Run("bash", "scripts/smtpsink.sh start 587");
+            try
+            {
+                string html = PostBack("MP_Report_Schedule.aspx", ScheduleForm(), new Dictionary<string, string> {
+                    { "ReportName", name }, { "FileName", name }, { "EmailTo", name + "@localhost" }, { "Submit", "Save" } });
+                Assert.Contains("Report Scheduled", html);
+                Assert.Contains("MP_Report_Exec.ASPX?RunReport=", File.ReadAllText(Path.Combine(site, "SCRIPTS", name + ".INI")));
+
+                Run("mono", "stubs/ScriptScheduler/bin/Debug/net48/ScriptScheduler.exe 003_DorteRen/site stubs/bin --once");
+                Assert.Contains("WS-ALPHA", File.ReadAllText(Path.Combine(site, "files", name + ".htm")));
+                string[] mails = Directory.GetFiles(Path.Combine(m_Site.Root, "run/mail"), "*.eml")
+                    .Where(f => File.ReadAllText(f).Contains("To: " + name + "@localhost")).ToArray();
+                Assert.Single(mails);
+                Assert.Contains("Devices by type", File.ReadAllText(mails[0]));
+                Assert.Equal(new[] { "2|" }, Rows("SELECT TASK_STATUS FROM LD_TASK WHERE TASK_NAME = ?", name + ".INI"));
+
+                // The scheduler's page also takes the number posted, not in its URL.
+                string id = Rows("SELECT MP_ReportList_Idn FROM MP_ReportList WHERE ReportName = ?", name)[0].TrimEnd('|');
+                using (var c = new HttpClient())
+                    html = c.PostAsync(m_Site.BaseUrl + "MP_Report_Exec.aspx", new FormUrlEncodedContent(new Dictionary<string, string> { { "RunReport", id } }))
+                        .Result.Content.ReadAsStringAsync().Result;
+                Assert.DoesNotContain("Error with page", html);
+            }
+            finally
+            {
+                if (!sink) Run("bash", "scripts/smtpsink.sh stop");
+                Sql("DELETE FROM LD_TASK_MACHINE WHERE LD_TASK_IDN IN (SELECT LD_TASK_IDN FROM LD_TASK WHERE TASK_NAME = ?)", name + ".INI");
+                Sql("DELETE FROM LD_TASK WHERE TASK_NAME = ?", name + ".INI");
+                Sql("DELETE FROM LD_TASK_CONFIG WHERE CFG_NAME = ?", name + ".INI");
+                Sql("DELETE FROM MP_ReportList WHERE ReportName = ?", name);
+                File.Delete(Path.Combine(site, "SCRIPTS", name + ".INI"));
+                File.Delete(Path.Combine(site, "files", name + ".htm"));
+            }
+        }
+
+        // WEB-11: a script name that leads out of the core's SCRIPTS folder is refused with the page's own message.
+        [Fact]
+        public void ScheduleRefusesScriptOutsideFolder()
+        {
+            string name = "web11_" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            try
+            {
+                string html = PostBack("MP_Report_Schedule.aspx", ScheduleForm(), new Dictionary<string, string> {
+                    { "ReportName", name }, { "FileName", "../" + name }, { "Submit", "Save" } });
+                Assert.Contains("Could not create report object", html);
+                Assert.False(File.Exists(Path.Combine(m_Site.Root, "003_DorteRen/site", name + ".INI")));
+            }
+            finally
+            {
+                Sql("DELETE FROM MP_ReportList WHERE ReportName = ?", name);
+            }
+        }
+
+        // WEB-11: the scheduler's page names a missing or unknown report number.
+        [Fact]
+        public void ExecNamesMissingReport()
+        {
+            Assert.Contains("Invalid or missing RunReport number.", Get("MP_Report_Exec.aspx"));
+            Assert.Contains("does not exist in the database", Get("MP_Report_Exec.aspx?RunReport=987654"));
+        }
+
+        // WEB-12: the computers of a report become a device group under the public device groups.
+        [Fact]
+        public void ReportComputersBecomeDeviceGroup()
+        {
+            string name = "web12 " + Guid.NewGuid().ToString("N").Substring(0, 8);
+            bool parents = Rows("SELECT CustomGroup_Idn FROM CustomGroup WHERE Name = 'DorteRen Report Results'").Count > 0;
+            try
+            {
+                string html = PostBack("CreateGroup.aspx", new Dictionary<string, string> { { "ReportName", name }, { "Computers", "1,3" } },
+                    new Dictionary<string, string> { { "btnCreate", "Create group" } });
+                Assert.Contains("2 computers added to group", html);
+                // The database library lists it among the device groups (type 0), with its members.
+                string cs = "Provider=SQLOLEDB;Data Source=127.0.0.1,55432;Initial Catalog=ldms;User ID=ldms;Password=ldms";
+                var db = new DorteRen.Database.SingleDatabase(CyviVia.ManagementSuite.Database.SecureUtility.Protect(ref cs));
+                DorteRen.Database.CustomGroup group = db.GetCustomGroups(0).Single(g => g.Name == name);
+                Assert.Equal(new[] { "1|", "3|" }, Rows("SELECT Member_Idn FROM CustomGroupComputer WHERE CustomGroup_Idn = ? ORDER BY 1", group.ID));
+            }
+            finally
+            {
+                Sql("DELETE FROM CustomGroupComputer WHERE CustomGroup_Idn IN (SELECT CustomGroup_Idn FROM CustomGroup WHERE Name = ?)", name);
+                Sql("DELETE FROM CustomGroup WHERE Name = ?", name);
+                if (!parents) Sql("DELETE FROM CustomGroup WHERE Type = 0 AND Name IN ('DorteRen Report Results', 'Public Devices')");
+            }
+        }
+
+        // WEB-12: a report without computers makes no group.
+        [Fact]
+        public void GroupNeedsComputers()
+        {
+            string name = "web12 " + Guid.NewGuid().ToString("N").Substring(0, 8);
+            string html = PostBack("CreateGroup.aspx", new Dictionary<string, string> { { "ReportName", name }, { "Computers", "" } },
+                new Dictionary<string, string> { { "btnCreate", "Create group" } });
+            Assert.Contains("There are no computers in the report.", html);
+            Assert.Empty(Rows("SELECT CustomGroup_Idn FROM CustomGroup WHERE Name = ?", name));
+        }
+
+        // WEB-13: the add-on log report counts the roll-up entries per day; a day's details list its entries.
+        [Fact]
+        public void AddOnLogCountsPerDay()
+        {
+            var run = new Dictionary<string, string> { { "btnRun", "Run report" } };
+            Assert.Contains("11/02/2026</td></tr></table></td><td>12</td>", PostBack("DBDR.aspx", null, run));
+            string html = PostBack("DBDR.aspx", null, run, new Dictionary<string, string> { { "__EVENTTARGET", "dgDBDR$ctl01$ctl00" } });
+            Assert.Contains("11/02/2026 08:00:00</td></tr></table></td><td>12</td>", html);
+            Assert.DoesNotContain("11/03/2026 08:00:00", html);
+        }
+
+        // WEB-13: the ROI report: two installs of 20 minutes less 30 minutes to build the package, at 50 an hour.
+        [Fact]
+        public void RoiTotalsSavings()
+        {
+            string html = PostBack("ROI.aspx?cr=111", null, new Dictionary<string, string> { { "btnRun", "Run report" } });
+            Assert.Contains("<td>Deploy Acme Office</td>", html);
+            Assert.Matches("id=\"TotHours\">10<", html);
+            Assert.Matches("id=\"TotalSavings\">[^<]*500", html);
+        }
+
+        // WEB-13: a package's times are edited in the ROI report; a time that is not a number counts as 0.
+        [Fact]
+        public void RoiPackageTimeEdit()
+        {
+            try
+            {
+                string html = PostBack("ROI.aspx?cr=111", null, new Dictionary<string, string> { { "btnGo", "Edit package times" } },
+                    new Dictionary<string, string> { { "__EVENTTARGET", "DataGrid1$ctl01$ctl00" } },
+                    new Dictionary<string, string> { { "__EVENTTARGET", "DataGrid1$ctl01$ctl00" }, { "DataGrid1$ctl01$txtTime", "soon" }, { "DataGrid1$ctl01$txtInstall", "25" } });
+                Assert.Contains("<td>Deploy Acme Office</td><td>12/01/2026 09:30:00</td><td>0</td><td>25</td>", html);
+                Assert.Equal(new[] { "0|25" }, Rows("SELECT TIME2CREATE, TIME2INSTALL FROM MP_ROI WHERE CFG_NAME = ?", "Deploy Acme Office"));
+            }
+            finally
+            {
+                Sql("UPDATE MP_ROI SET TIME2CREATE = 30, TIME2INSTALL = 20 WHERE CFG_NAME = ?", "Deploy Acme Office");
+            }
+        }
+
+        // WEB-13: the patch task history shows each task's outcome over its machines.
+        [Fact]
+        public void PatchHistoryShowsTaskOutcome()
+        {
+            string html = PostBack("MP_Rpt_PatchHistory.aspx?cr=112", null, new Dictionary<string, string> { { "btnRun", "Run report" } });
+            Assert.Contains("<td>Patch MS26-001</td><td>2</td><td>1</td><td>1</td>", html);
+        }
+
+        // WEB-13: the ROI and patch history reports need their report definition.
+        [Fact]
+        public void ReportsNeedDefinition()
+        {
+            Assert.Contains("The cr value must be set", Get("ROI.aspx"));
+            Assert.Contains("The cr value must be set", Get("MP_Rpt_PatchHistory.aspx"));
+        }
+    }
+}
