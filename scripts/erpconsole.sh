@@ -21,6 +21,10 @@ mkdir -p run
 mcs -nologo -r:"$BIN/CyviVia.ManagementSuite.dll" -r:System.Security.dll -out:run/CoreSetup.exe stubs/CoreSetup/CoreSetup.cs || exit 1
 MONO_PATH=$BIN mono run/CoreSetup.exe ldms "$CS" || exit 1
 
+# The report web site's setup records its install folder (WEBDIR), whose bin holds SCHEDREP.EXE, the program a
+# scheduled report runs (Manage Reports, Schedule); here that folder is stubs/, whose bin holds its stand-in.
+csharp -e 'Microsoft.Win32.Registry.SetValue(@"HKEY_LOCAL_MACHINE\Software\DorteRen\ExecRP", "WEBDIR", "'"$ROOT"'/stubs");' >/dev/null || exit 1
+
 if [ -n "$USER_NAME" ]; then
   # A copy of the program folder whose config names the other console user.
   RUNBIN=$ROOT/run/erpconsole-user
@@ -39,6 +43,10 @@ fi
 # uxtheme.dll (Windows visual styles) stand-in for the arrow tree views: stubs/uxtheme.
 gcc -shared -fPIC -o run/libuxtheme.so stubs/uxtheme/uxtheme.c || exit 1
 export LD_LIBRARY_PATH=$ROOT/run${LD_LIBRARY_PATH:+:$LD_LIBRARY_PATH}
+
+# The web browser that Run opens reports in: where none is installed (no x-www-browser), stubs/bin/xdg-open
+# records each URL in run/browser.log instead.
+command -v x-www-browser >/dev/null || export PATH=$ROOT/stubs/bin:$PATH
 
 cd "$BIN" || exit 1
 export MONO_IOMAP=all

@@ -182,6 +182,8 @@ namespace DorteRen.ERP
 
 		private void btnDel_Click(object sender, System.EventArgs e)
 		{
+			while ( lvItems.SelectedItems.Count > 0 )
+				lvItems.Items.Remove ( lvItems.SelectedItems[0] );
 			EnableButtons();
 		}
 

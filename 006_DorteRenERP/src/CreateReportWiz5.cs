@@ -177,7 +177,7 @@ namespace DorteRen.ERP
 					// sort fields marks the first two rows.
 					for (int i=0; i<elems.Length; i++)
 					{
-						if (!(fElems.Length < i - 1))
+						if (i < fElems.Length)
 						{
 							lvObjects.Items[i].SubItems.Add(YES);
 						}

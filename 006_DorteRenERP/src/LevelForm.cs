@@ -249,12 +249,12 @@ namespace DorteRen.ERP
 			if (lvObjects.SelectedItems.Count > 0)
 			{
 				OrgLevelListViewItem lvi = (OrgLevelListViewItem) lvObjects.SelectedItems[0];
-				// Swaps names with the level whose ID is one lower, then reselects by that ID so
-				// the selection follows the moved name; moving ID 3 up swaps it with 2 and selects
-				// 2.
-				m_DB.SwapLevelName(lvi.Level.ID, lvi.Level.ID - 1);
+				// Swaps names with the level listed above (IDs of one type need not be consecutive),
+				// then reselects that level so the selection follows the moved name.
+				int iOther = ((OrgLevelListViewItem) lvObjects.Items[lvi.Index - 1]).Level.ID;
+				m_DB.SwapLevelName(lvi.Level.ID, iOther);
 				LoadLevels();
-				SelectLevel(lvi.Level.ID - 1);
+				SelectLevel(iOther);
 				EnableButtons();
 			}
 		}
@@ -264,9 +264,10 @@ namespace DorteRen.ERP
 			if (lvObjects.SelectedItems.Count > 0)
 			{
 				OrgLevelListViewItem lvi = (OrgLevelListViewItem) lvObjects.SelectedItems[0];
-				m_DB.SwapLevelName(lvi.Level.ID, lvi.Level.ID + 1);
+				int iOther = ((OrgLevelListViewItem) lvObjects.Items[lvi.Index + 1]).Level.ID;
+				m_DB.SwapLevelName(lvi.Level.ID, iOther);
 				LoadLevels();
-				SelectLevel(lvi.Level.ID + 1);
+				SelectLevel(iOther);
 				EnableButtons();
 			}
 		}

@@ -224,7 +224,7 @@ namespace DorteRen.ERP {
 			if (((ValueTreeNode)tvOrg.SelectedNode).Value.ID > QuabeRex.NOT_EXIST)
 				m_Db.DeleteValue(((ValueTreeNode)tvOrg.SelectedNode).Value.ID);
 			else
-				m_Db.DeleteValue(tvOrg.SelectedNode.Text);
+				m_Db.DeleteValue(((OrgTreeNode)tvOrg.SelectedNode.Parent).OU.ID, tvOrg.SelectedNode.Text);
 			tvOrg.SelectedNode.Parent.Nodes.Remove(tvOrg.SelectedNode);
 		}
 
@@ -280,7 +280,7 @@ namespace DorteRen.ERP {
 			bool bSuccess = true;
 			OverwriteForm of = new OverwriteForm();
 
-			int iMap = m_Db.GetMapIdnForValue(item.Value.Value);
+			int iMap = m_Db.GetMapIdnForValue(item.Value.Value, m_AttribType);
 			if (iMap != iID && bOverwrite) DeleteNode(iMap, item.Value.Value, ((OrgTreeNode)tvOrg.SelectedNode).OU.OrgType);
 			if (!m_Db.AddValue(iID, item.Value, bOverwrite)) {
 				bSuccess = false;

@@ -252,7 +252,7 @@ namespace DorteRen.ERP
 			if (str.Length > 0)
 			{
 				//launch the report in the web browser
-				System.Diagnostics.Process.Start(webdir + "/report/" + str);
+				ERPFunctions.OpenURL(webdir + "/report/" + str);
 			}
 		}
 
@@ -412,7 +412,8 @@ namespace DorteRen.ERP
 
 		private void RefreshReports()
 		{
-			// clear all the nodes
+			// clear all the nodes (Mono keeps a cleared tree's selected node, whose path then fails)
+			tvReports.SelectedNode = null;
 			tvReports.Nodes.Clear();
 			// add the root nodes to this tree
 			TreeNode username = tvReports.Nodes.Add("Reports");
@@ -569,7 +570,7 @@ namespace DorteRen.ERP
 					{
 						ReportSDatabase db = new ReportSDatabase(((SolneNix.QuabeRex.QuabeRex)Database).GetConString());
 						ri = db.GetReport(i);
-						if (ri[0].ReportRunFile.ToUpper() == "mp_vistareport.aspx".ToUpper()) 
+						if (ri[0].ReportRunFile.ToUpper() == "mp_vistareport.aspx".ToUpper() && !(ri[0] is VistaReport)) // one read as such keeps its items
 						{
 							ri[0] = new VistaReport();
 						}

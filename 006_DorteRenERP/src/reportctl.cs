@@ -244,7 +244,7 @@ namespace DorteRen.ERP
 				return;
 
 			// Opens the store page, a fixed path under the base URL, through the shell.
-			System.Diagnostics.Process.Start(sURL + "/report/MP_RLDefault.aspx");
+			ERPFunctions.OpenURL(sURL + "/report/MP_RLDefault.aspx");
 		}
 
 		/// <summary>
@@ -328,7 +328,7 @@ namespace DorteRen.ERP
 						for (int i=0; i<lvitems.Length; i++)
 						{
 							if (m_rDB.AddGroupReport(gid, ((ReportsListViewItem)lvitems[i]).Item.ID) == SolneNix.QuabeRex.QuabeRex.NOT_EXIST)
-								MessageBox.Show(string.Format(DorteRen.ERP.Properties.Resources.Could_not_add_report_to, lvitems[i].Item.Name, ((GroupAddonTreeNode)nd).Group.Name, Database.LastError));
+								MessageBox.Show(string.Format(DorteRen.ERP.Properties.Resources.Could_not_add_report_to, lvitems[i].Item.Name, ((GroupAddonTreeNode)nd).Group.Name, m_rDB.LastError));
 						}
 					}
 				}

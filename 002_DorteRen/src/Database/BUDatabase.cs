@@ -332,6 +332,13 @@ namespace DorteRen.Database
             return Execute_Param(sQuery, "Value", sValue);
         }
 
+		/// <summary>Removes the value from this one organization only (other types may map the same value).</summary>
+		public bool DeleteValue(int iMapID, string sValue)
+		{
+			string sQuery = "DELETE FROM MP_BU_Map_Values WHERE MP_BU_Maps_Idn = ? AND Value = ?";
+			return Execute_Param(sQuery, new string[] { "MP_BU_Maps_Idn", "Value" }, new object[] { iMapID, sValue });
+		}
+
 		public int AddBU(string sFullPath, int iOrgType, bool bImported)
 		{
 			return AddBU(sFullPath, iOrgType, bImported, false);
@@ -695,6 +702,20 @@ namespace DorteRen.Database
 			try
 			{
 				return Convert.ToInt32(Get_Single_Value_Param(sQuery, "Value", sValue));
+			}
+			catch
+			{
+				return NOT_EXIST;
+			}
+		}
+
+		/// <summary>The organization of this type that holds the value (each type maps a value once).</summary>
+		public int GetMapIdnForValue(string sValue, int iOrgType)
+		{
+			string sQuery = "SELECT A.MP_BU_Maps_Idn FROM MP_BU_Map_Values A, MP_BU_Maps B WHERE A.Value = ? AND A.MP_BU_Maps_Idn = B.MP_BU_Maps_Idn AND B.MP_BU_OrgType_Idn = ?";
+			try
+			{
+				return Convert.ToInt32(Get_Single_Value_Param(sQuery, new string[] { "Value", "OrgType" }, new object[] { sValue, iOrgType }));
 			}
 			catch
 			{

@@ -1,12 +1,15 @@
 /*
  * Schedules a saved report: the job runs a program (SCHEDREP.EXE with the report's execute URL)
- * from a start time, once or every N minutes. The job is written as an INI file named Filename
- * in the console's jobs folder, which the scheduler service reads.
+ * on the core from a start time, again at a period if one is chosen. As the report web site does when
+ * it schedules a report, the job is a core script (<LDMainPath>SCRIPTS\<Filename>, a LOCEXEC line run
+ * on the core) and a script task of the core's scheduler named after it (ScheduleDatabase.RunScript).
  */
 using System;
 using System.Drawing;
 using System.IO;
 using System.Windows.Forms;
+using DorteRen.Database;
+using DorteRen.SoftwareStore;
 using DorteRen.WinConsole;
 
 namespace DorteRen.ERP
@@ -15,8 +18,7 @@ namespace DorteRen.ERP
 	{
 		public Label lblJob = new Label();
 		private DateTimePicker dtStart = new DateTimePicker();
-		private CheckBox chkEvery = new CheckBox();
-		private NumericUpDown numMinutes = new NumericUpDown();
+		private ComboBox cbEvery = new ComboBox();
 		private string m_sExe = "";
 		private string m_sArgs = "";
 
@@ -28,18 +30,13 @@ namespace DorteRen.ERP
 			ClientSize = new Size(420, 140);
 			dtStart.Format = DateTimePickerFormat.Custom;
 			dtStart.CustomFormat = "yyyy-MM-dd HH:mm";
-			numMinutes.Minimum = 1;
-			numMinutes.Maximum = 100000;
-			numMinutes.Value = 1440;
-			chkEvery.Text = Properties.Resources.Every;
+			cbEvery.DropDownStyle = ComboBoxStyle.DropDownList;
+			cbEvery.Items.AddRange(Enum.GetNames(typeof(ScheduleDatabase.TASK_FREQUENCY)));
+			cbEvery.SelectedIndex = 0;
 			int y = 12;
 			DialogLayout.AddRow(this, ref y, Properties.Resources.Job_type, lblJob);
 			DialogLayout.AddRow(this, ref y, Properties.Resources.Start_Date, dtStart);
-			DialogLayout.AddRow(this, ref y, Properties.Resources.minutes, numMinutes);
-			chkEvery.SetBounds(numMinutes.Right + 8, numMinutes.Top, 90, 20);
-			numMinutes.Width = 80;
-			chkEvery.Left = numMinutes.Right + 8;
-			Controls.Add(chkEvery);
+			DialogLayout.AddRow(this, ref y, Properties.Resources.Every, cbEvery);
 			DialogLayout.Finish(this, btnOK, btnCancel, y, Properties.Resources.Schedule);
 		}
 
@@ -49,25 +46,26 @@ namespace DorteRen.ERP
 			m_sArgs = args;
 		}
 
-		/// <summary>The folder the job files are written to.</summary>
-		public static string JobFolder
+		/// <summary>The core's script folder, where the job's script is written.</summary>
+		public static string ScriptFolder
 		{
-			get { return Path.Combine(Application.StartupPath, "jobs"); }
+			get { return LDMS.GetLDMainPath() + "SCRIPTS"; }
 		}
 
 		protected override void btnOK_Click(object sender, EventArgs e)
 		{
 			try
 			{
-				Directory.CreateDirectory(JobFolder);
-				string file = Path.Combine(JobFolder, Path.GetFileName(Filename.Length > 0 ? Filename : "report.ini"));
-				File.WriteAllText(file,
-					"[Job]\n" +
-					"Name=" + lblJob.Text + "\n" +
-					"Program=" + m_sExe + "\n" +
-					"Arguments=" + m_sArgs + "\n" +
-					"Start=" + dtStart.Value.ToString("yyyy-MM-dd HH:mm") + "\n" +
-					"EveryMinutes=" + (chkEvery.Checked ? ((int)numMinutes.Value).ToString() : "0") + "\n");
+				Directory.CreateDirectory(ScriptFolder);
+				string name = Path.GetFileName(Filename.Length > 0 ? Filename : "report.ini");
+				File.WriteAllText(Path.Combine(ScriptFolder, name),
+					"[MACHINES]\r\nLOCEXEC=\"" + m_sExe + "\" " + m_sArgs + ", ASYNC\r\n");
+				ScheduleDatabase db = new ScheduleDatabase(LDMS.ConnectionString);
+				string user = db.Get_Single_Value_Param("SELECT ConsoleUser_Idn FROM ConsoleUser WHERE UserName = ?",
+					new string[] { "UserName" }, new object[] { MultConfigForm.ConsoleUserName });
+				if (!db.RunScript(string.IsNullOrEmpty(user) ? 0 : Convert.ToInt32(user), name, LDMS.CoreServer, name, dtStart.Value, false,
+					(ScheduleDatabase.TASK_FREQUENCY)cbEvery.SelectedIndex, 0))
+					throw new Exception(db.LastError);
 			}
 			catch (Exception ex)
 			{

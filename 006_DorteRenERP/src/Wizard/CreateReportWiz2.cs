@@ -1,6 +1,6 @@
 /*
- * Report wizard page 2: the report's name, title and description. Next goes on by the report's
- * type: summary reports to their sections (CreateReportWiz2Summ), query reports to their grid
+ * Report wizard page 2: the report's name, title and description. Next refuses an empty name with
+ * its message, else goes on by the report's type: summary reports to their sections (CreateReportWiz2Summ), query reports to their grid
  * (CreateReport2Query), the others to their columns (CreateReportWiz3).
  */
 using System;
@@ -38,14 +38,25 @@ namespace DorteRen.ERP
 			Back.Location = new Point(220, 214);
 			Next.Location = new Point(300, 214);
 			Cancel.Location = new Point(393, 214);
-			txtName.TextChanged += delegate { EnableNext(); };
 			Controls.AddRange(new Control[] { lblName, txtName, lblTitle, txtTitle, lblDescription, txtDescription });
 		}
 
+		/// <summary>
+		/// The id of the stored report being edited (its stored name is the report's name when the page
+		/// is filled; a copy already carries a new name), so that a rename replaces it; 0 otherwise.
+		/// </summary>
+		internal static int EditedID;
+
 		public override void UpdateForm()
 		{
+			EditedID = 0;
 			if (Report != null)
 			{
+				if (Report.ID > 0 && Database != null)
+				{
+					DorteRen.Database.ReportSItem stored = Database.GetReport(Report.ID);
+					if (stored != null && stored.Name == Report.Name) EditedID = Report.ID;
+				}
 				txtName.Text = Report.Name;
 				txtDescription.Text = Report.Description;
 				if (Report.Count > 0)
@@ -54,9 +65,16 @@ namespace DorteRen.ERP
 			base.UpdateForm();
 		}
 
-		protected override void EnableNext()
+		/// <summary>A report needs a name: without one the page says so and stays.</summary>
+		protected override void Next_Click(object sender, EventArgs e)
 		{
-			Next.Enabled = txtName.Text.Trim().Length > 0;
+			if (txtName.Text.Trim().Length == 0)
+			{
+				MessageBox.Show(Properties.Resources.Enter_the_name_of_the_report, Properties.Resources.Error);
+				txtName.Focus();
+				return;
+			}
+			base.Next_Click(sender, e);
 		}
 
 		protected override void UpdateObject()

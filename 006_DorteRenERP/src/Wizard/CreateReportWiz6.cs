@@ -43,6 +43,9 @@ namespace DorteRen.ERP
 			Report.URL = RUNURL;
 			Report.Type = Report[0].Type.ToString();
 			Database.DeleteReport(Report.Product, Report.SubGroup, Report.Name);
+			// A stored report given a new name on page 2 is replaced, not kept beside the renamed one.
+			if (CreateReportWiz2.EditedID > 0)
+				Database.DeleteReport(CreateReportWiz2.EditedID);
 			if (!Database.AddReport(Report.Product, Report.SubGroup, Report.Name, Report.Description,
 				RUNURL, "", Report.Type, Report.GetReport()))
 			{
