@@ -15,7 +15,8 @@ namespace DorteRen.Tests
 		public void SendsThroughTheConfiguredServer()
 		{
 			string root = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../.."));
-			bool running = File.Exists(Path.Combine(root, "run/smtpsink.pid"));
+			string pid = Path.Combine(root, "run/smtpsink.pid");
+			bool running = File.Exists(pid) && Directory.Exists("/proc/" + File.ReadAllText(pid).Trim());
 			if (!running) Sink(root, "start 587");
 			try
 			{

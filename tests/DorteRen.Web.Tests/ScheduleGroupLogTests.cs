@@ -110,7 +110,8 @@ namespace DorteRen.Web.Tests
         {
             string name = "web11_" + Guid.NewGuid().ToString("N").Substring(0, 8);
             string site = Path.Combine(m_Site.Root, "003_DorteRen/site");
-            bool sink = File.Exists(Path.Combine(m_Site.Root, "run/smtpsink.pid"));
+            string pid = Path.Combine(m_Site.Root, "run/smtpsink.pid");
+            bool sink = File.Exists(pid) && Directory.Exists("/proc/" + File.ReadAllText(pid).Trim());
             if (!sink) Run("bash", "scripts/smtpsink.sh start 587");
             try
             {
