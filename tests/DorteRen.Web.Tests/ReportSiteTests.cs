@@ -16,20 +16,9 @@ namespace DorteRen.Web.Tests
             m_Site = site;
         }
 
-        private string Get(string page)
-        {
-            using (var c = new HttpClient())
-                return c.GetStringAsync(m_Site.BaseUrl + page).Result;
-        }
+        private string Get(string page) => m_Site.Get(page);
 
-        private string Post(string page, Dictionary<string, string> form)
-        {
-            using (var c = new HttpClient())
-            {
-                HttpResponseMessage r = c.PostAsync(m_Site.BaseUrl + page, new FormUrlEncodedContent(form)).Result;
-                return r.Content.ReadAsStringAsync().Result;
-            }
-        }
+        private string Post(string page, Dictionary<string, string> form) => m_Site.Post(page, form);
 
         // WEB-1: the report menu lists the stored reports by category, each linking to its option form.
         [Fact]

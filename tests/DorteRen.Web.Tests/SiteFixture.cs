@@ -63,6 +63,20 @@ namespace DorteRen.Web.Tests
             throw new InvalidOperationException("web host did not answer on " + BaseUrl);
         }
 
+        /// <summary>The page's text (a GET).</summary>
+        public string Get(string page)
+        {
+            using (var c = new HttpClient())
+                return c.GetStringAsync(BaseUrl + page).Result;
+        }
+
+        /// <summary>The answer to a form posted to the page.</summary>
+        public string Post(string page, System.Collections.Generic.Dictionary<string, string> form)
+        {
+            using (var c = new HttpClient())
+                return c.PostAsync(BaseUrl + page, new FormUrlEncodedContent(form)).Result.Content.ReadAsStringAsync().Result;
+        }
+
         public void Dispose()
         {
             try { if (!m_Host.HasExited) m_Host.Kill(); } catch (Exception) { }
