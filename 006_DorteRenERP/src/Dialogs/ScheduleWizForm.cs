@@ -61,9 +61,7 @@ namespace DorteRen.ERP
 				File.WriteAllText(Path.Combine(ScriptFolder, name),
 					"[MACHINES]\r\nLOCEXEC=\"" + m_sExe + "\" " + m_sArgs + ", ASYNC\r\n");
 				ScheduleDatabase db = new ScheduleDatabase(LDMS.ConnectionString);
-				string user = db.Get_Single_Value_Param("SELECT ConsoleUser_Idn FROM ConsoleUser WHERE UserName = ?",
-					new string[] { "UserName" }, new object[] { MultConfigForm.ConsoleUserName });
-				if (!db.RunScript(string.IsNullOrEmpty(user) ? 0 : Convert.ToInt32(user), name, LDMS.CoreServer, name, dtStart.Value, false,
+				if (!db.RunScript(db.GetConsoleUserIdn(MultConfigForm.ConsoleUserName), name, LDMS.CoreServer, name, dtStart.Value, false,
 					(ScheduleDatabase.TASK_FREQUENCY)cbEvery.SelectedIndex, 0))
 					throw new Exception(db.LastError);
 			}
