@@ -84,11 +84,14 @@ INSERT INTO MP_BU_Map_Values (MP_BU_Map_Values_Idn, MP_BU_Maps_Idn, Value) VALUE
 -- Reports.
 INSERT INTO DPIReportType (ReportTypeIdn, Name) VALUES (1, 'Inventory'), (2, 'Licensing');
 INSERT INTO DPIReportList (ReportIdn, ReportTypeIdn, ReportName, Description, URL, Options) VALUES
-    (1, 1, 'Computer list', 'Every managed computer', 'MP_ComputerList.aspx', NULL),
-    (2, 1, 'Operating systems', 'Computers by operating system', 'MP_OSList.aspx', NULL);
+    (1, 1, 'Computer list', 'Every managed computer', 'MP_Report_Wrapper.aspx?cr=1', NULL),
+    (2, 1, 'Operating systems', 'Computers by operating system', 'MP_Report_Wrapper.aspx?cr=2', NULL);
 INSERT INTO MP_Report (MP_Report_Idn, GUID, Product, SubGroup, Name, Description, URL, SampleUrl, Type, Data, Summary) VALUES
-    (1, '{0B1E3C2A-0000-4000-8000-000000000001}', 'ERP', 'Inventory', 'Computer list', 'Every managed computer', 'MP_ComputerList.aspx', NULL, 'TEXT', NULL, 'Device name, type and operating system'),
-    (2, '{0B1E3C2A-0000-4000-8000-000000000002}', 'ERP', 'Inventory', 'Operating systems', 'Computers by operating system', 'MP_OSList.aspx', NULL, 'TEXT', NULL, 'Count of computers per operating system');
+    (1, '{0B1E3C2A-0000-4000-8000-000000000001}', 'ERP', 'Inventory', 'Computer list', 'Every managed computer', 'MP_Report_Wrapper.aspx?cr=[ID]', NULL, 'TEXT',
+     '<REPORTS NAME="Computer list" PRODUCT="ERP" SUBGROUP="Inventory" DESCRIPTION="Every managed computer" URL="MP_Report_Wrapper.aspx?cr=[ID]"><REPORT TYPE="TEXT"><REPORTTITLE>Computer list</REPORTTITLE><PAGETITLE>Computer list</PAGETITLE><SHOWDATE>false</SHOWDATE><DISPLAYTOTALS>false</DISPLAYTOTALS><FIELD>Computer."Device Name"</FIELD><FIELD>Computer."Type"</FIELD><FIELD>Computer.OS."Name"</FIELD><COLUMNHDR>Device Name</COLUMNHDR><COLUMNHDR>Type</COLUMNHDR><COLUMNHDR>Operating System</COLUMNHDR><SORT>Computer."Device Name"</SORT></REPORT><REPORT TYPE="DETAIL"><WHERE>SELECT A0.DeviceName AS "Device Name", T.Address AS "IP Address", T.HostName AS "Host Name" FROM Computer A0, TCP T WHERE A0.Computer_Idn = T.Computer_Idn ORDER BY A0.DeviceName</WHERE></REPORT></REPORTS>', 'Device name, type and operating system'),
+    -- the totals format: one row per operating system with the count of its computers (under it, its computers)
+    (2, '{0B1E3C2A-0000-4000-8000-000000000002}', 'ERP', 'Inventory', 'Operating systems', 'Computers by operating system', 'MP_Report_Wrapper.aspx?cr=[ID]', NULL, 'TEXT',
+     '<REPORTS NAME="Operating systems" PRODUCT="ERP" SUBGROUP="Inventory" DESCRIPTION="Computers by operating system" URL="MP_Report_Wrapper.aspx?cr=[ID]"><REPORT TYPE="TEXT"><REPORTTITLE>Operating systems</REPORTTITLE><PAGETITLE>Operating systems</PAGETITLE><SHOWDATE>false</SHOWDATE><DISPLAYTOTALS>true</DISPLAYTOTALS><ADDTOTALS>true</ADDTOTALS><FIELD>Computer.OS."Name"</FIELD><FIELD>Computer."Device Name"</FIELD><COLUMNHDR>Operating System</COLUMNHDR><COLUMNHDR>Device Name</COLUMNHDR><SORT>Computer.OS."Name"</SORT></REPORT><REPORT TYPE="DETAIL"><WHERE>SELECT B.Name AS "Operating System", A0.DeviceName AS "Device Name" FROM Computer A0, Operating_System B WHERE A0.Computer_Idn = B.Computer_Idn ORDER BY B.Name, A0.DeviceName</WHERE></REPORT></REPORTS>', 'Count of computers per operating system');
 
 -- Settings: mail goes to the SMTP sink, started with "scripts/smtpsink.sh start 587" (MPEmail sends only to
 -- ports 25, 465 and 587, and Mono's SmtpClient refuses the default credentials that port 25 asks for).

@@ -27,9 +27,9 @@
     <tr id="ShowProduct" runat="server"><td colspan="2"><asp:Button id="ProductOptions" runat="server" Visible="false" /></td></tr>
     <tr id="ShowSort" runat="server"><td><asp:CheckBox id="SpecialSort" runat="server" /></td><td><asp:CheckBox id="UseMax" runat="server" /></td></tr>
   </table>
-  <table id="FormattingOptions" runat="server"><tr><td><asp:Literal id="LFormattingOptions" runat="server" /></td></tr></table>
-  <asp:PlaceHolder id="FormWrapper1" runat="server" Visible="false"><h4><asp:Label id="DeptHead" runat="server" /></h4>
-    <asp:RadioButtonList id="DeptOptions" runat="server" /><uc:DepartmentSelect id="Dept" runat="server" /></asp:PlaceHolder>
+  <table id="FormattingOptions" runat="server"><tr><td><asp:Literal id="LFormattingOptions" runat="server" /></td></tr>
+    <tr><td><asp:RadioButtonList id="DeptOptions" runat="server" /></td></tr></table>
+  <asp:PlaceHolder id="FormWrapper1" runat="server" Visible="false"><h4><asp:Label id="DeptHead" runat="server" /></h4><uc:DepartmentSelect id="Dept" runat="server" /></asp:PlaceHolder>
   <asp:PlaceHolder id="FormWrapper2" runat="server" Visible="false"><h4><asp:Label id="IncHead" runat="server" /></h4><uc:IncludeExclude id="InEx" runat="server" /></asp:PlaceHolder>
   <asp:PlaceHolder id="FormWrapper3" runat="server" Visible="false"><h4><asp:Label id="MultiHead" runat="server" /></h4><uc:MultiCore id="MultiCtl" runat="server" /></asp:PlaceHolder>
   <asp:PlaceHolder id="FormWrapper4" runat="server" Visible="false"><h4><asp:Label id="Label1" runat="server" /></h4><uc:GroupProductPicker id="ProductPickerCtl1" runat="server" /></asp:PlaceHolder>

@@ -10,7 +10,7 @@
  *   COUNT(...)                -> CAST(COUNT(...) AS int) (SQL Server's COUNT is an int, PostgreSQL's a bigint)
  *   @@IDENTITY                -> lastval()
  *   AS 'Column Name'          -> AS "Column Name" (a column alias given as a string literal)
- *   ... UNION ... ORDER BY t.c -> ORDER BY n (SQL Server finds t.c in the first SELECT; PostgreSQL wants its position)
+ *   ... UNION ... ORDER BY t.c -> ORDER BY n (SQL Server finds t.c in the first SELECT, bracketed or not; PostgreSQL wants its position)
  *   LIKE ? / LIKE 'x'         -> ... ESCAPE '' (SQL Server's LIKE has no escape character, PostgreSQL's is "\")
  *   CREATE/ALTER TABLE column types (nvarchar, datetime, bit, image, ...) and IDENTITY(1,1)
  * String literals, quoted names and comments are left as they are. ColumnName gives a result
@@ -31,7 +31,7 @@ namespace System.Data.OleDb
         private static readonly Regex InsertWithoutInto = new Regex(@"(^|;)(\s*)INSERT\s+(?!INTO\b)(?=[A-Za-z_\u0001])", RegexOptions.IgnoreCase);
         private static readonly Regex DeleteWithoutFrom = new Regex(@"(^|;)(\s*)DELETE\s+(?!FROM\b)(?=[A-Za-z_\u0001])", RegexOptions.IgnoreCase);
         private static readonly Regex Identity = new Regex(@"@@IDENTITY\b", RegexOptions.IgnoreCase);
-        private static readonly Regex UnionOrderBy = new Regex(@"^(?<first>\s*SELECT\s+(?<list>.*?)\s+FROM\b.*\bUNION\b.*\bORDER\s+BY\s+)(?<order>[^()]*)$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
+        private static readonly Regex UnionOrderBy = new Regex(@"^(?<first>\s*\(?\s*SELECT\s+(?<list>.*?)\s+FROM\b.*\bUNION\b.*\bORDER\s+BY\s+)(?<order>[^()]*)$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
         private static readonly Regex LiteralAlias = new Regex(@"\bAS\s+\u0001(\d+)\u0001", RegexOptions.IgnoreCase);
         private static readonly Regex Like = new Regex(@"\bLIKE\s+(\?|\u0001\d+\u0001)(?!\s*(\+|\|\||ESCAPE\b))", RegexOptions.IgnoreCase);
         private static readonly Regex Count = new Regex(@"\bCOUNT\s*\(", RegexOptions.IgnoreCase);

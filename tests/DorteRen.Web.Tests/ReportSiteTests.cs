@@ -74,6 +74,20 @@ namespace DorteRen.Web.Tests
             }
         }
 
+        // WEB-2: the organisation filter (division Engineering) keeps that division's devices (a UNION of its levels).
+        [Fact]
+        public void OrganisationFilterKeepsItsDevices()
+        {
+            string html = m_Site.Run("MP_Report_Wrapper.aspx?cr=101",
+                new Dictionary<string, string> { { "__EVENTTARGET", "ctl00$MainPlaceHolder$EnableDepart" }, { "ctl00$MainPlaceHolder$EnableDepart", "on" } },
+                new Dictionary<string, string> { { "ctl00$MainPlaceHolder$DepartOptions", "Organization Options" } },
+                new Dictionary<string, string> { { "__EVENTTARGET", "ctl00$MainPlaceHolder$Dept$Division" }, { "ctl00$MainPlaceHolder$Dept$Division", "1" } });
+            Assert.DoesNotContain("DB Error", html);
+            Assert.Contains("WS-ALPHA", html);
+            Assert.Contains("SRV-CORE", html);
+            Assert.DoesNotContain("WS-BRAVO", html);
+        }
+
         // WEB-5 / SLM-1: a report naming a plug-in class runs it from bin and shows its rows.
         [Fact]
         public void PluginReportRunsFromBin()

@@ -24,42 +24,7 @@ namespace DorteRen.Web.Tests
             m_Site = site;
         }
 
-        /// <summary>Opens the page (GET, or POST of the given fields), then posts its form back with the fields it
-        /// rendered (hidden, text, checked and selected ones) and the given changes, once per step; gives the last answer.</summary>
-        private string PostBack(string page, Dictionary<string, string> first, params Dictionary<string, string>[] steps)
-        {
-            using (var c = new HttpClient(new HttpClientHandler { CookieContainer = new CookieContainer() }))
-            {
-                string url = m_Site.BaseUrl + page;
-                string html = first == null ? c.GetStringAsync(url).Result
-                    : c.PostAsync(url, new FormUrlEncodedContent(first)).Result.Content.ReadAsStringAsync().Result;
-                foreach (Dictionary<string, string> changes in steps)
-                {
-                    var form = new Dictionary<string, string>();
-                    foreach (Match m in Regex.Matches(html, "<input[^>]*>"))
-                    {
-                        string name = Attr(m.Value, "name"), type = Attr(m.Value, "type");
-                        if (name == null || type == "submit" || ((type == "radio" || type == "checkbox") && !m.Value.Contains("checked"))) continue;
-                        form[name] = WebUtility.HtmlDecode(Attr(m.Value, "value") ?? "");
-                    }
-                    foreach (Match m in Regex.Matches(html, "<select name=\"([^\"]*)\"[^>]*>(.*?)</select>", RegexOptions.Singleline))
-                    {
-                        Match o = Regex.Match(m.Groups[2].Value, "<option selected=\"selected\" value=\"([^\"]*)\"");
-                        if (o.Success) form[m.Groups[1].Value] = o.Groups[1].Value;
-                    }
-                    foreach (var kv in changes) form[kv.Key] = kv.Value;
-                    string action = WebUtility.HtmlDecode(Regex.Match(html, "<form[^>]*action=\"([^\"]*)\"").Groups[1].Value);
-                    html = c.PostAsync(new Uri(new Uri(url), action), new FormUrlEncodedContent(form)).Result.Content.ReadAsStringAsync().Result;
-                }
-                return html;
-            }
-        }
-
-        private static string Attr(string tag, string name)
-        {
-            Match m = Regex.Match(tag, " " + name + "=\"([^\"]*)\"");
-            return m.Success ? m.Groups[1].Value : null;
-        }
+        private string PostBack(string page, Dictionary<string, string> first, params Dictionary<string, string>[] steps) => m_Site.PostBack(page, first, steps);
 
         private string Get(string page)
         {

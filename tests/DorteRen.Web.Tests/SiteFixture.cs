@@ -77,6 +77,79 @@ namespace DorteRen.Web.Tests
                 return c.PostAsync(BaseUrl + page, new FormUrlEncodedContent(form)).Result.Content.ReadAsStringAsync().Result;
         }
 
+        /// <summary>Opens the page (GET, or POST of the given fields), then posts its form back with the fields it
+        /// rendered (hidden, text, checked and selected ones) and the given changes, once per step; gives the last answer.</summary>
+        public string PostBack(string page, System.Collections.Generic.Dictionary<string, string> first, params System.Collections.Generic.Dictionary<string, string>[] steps)
+        {
+            return PostBack(page, null, first, steps);
+        }
+
+        /// <summary>PostBack from the page's answer already in hand (html), e.g. a runner reached through Submit.</summary>
+        public string PostBackFrom(string page, string html, params System.Collections.Generic.Dictionary<string, string>[] steps)
+        {
+            return PostBack(page, html, null, steps);
+        }
+
+        private string PostBack(string page, string html, System.Collections.Generic.Dictionary<string, string> first, System.Collections.Generic.Dictionary<string, string>[] steps)
+        {
+            using (var c = new HttpClient(new HttpClientHandler { CookieContainer = new CookieContainer() }))
+            {
+                string url = BaseUrl + page;
+                if (html == null)
+                    html = first == null ? c.GetStringAsync(url).Result
+                        : c.PostAsync(url, new FormUrlEncodedContent(first)).Result.Content.ReadAsStringAsync().Result;
+                foreach (var changes in steps)
+                {
+                    var form = new System.Collections.Generic.Dictionary<string, string>();
+                    foreach (Match m in Regex.Matches(html, "<input[^>]*>"))
+                    {
+                        string name = Attr(m.Value, "name"), type = Attr(m.Value, "type");
+                        if (name == null || type == "submit" || ((type == "radio" || type == "checkbox") && !m.Value.Contains("checked"))) continue;
+                        form[name] = WebUtility.HtmlDecode(Attr(m.Value, "value") ?? (type == "checkbox" ? "on" : ""));
+                    }
+                    foreach (Match m in Regex.Matches(html, "<select name=\"([^\"]*)\"[^>]*>(.*?)</select>", RegexOptions.Singleline))
+                    {
+                        Match o = Regex.Match(m.Groups[2].Value, "<option selected=\"selected\" value=\"([^\"]*)\"");
+                        if (o.Success) form[m.Groups[1].Value] = o.Groups[1].Value;
+                    }
+                    foreach (var kv in changes) form[kv.Key] = kv.Value;
+                    string action = WebUtility.HtmlDecode(Regex.Match(html, "<form[^>]*action=\"([^\"]*)\"").Groups[1].Value);
+                    html = c.PostAsync(new Uri(new Uri(url), action), new FormUrlEncodedContent(form)).Result.Content.ReadAsStringAsync().Result;
+                }
+                return html;
+            }
+        }
+
+        /// <summary>Posts the page's form named xfer, which its script submits as the page loads (an option form's Run,
+        /// the waiting page, a runner's buttons), as the browser would; gives the answer.</summary>
+        public string Submit(string html)
+        {
+            Match f = Regex.Match(html, "<form name=\"?xfer\\b[^>]*>(.*?)</form>", RegexOptions.Singleline);
+            Assert.True(f.Success, html);
+            var form = new System.Collections.Generic.List<System.Collections.Generic.KeyValuePair<string, string>>();
+            foreach (Match m in Regex.Matches(f.Groups[1].Value, "<input[^>]*>"))
+                form.Add(new System.Collections.Generic.KeyValuePair<string, string>(Attr(m.Value, "name"), WebUtility.HtmlDecode(Attr(m.Value, "value") ?? "")));
+            using (var c = new HttpClient())
+                return c.PostAsync(new Uri(new Uri(BaseUrl), WebUtility.HtmlDecode(Attr(f.Value, "action"))), new FormUrlEncodedContent(form))
+                    .Result.Content.ReadAsStringAsync().Result;
+        }
+
+        /// <summary>Opens the report's option form, takes the given steps there, presses the toolbar's Run and follows the
+        /// waiting page to the report's runner; gives the runner's answer.</summary>
+        public string Run(string optionForm, params System.Collections.Generic.Dictionary<string, string>[] steps)
+        {
+            var all = new System.Collections.Generic.List<System.Collections.Generic.Dictionary<string, string>>(steps);
+            all.Add(new System.Collections.Generic.Dictionary<string, string> { { "__EVENTTARGET", "ctl00$RunLinkButton" } });
+            return Submit(Submit(PostBack(optionForm, null, all.ToArray())));
+        }
+
+        /// <summary>The attribute's value in the tag, quoted or not; null when the tag has none.</summary>
+        public static string Attr(string tag, string name)
+        {
+            Match m = Regex.Match(tag, " " + name + "=(\"([^\"]*)\"|[^\\s\">]*)");
+            return !m.Success ? null : m.Groups[2].Success ? m.Groups[2].Value : m.Groups[1].Value;
+        }
+
         public void Dispose()
         {
             try { if (!m_Host.HasExited) m_Host.Kill(); } catch (Exception) { }
