@@ -9,7 +9,7 @@
     <h3><asp:Literal id="ReportSubTitle" runat="server" /></h3>
     <p><asp:Literal id="DateRunLiteral" runat="server" />: <asp:Literal id="DateRun" runat="server" /> <asp:Literal id="OrgsRun" runat="server" /></p>
     <p><asp:Literal id="NoData" runat="server" /></p>
-    <ex:ExpandableGrid id="Grid" runat="server" AutoGenerateColumns="false" CssClass="grid" />
+    <ex:ExpandableGrid id="Grid" runat="server" EnableViewState="false" AutoGenerateColumns="false" CssClass="grid" />
     <p><asp:Literal id="SQLText" runat="server" /></p>
     <p>
       <asp:Button id="ResetFilter" runat="server" Text="Reset filter" />

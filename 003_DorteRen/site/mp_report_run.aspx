@@ -9,7 +9,21 @@
     <h3><asp:Literal id="ReportSubTitle" runat="server" /></h3>
     <p><asp:Literal id="DateRunLiteral" runat="server" />: <asp:Literal id="DateRun" runat="server" /> <asp:Literal id="OrgsRun" runat="server" /></p>
     <p><asp:Literal id="NoData" runat="server" /></p>
-    <ex:ExpandableGrid id="Grid" runat="server" AutoGenerateColumns="false" CssClass="grid" />
+    <% if (GraphW != "0") { %>
+    <%-- A graph report: a bar per label (GraphLabelArray), as long as its count (m_FlashValues), linking to its details (GraphLinks). --%>
+    <div id="Graph" style="width:<%= GraphW %>px;height:<%= GraphH %>px;overflow:auto"></div>
+    <script type="text/javascript">
+      var labels = new Array(), links = new Array();
+      <%= GraphLabelArray %><%= GraphLinks %>
+      var values = [<%= m_FlashValues %>];
+      var max = Math.max.apply(null, values.concat([1])), bars = '';
+      for (var i = 0; i < values.length; i++)
+        bars += '<div><a href="' + links[i] + '">' + labels[i] + '</a> <span style="display:inline-block;background:#36c;height:12px;width:' +
+          Math.round(values[i] * (<%= GraphW %> - 200) / max) + 'px"></span> ' + values[i] + '</div>';
+      document.getElementById('Graph').innerHTML = bars;
+    </script>
+    <% } %>
+    <ex:ExpandableGrid id="Grid" runat="server" EnableViewState="false" AutoGenerateColumns="false" CssClass="grid" />
     <p><asp:Literal id="SQLText" runat="server" /></p>
     <p>
       <asp:Button id="ResetFilter" runat="server" Text="Reset filter" />

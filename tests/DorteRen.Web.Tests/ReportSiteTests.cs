@@ -88,6 +88,16 @@ namespace DorteRen.Web.Tests
             Assert.DoesNotContain("WS-BRAVO", html);
         }
 
+        // WEB-4: a totals report counts the computers of each operating system, and its runner takes its own postbacks.
+        [Fact]
+        public void TotalsReportCountsAndPostsBack()
+        {
+            string html = m_Site.Run("MP_Report_Wrapper.aspx?cr=2");
+            Assert.Matches("Windows 11 Pro(&nbsp;)+</font></td><td align=.right.><strong>1&nbsp;", html);
+            html = m_Site.PostBackFrom("mp_report_run.aspx", html, new Dictionary<string, string> { { "ResetFilter", "Reset filter" } });
+            Assert.Matches("Windows 11 Pro(&nbsp;)+</font></td><td align=.right.><strong>1&nbsp;", html);
+        }
+
         // WEB-5 / SLM-1: a report naming a plug-in class runs it from bin and shows its rows.
         [Fact]
         public void PluginReportRunsFromBin()

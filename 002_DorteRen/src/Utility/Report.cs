@@ -10,7 +10,7 @@ namespace SolneNix.Utility
 {
     public class Report
     {
-        public enum TYPE { TEXT = 0, SUMMARY, DETAIL, GRAPH, RPT_GRAPH, CROSSTABULATION, QUERY }
+        public enum TYPE { TEXT = 0, SUMMARY, DETAIL, GRAPH, RPT_GRAPH = GRAPH, CROSSTABULATION, QUERY }
 
         public TYPE Type = TYPE.DETAIL;
         public string PageTitle = "";

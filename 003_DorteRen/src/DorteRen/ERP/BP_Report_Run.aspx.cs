@@ -373,6 +373,8 @@ namespace DorteRen.ERP
 				}
 
 				m_iBeforeCountsColCount = dbTable.Columns.Count;
+				if(m_eOutputFormat == OUTPUT_FORMAT.TOTALS)
+					FormatTotals(ref dbTable);
 
 				BuildColumns(ref dbTable);
 			

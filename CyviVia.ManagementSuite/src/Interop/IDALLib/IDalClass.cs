@@ -48,12 +48,30 @@ namespace Interop.IDALLib
 
         /// <summary>
         /// The SQL of a saved query: display and sort attributes and the filter named by their
-        /// metadata paths (see MetaQuery). Group columns and flags are not used by this layer.
+        /// metadata paths (see MetaQuery). With group columns, or a display column "attribute COUNT"
+        /// (a graph report), the rows are counted: the display columns, then COUNT(*), grouped by the
+        /// display columns. Flags are not used by this layer.
         /// </summary>
         public string GetSQL(string connStr, object bnf, ref object sortColumns, ref object groupColumns, ref object displayColumns, int flags)
         {
-            return new MetaQuery(Connect(connStr)).Build(bnf as string,
-                ToStrings(sortColumns), ToStrings(displayColumns));
+            string[] display = ToStrings(displayColumns);
+            string[] group = ToStrings(groupColumns);
+            bool count = display != null && Array.Exists(display, c => c.EndsWith(" COUNT"))
+                || group != null && Array.Exists(group, c => c.Trim().Length > 0);
+            if (display != null)
+                display = Array.ConvertAll(display, c => c.EndsWith(" COUNT") ? c.Substring(0, c.Length - " COUNT".Length) : c);
+            string sql = new MetaQuery(Connect(connStr)).Build(bnf as string, ToStrings(sortColumns), display);
+            return count ? Counted(sql) : sql;
+        }
+
+        /// <summary>SELECT columns, COUNT(*) FROM ... GROUP BY columns [ORDER BY ...] of a statement MetaQuery built.</summary>
+        private static string Counted(string sql)
+        {
+            int from = sql.IndexOf(" FROM ");
+            string columns = sql.Substring("SELECT ".Length, from - "SELECT ".Length);
+            int order = sql.IndexOf(" ORDER BY ");
+            if (order < 0) order = sql.Length;
+            return "SELECT " + columns + ", COUNT(*)" + sql.Substring(from, order - from) + " GROUP BY " + columns + sql.Substring(order);
         }
 
         private static string[] ToStrings(object columns)

@@ -52,17 +52,19 @@ namespace SolneNix.QuabeRex
 
         /// <summary>
         /// The masks of the columns: [0, i] the display mask and [1, i] "DATE" for dates, "" for the rest; for a
-        /// NoDAL report the report's own masks.
+        /// NoDAL report the report's own masks. A counted column ("attribute COUNT", see GetSQL) adds the count's
+        /// column after the others.
         /// </summary>
         public string[,] GetMasks(string sConString, string[] sCols)
         {
             if (NoDAL && Masks != null) return Masks;
-            object cols = sCols;
+            object cols = Array.ConvertAll(sCols, c => c.EndsWith(" COUNT") ? c.Substring(0, c.Length - " COUNT".Length) : c);
             Array dal = m_dal.GetMasks(CyviVia.ManagementSuite.Database.SecureUtility.UnProtect(sConString), ref cols);
-            string[,] masks = new string[2, sCols.Length];
-            for (int i = 0; i < sCols.Length; i++)
+            int count = Array.Exists(sCols, c => c.EndsWith(" COUNT")) ? 1 : 0;
+            string[,] masks = new string[2, sCols.Length + count];
+            for (int i = 0; i < sCols.Length + count; i++)
             {
-                masks[0, i] = Convert.ToString(dal.GetValue(0, i));
+                masks[0, i] = i < sCols.Length ? Convert.ToString(dal.GetValue(0, i)) : "";
                 masks[1, i] = masks[0, i].Length > 0 ? "DATE" : "";
             }
             return masks;
