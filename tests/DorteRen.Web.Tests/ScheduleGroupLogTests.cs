@@ -138,7 +138,20 @@ namespace DorteRen.Web.Tests
             Assert.Contains("does not exist in the database", Get("MP_Report_Exec.aspx?RunReport=987654"));
         }
 
-        // WEB-12: the computers of a report become a device group under the public device groups.
+        // WEB-11: the runner's Save and Schedule buttons open the save and schedule page with the runner's address.
+        [Fact]
+        public void RunnerButtonsOpenSaveAndSchedule()
+        {
+            string runner = m_Site.Run("MP_Report_Wrapper.aspx?cr=101");
+            foreach (var button in new Dictionary<string, string> { { "Save", "Save Report" }, { "Schedule", "Schedule Options" } })
+            {
+                string html = m_Site.Submit(m_Site.PostBackFrom("mp_report_run.aspx", runner, new Dictionary<string, string> { { button.Key + "Me", button.Key } }));
+                Assert.Contains(button.Value, html);
+                Assert.Contains("value=\"" + m_Site.BaseUrl + "mp_report_run.aspx\"", html);
+            }
+        }
+
+        // WEB-12: the computers a report lists become a device group under the public device groups (the runner's button).
         [Fact]
         public void ReportComputersBecomeDeviceGroup()
         {
@@ -146,14 +159,15 @@ namespace DorteRen.Web.Tests
             bool parents = Rows("SELECT CustomGroup_Idn FROM CustomGroup WHERE Name = 'DorteRen Report Results'").Count > 0;
             try
             {
-                string html = PostBack("CreateGroup.aspx", new Dictionary<string, string> { { "ReportName", name }, { "Computers", "1,3" } },
-                    new Dictionary<string, string> { { "btnCreate", "Create group" } });
-                Assert.Contains("2 computers added to group", html);
+                string html = m_Site.Submit(m_Site.PostBackFrom("mp_report_run.aspx", m_Site.Run("MP_Report_Wrapper.aspx?cr=101"),
+                    new Dictionary<string, string> { { "CreateGroup", "Create group" } }));
+                html = m_Site.PostBackFrom("CreateGroup.aspx", html, new Dictionary<string, string> { { "ReportTitle", name }, { "btnCreate", "Create group" } });
+                Assert.Contains(Rows("SELECT Computer_Idn FROM Computer").Count + " computers added to group", html);
                 // The database library lists it among the device groups (type 0), with its members.
                 string cs = "Provider=SQLOLEDB;Data Source=127.0.0.1,55432;Initial Catalog=ldms;User ID=ldms;Password=ldms";
                 var db = new DorteRen.Database.SingleDatabase(CyviVia.ManagementSuite.Database.SecureUtility.Protect(ref cs));
                 DorteRen.Database.CustomGroup group = db.GetCustomGroups(0).Single(g => g.Name == name);
-                Assert.Equal(new[] { "1|", "3|" }, Rows("SELECT Member_Idn FROM CustomGroupComputer WHERE CustomGroup_Idn = ? ORDER BY 1", group.ID));
+                Assert.Equal(Rows("SELECT Computer_Idn FROM Computer ORDER BY 1"), Rows("SELECT Member_Idn FROM CustomGroupComputer WHERE CustomGroup_Idn = ? ORDER BY 1", group.ID));
             }
             finally
             {

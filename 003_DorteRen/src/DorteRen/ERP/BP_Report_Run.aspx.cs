@@ -1068,6 +1068,7 @@ namespace DorteRen.ERP
 
 			dpi.Connect();
 			dt = dpi.Get_TableValues(sSQL);
+			Computers.Text = ComputerIdns(dpi, sSQL);
 			if(m_bDeleteOrderIdn)
 			{
 				try{dt.Columns.Remove("OrderIdn");}catch{}
@@ -2321,6 +2322,8 @@ namespace DorteRen.ERP
 		private void InitializeComponent()
 		{    
 			this.Load += new System.EventHandler(this.Page_Load);
+			this.SaveMe.Click += new System.EventHandler(this.SaveMe_Click);
+			this.ScheduleMe.Click += new System.EventHandler(this.ScheduleMe_Click);
 			Grid.TemplateSelection += new DorteRen.WebControls.ExpandableGridTemplateSelectionEventHandler(this.Grid_TemplateSelection);
 		}
 		#endregion

@@ -1128,6 +1128,7 @@ Get the <a href=""" + sURLDirectory + m_sSaveFileName + ".csv\">CSV file</a></BO
 			QuabeRex db = new QuabeRex(m_ConString);
 			db.Connect();
 			System.Data.DataTable dt = db.Get_TableValues(sSQL);
+			Computers.Text = ComputerIdns(db, sSQL);
 			if(m_bDeleteOrderIdn)
 			{
 				try

@@ -1002,6 +1002,7 @@ namespace DorteRen.Web
             DataTable oRawData = null;
 
             oRawData = oDB.Get_TableValues(sSQL);
+            Computers.Text = ComputerIdns(oDB, sSQL);
 
 			DataTable dtKeep = null;
 			// Massage fields with count and Upgrade?

@@ -140,6 +140,21 @@ namespace DorteRen.Web
             }, RegexOptions.IgnoreCase);
         }
 
+        /// <summary>
+        /// The Computer_Idn of each device the report's SQL lists (its computers being the table A0), comma-separated
+        /// as CreateGroup.aspx reads them: each SELECT of the statement (each part of a UNION) selects A0.Computer_Idn.
+        /// </summary>
+        protected static string ComputerIdns(SolneNix.QuabeRex.QuabeRex db, string sSQL)
+        {
+            if (sSQL == null || !Regex.IsMatch(sSQL, @"\bComputer\s+A0\b", RegexOptions.IgnoreCase)) return "";
+            string sql = Regex.Replace(sSQL, @"(^\s*\(?|\bUNION\s*\(?)\s*SELECT\s+.*?\s+FROM\s", "$1SELECT DISTINCT A0.Computer_Idn FROM ", RegexOptions.IgnoreCase | RegexOptions.Singleline);
+            DataTable dt = db.Get_TableValues(Regex.Replace(sql, @"\s+ORDER\s+BY\s+[^()]*$", "", RegexOptions.IgnoreCase));
+            var ids = new List<string>();
+            if (dt != null)
+                foreach (DataRow r in dt.Rows) ids.Add(r[0].ToString());
+            return string.Join(",", ids);
+        }
+
         /// <summary>Whether the text before position i is inside a FROM list (after a FROM, before its WHERE/GROUP/ORDER).</summary>
         private static bool InFromList(string sSQL, int i)
         {
