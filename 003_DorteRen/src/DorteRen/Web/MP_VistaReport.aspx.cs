@@ -457,6 +457,7 @@ namespace DorteRen.Web
                 m_aMasks = idal.GetMasks(m_ConString, m_aFields);
                 idal.ConClear();
                 dtSource = GetFormattedData(s, m_aMasks, m_aHeadersAdd,m_aSort,m_aHeaders);
+                Computers.Text = ComputerIdns(oDB, s);
                 AddCosts(ref dtSource, m_sDetail);
                 int totalCost = 0;
                 if (dtSource != null)
@@ -1002,7 +1003,6 @@ namespace DorteRen.Web
             DataTable oRawData = null;
 
             oRawData = oDB.Get_TableValues(sSQL);
-            Computers.Text = ComputerIdns(oDB, sSQL);
 
 			DataTable dtKeep = null;
 			// Massage fields with count and Upgrade?
