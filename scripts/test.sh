@@ -18,15 +18,22 @@ if [ -x scripts/db.sh ]; then
 fi
 OUT=$(mktemp -d)
 RC=0
+HUNG=0
 for dll in tests/*/bin/Debug/net48/*.Tests.dll; do
   [ -f "$dll" ] || continue
   name=$(basename "$dll" .dll)
-  xvfb-run -a -s "-screen 0 1280x1024x24" mono "$RUNNER" "$dll" -noshadow -xml "$OUT/$name.xml" || RC=1
+  # Each assembly gets 15 minutes; one that has not ended by then (e.g. hung at its domain's unload) is stopped and counted as a failure.
+  timeout -k 30 15m xvfb-run -a -s "-screen 0 1280x1024x24" mono "$RUNNER" "$dll" -noshadow -xml "$OUT/$name.xml"
+  case $? in
+    0) ;;
+    124|137) echo "$name: TIMED OUT, did not end within 15 minutes (counted as a failure)"; HUNG=$((HUNG+1)); RC=1 ;;
+    *) RC=1 ;;
+  esac
 done
 [ $STARTED_DB = 1 ] && bash scripts/db.sh stop
-python3 - "$OUT" "$RC" <<'PY'
+python3 - "$OUT" "$RC" "$HUNG" <<'PY'
 import glob, sys, xml.etree.ElementTree as ET
-p = f = 0
+p, f = 0, int(sys.argv[3])
 for x in glob.glob(sys.argv[1] + '/*.xml'):
     for a in ET.parse(x).getroot().iter('assembly'):
         p += int(a.get('passed', 0)); f += int(a.get('failed', 0)) + int(a.get('errors', 0))

@@ -22,9 +22,11 @@ namespace Quamenia.ManagementSuite.PatchAutomation.Services.Tests
 {
     /// <summary>
     /// The sample core the jobs run against: two computers and one bulletin in a custom group, on a
-    /// patch-automation schema emptied first (queued commands run against the whole table).
+    /// patch-automation schema emptied first (queued commands run against the whole table). Disposed
+    /// after the tests, it disposes the kernel, whose cache pruner timer would otherwise still be live
+    /// when the test domain unloads.
     /// </summary>
-    public class SampleCore
+    public class SampleCore : IDisposable
     {
         public const int ComputerA = 9101, ComputerB = 9102, BulletinGroup = 9100, ScopeA = 9100;
         public readonly int BulletinId, DirectoryObjectB;
@@ -55,6 +57,8 @@ namespace Quamenia.ManagementSuite.PatchAutomation.Services.Tests
                 new object[] { "Sample bulletin", "PA-TEST-001", 1, 1, 3, "Windows", "Security", DateTime.Now.AddDays(-1) });
             db.ExecuteNonQueryP("INSERT INTO CustomGroupVulnerability (CustomGroup_Idn, Member_Idn) VALUES (?, ?)", BulletinGroup, BulletinId);
         }
+
+        public void Dispose() => Kernel.Instance.Dispose();
     }
 
     public class PatchAutomationTests : IClassFixture<SampleCore>
