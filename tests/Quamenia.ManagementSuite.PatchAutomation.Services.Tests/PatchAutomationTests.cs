@@ -194,6 +194,84 @@ namespace Quamenia.ManagementSuite.PatchAutomation.Services.Tests
         }
 
         [Fact]
+        public void PA2_manual_start_of_a_campaign_whose_due_step_never_ran_starts_the_step()
+        {
+            var template = NewTemplate("PA2 manual start template", 0, (SampleCore.ComputerA, TimeSpan.FromHours(1)));
+            template.PatchCampaignConfiguration.AutomaticallyAddContent = false;
+            Assert.True(_templates.Save(template));
+            _factory.CreatePatchCampaignTemplateCommand(template, CommandType.Create);
+            _dispatcher.RunDueCommands();
+
+            // Without content the step's start pauses the campaign: the step waits to be started again.
+            var campaign = CampaignOf(template);
+            Assert.Equal(CommandStatus.Success, LastCommand(nameof(PausePatchCampaignCommand)).Status);
+            var step = Step(campaign, 1);
+            Assert.Equal(RunState.Cancelled, step.State);
+
+            // The console adds the bulletin to the step and starts the campaign now.
+            Assert.True(_stepVulnerabilities.BulkInsert(new List<PatchCampaignStepVulnerability> { new PatchCampaignStepVulnerability
+                { PatchCampaign_Idn = campaign.ID, PatchCampaignStep_Idn = step.ID, Name = "Sample bulletin", Vul_ID = "PA-TEST-001", Vulnerability_Idn = _core.BulletinId } }));
+            Assert.True(_campaigns.CreateStartCommand(campaign));
+            _dispatcher.RunDueCommands();
+            Assert.Equal(CommandStatus.Completed, LastCommand(nameof(ManualStartPatchCampaignCommand)).Status);
+            step = Step(campaign, 1);
+            Assert.Equal(RunState.InProgress, step.State);
+            Assert.Contains(SchedulerService.StartedTasks, t => t.TaskId == step.TaskId);
+        }
+
+        [Fact]
+        public void PA2_pause_holds_the_waiting_step_of_a_running_campaign_until_it_is_started_again()
+        {
+            var template = NewTemplate("PA2 pause template", 0, (SampleCore.ComputerA, TimeSpan.FromHours(1)), (SampleCore.ComputerB, TimeSpan.FromHours(1)));
+            _factory.CreatePatchCampaignTemplateCommand(template, CommandType.Create);
+            _dispatcher.RunDueCommands();
+            var campaign = CampaignOf(template);
+            var step1 = Step(campaign, 1);
+            Assert.Equal(RunState.InProgress, step1.State);
+
+            Assert.True(_campaigns.CreatePauseCommand(campaign));
+            _dispatcher.RunDueCommands();
+            Assert.Equal(CommandStatus.Success, LastCommand(nameof(PausePatchCampaignCommand)).Status);
+            Assert.Equal(RunState.Cancelled, Step(campaign, 2).State);
+
+            // Step 1 is validated and approved; the paused step 2 does not start.
+            AgentReports(step1.TaskId.Value);
+            _dispatcher.RunDueCommands(DateTime.Now.AddMinutes(61));
+            _steps.CreateApproveStepCommand(Step(campaign, 1));
+            _dispatcher.RunDueCommands();
+            Assert.Equal(RunState.Completed, Step(campaign, 1).State);
+            Assert.Equal(RunState.Cancelled, Step(campaign, 2).State);
+
+            // Started again (resumed), step 2 deploys.
+            Assert.True(_campaigns.CreateStartCommand(CampaignOf(template)));
+            _dispatcher.RunDueCommands();
+            var step2 = Step(campaign, 2);
+            Assert.Equal(RunState.InProgress, step2.State);
+            Assert.Contains(SchedulerService.StartedTasks, t => t.TaskId == step2.TaskId);
+        }
+
+        [Fact]
+        public void PA1_edit_replaces_the_running_campaign_with_one_that_starts()
+        {
+            var template = NewTemplate("PA1 edit template", 0, (SampleCore.ComputerA, TimeSpan.FromHours(1)));
+            _factory.CreatePatchCampaignTemplateCommand(template, CommandType.Create);
+            _dispatcher.RunDueCommands();
+            int replaced = CampaignOf(template).ID;
+
+            template.PatchCampaignConfiguration.PatchSteps[0].RunTime = TimeSpan.FromHours(2);
+            Assert.True(_templates.Save(template));
+            Assert.True(_factory.CreatePatchCampaignTemplateCommand(template, CommandType.Edit));
+            _dispatcher.RunDueCommands();
+            Assert.Equal(CommandStatus.OperationComplete, LastCommand(nameof(EditPatchCampaignTemplateCommand)).Status);
+            var campaign = CampaignOf(template);
+            Assert.NotEqual(replaced, campaign.ID);
+            Assert.Equal(RunState.Enabled, campaign.State);
+            var step = Step(campaign, 1);
+            Assert.Equal((RunState.InProgress, TimeSpan.FromHours(2)), (step.State, step.PatchCampaignStepTemplate.RunTime));
+            Assert.Contains(SchedulerService.StartedTasks, t => t.TaskId == step.TaskId);
+        }
+
+        [Fact]
         public void PA4_vulnerabilities_of_a_running_step_and_of_all_active_steps_are_processed()
         {
             var template = NewTemplate("PA4 template", 0, (SampleCore.ComputerA, TimeSpan.FromDays(1)));

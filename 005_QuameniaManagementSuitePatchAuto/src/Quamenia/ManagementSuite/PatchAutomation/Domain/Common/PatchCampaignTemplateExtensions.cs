@@ -85,7 +85,7 @@ namespace Quamenia.ManagementSuite.PatchAutomation.Domain.Common
                 case CommandAction.Stop:
                     return steps.Any(s => s.State == RunState.Scheduled);
                 case CommandAction.Finalize:
-                    return !steps.Any(s => Running.Contains(s.State) || s.State == RunState.Scheduled);
+                    return !steps.Any(s => Running.Contains(s.State));
                 case CommandAction.Edit:
                 case CommandAction.Delete:
                     return true;
@@ -102,7 +102,7 @@ namespace Quamenia.ManagementSuite.PatchAutomation.Domain.Common
             switch (input)
             {
                 case CommandAction.PatchCampaignStart:
-                    return new[] { RunState.NotStarted, RunState.Pending, RunState.Created, RunState.Resuming, RunState.Scheduled, RunState.Retry, RunState.Failed }
+                    return new[] { RunState.NotStarted, RunState.Pending, RunState.Created, RunState.Resuming, RunState.Failed }
                         .Contains(patchCampaignStep.State);
                 case CommandAction.Pause:
                     return new[] { RunState.InProgress, RunState.Quarantine, RunState.Scheduled, RunState.Resuming }.Contains(patchCampaignStep.State);
@@ -116,8 +116,9 @@ namespace Quamenia.ManagementSuite.PatchAutomation.Domain.Common
         }
 
         /// <summary>
-        /// The state the step is in now: a finished or held step keeps its state; a step due later is
-        /// Created if it never ran, else Scheduled; a step that is due is InProgress.
+        /// The state the step is in now: a finished or held step keeps its state; a paused (Retry) or
+        /// failed step is Created if it never ran, so a manual start starts it afresh; a step waiting
+        /// for its start is Scheduled while due later and InProgress once due.
         /// </summary>
         public static RunState CalculateRunState(this IPatchCampaignStep patchCampaignStep)
         {
@@ -125,16 +126,15 @@ namespace Quamenia.ManagementSuite.PatchAutomation.Domain.Common
             {
                 case RunState.Completed:
                 case RunState.Quarantine:
-                case RunState.Cancelled:
                 case RunState.Stopped:
                 case RunState.Disabled:
                     return patchCampaignStep.State;
+                case RunState.Retry:
+                case RunState.Failed:
+                    return patchCampaignStep.TaskId == null ? RunState.Created : patchCampaignStep.State;
             }
             if (patchCampaignStep.StartDate.HasValue && patchCampaignStep.StartDate.Value > DateTime.Now)
-            {
-                bool neverRan = patchCampaignStep.TaskId == null && patchCampaignStep.State != RunState.Resuming && patchCampaignStep.State != RunState.Scheduled;
-                return neverRan ? RunState.Created : RunState.Scheduled;
-            }
+                return RunState.Scheduled;
             return RunState.InProgress;
         }
     }

@@ -14,9 +14,8 @@ namespace Quamenia.ManagementSuite.PatchAutomation.Services.Execution.Commands
                 case CommandType.StartPatchCampaign:
                     return new ManualStartPatchCampaignCommand(receiver);
                 case CommandType.EvaluatePatchCampaign:
-                    return new EvaluatePatchCampaignCommand(receiver);
                 case CommandType.ExecuteStep:
-                    return new StartPatchCampaignCommand(receiver);
+                    return new EvaluatePatchCampaignCommand(receiver);
                 case CommandType.PausePatchCampaign:
                     return new PausePatchCampaignCommand(receiver);
                 case CommandType.Finalize:

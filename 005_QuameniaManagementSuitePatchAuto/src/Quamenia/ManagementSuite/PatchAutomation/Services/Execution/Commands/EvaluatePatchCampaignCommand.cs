@@ -11,8 +11,9 @@ using Ninject;
 namespace Quamenia.ManagementSuite.PatchAutomation.Services.Execution.Commands
 {
     /// <summary>
-    /// Runs at a new campaign's start date: the campaign becomes Enabled, its pending steps become
-    /// NotStarted, and the first step is started as StartPatchCampaignCommand does.
+    /// Runs at a new campaign's start date, and at a replacement campaign's that a template edit made: the
+    /// campaign becomes Enabled, its pending (or edited, Enabled) steps become NotStarted, and the first
+    /// step is started as StartPatchCampaignCommand does.
     /// </summary>
     [Serializable]
     public class EvaluatePatchCampaignCommand : StartPatchCampaignCommand, IEvaluatePatchCampaignCommand
@@ -30,7 +31,7 @@ namespace Quamenia.ManagementSuite.PatchAutomation.Services.Execution.Commands
         protected override CommandStatus ExecuteInternal()
         {
             Receiver.State = RunState.Enabled;
-            foreach (var step in Receiver.Steps.Where(s => s.State == RunState.Pending))
+            foreach (var step in Receiver.Steps.Where(s => s.State == RunState.Pending || s.State == RunState.Enabled))
                 step.State = RunState.NotStarted;
             if (!_campaignService.Save(Receiver))
             {
