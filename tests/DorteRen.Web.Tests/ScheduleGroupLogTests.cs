@@ -173,6 +173,27 @@ namespace DorteRen.Web.Tests
             Assert.Contains("does not exist in the database", Get("MP_Report_Exec.aspx?RunReport=987654"));
         }
 
+        // WEB-11: a report saved from its runner is executed through the site's own pages, three times in a row.
+        [Fact]
+        public void SavedReportExecutesRepeatedly()
+        {
+            string name = "web11_" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            Dictionary<string, string> save = ScheduleForm();
+            save["Operation"] = "Save";
+            try
+            {
+                for (int i = 0; i < 3; i++)
+                    Assert.Contains(name + ".htm", PostBack("MP_Report_Schedule.aspx", save, new Dictionary<string, string> {
+                        { "ReportName", name }, { "FileName", name }, { "Submit", "Save" } }));
+                Assert.Contains("WS-ALPHA", File.ReadAllText(Path.Combine(m_Site.Root, "003_DorteRen/site/files", name + ".htm")));
+            }
+            finally
+            {
+                Sql("DELETE FROM MP_ReportList WHERE ReportName = ?", name);
+                File.Delete(Path.Combine(m_Site.Root, "003_DorteRen/site/files", name + ".htm"));
+            }
+        }
+
         // WEB-12: the computers of a report become a device group under the public device groups.
         [Fact]
         public void ReportComputersBecomeDeviceGroup()

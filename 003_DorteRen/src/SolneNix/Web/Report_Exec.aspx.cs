@@ -76,6 +76,7 @@ namespace SolneNix.Web
 						// read HTML from report
 						readStream = new StreamReader(webresp.GetResponseStream());
 						string sOut = readStream.ReadToEnd();
+						webresp.Close();
                         string sFilePath = "";
                         string sURLPath = "";
                         // read these 2 entries from web.config; otherwise, defaults to 

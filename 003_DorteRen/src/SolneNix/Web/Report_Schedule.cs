@@ -652,6 +652,7 @@ public class Report_Schedule : System.Web.UI.Page
 				}
 				else
 					Response.Write("<span class=fail>" + Resources.WebResources.CouldNotSaveReport + "</span><br>");
+				myResponse.Close();
 			}
 			catch (Exception ex)
 			{
