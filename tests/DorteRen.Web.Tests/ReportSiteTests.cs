@@ -1,7 +1,9 @@
 using System.Collections.Generic;
+using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Text.RegularExpressions;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace DorteRen.Web.Tests
@@ -72,6 +74,16 @@ namespace DorteRen.Web.Tests
                 string csv = c.GetStringAsync(link.Groups[1].Value).Result;
                 Assert.Contains("WS-ALPHA", csv);
             }
+        }
+
+        // WEB-4: four CSV exports at the same time each get their file (the runner's log is shared between them).
+        [Fact]
+        public void CsvExportsAtOnce()
+        {
+            var form = new Dictionary<string, string> { { "cr", "101" }, { "outputFormat", "GRID" }, { "outputType", "CSV" }, { "filename", "devices_at_once" } };
+            Task<string>[] runs = Enumerable.Range(0, 4).Select(i => Task.Run(() => Post("mp_report_run.aspx", form))).ToArray();
+            foreach (Task<string> run in runs)
+                Assert.Contains("devices_at_once.csv\">CSV file", run.Result);
         }
 
         // WEB-5 / SLM-1: a report naming a plug-in class runs it from bin and shows its rows.

@@ -12,8 +12,9 @@ namespace DorteRen.Utility
         public enum LOG_TYPE { BASE, LOG_INFORMATION, ERROR, WARNING, INFORMATION }
 
         private readonly string m_Path;
-        private StreamWriter m_Writer;
-        private readonly object m_Lock = new object();
+        // One lock for every log: a file is opened, appended to and closed for each line, so several logs
+        // on the same file (one per request of the web site) take turns.
+        private static readonly object s_Lock = new object();
 
         public LogFile(string sPath)
         {
@@ -32,27 +33,17 @@ namespace DorteRen.Utility
 
         private void WriteLine(string sKind, string sMessage)
         {
-            lock (m_Lock)
+            lock (s_Lock)
             {
-                if (m_Writer == null)
-                {
-                    string dir = Path.GetDirectoryName(Path.GetFullPath(m_Path));
-                    if (!Directory.Exists(dir)) Directory.CreateDirectory(dir);
-                    m_Writer = new StreamWriter(m_Path, true);
-                    m_Writer.AutoFlush = true;
-                }
-                m_Writer.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + (sKind.Length > 0 ? " " + sKind + ": " : " ") + sMessage);
+                string dir = Path.GetDirectoryName(Path.GetFullPath(m_Path));
+                if (!Directory.Exists(dir)) Directory.CreateDirectory(dir);
+                File.AppendAllText(m_Path, DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + (sKind.Length > 0 ? " " + sKind + ": " : " ") + sMessage + Environment.NewLine);
             }
         }
 
         public void Close()
         {
-            lock (m_Lock)
-            {
-                // From a finalizer the file may already be closed by its own finalizer (nothing is buffered: AutoFlush).
-                try { if (m_Writer != null) m_Writer.Close(); } catch (ObjectDisposedException) { }
-                m_Writer = null;
-            }
+            // Nothing stays open between lines.
         }
     }
 }
