@@ -92,6 +92,13 @@ namespace WebHost
         public override bool IsEntireEntityBodyIsPreloaded() { return true; }
         public override int ReadEntityBody(byte[] buffer, int size) { return 0; }
 
+        // IIS names its gateway CGI/1.1; System.Web then sends no chunks of its own (with a flushed page it
+        // would frame them itself and say chunked), and the whole answer goes out with its length.
+        public override string GetServerVariable(string name)
+        {
+            return name == "GATEWAY_INTERFACE" ? "CGI/1.1" : base.GetServerVariable(name);
+        }
+
         public override void SendStatus(int statusCode, string statusDescription)
         {
             status = statusCode;
