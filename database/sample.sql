@@ -157,14 +157,15 @@ INSERT INTO Scope (Scope_Idn, Name, Description, ScopeType, BNF, ParentScope_Idn
 -- Report menu entries: a standard report (option form MP_Report_Wrapper.aspx, runner mp_report_run.aspx, its
 -- second REPORT gives the SQL of the child rows shown under each device)
 -- and an SLM licence-compliance report computed by the plug-in class DorteRen.ERP.SLMReportByVendor in
--- bin/DorteRenERP.dll (option form Report_Wrapper2.aspx, runner MP_Report_Run2.aspx).
+-- bin/DorteRenERP.dll (option form Report_Wrapper2.aspx, runner MP_Report_Run2.aspx); the plug-in's rows are
+-- also its child rows, related to a row by its first MASTERCHILDCOUNT columns (Group and Vendor).
 INSERT INTO MP_Report (MP_Report_Idn, GUID, Product, SubGroup, Name, Description, URL, SampleUrl, Type, Data, Summary) VALUES
     (101, '{0B1E3C2A-0000-4000-8000-000000000101}', 'Asset Control', 'Devices', 'Devices by type', 'Every device with its type and login name',
      'MP_Report_Wrapper.aspx?cr=[ID]', '', 2,
      '<REPORTS NAME="Devices by type" PRODUCT="Asset Control" SUBGROUP="Devices" DESCRIPTION="Every device with its type and login name" URL="MP_Report_Wrapper.aspx?cr=[ID]"><REPORT TYPE="DETAIL"><REPORTTITLE>Devices by type</REPORTTITLE><PAGETITLE>Devices by type</PAGETITLE><SHOWDATE>false</SHOWDATE><DISPLAYTOTALS>false</DISPLAYTOTALS><FIELD>Computer."Device Name"</FIELD><FIELD>Computer."Type"</FIELD><FIELD>Computer."Login Name"</FIELD><COLUMNHDR>Device Name</COLUMNHDR><COLUMNHDR>Type</COLUMNHDR><COLUMNHDR>Login Name</COLUMNHDR><SORT>Computer."Type"</SORT></REPORT><REPORT TYPE="DETAIL"><WHERE>SELECT A0.DeviceName AS "Device Name", B.Name AS "Operating System", B.Version FROM Computer A0, Operating_System B WHERE A0.Computer_Idn = B.Computer_Idn ORDER BY A0.DeviceName</WHERE></REPORT></REPORTS>', '0'),
     (102, '{0B1E3C2A-0000-4000-8000-000000000102}', 'ERP', 'Software licences', 'Licence compliance by vendor', 'Installations against licences per vendor',
      'Report_Wrapper_Frame2.aspx?cr=[ID]', '', 2,
-     '<REPORTS NAME="Licence compliance by vendor" PRODUCT="ERP" SUBGROUP="Software licences" DESCRIPTION="Installations against licences per vendor" URL="Report_Wrapper_Frame2.aspx?cr=[ID]"><REPORT TYPE="DETAIL"><REPORTTITLE>Licence compliance by vendor</REPORTTITLE><PAGETITLE>Licence compliance by vendor</PAGETITLE><ISERP>true</ISERP><NODAL>true</NODAL><SHOWDATE>false</SHOWDATE><SHOWDEPART>false</SHOWDEPART><DLLNAME>DorteRenERP</DLLNAME><DLLCLASS>DorteRen.ERP.SLMReportByVendor</DLLCLASS><REPORTRUNFILE>MP_Report_Run2.aspx</REPORTRUNFILE></REPORT></REPORTS>', '0');
+     '<REPORTS NAME="Licence compliance by vendor" PRODUCT="ERP" SUBGROUP="Software licences" DESCRIPTION="Installations against licences per vendor" URL="Report_Wrapper_Frame2.aspx?cr=[ID]"><REPORT TYPE="DETAIL"><REPORTTITLE>Licence compliance by vendor</REPORTTITLE><PAGETITLE>Licence compliance by vendor</PAGETITLE><MASTERCHILDCOUNT>2</MASTERCHILDCOUNT><ISERP>true</ISERP><NODAL>true</NODAL><SHOWDATE>false</SHOWDATE><SHOWDEPART>false</SHOWDEPART><DLLNAME>DorteRenERP</DLLNAME><DLLCLASS>DorteRen.ERP.SLMReportByVendor</DLLCLASS><REPORTRUNFILE>MP_Report_Run2.aspx</REPORTRUNFILE></REPORT></REPORTS>', '0');
 -- Software licence compliance (SLM reports): two vendors' products in the catalogue, their licences.
 INSERT INTO SLM_Manufacturer (SLM_Manufacturer_Idn, Name) VALUES (1, 'Acme Soft'), (2, 'Globex');
 INSERT INTO Product (Product_Idn, Title, Version, Publisher, DADefined, Manufacturer_Idn, Orig_Manufacturer_Idn) VALUES
