@@ -126,7 +126,7 @@ INSERT INTO MP_Report (MP_Report_Idn, GUID, Product, SubGroup, Name, Description
 INSERT INTO MP_AddOn_Groups (MP_AddOn_Groups_Idn, GroupName, IsDisabled, MP_AddOn_Types_Idn, ParentMP_AddOn_Groups_Idn, Product_Idn, SystemGroup) VALUES
     (20, 'Monthly reports', 0, NULL, NULL, 7, 0);
 INSERT INTO MP_ReportList (MP_ReportList_Idn, ReportName, Description, URL, Options, ReportTypeIdn) VALUES
-    (1, 'Monthly computer list', 'Every managed computer, mailed monthly', 'http://127.0.0.1:8080/Report_Wrapper_Frame.aspx?cr=3',
+    (1, 'Monthly computer list', 'Every managed computer, mailed monthly', 'http://127.0.0.1:8080/report/Report_Wrapper_Frame.aspx?cr=3',
      'filename=Monthly_computer_list&outputType=HTML&EmailType=Link&', 1);
 INSERT INTO MP_Reports_Members (MP_Addon_Groups_Idn, MP_ReportList_Idn) VALUES (20, 1);
 
@@ -160,8 +160,8 @@ INSERT INTO Scope (Scope_Idn, Name, Description, ScopeType, BNF, ParentScope_Idn
 -- bin/DorteRenERP.dll (option form Report_Wrapper2.aspx, runner MP_Report_Run2.aspx).
 INSERT INTO MP_Report (MP_Report_Idn, GUID, Product, SubGroup, Name, Description, URL, SampleUrl, Type, Data, Summary) VALUES
     (101, '{0B1E3C2A-0000-4000-8000-000000000101}', 'Asset Control', 'Devices', 'Devices by type', 'Every device with its type and login name',
-     'MP_Report_Wrapper.aspx?cr=[ID]', '', 2,
-     '<REPORTS NAME="Devices by type" PRODUCT="Asset Control" SUBGROUP="Devices" DESCRIPTION="Every device with its type and login name" URL="MP_Report_Wrapper.aspx?cr=[ID]"><REPORT TYPE="DETAIL"><REPORTTITLE>Devices by type</REPORTTITLE><PAGETITLE>Devices by type</PAGETITLE><SHOWDATE>false</SHOWDATE><DISPLAYTOTALS>false</DISPLAYTOTALS><FIELD>Computer."Device Name"</FIELD><FIELD>Computer."Type"</FIELD><FIELD>Computer."Login Name"</FIELD><COLUMNHDR>Device Name</COLUMNHDR><COLUMNHDR>Type</COLUMNHDR><COLUMNHDR>Login Name</COLUMNHDR><SORT>Computer."Type"</SORT></REPORT><REPORT TYPE="DETAIL"><WHERE>SELECT A0.DeviceName AS "Device Name", B.Name AS "Operating System", B.Version FROM Computer A0, Operating_System B WHERE A0.Computer_Idn = B.Computer_Idn ORDER BY A0.DeviceName</WHERE></REPORT></REPORTS>', '0'),
+     'MP_Report_Wrapper.aspx?cr=[ID]', 'MP_Report_Wrapper.aspx?cr=101', 'TEXT',
+     '<REPORTS NAME="Devices by type" PRODUCT="Asset Control" SUBGROUP="Devices" DESCRIPTION="Every device with its type and login name" URL="MP_Report_Wrapper.aspx?cr=[ID]" TYPE="TEXT"><REPORT TYPE="TEXT"><REPORTTITLE>Devices by type</REPORTTITLE><PAGETITLE>Devices by type</PAGETITLE><SHOWDATE>false</SHOWDATE><DISPLAYTOTALS>false</DISPLAYTOTALS><FIELD>Computer."Device Name"</FIELD><FIELD>Computer."Type"</FIELD><FIELD>Computer."Login Name"</FIELD><COLUMNHDR>Device Name</COLUMNHDR><COLUMNHDR>Type</COLUMNHDR><COLUMNHDR>Login Name</COLUMNHDR><SORT>Computer."Type"</SORT></REPORT><REPORT TYPE="TEXT"><WHERE>SELECT A0.DeviceName AS "Device Name", B.Name AS "Operating System", B.Version FROM Computer A0, Operating_System B WHERE A0.Computer_Idn = B.Computer_Idn ORDER BY A0.DeviceName</WHERE></REPORT></REPORTS>', '0'),
     (102, '{0B1E3C2A-0000-4000-8000-000000000102}', 'ERP', 'Software licences', 'Licence compliance by vendor', 'Installations against licences per vendor',
      'Report_Wrapper_Frame2.aspx?cr=[ID]', '', 2,
      '<REPORTS NAME="Licence compliance by vendor" PRODUCT="ERP" SUBGROUP="Software licences" DESCRIPTION="Installations against licences per vendor" URL="Report_Wrapper_Frame2.aspx?cr=[ID]"><REPORT TYPE="DETAIL"><REPORTTITLE>Licence compliance by vendor</REPORTTITLE><PAGETITLE>Licence compliance by vendor</PAGETITLE><ISERP>true</ISERP><NODAL>true</NODAL><SHOWDATE>false</SHOWDATE><SHOWDEPART>false</SHOWDEPART><DLLNAME>DorteRenERP</DLLNAME><DLLCLASS>DorteRen.ERP.SLMReportByVendor</DLLCLASS><REPORTRUNFILE>MP_Report_Run2.aspx</REPORTRUNFILE></REPORT></REPORTS>', '0');

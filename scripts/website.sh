@@ -1,6 +1,7 @@
 #!/bin/bash
 # The report web site (003 with the SLM reports of 007), served by the stand-in web host (stubs/WebHost)
-# on 127.0.0.1, with the database stand-in and its sample rows; stubs/CoreSetup records the reporting login.
+# on 127.0.0.1 under /report/ (where the site sits on the core's web server), with the database stand-in and its
+# sample rows; stubs/CoreSetup records the reporting login.
 #   scripts/website.sh start [port]   start the database (with sample rows) and the web host (default port 8080)
 #   scripts/website.sh stop           stop the web host (and the database, unless another user still runs it)
 set -e
@@ -26,7 +27,7 @@ case "$1" in
     MONO_IOMAP=all nohup mono "$HOST" "$PORT" "$SITE" >"$RUN/website.log" 2>&1 &
     echo $! >"$PIDF"
     for i in $(seq 1 60); do
-      curl -s -o /dev/null "http://127.0.0.1:$PORT/report.css" && { echo "http://127.0.0.1:$PORT/Report_List.aspx"; exit 0; }
+      curl -s -o /dev/null "http://127.0.0.1:$PORT/report/report.css" && { echo "http://127.0.0.1:$PORT/report/Report_List.aspx"; exit 0; }
       sleep 1
     done
     echo "web host did not answer; see $RUN/website.log" >&2; exit 1 ;;

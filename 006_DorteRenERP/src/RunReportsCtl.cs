@@ -162,7 +162,7 @@ namespace DorteRen.ERP
 			string newstr = str;
 			if (str.IndexOf(@"\") > -1)
 			{
-				str = str.Substring(0, str.LastIndexOf(@"\"));
+				str = str.Substring(0, str.LastIndexOf(@"\") + 1);
 				str += e.Label;
 			}
 			else

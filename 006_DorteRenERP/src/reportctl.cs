@@ -603,8 +603,8 @@ namespace DorteRen.ERP
 			sform.lblJob.Text = rlvItem.SubItems[1].Text;
 			// The job runs SCHEDREP.EXE from the install's bin folder with this report's execute
 			// URL; for example, ID 42 gives the base URL followed by
-			// /MP_Report_Exec.ASPX?RunReport=42.
-			sform.SetScript(@sPath + "\\bin\\SCHEDREP.EXE", sURL   + @"/MP_Report_Exec.ASPX?RunReport=" + (rlvItem.Item.ID).ToString()   );
+			// /report/MP_Report_Exec.ASPX?RunReport=42.
+			sform.SetScript(@sPath + "\\bin\\SCHEDREP.EXE", sURL   + @"/report/MP_Report_Exec.ASPX?RunReport=" + (rlvItem.Item.ID).ToString()   );
 			sform.ShowDialog();
 
 			sform.Close();

@@ -19,7 +19,7 @@ namespace WebHost
         public void Start(int port)
         {
             listener = new HttpListener();
-            listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
+            listener.Prefixes.Add("http://127.0.0.1:" + port + HttpRuntime.AppDomainAppVirtualPath + "/");
             listener.Start();
             new Thread(Accept) { IsBackground = true }.Start();
         }

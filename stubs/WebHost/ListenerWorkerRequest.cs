@@ -26,7 +26,7 @@ namespace WebHost
             : base(Resolve(context.Request.Url.AbsolutePath), context.Request.Url.Query.TrimStart('?'), TextWriter.Null)
         {
             this.context = context;
-            path = "/" + Resolve(context.Request.Url.AbsolutePath);
+            path = HttpRuntime.AppDomainAppVirtualPath + "/" + Resolve(context.Request.Url.AbsolutePath);
             request = context.Request;
             using (var ms = new MemoryStream())
             {
@@ -40,14 +40,15 @@ namespace WebHost
         public override string GetUriPath() { return path; }
         public override string GetFilePath() { return path; }
         public override string GetPathInfo() { return ""; }
-        public override string GetFilePathTranslated() { return Path.Combine(HttpRuntime.AppDomainAppPath, path.TrimStart('/')); }
+        public override string GetFilePathTranslated() { return Path.Combine(HttpRuntime.AppDomainAppPath, path.Substring(HttpRuntime.AppDomainAppVirtualPath.Length + 1)); }
 
         // IIS on Windows finds files whatever the case of the URL; so does this host (pages link to
         // both mp_report_run.aspx and MP_Report_Run.aspx).
+        // The URL's path below the site's virtual path, with the names of its files.
         private static string Resolve(string urlPath)
         {
             string dir = HttpRuntime.AppDomainAppPath;
-            var parts = urlPath.Trim('/').Split('/');
+            var parts = urlPath.Substring(HttpRuntime.AppDomainAppVirtualPath.Length).Trim('/').Split('/');
             for (int i = 0; i < parts.Length; i++)
             {
                 string exact = Path.Combine(dir, parts[i]);

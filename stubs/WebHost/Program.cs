@@ -1,5 +1,6 @@
 // Stands in for IIS, the host program of the report web site: a small web server on 127.0.0.1 that
-// runs an ASP.NET Web Forms site in-process (System.Web.Hosting.ApplicationHost + HttpListener).
+// runs an ASP.NET Web Forms site in-process (System.Web.Hosting.ApplicationHost + HttpListener), under the
+// virtual path /report/ where the site sits on the core's web server.
 // Usage: mono WebHost.exe <port> <site folder>
 using System;
 using System.IO;
@@ -26,9 +27,9 @@ namespace WebHost
             string copy = Path.Combine(bin, Path.GetFileName(self));
             if (!File.Exists(copy) || File.GetLastWriteTimeUtc(copy) < File.GetLastWriteTimeUtc(self))
                 File.Copy(self, copy, true);
-            var host = (ListenerHost)ApplicationHost.CreateApplicationHost(typeof(ListenerHost), "/", site);
+            var host = (ListenerHost)ApplicationHost.CreateApplicationHost(typeof(ListenerHost), "/report", site);
             host.Start(port);
-            Console.WriteLine("Serving " + site + " on http://127.0.0.1:" + port + "/");
+            Console.WriteLine("Serving " + site + " on http://127.0.0.1:" + port + "/report/");
             using (var stop = new ManualResetEvent(false))
             {
                 Console.CancelKeyPress += (s, e) => { e.Cancel = true; stop.Set(); };

@@ -39,7 +39,7 @@ namespace DorteRen.Web.Tests
             l.Start();
             port = ((IPEndPoint)l.LocalEndpoint).Port;
             l.Stop();
-            BaseUrl = "http://127.0.0.1:" + port + "/";
+            BaseUrl = "http://127.0.0.1:" + port + "/report/";
             var psi = new ProcessStartInfo("mono", "\"" + Path.Combine(Root, "stubs/WebHost/bin/Debug/net48/WebHost.exe") + "\" " + port + " \"" + Path.Combine(Root, "003_DorteRen/site") + "\"")
             {
                 UseShellExecute = false,

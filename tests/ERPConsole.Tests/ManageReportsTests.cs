@@ -108,7 +108,7 @@ namespace ERPConsole.Tests
 					// Schedule: the core script runs SCHEDREP.EXE from the web site's bin folder on the report's execute page.
 					click(R("Schedule"));
 					Assert.Equal(new[] { "[MACHINES]", "LOCEXEC=\"" + WebDir + "\\bin\\SCHEDREP.EXE\" " +
-						m_Rights.Db.GetConfigurationValue(EnterURLForm.ERP_WEBURL) + "/MP_Report_Exec.ASPX?RunReport=" + id + ", ASYNC" }, File.ReadAllLines(script));
+						m_Rights.Db.GetConfigurationValue(EnterURLForm.ERP_WEBURL) + "/report/MP_Report_Exec.ASPX?RunReport=" + id + ", ASYNC" }, File.ReadAllLines(script));
 					Assert.Equal(file + ".ini", m_Rights.Db.Get_Single_Value_Param("SELECT C.CFG_NAME FROM LD_TASK T, LD_TASK_CONFIG C " +
 						"WHERE T.LD_TASK_CONFIG_IDN = C.LD_TASK_CONFIG_IDN AND T.TASK_STATUS = 0 AND T.TASK_NAME = ?", "TASK_NAME", file + ".ini"));
 

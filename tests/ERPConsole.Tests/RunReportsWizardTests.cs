@@ -78,15 +78,17 @@ namespace ERPConsole.Tests
 		}
 	}
 
-	public class RunReportsWizardTests : IClassFixture<ConsoleUserRights>
+	public class RunReportsWizardTests : IClassFixture<ConsoleUserRights>, IClassFixture<DorteRen.Web.Tests.SiteFixture>
 	{
 		private static readonly string[] Settings = { EnterURLForm.ERP_WEBURL, MPEmail.ERP_SMTPSERVER, MPEmail.ERP_SMTPPORT, MPEmail.ERP_SMTPSSL,
 			MPEmail.ERP_SMTPLOGIN, MPEmail.ERP_SMTPUSER, MPEmail.ERP_SMTPPASSWORD, MPEmail.ERP_SMTPFROM };
 		private readonly ConsoleUserRights m_Rights;
+		private readonly DorteRen.Web.Tests.SiteFixture m_Site;
 
-		public RunReportsWizardTests(ConsoleUserRights rights)
+		public RunReportsWizardTests(ConsoleUserRights rights, DorteRen.Web.Tests.SiteFixture site)
 		{
 			m_Rights = rights;
+			m_Site = site;
 		}
 
 		private static T Field<T>(object o, string name)
@@ -118,6 +120,38 @@ namespace ERPConsole.Tests
 		{
 			ctl.GetType().GetMethod("BuildCtxMenu", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(ctl, new object[] { item });
 			Field<ContextMenu>(ctl, "ctxMenu").MenuItems.Cast<MenuItem>().Single(m => m.Text == text).PerformClick();
+		}
+
+		/// <summary>Create Group under the selected group; the label it opens is typed in and ended with Enter.</summary>
+		private static void CreateGroup(ToolBar bar, TreeView tree, string name)
+		{
+			ClickTool(bar, Res("Create_Group"));
+			Assert.True(tree.SelectedNode.IsEditing);
+			TextBox label = Field<TextBox>(tree, "edit_text_box");
+			label.Text = name;
+			typeof(Control).GetMethod("OnKeyDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(label, new object[] { new KeyEventArgs(Keys.Return) });
+		}
+
+		/// <summary>The wizard's pages from the name page on, each left as it is with Next.</summary>
+		private static DialogDriver NextThroughPages()
+		{
+			return new DialogDriver()
+				.On<CreateReportWiz2>(f => Click(f, "Next"))
+				.On<CreateReportWiz3>(f => Click(f, "Next"))
+				.On<CreateReportWiz4>(f => Click(f, "Next"))
+				.On<CreateReportWiz5>(f => Click(f, "Next"))
+				.On<CreateReportWiz6>(f => Click(f, "Next"));
+		}
+
+		private static TreeNode Node(TreeView tree, string path)
+		{
+			TreeNode n = tree.Nodes[0];
+			foreach (string part in path.Split('\\'))
+			{
+				n.Expand();
+				n = n.Nodes.Cast<TreeNode>().Single(c => c.Text == part);
+			}
+			return n;
 		}
 
 		private static ReportSSListViewItem Find(ListView list, string name)
@@ -325,11 +359,7 @@ namespace ERPConsole.Tests
 					TreeNode user = tree.Nodes[0].Nodes.Cast<TreeNode>().Single(n => n.Text == "User");
 					tree.SelectedNode = user;
 
-					ClickTool(bar, Res("Create_Group"));
-					Assert.True(tree.SelectedNode.IsEditing);
-					TextBox label = Field<TextBox>(tree, "edit_text_box");
-					label.Text = group;
-					typeof(Control).GetMethod("OnKeyDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(label, new object[] { new KeyEventArgs(Keys.Return) });
+					CreateGroup(bar, tree, group);
 					Assert.Contains("User\\" + group, db.GetAllGroups());
 
 					ClickTool(bar, Res("Refresh"));
@@ -352,6 +382,129 @@ namespace ERPConsole.Tests
 			finally
 			{
 				db.Execute_Param("DELETE FROM MP_Report WHERE Product = 'User' AND (SubGroup = ? OR Name = ?)", new[] { "SubGroup", "Name" }, new object[] { group, report });
+			}
+		}
+
+		/// <summary>
+		/// Run on the sample report "Devices by type" (no product key: its sample page) and Report Store open
+		/// pages of the site, which answer with the report and the report list.
+		/// </summary>
+		[Fact]
+		public void RunAndReportStoreOpenPagesOfTheSite()
+		{
+			string web = m_Site.BaseUrl.Substring(0, m_Site.BaseUrl.Length - "/report/".Length);
+			string browserLog = Path.Combine(Path.GetTempPath(), "h21run" + Guid.NewGuid().ToString("N").Substring(0, 6) + ".browser.log");
+			Environment.SetEnvironmentVariable("BROWSER_LOG", browserLog);
+			string stubs = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../stubs/bin"));
+			Environment.SetEnvironmentVariable("PATH", stubs + ":" + Environment.GetEnvironmentVariable("PATH"));
+			string saved = m_Rights.Db.GetConfigurationValue(EnterURLForm.ERP_WEBURL);
+			Func<string> opened = () =>
+			{
+				for (int i = 0; i < 100 && !File.Exists(browserLog); i++) System.Threading.Thread.Sleep(50);
+				string url = File.ReadAllText(browserLog).Trim();
+				File.Delete(browserLog);
+				using (var c = new System.Net.Http.HttpClient { Timeout = TimeSpan.FromMinutes(2) })
+				{
+					var answer = c.GetAsync(url).Result;
+					Assert.Equal(System.Net.HttpStatusCode.OK, answer.StatusCode);
+					return url + "\n" + answer.Content.ReadAsStringAsync().Result;
+				}
+			};
+			try
+			{
+				m_Rights.Db.Execute_Param("DELETE FROM MP_Configuration WHERE Name = ?", "Name", (object)EnterURLForm.ERP_WEBURL);
+				using (DorteRen.ERP.ERPConsole console = new DorteRen.ERP.ERPConsole())
+				{
+					console.Show();
+					ToolBar bar = console.Controls.OfType<ToolBar>().Single();
+					RunReportsCtl ctl = (RunReportsCtl)console.CurrentControl;
+					TreeView tree = ctl.Controls.OfType<TreeView>().Single();
+					ListView list = ctl.Controls.OfType<ListView>().Single();
+					tree.SelectedNode = Node(tree, @"Asset Control\Devices");
+					Select(list, Find(list, "Devices by type"));
+					DialogDriver run = new DialogDriver()
+						.On<EnterURLForm>(f => { Field<TextBox>(f, "txtURL").Text = web; Click(f, "btnOK"); })
+						.OnMessage();
+					run.Run(() => ClickTool(bar, Res("Run")));
+					string page = opened();
+					Assert.StartsWith(m_Site.BaseUrl + "MP_Report_Wrapper.aspx?cr=101\n", page);
+					Assert.Contains("Devices by type", page);
+
+					console.SetVisible(DorteRen.ERP.ERPConsole.REPORTS);
+					typeof(ToolBar).GetMethod("OnButtonClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(bar, new object[] { new ToolBarButtonClickEventArgs(
+						bar.Buttons.Cast<ToolBarButton>().Single(b => b.ToolTipText == Res("Report_Store") && b.Enabled)) });
+					page = opened();
+					Assert.StartsWith(m_Site.BaseUrl + "MP_RLDefault.aspx\n", page);
+					Assert.Contains("MP_Report_Wrapper.aspx?cr=101", page);
+				}
+			}
+			finally
+			{
+				m_Rights.Db.Execute_Param("DELETE FROM MP_Configuration WHERE Name = ?", "Name", (object)EnterURLForm.ERP_WEBURL);
+				if (saved != null)
+					m_Rights.Db.Execute_Param("INSERT INTO MP_Configuration (Name, Value) VALUES (?, ?)", new[] { "Name", "Value" }, new object[] { EnterURLForm.ERP_WEBURL, saved });
+				File.Delete(browserLog);
+			}
+		}
+
+		/// <summary>ERP-2: a group made inside another group and named there stays inside it.</summary>
+		[Fact]
+		public void NestedGroupKeepsItsParent()
+		{
+			string group = "ERP2 parent " + Guid.NewGuid().ToString("N").Substring(0, 6);
+			ReportSDatabase db = new ReportSDatabase(LDMS.ConnectionString);
+			try
+			{
+				using (DorteRen.ERP.ERPConsole console = new DorteRen.ERP.ERPConsole())
+				{
+					console.Show();
+					ToolBar bar = console.Controls.OfType<ToolBar>().Single();
+					TreeView tree = console.CurrentControl.Controls.OfType<TreeView>().Single();
+					tree.SelectedNode = Node(tree, "User");
+					CreateGroup(bar, tree, group);
+					CreateGroup(bar, tree, "SubA");
+					Assert.Contains("User\\" + group + "\\SubA", db.GetAllGroups());
+					Assert.DoesNotContain("User\\" + group + "SubA", db.GetAllGroups());
+				}
+			}
+			finally
+			{
+				db.DeleteSubGroup("User", group);
+				db.DeleteSubGroup("User", group + "SubA");
+			}
+		}
+
+		/// <summary>ERP-2/ERP-3: the sample report "Devices by type" is copied through the wizard, and the copy edited.</summary>
+		[Fact]
+		public void SampleReportIsCopiedAndEdited()
+		{
+			string copy = Res("Copy_of") + "Devices by type";
+			ReportSDatabase db = new ReportSDatabase(LDMS.ConnectionString);
+			try
+			{
+				using (DorteRen.ERP.ERPConsole console = new DorteRen.ERP.ERPConsole())
+				{
+					console.Show();
+					ToolBar bar = console.Controls.OfType<ToolBar>().Single();
+					RunReportsCtl ctl = (RunReportsCtl)console.CurrentControl;
+					TreeView tree = ctl.Controls.OfType<TreeView>().Single();
+					ListView list = ctl.Controls.OfType<ListView>().Single();
+					tree.SelectedNode = Node(tree, @"Asset Control\Devices");
+					ReportSSListViewItem sample = Find(list, "Devices by type");
+					Select(list, sample);
+					NextThroughPages().Run(() => ClickMenu(ctl, sample, Res("Copy_Report")));
+					SolneNix.Utility.Report made = db.GetReport(copy)[0];
+					Assert.Equal(new[] { "Device Name", "Type", "Login Name" }, made.ColumnHdr.Select(c => c.Name).ToArray());
+
+					tree.SelectedNode = Node(tree, "User");
+					Select(list, Find(list, copy));
+					NextThroughPages().Run(() => ClickTool(bar, Res("Edit_Report")));
+					Assert.Equal(2, db.GetReport(copy).Count);
+				}
+			}
+			finally
+			{
+				db.Execute_Param("DELETE FROM MP_Report WHERE Name = ?", "Name", (object)copy);
 			}
 		}
 

@@ -296,7 +296,7 @@ namespace DorteRen.ERP
 			{
 				string path = Context.Request.Url.AbsolutePath;
 				path = path.Substring(0, path.LastIndexOf("/"));
-				if(path=="")
+				if(path==Request.ApplicationPath.TrimEnd('/'))
 					path+= "/bin/";
 				else
 					path = path.Substring(0, path.LastIndexOf("/")) + "/bin/";
@@ -624,7 +624,7 @@ namespace DorteRen.ERP
 			{
 				string path = Context.Request.Url.AbsolutePath;
 				path = path.Substring(0, path.LastIndexOf("/"));
-				if(path == "/Report_Wrapper")
+				if(path == "/Report_Wrapper" || path == Request.ApplicationPath)
 					path+= "/bin/";
 				else if(path.Length==0)
 					path+= "bin/";

@@ -499,7 +499,7 @@ namespace DorteRen.ERP
 				//its a dll
 				string sPath = Context.Request.Url.AbsolutePath;
 				sPath = sPath.Substring(0, sPath.LastIndexOf("/"));
-				if (sPath == "/Report_Wrapper")
+				if (sPath == "/Report_Wrapper" || sPath == Request.ApplicationPath)
 					sPath += "/bin/";
 				else
 					sPath = sPath.Substring(0, sPath.LastIndexOf("/")) + "/bin/";
