@@ -26,15 +26,17 @@ MONO_PATH=$BIN mono run/CoreSetup.exe ldms "$CS" || exit 1
 csharp -e 'Microsoft.Win32.Registry.SetValue(@"HKEY_LOCAL_MACHINE\Software\DorteRen\ExecRP", "WEBDIR", "'"$ROOT"'/stubs");' >/dev/null || exit 1
 
 if [ -n "$USER_NAME" ]; then
-  # A copy of the program folder whose config names the other console user.
+  # A copy of the program folder whose config names the other console user (and the same core folder).
   RUNBIN=$ROOT/run/erpconsole-user
   rm -rf "$RUNBIN"; mkdir -p "$RUNBIN"; cp -r "$BIN"/. "$RUNBIN"/
-  python3 - "$RUNBIN/ERPConsole.exe.config" "$USER_NAME" <<'PY'
+  python3 - "$RUNBIN/ERPConsole.exe.config" "$USER_NAME" "$ROOT/003_DorteRen/site/" <<'PY'
 import sys, xml.etree.ElementTree as ET
 t = ET.parse(sys.argv[1])
 for a in t.getroot().iter('add'):
     if a.get('key') == 'ConsoleUser':
         a.set('value', sys.argv[2])
+    if a.get('key') == 'LDMainPath':
+        a.set('value', sys.argv[3])
 t.write(sys.argv[1])
 PY
   BIN=$RUNBIN

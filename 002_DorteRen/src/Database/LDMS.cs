@@ -1,7 +1,8 @@
 /*
  * Where the core is, read from the program's configuration file: the connection string
  * (<connectionStrings> name "LDMS", handed out protected), the core server's name (appSettings "CoreServer", else this
- * host), the core's install folder (appSettings "LDMainPath", else the program's folder), the
+ * host), the core's install folder (appSettings "LDMainPath", a relative one below the program's folder; else the
+ * program's folder), the
  * language code (appSettings "Language", else ENU) and the core's version (appSettings "LDMSVersion",
  * e.g. "9.6", else the newest). Also wipes secrets from memory once used.
  */
@@ -105,6 +106,7 @@ namespace DorteRen.Database
         {
             string s = Setting("LDMainPath");
             if (string.IsNullOrEmpty(s)) s = AppDomain.CurrentDomain.BaseDirectory;
+            else if (!Path.IsPathRooted(s)) s = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, s));
             if (!s.EndsWith("\\") && !s.EndsWith("/")) s += Path.DirectorySeparatorChar;
             return s;
         }
