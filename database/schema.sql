@@ -1635,8 +1635,8 @@ CREATE TABLE PatchAutomationCommand (PatchAutomationCommand_Idn serial PRIMARY K
 
 -- ==================== 008_ClientConfig (PanelManager: agent configurations) ====================
 -- ClientConfig, AgentBehavior and KeyValue come from the 002 block. The agent-configuration
--- plug-in saves more of a configuration (owner, revision, tenant, guid) and keeps agent-setting
--- types as numbers (002 inserts them as number literals too).
+-- plug-in saves more of a configuration (owner, revision, tenant, guid), keeps its name unique (a rename
+-- to a name in use fails) and keeps agent-setting types as numbers (002 inserts them as number literals too).
 CREATE TABLE Tenant (
     Tenant_Idn serial PRIMARY KEY,
     Name citext,
@@ -1650,7 +1650,8 @@ ALTER TABLE ClientConfig
     ADD COLUMN IF NOT EXISTS LastSavedDate timestamp,
     ADD COLUMN IF NOT EXISTS LastSavedBy citext,
     ADD COLUMN IF NOT EXISTS ConsoleUser_Idn int,
-    ADD COLUMN IF NOT EXISTS Guid citext;
+    ADD COLUMN IF NOT EXISTS Guid citext,
+    ADD CONSTRAINT U_ClientConfigName UNIQUE (Name);
 
 ALTER TABLE AgentBehavior ALTER COLUMN BehaviorType TYPE int USING BehaviorType::int;
 

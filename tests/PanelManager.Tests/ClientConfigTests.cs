@@ -207,6 +207,23 @@ namespace PanelManager.Tests
         }
 
         [Fact]
+        public void CC6_RenameToANameInUseIsRefusedAndChangesNothing()
+        {
+            string name = NewName("CCTaken"), taken = name + "L";
+            Assert.True(NewConfiguration(OSType.Windows, name).OnOk(null, true));
+            Assert.True(NewConfiguration(OSType.Linux, taken).OnOk(null, true));
+            string takenIni = Path.Combine(ClientCfgPanelManager.LDLogonDir, taken + ".ini");
+            string takenFile = File.ReadAllText(takenIni);
+
+            EClientConfig config = (EClientConfig)ClientCfgPanelManager.GetConfigurations()[name];
+            Assert.False(ClientCfgPanelManager.Rename(taken, config, false));
+            Assert.Equal(takenFile, File.ReadAllText(takenIni));
+            System.Collections.Hashtable all = ClientCfgPanelManager.GetConfigurations();
+            Assert.Equal(OSType.Windows, ((EClientConfig)all[name]).OSType);
+            Assert.Equal(OSType.Linux, ((EClientConfig)all[taken]).OSType);
+        }
+
+        [Fact]
         public void CC7_AgentWatcherAndPortalSettingsAreStored()
         {
             string watcherName = NewName("CCWatch");

@@ -88,11 +88,22 @@ namespace CyviVia.ManagementSuite.Data
                 BeforeSave(level);
                 OnSaveToDB(failIfCoresDontMatch, level);
             }
+            catch (System.Data.Common.DbException e) when (NameInUse())
+            {
+                RollingLog.Log("{0} '{1}' not saved, the name is in use: {2}", GetType().Name, Name, e.Message);
+                return string.Empty;
+            }
             finally
             {
                 ExportableSaveState.SavingToDB = wasSaving;
             }
             return Guid ?? string.Empty;
+        }
+
+        /// <summary>True when another row of the table holds the object's name (a save that broke a unique name fails as not saved).</summary>
+        private bool NameInUse()
+        {
+            return DBCache.db.ExecuteScalarP("select count(*) from " + TableName + " where Name = ? and " + IDColumn + " <> ?", Name, ID) > 0;
         }
 
         public string SaveToDB()
