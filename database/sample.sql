@@ -68,6 +68,9 @@ INSERT INTO QueryFields (Query_Idn, BNFFields, DispName, Qualifier) VALUES
     (1, 'Computer.Device Name', 'Device Name', NULL), (1, 'Computer.OS.Name', 'OS Name', NULL),
     (2, 'Computer.Device Name', 'Device Name', NULL);
 INSERT INTO QuerySort (Query_Idn, BNFSort) VALUES (1, 'Computer.Device Name'), (2, 'Computer.Device Name');
+INSERT INTO QueryColumn (Query_Idn, ColumnOrder, ColumnName, Alias, SortOrder) VALUES
+    (1, 1, 'Computer."Device Name"', 'Device Name', 1), (1, 2, 'Computer.OS."Name"', 'OS Name', NULL),
+    (2, 1, 'Computer."Device Name"', 'Device Name', 1);
 INSERT INTO CustomGroupQuery (CustomGroup_Idn, Member_Idn) VALUES (2, 1), (2, 2);
 INSERT INTO MP_Query (MP_Query_Idn, Name, QueryString) VALUES
     (1, 'Network devices', 'SELECT MP_AC_Devices_Idn FROM MP_AC_Devices');
@@ -196,6 +199,14 @@ INSERT INTO QueryFields (Query_Idn, BNFFields, DispName, Qualifier) VALUES
     (16, 'Computer.Device Name', 'Device Name', NULL), (16, 'Computer.OS.Name', 'OS Name', NULL),
     (17, 'Computer.Device Name', 'Device Name', NULL), (17, 'Computer.OS.Name', 'OS Name', NULL);
 INSERT INTO QuerySort (Query_Idn, BNFSort) VALUES (15, 'Computer.Device Name'), (16, 'Computer.Device Name'), (17, 'Computer.Device Name');
+INSERT INTO QueryColumn (Query_Idn, ColumnOrder, ColumnName, Alias, SortOrder) VALUES
+    (11, 1, 'Computer."Device Name"', 'Device Name', NULL),
+    (12, 1, 'Computer."Device Name"', 'Device Name', NULL), (12, 2, 'Computer."Login Name"', 'Login Name', NULL),
+    (13, 1, 'Computer."Device Name"', 'Device Name', NULL),
+    (14, 1, 'Computer."Device Name"', 'Device Name', NULL), (14, 2, 'Computer."Login Name"', 'Login Name', NULL),
+    (15, 1, 'Computer."Device Name"', 'Device Name', 1), (15, 2, 'Computer.OS."Name"', 'OS Name', NULL),
+    (16, 1, 'Computer."Device Name"', 'Device Name', 1), (16, 2, 'Computer.OS."Name"', 'OS Name', NULL),
+    (17, 1, 'Computer."Device Name"', 'Device Name', 1), (17, 2, 'Computer.OS."Name"', 'OS Name', NULL);
 -- 103: a query (matrix) report: a summary row over one row per device type; the cells count the devices of a console
 -- query, the last column is a VBScript formula over other cells, drawn as a gauge by the script in <Script>.
 -- 104: the device summary (search, device list, one device's attributes); 105: upgrade readiness by console query

@@ -1796,7 +1796,8 @@ CREATE TABLE ReportUsage (
     RunMode citext
 );
 
--- The columns of a saved query, in order: "Table.Column", its alias and its sort position.
+-- The columns of a saved query, in order: the attribute's metadata path (as Computer."Device Name"), its alias
+-- and its sort position.
 CREATE TABLE QueryColumn (
     QueryColumn_Idn serial PRIMARY KEY,
     Query_Idn int,

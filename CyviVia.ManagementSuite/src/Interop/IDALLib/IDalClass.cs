@@ -1,7 +1,7 @@
 /*
  * The suite's data-access layer for saved queries: turns a query's filter and columns into SQL and
- * tells the display mask of each column. Columns are named "Table.Column"; the filter (BNF) is kept
- * as the SQL condition over those names.
+ * tells the display mask of each column. Columns and filter name attributes by their metadata paths
+ * (see MetaQuery).
  */
 using System;
 using System.Collections.Generic;
@@ -34,12 +34,21 @@ namespace Interop.IDALLib
         {
             object[] cols = (object[])columns;
             string[,] masks = new string[1, cols.Length];
+            MetaQuery meta = new MetaQuery(Connect(connStr));
             for (int i = 0; i < cols.Length; i++)
             {
-                string[] parts = cols[i].ToString().Split('.');
-                DataRow type = Connect(connStr).ExecuteRowP(
-                    "select data_type from information_schema.columns where lower(table_name) = lower(?) and lower(column_name) = lower(?)",
-                    parts[0], parts[parts.Length - 1]);
+                DataRow type = null;
+                try
+                {
+                    MetaQuery.Attribute a = meta.Resolve(cols[i].ToString());
+                    type = Connect(connStr).ExecuteRowP(
+                        "select data_type from information_schema.columns where lower(table_name) = lower(?) and lower(column_name) = lower(?)",
+                        a.Table, a.Column);
+                }
+                catch (ArgumentException)
+                {
+                    // not an attribute of the metadata: no mask
+                }
                 string dataType = type == null ? string.Empty : type[0].ToString();
                 masks[0, i] = dataType.StartsWith("timestamp") || dataType == "date" ? DateMask : string.Empty;
             }
@@ -93,23 +102,12 @@ namespace Interop.IDALLib
         }
 
         /// <summary>
-        /// select display[i] as "alias[i]" from the columns' tables where filter order by sort.
+        /// The SQL of a saved query as GetSQL builds it, each display attribute selected as its alias.
         /// </summary>
         public string GetSQLWithAlias(string connStr, object bnf, ref object sortColumns, ref object aliasColumns, ref object displayColumns, int flags)
         {
-            object[] display = (object[])displayColumns;
-            object[] alias = (object[])aliasColumns;
-            List<string> select = new List<string>();
-            for (int i = 0; i < display.Length; i++)
-                select.Add(display[i] + " as \"" + (i < alias.Length ? alias[i] : display[i]).ToString().Replace("\"", "\"\"") + "\"");
-            IEnumerable<string> tables = display.Select(c => c.ToString().Split('.')[0]).Distinct(StringComparer.OrdinalIgnoreCase);
-            string sql = "select " + string.Join(", ", select) + " from " + string.Join(", ", tables);
-            if (bnf != null && bnf.ToString().Trim().Length > 0)
-                sql += " where " + bnf;
-            object[] sort = sortColumns as object[];
-            if (sort != null && sort.Length > 0)
-                sql += " order by " + string.Join(", ", sort);
-            return sql;
+            return new MetaQuery(Connect(connStr)).Build(bnf as string,
+                ToStrings(sortColumns), ToStrings(displayColumns), ToStrings(aliasColumns));
         }
     }
 }

@@ -46,11 +46,17 @@ namespace Interop.IDALLib
         /// <summary>SELECT the display attributes FROM their tables WHERE the filter ORDER BY the sort attributes.</summary>
         public string Build(string filter, string[] sort, string[] display)
         {
+            return Build(filter, sort, display, null);
+        }
+
+        /// <summary>As Build, each display attribute selected AS its alias (where aliases has one for it).</summary>
+        public string Build(string filter, string[] sort, string[] display, string[] aliases)
+        {
             if (display == null || display.Length == 0)
                 throw new ArgumentException("No columns to select.");
             List<string> select = new List<string>();
-            foreach (string name in display)
-                select.Add(Column(Resolve(name)));
+            for (int i = 0; i < display.Length; i++)
+                select.Add(Column(Resolve(display[i])) + (aliases != null && i < aliases.Length ? " AS \"" + aliases[i].Replace("\"", "\"\"") + "\"" : ""));
             List<string> order = new List<string>();
             foreach (string item in sort ?? new string[0])
             {
