@@ -49,9 +49,9 @@ INSERT INTO METAOBJATTRRELATIONS (METAOBJATTRRELATIONS_IDN, METAATTRIBUTES_IDN, 
     (9, 9, 4, 'TCP', 'NetworkSoftware', 0, 2, 1, 1, 0, 0, 0, 0, 0),
     (10, 10, 4, 'TCP', 'NetworkSoftware', 0, 3, 1, 1, 0, 0, 0, 0, 0);
 
--- A console user with a scope of all machines.
+-- A console user with the core's default scope of all machines (looked up by this name).
 INSERT INTO Scope (Scope_Idn, Name, Description, ScopeType, BNF, ParentScope_Idn) VALUES
-    (1, 'All machines', 'Every managed computer', 0, NULL, 0);
+    (1, 'Default All Machines Scope', 'Every managed computer', 0, NULL, 0);
 INSERT INTO ScopeComputer (Scope_Idn, Computer_Idn) VALUES (1, 1), (1, 2), (1, 3);
 INSERT INTO ConsoleUser (ConsoleUser_Idn, UserName, Name, Email, Rights, Scope_Idn) VALUES
     (1, 'CORE\Administrator', 'Administrator', 'admin@localhost', -1, 1);

@@ -13,9 +13,7 @@ namespace DorteRen.Tests
 		{
 			SingleDatabase db = Db.Open();
 			Cleanup(db);
-			// the core always holds its default all-machines scope; the user's lookup compares against it
-			bool madeDefault = db.Get_Single_Value_Param("SELECT Scope_Idn FROM Scope WHERE Name = ?", "Name", "Default All Machines Scope").Length == 0;
-			db.AddScope(false, "Default All Machines Scope", 1, "", 0, 0, "");
+			// the user's lookup compares against the core's default all-machines scope, which the sample rows hold
 			int scope = db.AddScope(false, "DBTest Scope", 1, "\"Computer\".\"Display Name\" LIKE 'DBTest%'", 0, 0, "test scope");
 			Assert.NotEqual(QuabeRex.NOT_EXIST, scope);
 			int user = db.AddConsoleUser(false, "DOM\\dbtestuser", 5, scope);
@@ -27,8 +25,6 @@ namespace DorteRen.Tests
 			Assert.Single(scopes);
 			Assert.Equal(scope, scopes[0].ID);
 			Cleanup(db);
-			if (madeDefault)
-				db.Execute_Statement("DELETE FROM Scope WHERE Name = 'Default All Machines Scope'");
 		}
 
 		private static void Cleanup(SingleDatabase db)
