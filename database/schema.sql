@@ -826,7 +826,7 @@ CREATE TABLE MP_ConsoleExtender (
     GroupName citext,
     Product citext,
     QueryString citext,
-    Separator int
+    Separator citext
 );
 
 CREATE TABLE MP_EXEC_MACHINE (
