@@ -49,9 +49,9 @@ INSERT INTO METAOBJATTRRELATIONS (METAOBJATTRRELATIONS_IDN, METAATTRIBUTES_IDN, 
     (9, 9, 4, 'TCP', 'NetworkSoftware', 0, 2, 1, 1, 0, 0, 0, 0, 0),
     (10, 10, 4, 'TCP', 'NetworkSoftware', 0, 3, 1, 1, 0, 0, 0, 0, 0);
 
--- A console user with a scope of all machines.
+-- A console user with the core's default scope of all machines (looked up by this name).
 INSERT INTO Scope (Scope_Idn, Name, Description, ScopeType, BNF, ParentScope_Idn) VALUES
-    (1, 'All machines', 'Every managed computer', 0, NULL, 0);
+    (1, 'Default All Machines Scope', 'Every managed computer', 0, NULL, 0);
 INSERT INTO ScopeComputer (Scope_Idn, Computer_Idn) VALUES (1, 1), (1, 2), (1, 3);
 INSERT INTO ConsoleUser (ConsoleUser_Idn, UserName, Name, Email, Rights, Scope_Idn) VALUES
     (1, 'CORE\Administrator', 'Administrator', 'admin@localhost', -1, 1);
@@ -68,6 +68,9 @@ INSERT INTO QueryFields (Query_Idn, BNFFields, DispName, Qualifier) VALUES
     (1, 'Computer.Device Name', 'Device Name', NULL), (1, 'Computer.OS.Name', 'OS Name', NULL),
     (2, 'Computer.Device Name', 'Device Name', NULL);
 INSERT INTO QuerySort (Query_Idn, BNFSort) VALUES (1, 'Computer.Device Name'), (2, 'Computer.Device Name');
+INSERT INTO QueryColumn (Query_Idn, ColumnOrder, ColumnName, Alias, SortOrder) VALUES
+    (1, 1, 'Computer."Device Name"', 'Device Name', 1), (1, 2, 'Computer.OS."Name"', 'OS Name', NULL),
+    (2, 1, 'Computer."Device Name"', 'Device Name', 1);
 INSERT INTO CustomGroupQuery (CustomGroup_Idn, Member_Idn) VALUES (2, 1), (2, 2);
 INSERT INTO MP_Query (MP_Query_Idn, Name, QueryString) VALUES
     (1, 'Network devices', 'SELECT MP_AC_Devices_Idn FROM MP_AC_Devices');
@@ -200,6 +203,14 @@ INSERT INTO QueryFields (Query_Idn, BNFFields, DispName, Qualifier) VALUES
     (16, 'Computer.Device Name', 'Device Name', NULL), (16, 'Computer.OS.Name', 'OS Name', NULL),
     (17, 'Computer.Device Name', 'Device Name', NULL), (17, 'Computer.OS.Name', 'OS Name', NULL);
 INSERT INTO QuerySort (Query_Idn, BNFSort) VALUES (15, 'Computer.Device Name'), (16, 'Computer.Device Name'), (17, 'Computer.Device Name');
+INSERT INTO QueryColumn (Query_Idn, ColumnOrder, ColumnName, Alias, SortOrder) VALUES
+    (11, 1, 'Computer."Device Name"', 'Device Name', NULL),
+    (12, 1, 'Computer."Device Name"', 'Device Name', NULL), (12, 2, 'Computer."Login Name"', 'Login Name', NULL),
+    (13, 1, 'Computer."Device Name"', 'Device Name', NULL),
+    (14, 1, 'Computer."Device Name"', 'Device Name', NULL), (14, 2, 'Computer."Login Name"', 'Login Name', NULL),
+    (15, 1, 'Computer."Device Name"', 'Device Name', 1), (15, 2, 'Computer.OS."Name"', 'OS Name', NULL),
+    (16, 1, 'Computer."Device Name"', 'Device Name', 1), (16, 2, 'Computer.OS."Name"', 'OS Name', NULL),
+    (17, 1, 'Computer."Device Name"', 'Device Name', 1), (17, 2, 'Computer.OS."Name"', 'OS Name', NULL);
 -- 103: a query (matrix) report: a summary row over one row per device type; the cells count the devices of a console
 -- query, the last column is a VBScript formula over other cells, drawn as a gauge by the script in <Script>.
 -- 104: the device summary (search, device list, one device's attributes); 105: upgrade readiness by console query
