@@ -37,7 +37,7 @@ namespace CyviVia.ManagementSuite.Data
             {
                 Database.Database db = DBCache.db;
                 CyviVia.ManagementSuite.Queries.Query q = new CyviVia.ManagementSuite.Queries.Query(db, Id);
-                object sort = q.SortColumns, alias = q.AliasColumns, display = q.DisplayColumns;
+                object sort = q.SortColumns?.ToArray(), alias = q.AliasColumns.ToArray(), display = q.DisplayColumns.ToArray();
                 return q.Idal.GetSQLWithAlias(db.ConnectionString, q.Bnf, ref sort, ref alias, ref display, 0);
             }
         }
