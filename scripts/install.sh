@@ -2,7 +2,7 @@
 # Installs what a fresh machine lacks to build, run and test the project (Debian packages).
 # Idempotent: packages already present are skipped.
 set -e
-PKGS="mono-complete xvfb xauth postgresql unixodbc odbc-postgresql snmp snmpd iputils-ping traceroute msitools gcc slapd ldap-utils"
+PKGS="mono-complete xvfb xauth postgresql unixodbc odbc-postgresql snmp snmpd iputils-ping traceroute msitools gcc slapd ldap-utils xdotool"
 MISSING=""
 for p in $PKGS; do
   dpkg -s "$p" >/dev/null 2>&1 || MISSING="$MISSING $p"

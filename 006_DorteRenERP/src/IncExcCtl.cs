@@ -243,7 +243,8 @@ namespace DorteRen.ERP
 			int index = ((IncExcTreeNode) tvAttrs.SelectedNode).Item.ID;
 			for (int i=0;i<items.Length;i++)
 				m_Db.ChangeList(iType,index,items[i].Data.ID);
-			RefreshList();
+			// Under Mono the drop comes inside the list's own mouse-move handling, which reads its items after the drag: refresh after it.
+			BeginInvoke(new MethodInvoker(RefreshList));
 		}
 
 		#region EventHandlers

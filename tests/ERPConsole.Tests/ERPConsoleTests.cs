@@ -60,6 +60,27 @@ namespace ERPConsole.Tests
 		}
 	}
 
+	/// <summary>The real pointer and keyboard, through the X server (xdotool), the console handling its messages meanwhile.</summary>
+	internal static class Xdo
+	{
+		public static void Run(string args)
+		{
+			using (System.Diagnostics.Process p = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("xdotool", args) { UseShellExecute = false }))
+				for (DateTime end = DateTime.MaxValue; DateTime.Now < end; System.Threading.Thread.Sleep(10))
+				{
+					Application.DoEvents();
+					if (p.HasExited && end == DateTime.MaxValue) end = DateTime.Now.AddSeconds(0.5);
+				}
+		}
+
+		/// <summary>The screen point "x y" a few pixels into the rectangle r of the control c, halfway down.</summary>
+		public static string At(Control c, System.Drawing.Rectangle r)
+		{
+			System.Drawing.Point p = c.PointToScreen(new System.Drawing.Point(r.X + 5, r.Y + r.Height / 2));
+			return p.X + " " + p.Y;
+		}
+	}
+
 	public class ERPConsoleTests : IClassFixture<ConsoleUserRights>
 	{
 		private readonly ConsoleUserRights m_Rights;

@@ -42,6 +42,7 @@ namespace ERPConsole.Tests
 			System.Drawing.Point p = tv.PointToScreen(new System.Drawing.Point(target.Bounds.X + 2, target.Bounds.Y + target.Bounds.Height / 2));
 			foreach (string ev in new[] { "OnDragEnter", "OnDragOver", "OnDragDrop" })
 				Raise(tv, ev, new DragEventArgs(new DataObject(items), 1, p.X, p.Y, DragDropEffects.All, DragDropEffects.All));
+			Application.DoEvents();	// the list is refreshed once the drop has returned
 		}
 
 		/// <summary>The user right-clicks a node and picks an item of the screen's context menu.</summary>
@@ -132,6 +133,37 @@ namespace ERPConsole.Tests
 				Click(bar, Res("Refresh"));
 				Assert.Equal(new[] { "Workstations only" }, Node(tv.Nodes[0], "Type").Nodes.Cast<TreeNode>().Select(n => n.Text).ToArray());
 				Assert.Null(m_Db.GetIncExcReport(id));
+			}
+		}
+
+		/// <summary>
+		/// The last value of the sample list's Included node dragged with the real mouse, in one quick move, onto its
+		/// Excluded node: the value is excluded, the list is empty and the console stays up.
+		/// </summary>
+		[Fact]
+		public void QuickDragOfTheLastValueWithTheMouse()
+		{
+			using (DorteRen.ERP.ERPConsole console = new DorteRen.ERP.ERPConsole())
+			try
+			{
+				console.Show();
+				console.SetVisible(DorteRen.ERP.ERPConsole.INCEXC);
+				ArrowTreeView tv = console.CurrentControl.Controls.OfType<ArrowTreeView>().Single();
+				ListView lv = console.CurrentControl.Controls.OfType<IncExcListView>().Single();
+				TreeNode list = Node(Node(tv.Nodes[0], "Type"), "Workstations only");
+				list.Expand();
+				tv.SelectedNode = Sub(list, IncExcSDatabase.INCLUDED_TYPE.INCLUDED);
+				Xdo.Run("sleep 0.2");	// the window is mapped
+				Xdo.Run("mousemove " + Xdo.At(lv, lv.Items[0].GetBounds(ItemBoundsPortion.Label)) + " click 1 sleep 0.3 mousedown 1 sleep 0.1 mousemove "
+					+ Xdo.At(tv, Sub(list, IncExcSDatabase.INCLUDED_TYPE.EXCLUDED).Bounds) + " sleep 0.3 mouseup 1");
+
+				Assert.Equal(new[] { "Server", "Workstation" }, Values(m_Db.GetExcluded(1)));
+				Assert.Empty(lv.Items);
+				Assert.True(console.Visible && !console.IsDisposed);
+			}
+			finally
+			{
+				m_Db.ChangeList(IncExcSDatabase.INCLUDED_TYPE.INCLUDED, 1, 1);
 			}
 		}
 

@@ -175,6 +175,47 @@ namespace ERPConsole.Tests
 			}
 		}
 
+		/// <summary>Browse on the container page, ou=Sales picked and OK: the page shows it and the sync imports Sales and Boston, not Engineering.</summary>
+		[Fact]
+		public void BrowsedContainerLimitsTheSync()
+		{
+			Cleanup();
+			string level = null;
+			try
+			{
+				using (DorteRen.ERP.ERPConsole console = new DorteRen.ERP.ERPConsole())
+				{
+					console.Show();
+					When<LDAPWiz0>(w => { Get<ComboBox>(w, "cbOrgTypes").Text = ORGTYPE; return Press(w, "Next"); });
+					When<LDAPWiz1Form>(w => ServerPage(w, LocalDirectory.PASSWORD));
+					When<LDAPBrowseForm>(b =>
+					{
+						TreeView tv = Get<TreeView>(b, "tvContainers");
+						tv.SelectedNode = tv.Nodes[0].Nodes.Cast<TreeNode>().Single(n => n.Text == "ou=Sales");
+						return Press(b, "btnOK");
+					});
+					When<LDAPWiz2Form>(w => { Press(w, "btnBrowse"); level = Get<TextBox>(w, "txtLevel").Text; return Press(w, "Next"); });
+					bool synced = false;
+					When<LDAPWiz3Form>(w =>
+					{
+						if (!synced) return !(synced = Press(w, "btnSync"));
+						return Get<Button>(w, "btnSync").Enabled && Press(w, "Next");
+					});
+					ClickLdapSync(console);
+
+					Assert.Equal("ou=Sales", level);
+					OrgType ot = m_DB.GetOrgType(ORGTYPE);
+					OrgUnit sales = m_DB.GetChildBUs(ot.ID, 0).Single();
+					Assert.Equal("Sales", sales.Name);
+					Assert.Equal("Boston", m_DB.GetChildBUs(ot.ID, sales.ID).Single().Name);
+				}
+			}
+			finally
+			{
+				Cleanup();
+			}
+		}
+
 		/// <summary>A wrong password: the server page shows the directory's refusal and stays; nothing is imported.</summary>
 		[Fact]
 		public void WrongPasswordStaysOnTheServerPage()

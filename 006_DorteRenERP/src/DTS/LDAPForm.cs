@@ -87,17 +87,21 @@ namespace DorteRen.DTS
 			get
 			{
 				System.Collections.Generic.List<string> parts = new System.Collections.Generic.List<string>();
-				for (System.Windows.Forms.TreeNode n = tvContainers.SelectedNode; n != null && n.Parent != null; n = n.Parent)
+				for (System.Windows.Forms.TreeNode n = m_Picked; n != null && n.Parent != null; n = n.Parent)
 					parts.Add(n.Text);
 				return string.Join(",", parts.ToArray());
 			}
 		}
+
+		// Under Mono the tree drops its selected node when the dialog closes: the node chosen with OK is kept.
+		private System.Windows.Forms.TreeNode m_Picked;
 
 		protected override void btnOK_Click(object sender, System.EventArgs e)
 		{
 			if (SelectContainer && (tvContainers.SelectedNode == null || tvContainers.SelectedNode.Parent == null))
 				return;
 			IsCancelled = false;
+			m_Picked = tvContainers.SelectedNode;
 			base.btnOK_Click(sender, e);
 		}
 
