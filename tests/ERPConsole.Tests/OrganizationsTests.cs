@@ -255,6 +255,47 @@ namespace ERPConsole.Tests
 			finally { DeleteType(); }
 		}
 
+		/// <summary>Change Attribute: OK in the picker on a class (Network) is no choice, the picker stays open; cancelled,
+		/// the type keeps its attribute and values and the console stays up.</summary>
+		[Fact]
+		public void PickerOKOnAClassIsNoChoice()
+		{
+			TreeView tv;
+			using (DorteRen.ERP.ERPConsole console = Open(out tv))
+			try
+			{
+				int id = AddTypeNorthSouth("Computer.Login Name");
+				int north = m_Db.GetChildBUs(id, 0).Single(u => u.Name == "North").ID;
+				Assert.True(m_Db.AddValue(north, new OrgValue { Value = "alice" }, false), m_Db.LastError);
+				Click(console, "Refresh");
+				bool stays = false;
+				OnDialog(Strings.GetString("Change_Attribute"), box =>
+				{
+					OnDialog("ChangeAttributeForm", f =>
+					{
+						OnDialog("AttributeForm2", picker =>
+						{
+							TreeView attrs = ((DorteRen.WinConsole.AttributeForm2)picker).List.Tree;
+							attrs.SelectedNode = Node(Node(attrs.Nodes, "Computer").Nodes, "Network");
+							Press(picker, "OK");
+							stays = picker.Visible;
+							Press(picker, "Cancel");
+						});
+						Press(f, "Browse...");
+						Press(f, "Cancel");
+					});
+					Press(box, "Yes");
+				});
+				Menu((OrgCtl)console.CurrentControl, tv, Node(tv.Nodes, m_Type), "Change_Attribute");
+
+				Assert.True(stays);
+				Assert.Equal("Computer.Login Name", m_Db.GetFieldText(id));
+				Assert.Equal("alice", m_Db.GetValues(north).Single().Value);
+				Assert.True(console.Visible && !console.IsDisposed);
+			}
+			finally { DeleteType(); }
+		}
+
 		/// <summary>Values dropped on an organization join it; dropping one on another organization of the type asks first,
 		/// naming that organization although another type holds the value too (Cancel keeps it, Overwrite Value moves it);
 		/// the Delete key removes it there only.</summary>

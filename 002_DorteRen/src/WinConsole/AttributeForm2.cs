@@ -40,6 +40,7 @@ namespace DorteRen.WinConsole
 
 		protected override void btnOK_Click(object sender, System.EventArgs e)
 		{
+			if (!List.IsAttrSelected) return;	// a class node is no choice
 			m_Picked = List.Tree.SelectedNode;
 			base.btnOK_Click(sender, e);
 		}
