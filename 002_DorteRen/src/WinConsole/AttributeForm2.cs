@@ -62,6 +62,7 @@ namespace DorteRen.WinConsole
 		public AttributeForm2DN()
 		{
 			ClientSize = new Size(360, 450);
+			List.Height = 360;	// the list, anchored to the bottom, grew with the form over the name box
 			Label lbl = new Label();
 			lbl.Text = "Display Name";
 			lbl.SetBounds(8, 384, 90, 20);

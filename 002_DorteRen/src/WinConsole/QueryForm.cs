@@ -76,7 +76,7 @@ namespace DorteRen.WinConsole
 			string op = cbOperator.Text;
 			string line = "\"" + sa.BNF.Replace("\"", "") + "\" " + op;
 			if (op != "EXISTS" && op != "NOT EXISTS")
-				line += " '" + txtValue.Text.Replace("'", "''") + "'";
+				line += " \"" + txtValue.Text + "\"";	// WhereLine reads the value between double quotes
 			string q = QueryString;
 			QueryString = q.Length == 0 ? line : q + " " + cbJoin.Text + " " + line;
 		}
