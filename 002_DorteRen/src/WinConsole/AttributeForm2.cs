@@ -40,6 +40,7 @@ namespace DorteRen.WinConsole
 
 		protected override void btnOK_Click(object sender, System.EventArgs e)
 		{
+			if (!List.IsAttrSelected) return;	// a class node is no choice
 			m_Picked = List.Tree.SelectedNode;
 			base.btnOK_Click(sender, e);
 		}
@@ -61,6 +62,7 @@ namespace DorteRen.WinConsole
 		public AttributeForm2DN()
 		{
 			ClientSize = new Size(360, 450);
+			List.Height = 360;	// the list, anchored to the bottom, grew with the form over the name box
 			Label lbl = new Label();
 			lbl.Text = "Display Name";
 			lbl.SetBounds(8, 384, 90, 20);
