@@ -8,7 +8,7 @@ using Xunit;
 
 namespace ERPConsole.Tests
 {
-	/// <summary>The report wizard's column picker and where-clause dialog as a user works them (Run Reports, Create Report).</summary>
+	/// <summary>The report wizard's where-clause dialog as a user works it (Run Reports, Create Report).</summary>
 	public class ReportWizardTests : IClassFixture<ConsoleUserRights>
 	{
 		private static T Field<T>(object o, string name)
@@ -49,24 +49,6 @@ namespace ERPConsole.Tests
 				wizard.Run(() => typeof(ToolBar).GetMethod("OnButtonClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(bar, new object[] { new ToolBarButtonClickEventArgs(create) }));
 				Assert.True(console.Visible && !console.IsDisposed);
 			}
-		}
-
-		/// <summary>The column header typed into the picker's Display Name box (clicked with the mouse) is the column's name.</summary>
-		[Fact]
-		public void ColumnHeaderIsTypedIntoThePicker()
-		{
-			string typed = null;
-			RunWizard(ToColumns()
-				.On<AttributeForm2DN>(f =>
-				{
-					f.List.SelectItem("\"Computer\".\"Device Name\"");
-					TextBox box = Field<TextBox>(f, "txtDisplayName");
-					Xdo.Run("mousemove " + Xdo.At(box, box.ClientRectangle) + " click 1 sleep 0.2 type Device");
-					typed = f.DisplayName;
-					Click(f, "btnOK");
-				})
-				.On<CreateReportWiz3>(f => Click(f, "Cancel")));
-			Assert.Equal("Device", typed);
 		}
 
 		/// <summary>A line added in the where-clause dialog (Computer.Type = Server) builds SQL on the Build SQL button.</summary>

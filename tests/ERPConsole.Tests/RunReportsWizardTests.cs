@@ -217,7 +217,13 @@ namespace ERPConsole.Tests
 							Click(f, "Next");
 						})
 						.On<CreateReportWiz3>(f => Click(f, "btnAdd"))
-						.On<AttributeForm2DN>(f => { f.List.SelectItem("\"Computer\".\"Device Name\""); f.DisplayName = "Device"; Click(f, "btnOK"); })
+						.On<AttributeForm2DN>(f =>
+						{
+							f.List.SelectItem("\"Computer\".\"Device Name\"");
+							TextBox box = Field<TextBox>(f, "txtDisplayName");
+							Xdo.Run("mousemove " + Xdo.At(box, box.ClientRectangle) + " click 1 sleep 0.2 type Device");
+							Click(f, "btnOK");
+						})
 						.On<CreateReportWiz3>(f => Click(f, "btnAdd"))
 						.On<AttributeForm2DN>(f => { f.List.SelectItem("\"Computer\".\"Login Name\""); f.DisplayName = ""; Click(f, "btnOK"); })
 						.On<CreateReportWiz3>(f => Click(f, "Next"))
