@@ -65,12 +65,18 @@ namespace Interop.IDALLib
         {
             string[] display = ToStrings(displayColumns);
             string[] group = ToStrings(groupColumns);
-            bool count = display != null && Array.Exists(display, c => c.EndsWith(" COUNT"))
+            bool count = display != null && Array.Exists(display, c => c != Uncounted(c))
                 || group != null && Array.Exists(group, c => c.Trim().Length > 0);
             if (display != null)
-                display = Array.ConvertAll(display, c => c.EndsWith(" COUNT") ? c.Substring(0, c.Length - " COUNT".Length) : c);
+                display = Array.ConvertAll(display, Uncounted);
             string sql = new MetaQuery(Connect(connStr)).Build(bnf as string, ToStrings(sortColumns), display);
             return count ? Counted(sql) : sql;
+        }
+
+        /// <summary>The attribute of a display column, without the " COUNT" that marks a counted one.</summary>
+        internal static string Uncounted(string column)
+        {
+            return column.EndsWith(" COUNT") ? column.Substring(0, column.Length - " COUNT".Length) : column;
         }
 
         /// <summary>SELECT columns, COUNT(*) FROM ... GROUP BY columns [ORDER BY ...] of a statement MetaQuery built.</summary>

@@ -58,9 +58,9 @@ namespace SolneNix.QuabeRex
         public string[,] GetMasks(string sConString, string[] sCols)
         {
             if (NoDAL && Masks != null) return Masks;
-            object cols = Array.ConvertAll(sCols, c => c.EndsWith(" COUNT") ? c.Substring(0, c.Length - " COUNT".Length) : c);
+            object cols = Array.ConvertAll(sCols, IDalClass.Uncounted);
             Array dal = m_dal.GetMasks(CyviVia.ManagementSuite.Database.SecureUtility.UnProtect(sConString), ref cols);
-            int count = Array.Exists(sCols, c => c.EndsWith(" COUNT")) ? 1 : 0;
+            int count = Array.Exists(sCols, c => c != IDalClass.Uncounted(c)) ? 1 : 0;
             string[,] masks = new string[2, sCols.Length + count];
             for (int i = 0; i < sCols.Length + count; i++)
             {
