@@ -532,5 +532,42 @@ namespace ERPConsole.Tests
 				Assert.Equal(Res("Yes"), lv.Items[0].SubItems[1].Text);
 			}
 		}
+
+		/// <summary>ERP-3: a line added in the where-clause dialog (Computer.Type = Server) builds SQL on the Build SQL button; the console stays up.</summary>
+		[Fact]
+		public void WhereClauseFromTheDialogBuildsSql()
+		{
+			string sql = null;
+			using (DorteRen.ERP.ERPConsole console = new DorteRen.ERP.ERPConsole())
+			{
+				console.Show();
+				TreeView tree = console.CurrentControl.Controls.OfType<TreeView>().Single();
+				tree.SelectedNode = tree.Nodes[0].Nodes.Cast<TreeNode>().Single(n => n.Text == "User");
+				new DialogDriver()
+					.On<CreateReportWiz1New>(f => { Field<RadioButton>(f, "rbNew").Checked = Field<RadioButton>(f, "rbText").Checked = true; Click(f, "Next"); })
+					.On<CreateReportWiz2>(f => { Field<TextBox>(f, "txtName").Text = "ERP wizard test"; Click(f, "Next"); })
+					.On<CreateReportWiz3>(f => Click(f, "btnAdd"))
+					.On<AttributeForm2DN>(f => { f.List.SelectItem("\"Computer\".\"Device Name\""); Click(f, "btnOK"); })
+					.On<CreateReportWiz3>(f => Click(f, "Next"))
+					.On<CreateReportWiz4>(f => Click(f, "btnAdd"))
+					.On<QueryForm>(f =>
+					{
+						f.Attributes.SelectItem("\"Computer\".\"Type\"");
+						Field<TextBox>(f, "txtValue").Text = "Server";
+						Click(f, "btnAdd");
+						Click(f, "btnOK");
+					})
+					.On<CreateReportWiz4>(f =>
+					{
+						Field<CheckBox>(f, "chkSQL").Checked = true;
+						Click(f, "btnBuildSQL");
+						sql = Field<TextBox>(f, "txtWhere").Text;
+						Click(f, "Cancel");
+					})
+					.Run(() => ClickTool(console.Controls.OfType<ToolBar>().Single(), Res("Create_Report")));
+				Assert.True(console.Visible && !console.IsDisposed);
+			}
+			Assert.EndsWith("WHERE A0.Type = 'Server'", sql);
+		}
 	}
 }
