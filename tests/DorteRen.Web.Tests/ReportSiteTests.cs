@@ -104,18 +104,30 @@ namespace DorteRen.Web.Tests
         [Fact]
         public void CsvExportsAtOnce()
         {
-            var form = new Dictionary<string, string> { { "cr", "101" }, { "outputFormat", "GRID" }, { "outputType", "CSV" }, { "filename", "devices_at_once" } };
-            Task<string>[] runs = Enumerable.Range(0, 4).Select(i => Task.Run(() => Post("mp_report_run.aspx", form))).ToArray();
-            foreach (Task<string> run in runs)
-                Assert.Contains("devices_at_once.csv\">CSV file", run.Result);
+            Task<string>[] runs = Enumerable.Range(0, 4).Select(i => Task.Run(() => Post("mp_report_run.aspx", new Dictionary<string, string> {
+                { "cr", "101" }, { "outputFormat", "GRID" }, { "outputType", "CSV" }, { "filename", "devices_at_once" + i } }))).ToArray();
+            for (int i = 0; i < runs.Length; i++)
+                Assert.Contains("devices_at_once" + i + ".csv\">CSV file", runs[i].Result);
         }
 
-        // WEB-5 / SLM-1: a report naming a plug-in class runs it from bin and shows its rows.
+        // WEB-5 / SLM-1: a report naming a plug-in class, run from its option form, runs it from bin and shows every
+        // product row (the totals format of a report without sort columns keeps them all); the counts follow the rows.
         [Fact]
         public void PluginReportRunsFromBin()
         {
-            string html = Post("MP_Report_Run2.aspx", new Dictionary<string, string> { { "cr", "102" }, { "outputFormat", "GRID" } });
-            Assert.Contains("Acme Office", html);
+            string Text(string html) => Regex.Replace(Regex.Replace(html, "<[^>]+>", " "), @"(&nbsp;|\s)+", " ");
+            string page = Text(m_Site.Run("Report_Wrapper_Frame2.aspx?cr=102"));
+            Assert.Contains(" Acme Soft Acme Office 2.0 Yes 1 5 0 1 0 4 4 ", page);
+            Assert.Contains(" Globex Globex Draw 7.1 No 1 0 0 0 0 0 -1 ", page);
+            ScheduleGroupLogTests.Sql("INSERT INTO MP_LicSoftware (SoftwareId, Vendor, ProductName, Version) VALUES (3, 'Globex', 'Globex Draw', '7.1')");
+            try
+            {
+                Assert.Contains(" Globex Globex Draw 7.1 No 2 0 0 0 0 0 -2 ", Text(m_Site.Run("Report_Wrapper_Frame2.aspx?cr=102")));
+            }
+            finally
+            {
+                ScheduleGroupLogTests.Sql("DELETE FROM MP_LicSoftware WHERE SoftwareId = 3");
+            }
         }
     }
 }

@@ -373,7 +373,7 @@ namespace DorteRen.ERP
 				}
 
 				m_iBeforeCountsColCount = dbTable.Columns.Count;
-				if(m_eOutputFormat == OUTPUT_FORMAT.TOTALS)
+				if(m_eOutputFormat == OUTPUT_FORMAT.TOTALS && m_iSortCols > 0)
 					FormatTotals(ref dbTable);
 
 				BuildColumns(ref dbTable);
@@ -584,6 +584,7 @@ namespace DorteRen.ERP
 			DataTable dbTable = null;
 			int Num = xmlFile.Count-1;
 			
+			if(Num == 0 && xmlFile[0].DLLName.Length==0) return null; // a report of one query has no child rows
 			if(xmlFile[Num].DLLName.Length==0)
 			{
 				sSQL = xmlFile[Num].Where;
