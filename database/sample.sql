@@ -124,16 +124,17 @@ INSERT INTO CustomGroupConsoleUser (CustomGroup_Idn, Member_Idn) VALUES (10, 1);
 -- Run Reports: a report of the user's own and an empty user group.
 INSERT INTO MP_Report (MP_Report_Idn, GUID, Product, SubGroup, Name, Description, URL, SampleUrl, Type, Data, Summary) VALUES
     (3, '{0B1E3C2A-0000-4000-8000-000000000003}', 'User', '', 'My workstations', 'Workstations and their users', 'Report_Wrapper_Frame.aspx?cr=[ID]', '', 'TEXT',
-     '<REPORTS NAME="My workstations" PRODUCT="User" SUBGROUP="" DESCRIPTION="Workstations and their users" URL="Report_Wrapper_Frame.aspx?cr=[ID]" SAMPLEURL="" TYPE="TEXT" SUMMARY="0"><REPORT TYPE="TEXT"><REPORTTITLE>My workstations</REPORTTITLE><PAGETITLE>My workstations</PAGETITLE><WHERE>"Computer"."Type" = ''Workstation''</WHERE><LDPRODUCT>DS_COMPUTER</LDPRODUCT><FIELD>Computer."Device Name"</FIELD><FIELD>Computer."Login Name"</FIELD><COLUMNHDR CSS="">Device Name</COLUMNHDR><COLUMNHDR CSS="">Login Name</COLUMNHDR><SORT>Computer."Device Name"</SORT></REPORT></REPORTS>', '0'),
+     '<REPORTS NAME="My workstations" PRODUCT="User" SUBGROUP="" DESCRIPTION="Workstations and their users" URL="Report_Wrapper_Frame.aspx?cr=[ID]" SAMPLEURL="" TYPE="TEXT" SUMMARY="0"><REPORT TYPE="TEXT"><REPORTTITLE>My workstations</REPORTTITLE><PAGETITLE>My workstations</PAGETITLE><DISPLAYTOTALS>false</DISPLAYTOTALS><WHERE>"Computer"."Type" = "Workstation"</WHERE><LDPRODUCT>DS_COMPUTER</LDPRODUCT><FIELD>Computer."Device Name"</FIELD><FIELD>Computer."Login Name"</FIELD><COLUMNHDR CSS="">Device Name</COLUMNHDR><COLUMNHDR CSS="">Login Name</COLUMNHDR><SORT>Computer."Device Name"</SORT></REPORT></REPORTS>', '0'),
     (4, '{0B1E3C2A-0000-4000-8000-000000000004}', 'User', 'Monthly', '', '', '', '', '', '', '0');
 
--- Manage Reports: an ERP report group (product 7) holding one saved report, as the web site saves it (the URL of
--- the report's page, run by MP_Report_Exec.aspx?RunReport=1, and its options: output file name and type).
+-- Manage Reports: an ERP report group (product 7) holding one saved report of report 3, as the web site saves it (the
+-- URL of the report's runner, run by MP_Report_Exec.aspx?RunReport=1, and its options: the runner's fields, output
+-- file name and type).
 INSERT INTO MP_AddOn_Groups (MP_AddOn_Groups_Idn, GroupName, IsDisabled, MP_AddOn_Types_Idn, ParentMP_AddOn_Groups_Idn, Product_Idn, SystemGroup) VALUES
     (20, 'Monthly reports', 0, NULL, NULL, 7, 0);
 INSERT INTO MP_ReportList (MP_ReportList_Idn, ReportName, Description, URL, Options, ReportTypeIdn) VALUES
-    (1, 'Monthly computer list', 'Every managed computer, mailed monthly', 'http://127.0.0.1:8080/report/Report_Wrapper_Frame.aspx?cr=3',
-     'filename=Monthly_computer_list&outputType=HTML&EmailType=Link&', 1);
+    (1, 'Monthly computer list', 'Every managed computer, mailed monthly', 'http://127.0.0.1:8080/report/mp_report_run.aspx',
+     'cr=3&outputType=HTML&outputFormat=GRID&ShowAll=YES&TableAlias=AX&TableName=Computer&ReportType=1&filename=Monthly_computer_list&EmailType=Link&', 1);
 INSERT INTO MP_Reports_Members (MP_Addon_Groups_Idn, MP_ReportList_Idn) VALUES (20, 1);
 
 -- Include/Exclude Lists: a list on the computer type.

@@ -32,7 +32,7 @@ namespace DorteRen.Web.Tests
                 return c.GetAsync(m_Site.BaseUrl + page).Result.Content.ReadAsStringAsync().Result;
         }
 
-        private static void Sql(string sql, params object[] values)
+        internal static void Sql(string sql, params object[] values)
         {
             using (var con = new OdbcConnection(Odbc))
             using (var cmd = new OdbcCommand(sql, con))
@@ -156,6 +156,28 @@ namespace DorteRen.Web.Tests
             {
                 Sql("DELETE FROM MP_ReportList WHERE ReportName = ?", name);
                 File.Delete(Path.Combine(m_Site.Root, "003_DorteRen/site/files", name + ".htm"));
+            }
+        }
+
+        // WEB-11 / ERP-4: the sample saved report (of report 3), run by the scheduler's page, writes report 3's rows.
+        [Fact]
+        public void SampleSavedReportWritesItsRows()
+        {
+            string name = "web11_" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            Sql("INSERT INTO MP_ReportList (ReportName, URL, Options, ReportTypeIdn) SELECT ?, REPLACE(URL, 'http://127.0.0.1:8080/report/', ?), " +
+                "REPLACE(Options, 'Monthly_computer_list', ?), ReportTypeIdn FROM MP_ReportList WHERE MP_ReportList_Idn = 1", name, m_Site.BaseUrl, name);
+            string file = Path.Combine(m_Site.Root, "003_DorteRen/site/files", name + ".htm");
+            try
+            {
+                Get("MP_Report_Exec.aspx?RunReport=" + Rows("SELECT MP_ReportList_Idn FROM MP_ReportList WHERE ReportName = ?", name)[0].TrimEnd('|'));
+                string text = Regex.Replace(Regex.Replace(File.ReadAllText(file), "<[^>]+>", " "), @"(&nbsp;|\s)+", " ");
+                Assert.Contains(" LAPTOP-NEW WS-ALPHA alice WS-BRAVO bob ", text);
+                Assert.DoesNotContain("ERROR", text);
+            }
+            finally
+            {
+                Sql("DELETE FROM MP_ReportList WHERE ReportName = ?", name);
+                File.Delete(file);
             }
         }
 
