@@ -44,6 +44,7 @@ namespace DorteRen.ERP
 		private string[] imgNames = null;
 		protected System.Windows.Forms.ContextMenu ctxMenu = new ContextMenu();
 		private bool m_bDragging = false;
+		private bool m_bRefreshAfterDrag = false;
 		private TreeNode m_Old = null;
 
 		#region Constructors
@@ -66,6 +67,7 @@ namespace DorteRen.ERP
 			tvAttrs.DragOver += new DragEventHandler(tvAttrs_DragOver);
 			tvAttrs.DragLeave += new EventHandler(tvAttrs_DragLeave);
 			tvAttrs.AfterExpand += new TreeViewEventHandler(tvAttrs_AfterExpand);
+			lvInclude.MouseMove += new MouseEventHandler(lvInclude_MouseMove);
 			LoadSmallImageList(Application.StartupPath + "\\resources\\ERP\\gifs\\");			
 			LoadAttrImages();
 		}
@@ -109,7 +111,6 @@ namespace DorteRen.ERP
 
 		private void tvAttrs_DragDrop(object sender, System.Windows.Forms.DragEventArgs e)
 		{
-			m_bDragging = false;
 			TreeNode tn = tvAttrs.GetNodeAt(PointToClient(new Point(e.X,e.Y)));
 			if (tn != null)
 			{
@@ -121,6 +122,7 @@ namespace DorteRen.ERP
 				}
 			}
 			tvAttrs.SelectedNode = m_Old;
+			m_bDragging = false;
 		}
 
 		private void tvAttrs_DragEnter(object sender, System.Windows.Forms.DragEventArgs e)
@@ -243,7 +245,15 @@ namespace DorteRen.ERP
 			int index = ((IncExcTreeNode) tvAttrs.SelectedNode).Item.ID;
 			for (int i=0;i<items.Length;i++)
 				m_Db.ChangeList(iType,index,items[i].Data.ID);
-			// Under Mono the drop comes inside the list's own mouse-move handling, which reads its items after the drag: refresh after it.
+			// The drop comes inside the list's drag (its MouseMove with the left button), and Mono's list reads the dragged
+			// item again after that event: lvInclude_MouseMove queues the refresh once the drag has returned.
+			m_bRefreshAfterDrag = true;
+		}
+
+		private void lvInclude_MouseMove(object sender, MouseEventArgs e)
+		{
+			if (!m_bRefreshAfterDrag || e.Button != MouseButtons.Left) return;
+			m_bRefreshAfterDrag = false;
 			BeginInvoke(new MethodInvoker(RefreshList));
 		}
 

@@ -34,15 +34,12 @@ namespace ERPConsole.Tests
 			typeof(ToolBar).GetMethod("OnButtonClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(bar, new object[] { new ToolBarButtonClickEventArgs(b) });
 		}
 
-		/// <summary>The user selects the values in the list and drops them on a node of the tree.</summary>
+		/// <summary>The user drags the values of the list, one at a time with the real mouse, onto a node of the tree.</summary>
 		private static void Drop(ArrowTreeView tv, ListView lv, TreeNode target)
 		{
-			foreach (ListViewItem i in lv.Items) i.Selected = true;
-			IncExcListViewItem[] items = lv.SelectedItems.Cast<IncExcListViewItem>().ToArray();
-			System.Drawing.Point p = tv.PointToScreen(new System.Drawing.Point(target.Bounds.X + 2, target.Bounds.Y + target.Bounds.Height / 2));
-			foreach (string ev in new[] { "OnDragEnter", "OnDragOver", "OnDragDrop" })
-				Raise(tv, ev, new DragEventArgs(new DataObject(items), 1, p.X, p.Y, DragDropEffects.All, DragDropEffects.All));
-			Application.DoEvents();	// the list is refreshed once the drop has returned
+			Xdo.Run("sleep 0.2");	// the window is mapped
+			for (int n = lv.Items.Count; n > 0; n--)
+				Drag(lv, lv.Items[0], tv, target);
 		}
 
 		/// <summary>The user right-clicks a node and picks an item of the screen's context menu.</summary>
@@ -137,12 +134,17 @@ namespace ERPConsole.Tests
 		}
 
 		/// <summary>
-		/// The last value of the sample list's Included node dragged with the real mouse, in one quick move, onto its
-		/// Excluded node: the value is excluded, the list is empty and the console stays up.
+		/// The last value of the sample list's Included node dragged with the real mouse onto its Excluded node, as a
+		/// hand does it (eight moves, pauses between): the value is excluded, the list is empty and the console stays up.
+		/// Dragged back from the Excluded node, it is included again and that node's list keeps its other value.
 		/// </summary>
 		[Fact]
-		public void QuickDragOfTheLastValueWithTheMouse()
+		public void DragOfTheLastValueWithTheMouse()
 		{
+			// An exception in the console's message handling would end the console (it has no handler of its own).
+			System.Collections.Generic.List<Exception> unhandled = new System.Collections.Generic.List<Exception>();
+			System.Threading.ThreadExceptionEventHandler note = (o, a) => unhandled.Add(a.Exception);
+			Application.ThreadException += note;
 			using (DorteRen.ERP.ERPConsole console = new DorteRen.ERP.ERPConsole())
 			try
 			{
@@ -154,17 +156,34 @@ namespace ERPConsole.Tests
 				list.Expand();
 				tv.SelectedNode = Sub(list, IncExcSDatabase.INCLUDED_TYPE.INCLUDED);
 				Xdo.Run("sleep 0.2");	// the window is mapped
-				Xdo.Run("mousemove " + Xdo.At(lv, lv.Items[0].GetBounds(ItemBoundsPortion.Label)) + " click 1 sleep 0.3 mousedown 1 sleep 0.1 mousemove "
-					+ Xdo.At(tv, Sub(list, IncExcSDatabase.INCLUDED_TYPE.EXCLUDED).Bounds) + " sleep 0.3 mouseup 1");
-
+				Drag(lv, lv.Items[0], tv, Sub(list, IncExcSDatabase.INCLUDED_TYPE.EXCLUDED));
 				Assert.Equal(new[] { "Server", "Workstation" }, Values(m_Db.GetExcluded(1)));
 				Assert.Empty(lv.Items);
-				Assert.True(console.Visible && !console.IsDisposed);
+				Assert.Empty(unhandled);
+
+				tv.SelectedNode = Sub(list, IncExcSDatabase.INCLUDED_TYPE.EXCLUDED);
+				Drag(lv, lv.Items.Cast<ListViewItem>().Single(i => i.Text == "Workstation"), tv, Sub(list, IncExcSDatabase.INCLUDED_TYPE.INCLUDED));
+				Assert.Equal(new[] { "Workstation" }, Values(m_Db.GetIncluded(1)));
+				Assert.Equal(new[] { "Server" }, lv.Items.Cast<ListViewItem>().Select(i => i.Text).ToArray());
+				Assert.Empty(unhandled);
 			}
 			finally
 			{
+				Application.ThreadException -= note;
 				m_Db.ChangeList(IncExcSDatabase.INCLUDED_TYPE.INCLUDED, 1, 1);
 			}
+		}
+
+		/// <summary>Presses on the item and moves the real pointer as a hand does: a few pixels (the drag starts over the list),
+		/// then to the node in eight moves, 0.15 s apart; then releases.</summary>
+		private static void Drag(ListView lv, ListViewItem item, TreeView tv, TreeNode node)
+		{
+			int[] from = Xdo.At(lv, item.GetBounds(ItemBoundsPortion.Label)).Split(' ').Select(int.Parse).ToArray();
+			int[] to = Xdo.At(tv, node.Bounds).Split(' ').Select(int.Parse).ToArray();
+			string moves = " mousemove " + (from[0] - 6) + " " + (from[1] + 2) + " sleep 0.15";
+			for (int i = 1; i <= 8; i++)
+				moves += " mousemove " + (from[0] + (to[0] - from[0]) * i / 8) + " " + (from[1] + (to[1] - from[1]) * i / 8) + " sleep 0.15";
+			Xdo.Run("mousemove " + from[0] + " " + from[1] + " click 1 sleep 0.3 mousedown 1 sleep 0.15" + moves + " sleep 0.4 mouseup 1");
 		}
 
 		/// <summary>A name edit that ends without a name (the control's null label) keeps the list's name.</summary>
