@@ -67,10 +67,7 @@ namespace DorteRen.Web.Tests
             return b.Length > 8 && b[0] == 0x89 && b[1] == (byte)'P' && b[2] == (byte)'N' && b[3] == (byte)'G';
         }
 
-        private static string Text(string html)
-        {
-            return Regex.Replace(Regex.Replace(html, "<[^>]*>", " ").Replace("&nbsp;", " "), @"\s+", " ");
-        }
+        private static string Text(string html) => SiteFixture.Text(html);
 
         // WEB-6: the query matrix counts each console query's devices, sums the rows into the summary row,
         // computes the VBScript cells and draws the gauge cells as PNGs.

@@ -115,14 +115,13 @@ namespace DorteRen.Web.Tests
         [Fact]
         public void PluginReportRunsFromBin()
         {
-            string Text(string html) => Regex.Replace(Regex.Replace(html, "<[^>]+>", " "), @"(&nbsp;|\s)+", " ");
-            string page = Text(m_Site.Run("Report_Wrapper_Frame2.aspx?cr=102"));
+            string page = SiteFixture.Text(m_Site.Run("Report_Wrapper_Frame2.aspx?cr=102"));
             Assert.Contains(" Acme Soft Acme Office 2.0 Yes 1 5 0 1 0 4 4 ", page);
             Assert.Contains(" Globex Globex Draw 7.1 No 1 0 0 0 0 0 -1 ", page);
             ScheduleGroupLogTests.Sql("INSERT INTO MP_LicSoftware (SoftwareId, Vendor, ProductName, Version) VALUES (3, 'Globex', 'Globex Draw', '7.1')");
             try
             {
-                Assert.Contains(" Globex Globex Draw 7.1 No 2 0 0 0 0 0 -2 ", Text(m_Site.Run("Report_Wrapper_Frame2.aspx?cr=102")));
+                Assert.Contains(" Globex Globex Draw 7.1 No 2 0 0 0 0 0 -2 ", SiteFixture.Text(m_Site.Run("Report_Wrapper_Frame2.aspx?cr=102")));
             }
             finally
             {

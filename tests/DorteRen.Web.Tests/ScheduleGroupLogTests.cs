@@ -170,7 +170,7 @@ namespace DorteRen.Web.Tests
             try
             {
                 Get("MP_Report_Exec.aspx?RunReport=" + Rows("SELECT MP_ReportList_Idn FROM MP_ReportList WHERE ReportName = ?", name)[0].TrimEnd('|'));
-                string text = Regex.Replace(Regex.Replace(File.ReadAllText(file), "<[^>]+>", " "), @"(&nbsp;|\s)+", " ");
+                string text = SiteFixture.Text(File.ReadAllText(file));
                 Assert.Contains(" LAPTOP-NEW WS-ALPHA alice WS-BRAVO bob ", text);
                 Assert.DoesNotContain("ERROR", text);
             }

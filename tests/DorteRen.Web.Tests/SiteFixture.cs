@@ -143,6 +143,12 @@ namespace DorteRen.Web.Tests
             return Submit(Submit(PostBack(optionForm, null, all.ToArray())));
         }
 
+        /// <summary>The page's text as a reader sees it: tags and non-breaking spaces as spaces, each run of spaces as one.</summary>
+        public static string Text(string html)
+        {
+            return Regex.Replace(Regex.Replace(html, "<[^>]*>", " ").Replace("&nbsp;", " "), @"\s+", " ");
+        }
+
         /// <summary>The attribute's value in the tag, quoted or not; null when the tag has none.</summary>
         public static string Attr(string tag, string name)
         {
