@@ -80,7 +80,8 @@ namespace DorteRen.Database
         /// is a 8.0 database.  If not an @@link System::ArgumentException@@ is thrown.</remarks>
         public override bool Connect()
         {
-            base.Connect();
+            if (!base.Connect())
+                return false;
 
             if (!ValidateDB())
                 throw new System.ArgumentException("This is not a valid 8.0 database.", "sConString");
@@ -665,6 +666,9 @@ namespace DorteRen.Database
             else if (adoc.Name.Length > 0)
             {
                 strQuery = strQuery + ADDON_TYPE.NAME + " = ?";
+                ADDON_CONFIG existing = GetConfig(adoc.Name);
+                if (existing != null)
+                    ClearTargets(existing.ID);
                 DeleteGroupMemberByConfig(adoc.Name);
                 bRet = Execute_Param(strQuery, ADDON_TYPE.NAME, adoc.Name);
             }
@@ -1063,7 +1067,7 @@ namespace DorteRen.Database
                         return true;
                 }
                 else
-                    return true;
+                    continue;
             }
 
             return false;
@@ -1693,7 +1697,7 @@ namespace DorteRen.Database
                             bool bMatch = true;
                             for (int k = sDisplay.Length; k < Att.Length; k++)
                             {
-                                if (ci.GetValue(Att[k]).ToLower() != item.GetValue(Att[k]).ToLower())
+                                if ((ci.GetValue(Att[k]) ?? "").ToLower() != (item.GetValue(Att[k]) ?? "").ToLower())
                                 {
                                     ci = item;
                                     bMatch = false;
@@ -2157,6 +2161,7 @@ namespace DorteRen.Database
             Execute_Statement(ss);
 
             ss = "DELETE FROM MP_Addresses_Groups WHERE MP_Addon_Groups_Idn = " + iGrpIdn.ToString();
+            Execute_Statement(ss);
 
 
             ss = "DELETE FROM MP_AC_Groups_MemsDev WHERE MP_Addon_Groups_Idn = " + iGrpIdn.ToString();
