@@ -292,6 +292,9 @@ namespace DorteRen.Database
                 case "OID": return Addon_Group.PRODUCT.OID;
                 case "REPORT": return Addon_Group.PRODUCT.REPORT;
                 case "WMI": return Addon_Group.PRODUCT.WMI;
+                case "ACCOLUMNSET": return Addon_Group.PRODUCT.ACCOLUMNSET;
+                case "ERP": return Addon_Group.PRODUCT.ERP;
+                case "REMOTESCANNER": return Addon_Group.PRODUCT.REMOTESCANNER;
                 default:
                     break;
             }
