@@ -136,9 +136,12 @@ namespace DorteRen.Database
                 ADDON_CONFIG sac = db.GetConfig(sname);
                 if (sac != null)
                     Config = sac.ID;
+                else
+                    return false;
             }
             catch
             {
+                return false;
             }
             return true;
         }
