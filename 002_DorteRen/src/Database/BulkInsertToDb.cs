@@ -90,10 +90,17 @@ namespace DorteRen.Database
 			SqlBulkCopy bulkCopy = new SqlBulkCopy(connection, SqlBulkCopyOptions.TableLock | 
 			   SqlBulkCopyOptions.FireTriggers | SqlBulkCopyOptions.UseInternalTransaction, null);
 			bulkCopy.DestinationTableName = tableName;
-			connection.Open();
-			bulkCopy.WriteToServer(dataTable);
-			bulkCopy.Close();
-			connection.Close();
+			bulkCopy.ColumnMappings.Add(columnName, columnName);
+			try
+			{
+				connection.Open();
+				bulkCopy.WriteToServer(dataTable);
+			}
+			finally
+			{
+				bulkCopy.Close();
+				connection.Close();
+			}
 			// reset
 			dataTable.Clear();
 			recordCount = 0;
