@@ -122,7 +122,9 @@ namespace DorteRen.Database.Common
 				m_ImageNames = System.IO.Directory.GetFiles(sPath, "*.BMP");
 				for(int i = 0; i < m_ImageNames.Length; i++)
 				{
-					Image img = Image.FromFile(m_ImageNames[i]);
+					Image img;
+					using(Image src = Image.FromFile(m_ImageNames[i]))
+						img = new Bitmap(src);
 					m_ImageNames[i] = Path.GetFileName(m_ImageNames[i]);
 					imageList1.Images.Add(img);
 				}
@@ -237,7 +239,7 @@ namespace DorteRen.Database.Common
 						break;
 					}
 				}
-				if(parent.Nodes.IndexOf(tn) == parent.Nodes.Count-1)return parent.Nodes.Count;
+				if(parent.Nodes.IndexOf(tn) == parent.Nodes.Count-1 && typeof(MetaGroup).IsAssignableFrom(tn.Tag.GetType()))return parent.Nodes.Count;
 			}
 			for(int i = parent.Nodes.IndexOf(tn); i < parent.Nodes.Count; i++)
 			{
@@ -261,9 +263,10 @@ namespace DorteRen.Database.Common
 		}
 		private void CATree_ItemDrag(object sender, ItemDragEventArgs e)
 		{
-			if(CATree.SelectedNode != null)
+			TreeNode tnDrag = e.Item as TreeNode;
+			if(tnDrag != null)
 			{
-				DoDragDrop(CATree.SelectedNode.Tag, DragDropEffects.Copy);
+				DoDragDrop(tnDrag.Tag, DragDropEffects.Copy);
 			}
 		}
 		#region Component Designer generated code
@@ -395,7 +398,7 @@ namespace DorteRen.Database.Common
 				string s = "";
 				if(nd.ForeColor == m_oColor)s = m_sObjs; 
 				else s = m_sAttrs;
-				int i = s.IndexOf(nd.FullPath+"\r\n");
+				int i = ("\n"+s).IndexOf("\n"+nd.FullPath+"\r\n");
 				if(i > -1)
 				{
 					if(i == 0)nd.Checked = false;
@@ -455,7 +458,11 @@ namespace DorteRen.Database.Common
 					else tmpNew.Tag = Cache.CreateNewAttribute();
 
 					if(iSpot == - 2)return;
-					if(iSpot > -1)tnPrev.Nodes.Insert(iSpot, tmpNew);
+					if(iSpot > -1)
+					{
+						tnPrev.Nodes.Insert(iSpot, tmpNew);
+						((CacheItemBase)tmpNew.Tag).BNF = tnPrev.FullPath+"."+tmpNew.Text;
+					}
 					else if(tnPrev != null)
 					{
 						tnPrev.Nodes.Add(tmpNew);
@@ -527,7 +534,7 @@ namespace DorteRen.Database.Common
 		{
 			if(nd.ForeColor == m_oColor)
 			{
-				if(sObjs.IndexOf(nd.FullPath + "\r\n") > -1)//found in the list
+				if(("\n"+sObjs).IndexOf("\n"+nd.FullPath + "\r\n") > -1)//found in the list
 				{
 					foreach(TreeNode tn in nd.Nodes)CheckUnlisted(tn, sObjs, sAttr);
 				}
@@ -540,7 +547,7 @@ namespace DorteRen.Database.Common
 			}
 			else
 			{
-				if(sAttr.IndexOf(nd.FullPath + "\r\n")==-1)
+				if(("\n"+sAttr).IndexOf("\n"+nd.FullPath + "\r\n")==-1)
 				{
 					nd.Checked=true;
 					ExpandParents(nd);
