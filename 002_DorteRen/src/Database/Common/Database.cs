@@ -216,7 +216,7 @@ namespace DorteRen.Database.Common
 				for(int i = 0; i < Parts.Length-1; i++)
 				{
 					if(i == 0)mg = GetArchitecture(Parts[i],bCreate);
-					else mg = mg.GetGroup(Parts[i]);
+					else mg = i == 1 ? ((MetaArchitecture)mg).GetGroup(Parts[i], bCreate) : mg.GetGroup(Parts[i]);
 				}
 				if(mg != null)return mg.GetAttribute(Parts[Parts.Length-1],bCreate);
 
@@ -256,6 +256,12 @@ namespace DorteRen.Database.Common
 			{
 				int iPrev = 1;//Set index to 2nd character 
 				ArrayList al = new ArrayList();
+				if(!sBNF.StartsWith("\""))
+				{
+					int iFirst = sBNF.IndexOf("\"");
+					al.AddRange(sBNF.Substring(0, iFirst-1).Split(".".ToCharArray()));
+					iPrev = iFirst+1;
+				}
 				while(true)
 				{
 					try
@@ -274,6 +280,7 @@ namespace DorteRen.Database.Common
 						break;
 					}
 				}
+				if(iPrev+1 < sBNF.Length)al.AddRange(sBNF.Substring(iPrev+1).Split(".".ToCharArray()));
 				Parts = new string[al.Count];
 				for(int i = 0; i < al.Count; i++)Parts[i]=(string)al[i];
 			}
@@ -305,7 +312,7 @@ namespace DorteRen.Database.Common
 				{
 					if(sTmp.Length > 0)sTmp+= " - ";
 					sTmp+=sParts[i];
-					if(sParts[i].IndexOf("\"") > -1)
+					if(sParts[i].IndexOf("\"") > -1 && sParts[i].IndexOf("\"") == sParts[i].LastIndexOf("\""))
 					{
 						//Look ahead to find the end
 						while(true)
@@ -342,6 +349,9 @@ namespace DorteRen.Database.Common
 			XmlNodeList xnl = doc.GetElementsByTagName("Value");
 			for(int i = 0; i < xnl.Count; i++)
 			{
+				sBNF = "";
+				Key = "";
+				sValue = "";
 				try{sBNF = xnl[i].Attributes["BNF"].Value.ToString();}catch{}
 				try{Key = xnl[i].Attributes["Key"].Value.ToString();}catch{}
 				try{sValue = xnl[i].Attributes["AttrValue"].Value.ToString();}catch{}
