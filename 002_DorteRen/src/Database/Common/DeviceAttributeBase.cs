@@ -89,7 +89,7 @@ namespace DorteRen.Database.Common
                         if (dab.Type.ToUpper() == DeviceAttributeBase.INTEGER.ToUpper())
                             s += dab.Value;
                         else
-                            s = s + "\"" + dab.Value.Replace("\\", "\\\\") + "\"";
+                            s = s + "\"" + dab.Value.Replace("\\", "\\\\").Replace("\"", "\\\"") + "\"";
                         s += "\r\n\tEnd Attribute\r\n";
                     }
                 }
