@@ -107,13 +107,13 @@ namespace DorteRen.Database.Common
                     if (pos > -1)
                     {
                         pos = pos + "UID=".Length;
-                        m_sUID = sConString.Substring(pos, sConString.IndexOf(";", pos) - pos);
+                        m_sUID = sConString.Substring(pos, ValueEnd(sConString, pos) - pos);
                     }
                     pos = sConString.IndexOf("PWD=", 0);
                     if (pos > -1)
                     {
                         pos = pos + "PWD=".Length;
-                        m_sPWD = SolneNix.Utility.EncryptDecrypt.ToSecureString(sConString.Substring(pos, sConString.IndexOf(";", pos) - pos));
+                        m_sPWD = SolneNix.Utility.EncryptDecrypt.ToSecureString(sConString.Substring(pos, ValueEnd(sConString, pos) - pos));
                     }
                 }
 
@@ -121,7 +121,7 @@ namespace DorteRen.Database.Common
                 if (pos > -1)
                 {
                     pos = pos + "DSN=".Length;
-                    m_sDSN = sConString.Substring(pos, sConString.IndexOf(";", pos) - pos);
+                    m_sDSN = sConString.Substring(pos, ValueEnd(sConString, pos) - pos);
                 }
             }
             catch (Exception e)
@@ -137,6 +137,11 @@ namespace DorteRen.Database.Common
         ~ODatabase()
         {
             Close();
+        }
+        private static int ValueEnd(string s, int pos)
+        {
+            int end = s.IndexOf(";", pos);
+            return end < 0 ? s.Length : end;
         }
         protected void LogMessage(LogFile.LOG_TYPE eType, string sMessage)
         {
@@ -310,7 +315,7 @@ namespace DorteRen.Database.Common
                             string[] conParts = sCon.Split(';');
                             foreach (string sPart in conParts)
                             {
-                                string[] sSection = sPart.Split('=');
+                                string[] sSection = sPart.Split(new char[] { '=' }, 2);
                                 if (sSection != null && sSection.Length > 1)
                                 {
                                     switch (sSection[0].ToLower())
@@ -336,7 +341,7 @@ namespace DorteRen.Database.Common
                                             break;
                                         case "integrated security":
                                             dbcsb["integrated security"] = string.Copy(sSection[1]);
-                                            if (String.Compare(sSection[1], "sspi", true) == 0)
+                                            if (String.Compare(sSection[1], "sspi", true) == 0 || String.Compare(sSection[1], "true", true) == 0 || String.Compare(sSection[1], "yes", true) == 0)
                                                 bSSPI = true;
                                             break;
                                         case "driver":
@@ -358,6 +363,7 @@ namespace DorteRen.Database.Common
                         catch (Exception ex)
                         {
                             System.Diagnostics.Debug.WriteLine("Error = " + ex.Message + " " + ex.StackTrace);
+                            throw;
                         }
                         m_SQLConn.Open();
                         break;
@@ -422,6 +428,8 @@ namespace DorteRen.Database.Common
             try
             {
                 DataTable oTable = Get_TableValues( sSQL );
+                if (oTable == null)
+                    return sVal;
                 sVal = oTable.Rows[0][0].ToString();
             }
             catch ( Exception e )
@@ -441,6 +449,8 @@ namespace DorteRen.Database.Common
             try
             {
                 DataTable oTable = Get_TableValues( sSQL );
+                if (oTable == null)
+                    return sReturn;
                 sReturn = new string[oTable.Rows.Count];
                 for ( int i = 0; i < oTable.Rows.Count; i++ )
                 {                   
@@ -796,8 +806,11 @@ namespace DorteRen.Database.Common
                     return oRetVal;
                 }
             }
-            catch
-            {}
+            catch (Exception e)
+            {
+                m_LastError = "Error in GetObjects: " + e.Message;
+                m_LastException = e;
+            }
             return null;
         }
         //------------------------
@@ -836,6 +849,8 @@ namespace DorteRen.Database.Common
             try
             {
                 DataTable oTable = Get_TableValues_Param( sSQL, sCols, sVals);
+                if (oTable == null)
+                    return sVal;
                 sVal = oTable.Rows[0][0].ToString();
             }
             catch ( Exception e )
@@ -864,6 +879,8 @@ namespace DorteRen.Database.Common
             try
             {
                 DataSet myDataSet = GetDataSet_Param(sSQL, sCols, sVals);
+                if (myDataSet == null)
+                    return null;
                 myDataTable = myDataSet.Tables[0];
                 m_LastError = "";
             }
