@@ -58,12 +58,21 @@ namespace DorteRen.Database.Common
         {
             if (sTemp.LastIndexOf(" AND ") > 0 || sTemp.LastIndexOf(" OR ") > 0)
             {
-                int i1 = sTemp.LastIndexOf(" AND ");
-                int i2 = sTemp.LastIndexOf(" OR ");
+                int i1 = LastIndexOutsideQuotes(sTemp, " AND ");
+                int i2 = LastIndexOutsideQuotes(sTemp, " OR ");
                 if (i1 > i2) return i1;
                 else return i2;
             }
             else return -1;
+        }
+
+        private static int LastIndexOutsideQuotes(string sText, string sFind)
+        {
+            for (int i = sText.LastIndexOf(sFind); i > 0; i = sText.LastIndexOf(sFind, i + sFind.Length - 2))
+            {
+                if (sText.Substring(0, i).Split('"').Length % 2 == 1) return i;
+            }
+            return -1;
         }
 
         public string BuildClause()
@@ -397,7 +406,14 @@ namespace DorteRen.Database.Common
             string sAttr = GetAttribute(Line);
             string sTemp = sAttr.Replace("\"", "");
             sTemp = "\"" + sTemp + "\"";
-            return Line.Replace(sAttr, sTemp);
+            return ReplaceFirst(Line, sAttr, sTemp);
+        }
+
+        private static string ReplaceFirst(string sText, string sOld, string sNew)
+        {
+            int iPos = sText.IndexOf(sOld);
+            if (iPos < 0) return sText;
+            return sText.Substring(0, iPos) + sNew + sText.Substring(iPos + sOld.Length);
         }
 
         public string BuildLDLine()
@@ -405,7 +421,7 @@ namespace DorteRen.Database.Common
             string sAttr = GetAttribute(Line);
             string sTemp = sAttr.Replace("\"", "");
             sTemp = SingleShared.AddQuotes(sTemp);
-            return Line.Replace(sAttr, sTemp);
+            return ReplaceFirst(Line, sAttr, sTemp);
         }
 
     }
