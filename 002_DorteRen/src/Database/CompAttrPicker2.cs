@@ -149,7 +149,9 @@ namespace DorteRen.Database
 				m_ImageNames = System.IO.Directory.GetFiles(sPath,"*.BMP");
 				for(int i=0; i < m_ImageNames.Length; i++)
 				{
-					Image img = Image.FromFile(m_ImageNames[i]);
+					Image img;
+					using(Image src = Image.FromFile(m_ImageNames[i]))
+						img = new Bitmap(src);
 					m_ImageNames[i]= Path.GetFileName(m_ImageNames[i]);
 					imageList1.Images.Add(img);
 				}				
@@ -283,7 +285,8 @@ namespace DorteRen.Database
 						break;
 					}
 				}
-				if(parent.Nodes.IndexOf(tnFound) == parent.Nodes.Count-1)
+				if(parent.Nodes.IndexOf(tnFound) == parent.Nodes.Count-1 &&
+					tnFound.Tag.GetType().ToString() == "DorteRen.Database.SingleObject")
 					return parent.Nodes.Count;
 			}
 			for(int i= parent.Nodes.IndexOf(tnFound); i< parent.Nodes.Count; i++)
@@ -306,9 +309,10 @@ namespace DorteRen.Database
 
 		private void CATree_ItemDrag(object sender, System.Windows.Forms.ItemDragEventArgs e)
 		{
-			if(CATree.SelectedNode != null)
+			TreeNode tnDrag = e.Item as TreeNode;
+			if(tnDrag != null)
 			{
-				DoDragDrop(CATree.SelectedNode.Tag,System.Windows.Forms.DragDropEffects.Copy);
+				DoDragDrop(tnDrag.Tag,System.Windows.Forms.DragDropEffects.Copy);
 			}
 		}
 
@@ -446,7 +450,7 @@ namespace DorteRen.Database
 					s = DefaultObjects;
 				else
 					s = DefaultAttributes;
-				int i= s.IndexOf(nd.FullPath+"\r\n");
+				int i= ("\n"+s).IndexOf("\n"+nd.FullPath+"\r\n");
 				if(i>-1)
 				{
 					if(i==0) // If starts at 0 then there can't be a '\n'
@@ -510,6 +514,7 @@ namespace DorteRen.Database
 					if(index > -1) // at spot.
 					{
 						parent.Nodes.Insert(index, tn);
+						((SingleShared)tn.Tag).BNF = parent.FullPath + "." +tn.Text;
 					}
 					else if(parent != null) // add to end.
 					{
@@ -582,7 +587,7 @@ namespace DorteRen.Database
 		{
 			if(nd.ForeColor == m_oColor)
 			{
-				if(sObjs.IndexOf(nd.FullPath+"\r\n")>-1)
+				if(IsListed(sObjs, nd.FullPath))
 				{
 					foreach(TreeNode nd1 in nd.Nodes)
 						CheckUnlisted(nd1,sObjs, sAttr);
@@ -594,11 +599,23 @@ namespace DorteRen.Database
 					CheckAllChildNodes(nd,true);
 				}
 			}
-			else if(sAttr.IndexOf(nd.FullPath+"\r\n")==-1)
+			else if(!IsListed(sAttr, nd.FullPath))
 			{
 				nd.Checked = true; 
 				ExpandParents(nd);
 			}
+		}
+		private bool IsListed(string s, string sPath)
+		{
+			string sFind = sPath + "\r\n";
+			int i = s.IndexOf(sFind);
+			while(i > -1)
+			{
+				if(i == 0 || s[i-1] == '\n')
+					return true;
+				i = s.IndexOf(sFind, i + 1);
+			}
+			return false;
 		}
 		private string GetAllBNFs(bool bAttr)
 		{
