@@ -16,6 +16,9 @@ namespace DorteRen.Database
 		private Thread m_th = null;
 		private ProgressBarForm pFrm = new ProgressBarForm();
 		private Form m_ctl = null;
+		private readonly object m_lock = new object();
+		private bool m_started = false;
+		private bool m_done = false;
 
 		public CoreDBUtil()
 		{
@@ -35,15 +38,31 @@ namespace DorteRen.Database
 			if(File.Exists(t) == false)
 				return false;
 
+			lock(m_lock)
+			{
+				m_started = false;
+				m_done = false;
+			}
+
 			if(bShow)
+			{
+				if(m_th.ThreadState != System.Threading.ThreadState.Unstarted)
+				{
+					pFrm = new ProgressBarForm();
+					m_th = new Thread(new ThreadStart(this.Execute));
+					m_th.IsBackground = true;
+					m_th.Name = "ExecuteConfig"; 
+				}
 				m_th.Start();
+			}
 			
 			try
 			{									
-				Process execProcess = Process.Start(t,"/BuildComponents");
-				
-				execProcess.WaitForExit();
-				pFrm.Stop();
+				using(Process execProcess = Process.Start(t,"/BuildComponents"))
+				{
+					execProcess.WaitForExit();
+				}
+				StopProgress();
 			
 				return true;
 			}
@@ -52,7 +71,7 @@ namespace DorteRen.Database
 				if(m_th.IsAlive)
 				{
 					if(pFrm != null)
-						pFrm.Stop();
+						StopProgress();
 					if(m_th.IsAlive)
 						m_th.Join(1000);
 				}
@@ -64,8 +83,26 @@ namespace DorteRen.Database
 		{
 			pFrm.Message = Resources.Running_database_setup_please;
 			pFrm.Text = Resources.Database_Setup;
+			IntPtr h = pFrm.Handle;
+			lock(m_lock)
+			{
+				if(m_done)
+					return;
+				m_started = true;
+			}
 			pFrm.Start();
 			pFrm.ShowDialog();
+		}
+
+		private void StopProgress()
+		{
+			lock(m_lock)
+			{
+				m_done = true;
+				if(!m_started)
+					return;
+			}
+			pFrm.Invoke(new MethodInvoker(pFrm.Stop));
 		}
 
 		private class ProgressBarForm : System.Windows.Forms.Form
