@@ -130,7 +130,7 @@ namespace DorteRen.Database.DBSetup
             if (LDMS.Version < LDMS.VERSIONS.CYVIVIA_8_8_0_0)
                 throw new ArgumentException(DorteRen.Database.Properties.Resources.This_is_not_at_least_an_core);
 
-            m_FileName = Paths.Core() + sDatamartFile;
+            m_FileName = bFullPath ? sDatamartFile : Paths.Core() + sDatamartFile;
             xmlFile.Load(m_FileName);
         }
 
@@ -233,8 +233,11 @@ namespace DorteRen.Database.DBSetup
         {
             try{
                 XmlTextWriter xmlDest = new XmlTextWriter(m_FileName, System.Text.Encoding.UTF8);
-                xmlFile.Save(xmlDest);
-                xmlDest.Close();
+                try{
+                    xmlFile.Save(xmlDest);
+                }finally{
+                    xmlDest.Close();
+                }
             }catch{}
         }
 
@@ -279,8 +282,9 @@ namespace DorteRen.Database.DBSetup
                     //check to see if the key is for a computer column and if not, remove it.
                     xChild.Attributes[FOREIGNKEY_TEXT[(int)FOREIGNKEY.FOREIGNTABLE]].Value = "Computer";
                     int iCheckFound = 0;
-                    foreach (XmlNode node in xChild.ChildNodes)
+                    for (int iNode = xChild.ChildNodes.Count - 1; iNode >= 0; iNode--)
                     {
+                        XmlNode node = xChild.ChildNodes[iNode];
                         if (node.Name == FOREIGNKEY_TEXT[(int)FOREIGNKEY.FKCOLUMN])
                         {
                             if (node.Attributes[FOREIGNKEY_TEXT[(int)FOREIGNKEY.COLUMN]].Value.ToUpper() != "COMPUTER_IDN")
@@ -292,7 +296,10 @@ namespace DorteRen.Database.DBSetup
 
                     //if 0, nothing in the foreign key existed, so it needs to be removed.
                     if (iCheckFound == 0)
+                    {
                         xml.RemoveChild(xChild);
+                        iChild--;
+                    }
                 }
                 else if (xChild.Name == UNIQUEKEY_TEXT[(int)UNIQUEKEY.UNIQUEKEY])
                 {
@@ -403,7 +410,7 @@ namespace DorteRen.Database.DBSetup
                                     xCol.Attributes[INDEX_TEXT[(int)INDEX.COLUMN]].Value = sName + "_Idn";
                             }
                         }
-                        return;
+                        continue;
                     }
                 }
                 catch { }
@@ -543,13 +550,10 @@ namespace DorteRen.Database.DBSetup
 
                     //if we are overwriting, find the table in values and replace 
                     //it with the new one
+                    XmlNode xmlDel = null;
                     if (bOverwrite)
                     {
-                        XmlNode xmlDel = xmlValue.SelectSingleNode(sTable);
-                        if (xmlDel != null)
-                        {
-                            xmlValue.RemoveChild(xmlDel);
-                        }
+                        xmlDel = xmlValue.SelectSingleNode(sTable);
                     }
 
                     XmlNode xValue = mEl.SelectSingleNode(VALUES_TEXT[(int)VALUES.VALUES]);
@@ -560,9 +564,15 @@ namespace DorteRen.Database.DBSetup
                         newTable.SetAttribute(UNIQUEKEY_TEXT[(int)UNIQUEKEY.UNIQUEKEY], xValue.Attributes[UNIQUEKEY_TEXT[(int)UNIQUEKEY.UNIQUEKEY]].Value);
                         newTable = CopyChild(newTable, xValue);
 
+                        if (xmlDel != null)
+                            xmlValue.RemoveChild(xmlDel);
                         xmlValue.AppendChild(newTable);
                         xmlValue.AppendChild(WhiteSpace("\r\n"));
                         mEl.RemoveChild(xValue);
+                    }
+                    else if (xmlDel != null)
+                    {
+                        xmlValue.RemoveChild(xmlDel);
                     }
                 }
             }
@@ -833,6 +843,9 @@ namespace DorteRen.Database.DBSetup
 					break;
 				case "DATETIME":
 					sSQLType = COLUMN_TEXT[(int)COLUMN.DATETIME];
+					break;
+				case "NVARCHAR":
+					sSQLType = COLUMN_TEXT[(int)COLUMN.NVARCHAR]+"("+iLen.ToString()+")";
 					break;
 				case "VARCHAR":
 				default:
@@ -1242,7 +1255,7 @@ namespace DorteRen.Database.DBSetup
 			if(mParent == null)
 				return false;
 			XmlNodeList vchildren = mParent.SelectNodes(VALUES_TEXT[(int)VALUES.VALUE]);
-			if(vchildren != null)
+			if(vchildren != null && vchildren.Count > 0)
 			{
 				sKey = mParent.Attributes[VALUES_TEXT[(int)VALUES.UNIQUE]].Value;
 				aKeys = new string[vchildren.Count];
@@ -1262,7 +1275,7 @@ namespace DorteRen.Database.DBSetup
 					//get the value of unique key
 					aKeys[vIndex] = vchildren[vIndex].Attributes[sKey].Value;
 					aInsert[vIndex] = new string[vchildren[vIndex].Attributes.Count];
-					aUpdate[vIndex] = new string[vchildren[vIndex].Attributes.Count+1];
+					aUpdate[vIndex] = new string[Math.Max(vchildren[vIndex].Attributes.Count, vchildren[0].Attributes.Count)+1];
 					for(int iIndex = 0; iIndex < vchildren[vIndex].Attributes.Count; iIndex++)
 					{
 						//build the sql statments for the first one
