@@ -53,9 +53,9 @@ namespace DorteRen.Database
                 JavaScriptSerializer jss = new JavaScriptSerializer();
                 return jss.Serialize(enumeration);
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                return null;
+                throw;
             }
 
         }
@@ -102,7 +102,7 @@ namespace DorteRen.Database
 
                 foreach (var prop in typeof(T).GetProperties())
                 {
-                    retTable.Columns.Add(prop.Name, prop.PropertyType);
+                    retTable.Columns.Add(prop.Name, Nullable.GetUnderlyingType(prop.PropertyType) ?? prop.PropertyType);
                 }
 
                 foreach (T o in valuesToInsert)
@@ -111,7 +111,7 @@ namespace DorteRen.Database
 
                     foreach (var prop in typeof(T).GetProperties())
                     {
-                        row[prop.Name] = o.GetType().GetProperty(prop.Name).GetValue(o, null);
+                        row[prop.Name] = o.GetType().GetProperty(prop.Name).GetValue(o, null) ?? DBNull.Value;
                     }
 
                     retTable.Rows.Add(row);
