@@ -44,9 +44,10 @@ namespace DorteRen.Database
         }
         
 				XmlSerializer ser = new XmlSerializer(typeof(ISMScanPropertyCollection),new Type[]{typeof(ISMScanProperty),typeof(ISMStateChange),typeof(ISMStateChangeCollection)});
-				TextWriter w = new StreamWriter(FilePath);
-				ser.Serialize(w,pcProperties);
-				w.Close();
+				using(TextWriter w = new StreamWriter(FilePath))
+				{
+					ser.Serialize(w,pcProperties);
+				}
 			}
 			catch(System.Exception p_exception)
 			{
@@ -60,9 +61,10 @@ namespace DorteRen.Database
 			{
 				ISMScanPropertyCollection coll;
 				XmlSerializer ser = new XmlSerializer(typeof(ISMScanPropertyCollection),new Type[]{typeof(ISMScanProperty),typeof(ISMStateChange),typeof(ISMStateChangeCollection)});
-				TextReader r = new StreamReader(FilePath);
-				coll = (ISMScanPropertyCollection)ser.Deserialize(r);
-				r.Close();
+				using(TextReader r = new StreamReader(FilePath))
+				{
+					coll = (ISMScanPropertyCollection)ser.Deserialize(r);
+				}
 				pcProperties = coll;
 			}
 			catch
@@ -91,8 +93,11 @@ namespace DorteRen.Database
 
       bool bIsDelta;
 			StreamReader r = new StreamReader(path);
+			try
+			{
 			bIsDelta = IsDeltaScan(r.ReadToEnd());
-			r.BaseStream.Position = 0;
+			r.Close();
+			r = new StreamReader(path);
 
 			string line = null;
       
@@ -105,7 +110,11 @@ namespace DorteRen.Database
 				}
         else  pcProperties.Add(ISMScanProperty.ParseLine(line));
 			}
-			r.Close();
+			}
+			finally
+			{
+				r.Close();
+			}
 		}
 
     public bool IsDeltaScan(string contents)
