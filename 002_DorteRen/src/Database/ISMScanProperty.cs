@@ -197,7 +197,7 @@ namespace DorteRen.Database
 		public ISMScanProperty GetChild(string name, bool createIfNotExists)
 		{
 			ISMScanProperty p = pcChildren.Parse(name,createIfNotExists);
-			p.Parent = this;
+			if(p != null) p.Parent = this;
 			return p;
 		}
 
