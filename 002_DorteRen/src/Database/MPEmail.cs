@@ -287,10 +287,15 @@ namespace DorteRen.Database
 				SmtpServer.Credentials = new System.Net.NetworkCredential(userName, password);
 			}
 			// SmtpClient.Send blocks until the server accepts the message or the timeout elapses.
-			SmtpServer.Send(eMail);
-
-			// cleanup
-			eMail.Dispose();
+			try
+			{
+				SmtpServer.Send(eMail);
+			}
+			finally
+			{
+				// cleanup
+				eMail.Dispose();
+			}
 		}
 
 		/// <summary>
@@ -330,7 +335,7 @@ namespace DorteRen.Database
 			helper.Fields.Add("http://schemas.microsoft.com/cdo/configuration/smtpusessl",
 							  useSsl);
 			helper.Fields.Add("http://schemas.microsoft.com/cdo/configuration/smtpconnectiontimeout",
-							  Timeout);
+							  Timeout / 1000);
 			// Each entry overwrites the To, Cc or Bcc field and triggers its own Send, so the
 			// message goes out once per address. An invalid address stops the loop after the
 			// earlier addresses have already been sent.
@@ -352,6 +357,7 @@ namespace DorteRen.Database
 			{
 				try
 				{
+					helper.To = string.Empty;
 					helper.Cc = cc;
 				}
 				catch (System.Exception ee)
@@ -366,6 +372,8 @@ namespace DorteRen.Database
 			{
 				try
 				{
+					helper.To = string.Empty;
+					helper.Cc = string.Empty;
 					helper.Bcc = bcc;
 				}
 				catch (System.Exception ee)
