@@ -194,7 +194,10 @@ namespace DorteRen.Database
 
 			while (sFilter.Length > 0)
 			{
+				int nBefore = sFilter.Length;
 				RemoveStartGroup(ref sNewQuery, ref sFilter);
+				if (sFilter.Length == 0)
+					break;
 				RemoveAttribute(ref sNewQuery, ref sFilter);
 
 				bool bLike = false;
@@ -205,6 +208,8 @@ namespace DorteRen.Database
 				RemoveEndGroup(ref sNewQuery, ref sFilter);
 
 				RemoveANDOR(ref sNewQuery, ref sFilter);
+				if (sFilter.Length == nBefore)
+					return null;
 			}
 
 			MPQuery mpq = new MPQuery();
@@ -369,7 +374,7 @@ namespace DorteRen.Database
 		{
 			sOldQuery = sOldQuery.Trim();
 
-			while (sOldQuery[0] == '(')
+			while (sOldQuery.Length > 0 && sOldQuery[0] == '(')
 			{
 				sNewQuery += "(";
 				sOldQuery = sOldQuery.Substring(1);
