@@ -97,7 +97,7 @@ namespace DorteRen.Database
 		 */
 		public bool AddScript(string sName, PACKAGE_TYPE iType)
 		{
-			if (Get_Single_Value_Param("SELECT MP_SCRIPTNAME_Idn FROM MP_SCRIPTNAME WHERE ScriptName = ?", "ScriptName", sName).Length > 0)
+			if (Get_Single_Value_Param("SELECT MP_SCRIPTNAME_Idn FROM MP_SCRIPTNAME WHERE ScriptName = ? AND PackageType = " + ((int)iType).ToString(), "ScriptName", sName).Length > 0)
 				return true;
 
 			return Insert_Value_Param("INSERT INTO MP_SCRIPTNAME(ScriptName, PackageType) VALUES(?, " + ((int)iType).ToString() + ")", "ScriptName", sName);
@@ -454,9 +454,9 @@ namespace DorteRen.Database
 
 					if (iStatus != (int)TASK_STATUS.IN_PROGRESS && iStatus != (int)TASK_STATUS.PARTIALDONE
 						&& iStatus != (int)TASK_STATUS.SCHEDULED)
-						if (!(!MoveFailedTasks && iStatus != (int)TASK_STATUS.FAILED) || iStatus == (int) TASK_STATUS.DONE)
+						if (MoveFailedTasks || iStatus == (int) TASK_STATUS.DONE)
 						{
-							status = DeleteTask(idn);
+							status = DeleteTask(idn) && status;
 						}
 				}//foreach
 			}//if dt != null
