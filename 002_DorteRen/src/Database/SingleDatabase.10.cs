@@ -38,7 +38,7 @@ namespace DorteRen.Database
             + @", " + iRetries.ToString() + ", " + iTried.ToString() + ", " + iUser.ToString() + ", " + iDeliveryMethodIdn.ToString() + ", " + iPackageIdn.ToString() + ", "
             + iRescheduleType.ToString() + ", " + iQueryIdn.ToString() + ", " + iQueryType.ToString() + "," + iIsPublic.ToString() + ", "
             + @" " + iUserGroup.ToString() + ", " + iCommonGroup.ToString() + ", ?, ?, ?)";
-        if (Execute_Param(sSQL, new string[] {"TASK_NAME", "NEXT_START", "LAST_MODIFIED", "LAST_START", "LAST_END", "SKELETON_COMPLETE", "PROCESSING_CHECKPOINT", "LimitByAllowedMachines"}, new object[] {sName, sLastStart, sLastMod, sLastStart, sLastEnd, oSkeleton, oCheckpoint, oLimitByMac}))
+        if (Execute_Param(sSQL, new string[] {"TASK_NAME", "NEXT_START", "LAST_MODIFIED", "LAST_START", "LAST_END", "SKELETON_COMPLETE", "PROCESSING_CHECKPOINT", "LimitByAllowedMachines"}, new object[] {sName, sNext, sLastMod, sLastStart, sLastEnd, oSkeleton, oCheckpoint, oLimitByMac}))
         {
           sSQL = @"SELECT MAX(LD_TASK_IDN) FROM LD_TASK WHERE TASK_NAME = ?";
           iTask = Convert.ToInt32(Get_Single_Value_Param(sSQL, "TASK_NAME", sName));
@@ -162,7 +162,7 @@ namespace DorteRen.Database
                 + @", " + iRetries.ToString() + ", " + iTried.ToString() + ", " + iUser.ToString() + ", " + iDeliveryMethodIdn.ToString() + ", " + iPackageIdn.ToString() + ", "
                 + iRescheduleType.ToString() + ", " + iQueryIdn.ToString() + ", " + iQueryType.ToString() + "," + iIsPublic.ToString() + ")";
         
-        if (Execute_Param(sSQL, new string[] {"TASK_NAME", "NEXT_START", "LAST_MODIFIED", "LAST_START", "LAST_END"}, new string[] {sName, sLastStart, sLastMod, sLastStart, sLastEnd}))
+        if (Execute_Param(sSQL, new string[] {"TASK_NAME", "NEXT_START", "LAST_MODIFIED", "LAST_START", "LAST_END"}, new string[] {sName, sNext, sLastMod, sLastStart, sLastEnd}))
         {
           sSQL = @"SELECT MAX(LD_TASK_IDN) FROM LD_TASK WHERE TASK_NAME = ?";
           iTask = Convert.ToInt32(Get_Single_Value_Param(sSQL, "TASK_NAME", sName));
@@ -236,7 +236,7 @@ namespace DorteRen.Database
             + @" " + iUserGroup.ToString() + ", " + iCommonGroup.ToString() + ", ?, ?, ?, "
             + @"?, ?, ?, " + iTimet.ToString() + ")";
         if (Execute_Param(sSQL, new string[] {"TASK_NAME", "NEXT_START", "LAST_MODIFIED", "LAST_START", "LAST_END", "SKELETON_COMPLETE", "PROCESSING_CHECKPOINT", "LimitByAllowedMachines", "TASK_REBOOT_MACHINES", "REMOTE_OBJECT_HASH", "REMOTE_OBJECT_NAME"}, 
-          new object[] {sName, sLastStart, sLastMod, sLastStart, sLastEnd, oSkeleton, oCheckpoint, oLimitByMac, oReboot, oRemHash, oRemName}))
+          new object[] {sName, sNext, sLastMod, sLastStart, sLastEnd, oSkeleton, oCheckpoint, oLimitByMac, oReboot, oRemHash, oRemName}))
         {
           sSQL = @"SELECT MAX(LD_TASK_IDN) FROM LD_TASK WHERE TASK_NAME = ?";
           iTask = Convert.ToInt32(Get_Single_Value_Param(sSQL, "TASK_NAME", sName));
