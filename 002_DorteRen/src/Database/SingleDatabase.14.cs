@@ -234,10 +234,10 @@ namespace DorteRen.Database
 			{
 				// OK, now insert...
 
-				sStatement  = "INSERT INTO MP_ScriptProduct(MP_SCRIPTNAME_Idn, Product_Idn) VALUES(" + 
+				sStatement  = "INSERT INTO MP_Script_Product(MP_SCRIPTNAME_Idn, Product_Idn) VALUES(" + 
 								 iScript.ToString() + ", " + iProduct.ToString() + ")";
 				if(IsOracle)
-					sStatement = "INSERT INTO MP_ScriptProduct(MP_Script_Product_Idn, MP_SCRIPTNAME_Idn, Product_Idn) VALUES(0, " +
+					sStatement = "INSERT INTO MP_Script_Product(MP_Script_Product_Idn, MP_SCRIPTNAME_Idn, Product_Idn) VALUES(0, " +
 						iScript.ToString() + ", " + iProduct.ToString() + ")";
 					
 				if(!Execute_Statement(sStatement))
@@ -547,7 +547,7 @@ namespace DorteRen.Database
 
 		public bool AddMPBUMapValue(int iMap, string sValue)
 		{
-			string sStatement = "SELECT MP_BU_Map_Values_Idn FROM MP_BU_Map_Values WHERE BU_Maps_Idn = "+iMap.ToString()+" AND Value = ?";
+			string sStatement = "SELECT MP_BU_Map_Values_Idn FROM MP_BU_Map_Values WHERE MP_BU_Maps_Idn = "+iMap.ToString()+" AND Value = ?";
 			int	   nId		  = 0;
 			
 			try
@@ -694,12 +694,12 @@ namespace DorteRen.Database
 				// OK, now insert...
 
 				sStatement  = "INSERT INTO MP_ProductCost(Product_Idn, CustomGroup_Idn, Price, LeaseUnit, LeaseDuration, InternalCost, DaysNotUsedLimit, UseAlternativePrice) "+
-							  "VALUES(" + iProduct.ToString() + ", " + iGroup.ToString() + ", "+dPrice.ToString()+", "+iLeaseUnit.ToString()+", "+
-							  iLeaseDuration.ToString()+", "+dInternalCost.ToString()+", "+iDaysNotUsedLimit.ToString()+", "+iUseAlternativePrice.ToString()+")";
+							  "VALUES(" + iProduct.ToString() + ", " + iGroup.ToString() + ", "+dPrice.ToString(System.Globalization.CultureInfo.InvariantCulture)+", "+iLeaseUnit.ToString()+", "+
+							  iLeaseDuration.ToString()+", "+dInternalCost.ToString(System.Globalization.CultureInfo.InvariantCulture)+", "+iDaysNotUsedLimit.ToString()+", "+iUseAlternativePrice.ToString()+")";
 				if(IsOracle)
 					sStatement  = "INSERT INTO MP_ProductCost(MP_ProductCost_Idn, Product_Idn, CustomGroup_Idn, Price, LeaseUnit, LeaseDuration, InternalCost, DaysNotUsedLimit, UseAlternativePrice) "+
-								  "VALUES(0, " + iProduct.ToString() + ", " + iGroup.ToString() + ", "+dPrice.ToString()+", "+iLeaseUnit.ToString()+", "+
-								  iLeaseDuration.ToString()+", "+dInternalCost.ToString()+", "+iDaysNotUsedLimit.ToString()+", "+iUseAlternativePrice.ToString()+")";
+								  "VALUES(0, " + iProduct.ToString() + ", " + iGroup.ToString() + ", "+dPrice.ToString(System.Globalization.CultureInfo.InvariantCulture)+", "+iLeaseUnit.ToString()+", "+
+								  iLeaseDuration.ToString()+", "+dInternalCost.ToString(System.Globalization.CultureInfo.InvariantCulture)+", "+iDaysNotUsedLimit.ToString()+", "+iUseAlternativePrice.ToString()+")";
 
 				if(!Execute_Statement(sStatement))
 					return(nResult);
