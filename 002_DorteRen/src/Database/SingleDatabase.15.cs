@@ -626,9 +626,9 @@ namespace DorteRen.Database
                     if (IsOracle)
                         sSQL = "INSERT INTO DA_ProductLookup(DA_ProductLookup_Idn, DA_Manufacturer_Idn, DA_ProductName_Idn, " +
                             "DA_ProductVersion_Idn, DA_ProductLookupValue_Idn, LicCount, ComplianceType) VALUES (0, " +
-                            iManu.ToString() + "," +
-                            iProd.ToString() + " ," +
-                            iVer.ToString() + ", " +
+                            (iManu == NOT_EXIST ? "NULL" : iManu.ToString()) + "," +
+                            (iProd == NOT_EXIST ? "NULL" : iProd.ToString()) + " ," +
+                            (iVer == NOT_EXIST ? "NULL" : iVer.ToString()) + ", " +
                             iVal.ToString() + ", " + iCount.ToString() + ", " +
                             iType.ToString() + ")";
                     return Execute_Statement(sSQL);
