@@ -27,14 +27,18 @@ namespace DorteRen.Database
 
 				if(dt!=null && dt.Rows.Count>0)
 				{
-					grp=new UDDGroup(dt.Rows[0]);
+					grp=FindUDDGroupAtLength(dt, 6);
+					if(grp==null)
+						return null;
 					for(int i=1; i<sPath.Length; i++)
 					{
 						sCmd="SELECT * FROM DEVICEGROUPINFO WHERE GROUPNAME = ? AND GROUPID LIKE ? AND GROUPID <> ? ORDER BY GROUPID";
 						dt=this.Get_TableValues_Param(sCmd, new string[]{"GROUPNAME", "GROUPID", "GROUPID"}, new string[]{sPath[i], grp.GroupID+"%", grp.GroupID});
 						if(dt!=null && dt.Rows.Count>0)
-							grp=new UDDGroup(dt.Rows[0]);
+							grp=FindUDDGroupAtLength(dt, grp.GroupID.TrimEnd().Length+3);
 						else
+							return null;
+						if(grp==null)
 							return null;
 					}
 					return grp;
@@ -44,6 +48,17 @@ namespace DorteRen.Database
 			}
 			else
 				return null;
+		}
+
+		private UDDGroup FindUDDGroupAtLength(DataTable dt, int iLength)
+		{
+			for(int i=0; i<dt.Rows.Count; i++)
+			{
+				UDDGroup grp=new UDDGroup(dt.Rows[i]);
+				if(grp.GroupID.TrimEnd().Length==iLength)
+					return grp;
+			}
+			return null;
 		}
 
 		public UDDGroup[] GetAllUDDGroups()
