@@ -120,11 +120,17 @@ namespace DorteRen.Database
 			{
 				sName = DorteRen.Utility.MPFile.RemoveBadChars(sName);
 				FileStream stream = File.Create(sName);
-				BinaryWriter writer = new BinaryWriter(stream);
-				writer.Write(bData);
-				writer.Close();
-				stream.Close();
-				File.Delete(sName);
+				try
+				{
+					BinaryWriter writer = new BinaryWriter(stream);
+					writer.Write(bData);
+					writer.Close();
+				}
+				finally
+				{
+					stream.Close();
+					File.Delete(sName);
+				}
 			}
 			catch{}
 			return iStatus;
