@@ -53,7 +53,6 @@ namespace DorteRen.Database
 			if(sSQL.EndsWith(","))
 				sSQL = sSQL.Substring(0, sSQL.Length-1);
 
-			sSQL += ")";
 			DataTable dt = Get_TableValues_Param(sSQL, sCols, sValues);
 
 			return BuildComputerListFromTable(dt, sAttribs);
@@ -157,7 +156,10 @@ namespace DorteRen.Database
 			
 			sSQL += "Computer_Idn IN (";
 			SingleQuery sq = GetSingleQuery(sQuery);
-			sSQL += sq.SQL;
+			string sIncl = sq.SQL;
+			if(sIncl.IndexOf(" ORDER BY ") > -1)
+				sIncl = sIncl.Substring(0, sIncl.IndexOf(" ORDER BY "));
+			sSQL += sIncl;
 			sSQL = sSQL + ") AND " + sAlias + "Computer_Idn NOT IN (";
 			sq = GetSingleQuery(sNotQuery);
 			string sqls = sq.SQL;
@@ -292,12 +294,14 @@ namespace DorteRen.Database
 						case "DEVICE.ID":
 							if(Convert.IsDBNull(dt.Rows[i][x]))
 								info.ID = -1;
-							info.ID = GetInt(dt.Rows[i][x]);
+							else
+								info.ID = GetInt(dt.Rows[i][x]);
 							break;
 						case "COMPUTER.ID":
 							if(Convert.IsDBNull(dt.Rows[i][x]))
 								info.ID = -1;
-							info.ID = GetInt(dt.Rows[i][x]);
+							else
+								info.ID = GetInt(dt.Rows[i][x]);
 							break;
 						case "DEVICE.DEVICE NAME":
 							if(Convert.IsDBNull(dt.Rows[i][x]))
@@ -430,6 +434,7 @@ namespace DorteRen.Database
 					idx = sFrom.Length;
 
 				sFrom = sFrom.Substring(0, idx);
+				sSQL = sSQL.Substring(0, sSQL.ToUpper().IndexOf("FROM")) + sFrom;
 			}
 
 			if(sSQL == null || sSQL.Length == 0)
@@ -906,6 +911,7 @@ namespace DorteRen.Database
 		{
 			string sSQL = "SELECT LD_TASK_IDN FROM LD_TASK WHERE TASK_NAME = ?";
 			DataTable dt = Get_TableValues_Param(sSQL, "TASK_NAME", sTaskName);
+			bool bRet = true;
 
 			if(dt != null && dt.Rows.Count > 0)
 			{
@@ -913,14 +919,17 @@ namespace DorteRen.Database
 				{
 					try
 					{
-						DeleteTask(Convert.ToInt32(dt.Rows[i][0]));
+						if(!DeleteTask(Convert.ToInt32(dt.Rows[i][0])))
+							bRet = false;
 					}
 					catch
-					{}
+					{
+						bRet = false;
+					}
 				}
 			}
 
-			return true;
+			return bRet;
 		}
 
 		public bool DeleteProduct(string sProductName)
@@ -1042,7 +1051,7 @@ namespace DorteRen.Database
 				try
 				{
 					string sFull = so.GetBNFByRel(sChildren[i]);
-					string sName = sFull.Substring(sFull.LastIndexOf("."));
+					string sName = sFull.Substring(sFull.LastIndexOf(".") + 1);
 					this.AddEventLogName(sName);
 				}
 				catch
