@@ -139,7 +139,10 @@ namespace DorteRen.Database
                     else
                     {
                         if (sEmail == null)
-                            AddConsoleUser(bOverwrite, sUserName, iRights);
+                        {
+                            sCUQuery = "UPDATE ConsoleUser SET UserName = ?, Rights = " + iRights.ToString() + " WHERE ConsoleUser_Idn = " + iUserIdn.ToString();
+                            Execute_Param(sCUQuery, new string[] { "UserName" }, new string[] { sUserName });
+                        }
                         else
                             AddConsoleUser(bOverwrite, sUserName, iRights, sEmail);
                         AddConsoleUserScope(iScopeIdn, iUserIdn);
@@ -166,7 +169,10 @@ namespace DorteRen.Database
                     }
                     else
                     {
-                        iUserIdn = AddConsoleUser(bOverwrite, sUserName, iRights);
+                        if (sEmail == null || Version < QuabeRexs.DataVer8_0)
+                            iUserIdn = AddConsoleUser(bOverwrite, sUserName, iRights);
+                        else
+                            iUserIdn = AddConsoleUser(bOverwrite, sUserName, iRights, sEmail);
                         AddConsoleUserScope(iScopeIdn, iUserIdn);
                     }
                 }
@@ -250,9 +256,8 @@ namespace DorteRen.Database
             if (iResult == QuabeRex.NOT_EXIST)
                 return iResult;
 
-            if (iZoned != 0)
             {
-                string sCUQuery = "UPDATE ConsoleUser SET Zoned = " + iZoned.ToString() + ", LastLogin = ?, Groups = ? WHERE ConsoleUser_Idn = " + iResult.ToString();
+                string sCUQuery = "UPDATE ConsoleUser SET " + (iZoned != 0 ? "Zoned = " + iZoned.ToString() + ", " : "") + "LastLogin = ?, Groups = ? WHERE ConsoleUser_Idn = " + iResult.ToString();
                 Execute_Param(sCUQuery, new string[] { "LastLogin", "Groups" }, new object[] { dtLastLogin, sGroups });
             }
 
