@@ -584,7 +584,7 @@ namespace DorteRen.Database
 					else
 						sTemp += iQuery;
 					sTemp += ",  Title = ?, Description = ?, IsCanned = " + iCanned + 
-                        ", Layout = ?, Type = " + iType + ", ChartType = ?, ChartField = ? WHERE Name = ?";
+                        ", Layout = ?, Type = " + iType + ", ChartType = ?, ChartField = ? WHERE Name = ? AND ConsoleUser_Idn = " + iUser;
 					Execute_Param(sTemp, new string[]{"Title", "Description", "Layout", "ChartType", "ChartField", "Name"},
 						new object[]{sTitle, sDescription, bLayout, sChartType, sChartField, sName});
 				}
