@@ -336,7 +336,7 @@ namespace DorteRen.Database
 					else
 						sSQL += iQueryIdn.ToString();
 									
-					sSQL += ", PACKAGE_GUID = ?, LegacyApmGuid = ? WHERE NAME = ?";
+					sSQL += ", PACKAGE_GUID = ?, LegacyApmGuid = ? WHERE NAME = ? AND CONSOLEUSER_IDN = " + iUser.ToString();
 	
 					Execute_Param(sSQL, new string[]{"DESCRIPTION", "COMMAND_LINE", "PACKAGE_GUID", "LegacyApmGuid", "Name"}, new string[]{sDescription, sCmdLine, sGUID, sLegacy, sName});
 				}
@@ -415,7 +415,7 @@ namespace DorteRen.Database
 						sSQL += iQueryIdn.ToString();
 									
 					sSQL += ", PACKAGE_GUID = ?, LegacyApmGuid = ? , LegacyApmName = ?, LegacyApmCmdLine = ?"
-						+ "WHERE NAME = ?";
+						+ " WHERE NAME = ? AND CONSOLEUSER_IDN = " + iUser.ToString();
 	
 					Execute_Param(sSQL, new string[]{"DESCRIPTION", "COMMAND_LINE", "PACKAGE_GUID", "LegacyApmGuid", "LegacyApmName", "LegacyApmCmdLine", "Name"}, new string[]{sDescription, sCmdLine, sGUID, sLegacy, sLegacyName, sLegacyCmdLine, sName});
 				}
@@ -504,7 +504,7 @@ namespace DorteRen.Database
 						 + ", DesktopShortcut = " + sDesktop
 						 + ", ShortcutName = ?"
 						 + ", ShortcutPath = ?"
-						 + " WHERE NAME = ?";
+						 + " WHERE NAME = ? AND CONSOLEUSER_IDN = " + iUser.ToString();
 	
 					Execute_Param(sSQL, 
 						new string[]{
@@ -514,9 +514,9 @@ namespace DorteRen.Database
 							"LegacyApmGuid", 
 							"LegacyApmName", 
 							"LegacyApmCmdLine",
-							"Name",
 							"ShortcutName",
-							"ShortcutPath"}, 
+							"ShortcutPath",
+							"Name"}, 
 						new string[]{
 							sDescription, 
 							sCmdLine, 
@@ -524,9 +524,9 @@ namespace DorteRen.Database
 							sLegacy, 
 							sLegacyName, 
 							sLegacyCmdLine,
-							sName,
 							sShortcutName,
-							sShortcutPath});
+							sShortcutPath,
+							sName});
 				}
 			}
 			catch
@@ -647,7 +647,7 @@ namespace DorteRen.Database
 						 + ", ShortcutPath = ?"
 						 + ", RunAs = " + iRunAs.ToString()
 						 + ", Uninstall_IDN = " + iUninstall.ToString()
-						 + " WHERE NAME = ?";
+						 + " WHERE NAME = ? AND CONSOLEUSER_IDN = " + iUser.ToString();
 	
 					Execute_Param(sSQL, 
 						new string[]{
@@ -657,9 +657,9 @@ namespace DorteRen.Database
 							"LegacyApmGuid", 
 							"LegacyApmName", 
 							"LegacyApmCmdLine",
-							"Name",
 							"ShortcutName",
-							"ShortcutPath"}, 
+							"ShortcutPath",
+							"Name"}, 
 						new string[]{
 							sDescription, 
 							sCmdLine, 
@@ -667,9 +667,9 @@ namespace DorteRen.Database
 							sLegacy, 
 							sLegacyName, 
 							sLegacyCmdLine,
-							sName,
 							sShortcutName,
-							sShortcutPath});
+							sShortcutPath,
+							sName});
 				}
 			}
 			catch
