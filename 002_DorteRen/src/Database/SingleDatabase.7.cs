@@ -358,7 +358,7 @@ namespace DorteRen.Database
                 ", DiscoveryMethod = " + iDiscoveryMethod.ToString() + " , SADPercentage = " + iSADPercentage.ToString() +
                 " WHERE DeliveryMethod_Idn = " + iDMIDN.ToString();
 
-                    Execute_Param(qry, "CustomMessage", sCustomMessage);
+                    Execute_Param(qry, new string[] { "Description", "CustomMessage" }, new string[] { sDescription, sCustomMessage });
                 }
             }
             catch
