@@ -187,7 +187,7 @@ namespace DorteRen.Database
                         ", DiscoveryRetries = " + iDiscoveryRetries.ToString() + ", DiscoveryTimeout = " + iDiscoveryTimeout.ToString() + ", SubnetBroadcastTimeout = " + iSubnetBroadcastTimeout.ToString() + 
                         ", IsSubnetBroadcastDisabled = " + iIsSubnetBroadcastDisabled.ToString() + ", IsDNSWINSLookupDisabled = " + iIsDNSWINSLookupDisabled.ToString() + 
                         ", DiscoveryMethod = " + iDiscoveryMethod.ToString() + " , SADPercentage = " + iSADPercentage.ToString() + " WHERE DeliveryMethod_Idn = " + rc.ToString();
-                    Execute_Param(sql, "CustomMessage", sCustomMessage);
+                    Execute_Param(sql, new string[] {"Description", "CustomMessage"}, new string[] {sDescription, sCustomMessage});
                 }
             }
             catch
@@ -237,7 +237,7 @@ namespace DorteRen.Database
         public int AddLDAPServer(bool bOverwrite, string sURL, int iSecurity, string sUser, string sPassword)
         {
             int rc = -1;
-            string sql = "SELECT APM_LDAP_SERVER_IDN FROM APM_LDAP_SERVER WHERE LDAP_SERVER_URL LIKE ?";
+            string sql = "SELECT APM_LDAP_SERVER_IDN FROM APM_LDAP_SERVER WHERE LDAP_SERVER_URL = ?";
             
             try
             {
