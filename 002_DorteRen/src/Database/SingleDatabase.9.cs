@@ -80,7 +80,7 @@ namespace DorteRen.Database
                             ", TARGET_TYPE = " + iTargetType.ToString() + ", LDAP_QUERY_DBID = " + iLDAPQuery.ToString() +
                         ", MACH_QUERY_DBID = " + iMachQuery.ToString() + ", " +
                             " DEVICE_GROUP_DBID = " + iGroup.ToString() + ", CONSOLEUSER_IDN = " + iUser.ToString() +
-                            " WHERE APM_TG_POLICY_IDN = " + iIdn.ToString();
+                            " WHERE APM_TG_POLICIES_IDN = " + iIdn.ToString();
                         Execute_Param(cmdstring, "POLICY_TG_DATE_CREATED", sDate);
                     }
                     else
@@ -92,7 +92,7 @@ namespace DorteRen.Database
                             ", TARGET_TYPE = " + iTargetType.ToString() + ", LDAP_QUERY_DBID = " + iLDAPQuery.ToString() +
                         ", MACH_QUERY_DBID = " + iMachQuery.ToString() + ", " +
                             " DEVICE_GROUP_DBID = " + iGroup.ToString() + ", CONSOLEUSER_IDN = " + iUser.ToString() +
-                            " WHERE APM_TG_POLICY_IDN = " + iIdn.ToString();
+                            " WHERE APM_TG_POLICIES_IDN = " + iIdn.ToString();
                         Execute_Param(cmdstring, "POLICY_TG_DATE_CREATED", sDate);
                     }
                 }
