@@ -542,7 +542,7 @@ namespace DorteRen.Database
 				if ( IsOracle )
 					sSQL += "0, ";
 				sSQL = sSQL +  iMetaAttr.ToString () + ", "
-				+ iMetaObjRel.ToString () + ", ?, ?," + PKey.ToString () + ",NULL, " + Scan.ToString () + ", "
+				+ iMetaObjRel.ToString () + ", ?, ?," + PKey.ToString () + "," + (DispOrder == 0 ? "NULL" : DispOrder.ToString ()) + ", " + Scan.ToString () + ", "
 				+ Rollup.ToString () + ", " + TrackHist.ToString () + ", " + Identity.ToString () + ", " + RelType.ToString ();
 				if (!((int)Version < (int)MAXDB_VERSION.VERSION_5))
 					sSQL = sSQL + ", " + (bRequired ? 1 : 0).ToString() + "," + (bUnique ? 1 : 0).ToString()
