@@ -99,14 +99,17 @@ namespace DorteRen.Database
 			try
 			{
 				Token token = null;
-				bool bSave = false;
+				bool bSave = true;
 
 				for (int i = 0; i < m_Items.Count; i++)
 				{
 					token = (Token) m_Items [i];
-					bSave = token.SaveToken (db);
+					if (!token.SaveToken (db))
+					{
+						bSave = false;
+						m_LastError = token.LastError;
+					}
 				}
-				if (!bSave) m_LastError = token.LastError;
 				return bSave;
 			}
 			catch (Exception ex)
