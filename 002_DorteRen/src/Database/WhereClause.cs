@@ -64,14 +64,22 @@ namespace DorteRen.Database
 
 		private int GetNextElementPos (string sTemp)
 		{
-			if (sTemp.LastIndexOf (" AND ") > 0 || sTemp.LastIndexOf (" OR ") > 0)
-			{
-				int l1 = sTemp.LastIndexOf (" AND ");
-				int l2 = sTemp.LastIndexOf (" OR ");
+			int		iPos = -1;
+			char	cQuote = '\0';
 
-				if (l1 > l2) return l1; else return l2;
+			for (int i = 0; i < sTemp.Length; i++)
+			{
+				char c = sTemp [i];
+
+				if (cQuote != '\0')
+				{
+					if (c == cQuote) cQuote = '\0';
+				}
+				else if (c == '\'' || c == '"') cQuote = c;
+				else if (i > 0 && (String.CompareOrdinal (sTemp, i, " AND ", 0, 5) == 0 || String.CompareOrdinal (sTemp, i, " OR ", 0, 4) == 0)) iPos = i;
 			}
-			else return -1;
+
+			return iPos;
 		}
 
 		/// <summary>
