@@ -76,9 +76,9 @@ namespace DorteRen.Database
 							{
 								sTemp += wLine.Line.Substring (0, wLine.Line.IndexOf ("\""));
 							}
-							sTemp = sTemp + " " + wLine.SA.Column + (bLike?" LIKE ":" " + wLine.Operator + " ");
-							if (bLike && !LikeHasPercent)
-								sTemp = sTemp + " " + AddUnicodeN (bIsOracle) + "'%" + EscapeValue (SubValue (wLine.Value)) + "%'";
+							sTemp = sTemp + " " + wLine.SA.Column + (wLine.IsLike (wLine.LineNoLike)?" LIKE ":" " + wLine.Operator + " ");
+							if (wLine.IsLike (wLine.LineNoLike) && !wLine.LikeHasPercent)
+								sTemp = sTemp + " " + AddUnicodeN (bIsOracle) + "'%" + EscapeValue (wLine.SubValue (wLine.Value)) + "%'";
 							else
 								sTemp = sTemp + AddUnicodeN (bIsOracle) + "'" + EscapeValue (wLine.Value) + "'";
 						}
@@ -93,7 +93,7 @@ namespace DorteRen.Database
 				if (wLine.Value != null && wLine.Value.Length > 0)
 					sTemp += wLine.Line.Substring (wLine.Line.LastIndexOf ("\"") + 1);
 				else
-					sTemp += wLine.Line.Substring (wLine.Line.IndexOf (Operator, StringComparison.OrdinalIgnoreCase) + Operator.Length);
+					sTemp += wLine.Line.Substring (wLine.Line.IndexOf (wLine.Operator, StringComparison.OrdinalIgnoreCase) + wLine.Operator.Length);
 			}
 			else if (IsEndofGroup)
 			{
