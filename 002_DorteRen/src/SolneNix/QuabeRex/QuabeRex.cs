@@ -777,7 +777,7 @@ namespace SolneNix.QuabeRex
                     string[] str = dsn.Split(';');
                     foreach (string s in str)
                     {
-                        string[] pair = s.Split('=');
+                        string[] pair = s.Split(new char[] { '=' }, 2);
 
                         switch (pair[0].ToLower())
                         {
@@ -911,18 +911,20 @@ namespace SolneNix.QuabeRex
                 // check db type to do proper da fill
                 if (m_bSQL)
                 {
-                    if (SqlConn.State == ConnectionState.Open)
+                    if (m_sqlTran == null && SqlConn.State == ConnectionState.Open)
                         SqlConn.Close();
                     SqlDataAdapter da = new SqlDataAdapter(sSQL, SqlConn);
+                    da.SelectCommand.Transaction = m_sqlTran;
                     da.SelectCommand.CommandTimeout = TimeOut;
                     da.Fill(ds);
                     da.Dispose();
                 }
                 else if (m_bOle)
                 {
-                    if (OleConnection.State == ConnectionState.Open)
+                    if (m_oleTran == null && OleConnection.State == ConnectionState.Open)
                         OleConnection.Close();
                     OleDbDataAdapter da = new OleDbDataAdapter(sSQL, OleConnection);
+                    da.SelectCommand.Transaction = m_oleTran;
                     da.SelectCommand.CommandTimeout = TimeOut;
                     da.Fill(ds);
                     da.Dispose();
@@ -1049,17 +1051,19 @@ namespace SolneNix.QuabeRex
                 // check db type to do proper da fill
                 if (m_bSQL)
                 {
-                    if (SqlConn.State == ConnectionState.Open)
+                    if (m_sqlTran == null && SqlConn.State == ConnectionState.Open)
                         SqlConn.Close();
                     SqlDataAdapter da = new SqlDataAdapter(sSQL, SqlConn);
+                    da.SelectCommand.Transaction = m_sqlTran;
                     da.SelectCommand.CommandTimeout = TimeOut;
                     da.Fill(ds);
                 }
                 else if (m_bOle)
                 {
-                    if (OleConnection.State == ConnectionState.Open)
+                    if (m_oleTran == null && OleConnection.State == ConnectionState.Open)
                         OleConnection.Close();
                     OleDbDataAdapter da = new OleDbDataAdapter(sSQL, OleConnection);
+                    da.SelectCommand.Transaction = m_oleTran;
                     da.SelectCommand.CommandTimeout = TimeOut;
                     da.Fill(ds);
                 }
@@ -1131,17 +1135,19 @@ namespace SolneNix.QuabeRex
                 // check db type to do proper da fill
                 if (m_bSQL)
                 {
-                    if (SqlConn.State == ConnectionState.Open)
+                    if (m_sqlTran == null && SqlConn.State == ConnectionState.Open)
                         SqlConn.Close();
                     SqlDataAdapter da = new SqlDataAdapter(sSQL, SqlConn);
+                    da.SelectCommand.Transaction = m_sqlTran;
                     da.SelectCommand.CommandTimeout = TimeOut;
                     da.Fill(ds);
                 }
                 else if (m_bOle)
                 {
-                    if (OleConnection.State == ConnectionState.Open)
+                    if (m_oleTran == null && OleConnection.State == ConnectionState.Open)
                         OleConnection.Close();
                     OleDbDataAdapter da = new OleDbDataAdapter(sSQL, OleConnection);
+                    da.SelectCommand.Transaction = m_oleTran;
                     da.SelectCommand.CommandTimeout = TimeOut;
                     da.Fill(ds);
                 }
@@ -1505,7 +1511,8 @@ namespace SolneNix.QuabeRex
                     if (oleCom.Connection.State == ConnectionState.Closed)
                         oleCom.Connection.Open();
                     m_RowsAffected = oleCom.ExecuteNonQuery();
-                    oleCom.Connection.Close();
+                    if (m_oleTran == null)
+                        oleCom.Connection.Close();
                     oleCom.Dispose();
                 }
                 else
@@ -1692,6 +1699,7 @@ namespace SolneNix.QuabeRex
                     oComm.CommandText = sSQL;
                     oComm.CommandTimeout = TimeOut;
                     oComm.Connection = SqlConn;
+                    oComm.Transaction = m_sqlTran;
 
                     // replace parameters in query with proper values
                     BuildParams(ref oComm, sCols, sVals);
@@ -1699,7 +1707,8 @@ namespace SolneNix.QuabeRex
                     SqlDataAdapter da = new SqlDataAdapter(oComm);
                     da.Fill(ds);
 
-                    oComm.Connection.Close();
+                    if (m_sqlTran == null)
+                        oComm.Connection.Close();
                     oComm.Dispose();
                 }
                 else if (m_bOle)
@@ -1710,6 +1719,7 @@ namespace SolneNix.QuabeRex
                     oComm.CommandText = sSQL;
                     oComm.CommandTimeout = TimeOut;
                     oComm.Connection = OleConnection;
+                    oComm.Transaction = m_oleTran;
 
                     // replace parameters in query with proper values
                     for (int i = 0; i < sCols.Length; i++)
@@ -1722,7 +1732,8 @@ namespace SolneNix.QuabeRex
 
                     da.Fill(ds); // didn't specify a table name to match sql server
 
-                    oComm.Connection.Close();
+                    if (m_oleTran == null)
+                        oComm.Connection.Close();
                     oComm.Dispose();
                 }
                 else
@@ -1988,6 +1999,28 @@ namespace SolneNix.QuabeRex
         {
             try
             {
+                if (m_bSQL)
+                {
+                    SqlCommand sqlCom = new SqlCommand();
+                    sqlCom.Connection = SqlConn;
+                    sqlCom.Transaction = m_sqlTran;
+                    sqlCom.CommandText = sql;
+                    sqlCom.CommandTimeout = TimeOut;
+
+                    BuildNamedParams(ref sqlCom, columnsAndValues);
+
+                    if (sqlCom.Connection.State == ConnectionState.Closed)
+                        sqlCom.Connection.Open();
+
+                    m_RowsAffected = sqlCom.ExecuteNonQuery();
+
+                    if (m_sqlTran == null)
+                        sqlCom.Connection.Close();
+
+                    sqlCom.Dispose();
+                    return true;
+                }
+
                 OleDbCommand oCom = new OleDbCommand();
                 oCom.Connection = OleConnection;
                 oCom.Transaction = m_oleTran;
@@ -2284,6 +2317,7 @@ namespace SolneNix.QuabeRex
                         }
                         catch
                         {
+                            throw;
                         }
                         m_sqlTran = null;
                     }
@@ -2390,13 +2424,15 @@ namespace SolneNix.QuabeRex
 
                 // create and swwap the new SqlParameter
                 SqlCommand oComm = new SqlCommand(sSQL, SqlConn);
+                oComm.Transaction = m_sqlTran;
                 SqlParameter param = new SqlParameter("@1", System.Data.OleDb.OleDbType.Binary);
                 param.Value = aVal;
                 oComm.Parameters.Add(param);
                 if (oComm.Connection.State == ConnectionState.Closed)
                     oComm.Connection.Open();
                 m_RowsAffected = oComm.ExecuteNonQuery();
-                oComm.Connection.Close();
+                if (m_sqlTran == null)
+                    oComm.Connection.Close();
                 oComm = null;
                 param = null;
             }
@@ -2406,13 +2442,15 @@ namespace SolneNix.QuabeRex
 
                 // create and swwap the new OleDbParameter
                 OleDbCommand oComm = new OleDbCommand(sSQL, OleConnection);
+                oComm.Transaction = m_oleTran;
                 OleDbParameter param = new OleDbParameter("@data", System.Data.OleDb.OleDbType.Binary);
                 param.Value = aVal;
                 oComm.Parameters.Add(param);
                 if (oComm.Connection.State == ConnectionState.Closed)
                     oComm.Connection.Open();
                 m_RowsAffected = oComm.ExecuteNonQuery();
-                oComm.Connection.Close();
+                if (m_oleTran == null)
+                    oComm.Connection.Close();
                 oComm = null;
                 param = null;
             }
@@ -2643,7 +2681,7 @@ namespace SolneNix.QuabeRex
 
             DropTempTable(tempTableName);
 
-            bool successful = CreateTemporaryTable(dt, tempTableName, mappings.Values);
+            bool successful = CreateTemporaryTable(dt, tempTableName, mappings);
 
             if (!successful)
             {
@@ -2686,7 +2724,7 @@ namespace SolneNix.QuabeRex
 
             DropTempTable(tempTableName);
 
-            bool successful = CreateTemporaryTable(dt, tempTableName, mappings.Values);
+            bool successful = CreateTemporaryTable(dt, tempTableName, mappings);
 
             if (!successful)
             {
@@ -2722,7 +2760,7 @@ namespace SolneNix.QuabeRex
                 var uniqueColumnEquals = uniqueColumns.Select(x => destinationTable + "." + x + " = " + sourceTable + "." + x);
                 var whereList = string.Join(" AND ", uniqueColumnEquals);
 
-                var insertSql = "INSERT INTO " + destinationTable + " SELECT * FROM " + sourceTable + " WHERE NOT EXISTS (SELECT 1 FROM " + destinationTable + " WHERE " + whereList + ");";
+                var insertSql = "INSERT INTO " + destinationTable + " (" + string.Join(",", columns) + ") SELECT " + string.Join(",", columns) + " FROM " + sourceTable + " WHERE NOT EXISTS (SELECT 1 FROM " + destinationTable + " WHERE " + whereList + ");";
                 var updateSql = "UPDATE " + destinationTable + " SET " + columnsList + " FROM " + destinationTable + " INNER JOIN " + sourceTable + " ON (" + whereList + ");";
                 var sql = insertSql + "\n" + updateSql;
                 var successful = Execute_Statement(sql);
@@ -2763,6 +2801,17 @@ namespace SolneNix.QuabeRex
                 logFile?.Write(EventLogEntryType.Error, $"Error trying to create temp table {tempTableName}. Exception: {exc.InnerException}\nMEssage: {exc.Message}");
                 return false;
             }
+        }
+
+        private bool CreateTemporaryTable(DataTable dt, string tempTableName, IDictionary<string, string> mappings)
+        {
+            DataTable schema = new DataTable();
+            foreach (var mapping in mappings)
+            {
+                if (dt.Columns[mapping.Key] != null)
+                    schema.Columns.Add(mapping.Value, dt.Columns[mapping.Key].DataType);
+            }
+            return CreateTemporaryTable(schema, tempTableName, mappings.Values);
         }
 
         public static string FixSQLObjectName(string sName)
