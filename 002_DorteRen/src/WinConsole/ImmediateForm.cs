@@ -169,7 +169,7 @@ namespace DorteRen.WinConsole
         {
             try
             {
-                string fPath = DorteRen.Database.LDMS.GetLDMainPath() + @"MP_LOG\" + DorteRen.Utility.MPFile.RemoveBadChars(lblAction.Text) + @"-" + DateTime.Now.Year.ToString() + DateTime.Now.Month.ToString() + DateTime.Now.Day.ToString() + DateTime.Now.Hour.ToString() + DateTime.Now.Minute.ToString() + DateTime.Now.Second.ToString() + @".log";
+                string fPath = DorteRen.Database.LDMS.GetLDMainPath() + @"MP_LOG\" + DorteRen.Utility.MPFile.RemoveBadChars(lblAction.Text) + @"-" + DateTime.Now.ToString("yyyyMMddHHmmss") + @".log";
                 bool bAll = false;
                 if ( m_iComps == null || m_iComps.Length == 0 )
                     bAll = true;
@@ -189,6 +189,8 @@ namespace DorteRen.WinConsole
                         if ( this.m_Config != null )
                         {
                             this.AddToLog(LogFile.LOG_TYPE.BASE, DorteRen.Database.Properties.Resources.Starting_rule + m_Config.RuleName);
+                            if ( bAll )
+                                m_iComps = null;
                             int[] iComps = this.GetTargetedDevices();
 
                             if ( ( iComps == null || iComps.Length == 0 ) && this.m_Config.Product != LDPRODUCT.NCM && m_Config.Product != LDPRODUCT.All )
@@ -221,6 +223,13 @@ namespace DorteRen.WinConsole
                         }
                     }
                 }
+            }
+            catch ( System.Exception ex )
+            {
+                this.AddToLog(LogFile.LOG_TYPE.ERROR, "ImmediateForm.ExecuteConfig: Error encountered: " + ex.Message + " " + ex.StackTrace);
+            }
+            try
+            {
                 if (m_Close)
                 {
                     if (m_log != null)
@@ -228,7 +237,7 @@ namespace DorteRen.WinConsole
                     if (chkClose.Checked)
                     {
                         DorteRen.Utility.Registry.SetValue(Microsoft.Win32.RegistryHive.LocalMachine, m_Key, m_Value, (chkClose.Checked ? 1 : 0));
-                        this.Close();
+                        this.Invoke(new MethodInvoker(this.Close));
                     }
                     else
                         this.EnableItems(true);
