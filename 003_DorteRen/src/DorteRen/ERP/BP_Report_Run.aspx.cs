@@ -28,6 +28,7 @@ namespace DorteRen.ERP
 		private string[]			m_aGroup;
 		private string[]			m_aHeadersAdd;
 		private int					m_iSortCols = 0;		//How many columns are just for sorting.
+		private bool				m_bSortColsAdded = false;	//Order by columns already counted in m_iSortCols.
 		private int					m_iBeforeCountsColCount;
 
 		//Generic Variables
@@ -454,7 +455,7 @@ namespace DorteRen.ERP
 				}
 				string filePath = "";
 				string domain	= "";
-				if(System.Configuration.ConfigurationManager.AppSettings["ReportFileLocation"]!=null)
+				if(System.Configuration.ConfigurationManager.AppSettings["ReportUrlLocation"]!=null)
 					domain	= System.Configuration.ConfigurationManager.AppSettings["ReportUrlLocation"];
 				else
 				{
@@ -477,13 +478,14 @@ namespace DorteRen.ERP
 					for(int i=0; i<m_Dt.Rows.Count; i++)
 					{
 						DataRow dr = m_Dt.Rows[i];
-						GraphLinks += "links["+i.ToString()+"]= \"mp_report_run.aspx?cr="+cr.Text+"&Detail="+dr[0].ToString()+"&CoreServers="+m_sMultiCore+"\"\n";
+						GraphLinks += "links["+i.ToString()+"]= \"mp_report_run.aspx?cr="+HttpUtility.UrlEncode(cr.Text)+"&Detail="+HttpUtility.UrlEncode(dr[0].ToString())+"&CoreServers="+HttpUtility.UrlEncode(m_sMultiCore)+"\"\n";
 					}
 					Grid.DataSource = m_Dt;
 					Grid.DataBind();
 				}
 				else
 				{
+					m_sSaveFileName = System.IO.Path.GetFileName(m_sSaveFileName);
 					if(m_eOutputType == OUTPUT_TYPE.EXCEL)
 					{
 						string sFileName = filePath+m_sSaveFileName + ".xls";
@@ -613,10 +615,10 @@ namespace DorteRen.ERP
 				}
 				else
 				{
-					sSQL = sSQL.Replace("{LIST1}", " AND A0.Computer_Idn IN (SELECT Computer_Idn FROM SLM_ComputerGroupResolution WHERE SLM_ComputerGroup_Idn IN ("+m_List1+"))");
-					sSQL = sSQL.Replace("{LIST4}", " AND A.ComputerGroup_Idn IN ("+m_List1+") ");
+					sSQL = sSQL.Replace("{LIST1}", " AND A0.Computer_Idn IN (SELECT Computer_Idn FROM SLM_ComputerGroupResolution WHERE SLM_ComputerGroup_Idn IN ("+NumericList(m_List1)+"))");
+					sSQL = sSQL.Replace("{LIST4}", " AND A.ComputerGroup_Idn IN ("+NumericList(m_List1)+") ");
 					sSQL = sSQL.Replace("{LIST5}", "C.GroupName");
-					sSQL = sSQL.Replace("{LIST6}", " AND C.SLM_ComputerGroup_Idn IN ("+m_List1+") AND A0.Computer_Idn = D.Computer_Idn AND C.SLM_ComputerGroup_Idn = D.SLM_ComputerGroup_Idn ");
+					sSQL = sSQL.Replace("{LIST6}", " AND C.SLM_ComputerGroup_Idn IN ("+NumericList(m_List1)+") AND A0.Computer_Idn = D.Computer_Idn AND C.SLM_ComputerGroup_Idn = D.SLM_ComputerGroup_Idn ");
 					sSQL = sSQL.Replace("{LIST7}", "SLM_ComputerGroup C, SLM_ComputerGroupResolution D, ");
 				}
 				SingleDatabase dw = new SingleDatabase((string)Session["connectString"]);
@@ -692,6 +694,29 @@ namespace DorteRen.ERP
 			return dbTable;
 		}
 
+		private string NumericList(string sList)
+		{
+			string sOut = "";
+			if(sList==null) return sOut;
+			foreach(string sPart in sList.Split(",".ToCharArray()))
+			{
+				int iVal;
+				if(int.TryParse(sPart.Trim(), out iVal))
+					sOut += (sOut.Length>0 ? "," : "") + iVal.ToString();
+			}
+			return sOut;
+		}
+		private string SafeNumberOp(string sOp)
+		{
+			string s = (sOp==null) ? "" : sOp.Trim();
+			switch(s)
+			{
+				case "=": case "<": case ">": case "<=": case ">=": case "<>": case "!=":
+					return s;
+				default:
+					throw(new ArgumentException("Invalid number operator"));
+			}
+		}
 		private string BuildDeptSQL(string sql)
 		{
 			m_sFroms = HttpUtility.UrlDecode(m_sFroms);
@@ -858,6 +883,7 @@ namespace DorteRen.ERP
 				if(m_eOutputFormat == OUTPUT_FORMAT.TOTALS) bDisplayInGrid = true;
 				Report_Template itemT = new Report_Template(ListItemType.Item, dt.Columns[i].ColumnName, i, bDisplayInGrid);
 				itemT.MultiCore = m_sMultiCore;
+				itemT.AddMax = m_iSortCols;
 				itemT.AddCounts = xmlFile[0].AddTotals;
 				if(DisplayGraph())
 				{
@@ -1476,7 +1502,7 @@ namespace DorteRen.ERP
 					if(saSQL[i].IndexOf("LEFT OUTER JOIN CVDetectedV A2 ON A0.Computer_Idn = A2.Computer_Idn")>0 && saSQL[i].IndexOf("(SELECT COUNT( DISTINCT Vul_ID) FROM CVDetectedV")>0)
 					{
 						//Need to get the where and add it to the end of the ON
-						saSQL[i].Replace("LEFT OUTER JOIN CVDetectedV A2 ON A0.Computer_Idn = A2.Computer_Idn", "LEFT OUTER JOIN CVDetectedV A2 ON A0.Computer_Idn = A2.Computer_Idn AND "+saWhere[i].Substring(saWhere[i].IndexOf("WHERE")+"WHERE".Length));
+						saSQL[i] = saSQL[i].Replace("LEFT OUTER JOIN CVDetectedV A2 ON A0.Computer_Idn = A2.Computer_Idn", "LEFT OUTER JOIN CVDetectedV A2 ON A0.Computer_Idn = A2.Computer_Idn AND "+saWhere[i].Substring(saWhere[i].IndexOf("WHERE")+"WHERE".Length));
 						if(saSQL[i].IndexOf(" where ")>-1)saSQL[i] = saSQL[i].Replace(" where ",saWhere[i].Replace("A2.", "")+" AND ");
 					}
 					else if(saSQL[i].IndexOf(" WHERE ")>-1)
@@ -1522,10 +1548,11 @@ namespace DorteRen.ERP
 							{}
 							else
 							{
-								if(!m_bNoAddExtraHeaders)
+								if(!m_bNoAddExtraHeaders && !m_bSortColsAdded)
 								{
 									string [] s = Strings.Split(saOrderBy[i],",");
 									m_iSortCols+=s.Length;
+									m_bSortColsAdded = true;
 								}
 							}
 						}
@@ -1672,10 +1699,10 @@ namespace DorteRen.ERP
 				{
 					if(bOrderBy)
 						sSQL = sSQL.Substring(0,sSQL.IndexOf(" ORDER BY "))
-							+ " AND A1.OrderIdn " + NumberOp.Text + " (SELECT OrderIdn FROM "+soa.Table+" WHERE SortValue = '"+ NumberVal.Text.Replace("'", "''") +"') "
+							+ " AND A1.OrderIdn " + SafeNumberOp(NumberOp.Text) + " (SELECT OrderIdn FROM "+soa.Table+" WHERE SortValue = '"+ NumberVal.Text.Replace("'", "''") +"') "
 							+sSQL.Substring(sSQL.IndexOf(" ORDER BY "));
 					else
-						sSQL = sSQL + " AND A1.OrderIdn " + NumberOp.Text + " (SELECT OrderIdn FROM "+soa.Table+" WHERE SortValue = '"+ NumberVal.Text.Replace("'", "''") +"') ";
+						sSQL = sSQL + " AND A1.OrderIdn " + SafeNumberOp(NumberOp.Text) + " (SELECT OrderIdn FROM "+soa.Table+" WHERE SortValue = '"+ NumberVal.Text.Replace("'", "''") +"') ";
 				}
 			}
 			catch(Exception e)
@@ -2175,7 +2202,10 @@ namespace DorteRen.ERP
 					m_aGroup		= q.Group;
 					Query.Text		= iQueryID.ToString();
 				}
-				catch{}
+				catch(Exception ex)
+				{
+					throw(new ArgumentException("The Query value could not be loaded", ex));
+				}
 			}
 			
 			if(m_aHeaders==null) m_aHeaders = new List<ColumnElement>();
@@ -2284,7 +2314,7 @@ namespace DorteRen.ERP
 			{
 				if(!xmlFile[0].ShowSpecialSort)
 				{
-					string sSQL = xmlFile[0].NumberAttribute + " "+ NumberOp.Text + " \"" + NumberVal.Text.Replace("\"","\"\"") + "\"";
+					string sSQL = xmlFile[0].NumberAttribute + " "+ SafeNumberOp(NumberOp.Text) + " \"" + NumberVal.Text.Replace("\"","\"\"") + "\"";
 					if(m_sWhere!=null && m_sWhere.Length>0)
 						m_sWhere = m_sWhere + " AND " + sSQL;
 					else
@@ -2424,24 +2454,24 @@ namespace DorteRen.ERP
 
 		private string BuildPostVals()
 		{
-			return 	"<input type=hidden name=cr value=\"" + cr.Text + "\">" +
-				"<input type=hidden name=filename value=\"" + filename.Text + "\">" +
-				"<input type=hidden name=outputType value=\"" + outputType.Text + "\">" +
-				"<input type=hidden name=outputFormat value=\"" + outputFormat.Text + "\">" +
-				"<input type=hidden name=Emails value=\"" + Emails.Text + "\">" +
-				"<input type=hidden name=EmailFile value=\"" + EmailFile.Text + "\">" +
-				"<input type=hidden name=ShowAll value=\"" + ShowAll.Text + "\">" +
-				"<input type=hidden name=ReportNum value=\"" + ReportNum.Text + "\">" +
-			  "<input type=hidden name=SELECT value=\"" + SELECT.Text + "\">" + 
-			  "<input type=hidden name=FROM value=\"" + FROM.Text + "\">" +
-			  "<input type=hidden name=WHERE value=\"" + WHERE.Text + "\">" +  
-				"<input type=hidden name=ORDERBY value=\"" + ORDERBY.Text + "\">" +
-				"<input type=hidden name=HEADERS value=\"" + HEADERS.Text + "\">" +
-				"<input type=hidden name=TableAlias value=\"" + TableAlias.Text + "\">" +
-				"<input type=hidden name=TableName value=\"" + TableName.Text + "\">" +
+			return 	"<input type=hidden name=cr value=\"" + HttpUtility.HtmlAttributeEncode(cr.Text) + "\">" +
+				"<input type=hidden name=filename value=\"" + HttpUtility.HtmlAttributeEncode(filename.Text) + "\">" +
+				"<input type=hidden name=outputType value=\"" + HttpUtility.HtmlAttributeEncode(outputType.Text) + "\">" +
+				"<input type=hidden name=outputFormat value=\"" + HttpUtility.HtmlAttributeEncode(outputFormat.Text) + "\">" +
+				"<input type=hidden name=Emails value=\"" + HttpUtility.HtmlAttributeEncode(Emails.Text) + "\">" +
+				"<input type=hidden name=EmailFile value=\"" + HttpUtility.HtmlAttributeEncode(EmailFile.Text) + "\">" +
+				"<input type=hidden name=ShowAll value=\"" + HttpUtility.HtmlAttributeEncode(ShowAll.Text) + "\">" +
+				"<input type=hidden name=ReportNum value=\"" + HttpUtility.HtmlAttributeEncode(ReportNum.Text) + "\">" +
+			  "<input type=hidden name=SELECT value=\"" + HttpUtility.HtmlAttributeEncode(SELECT.Text) + "\">" + 
+			  "<input type=hidden name=FROM value=\"" + HttpUtility.HtmlAttributeEncode(FROM.Text) + "\">" +
+			  "<input type=hidden name=WHERE value=\"" + HttpUtility.HtmlAttributeEncode(WHERE.Text) + "\">" +  
+				"<input type=hidden name=ORDERBY value=\"" + HttpUtility.HtmlAttributeEncode(ORDERBY.Text) + "\">" +
+				"<input type=hidden name=HEADERS value=\"" + HttpUtility.HtmlAttributeEncode(HEADERS.Text) + "\">" +
+				"<input type=hidden name=TableAlias value=\"" + HttpUtility.HtmlAttributeEncode(TableAlias.Text) + "\">" +
+				"<input type=hidden name=TableName value=\"" + HttpUtility.HtmlAttributeEncode(TableName.Text) + "\">" +
  			 "<input type=hidden name=URL value=\"" + Server.UrlEncode(this.Page.Page.Request.Url.AbsoluteUri) + "\">" +
-				"<input type=hidden name=Query value=\"" + Query.Text + "\">" +
-				"<input type=hidden name=ReportType value=\"" + ReportType.Text + "\">";
+				"<input type=hidden name=Query value=\"" + HttpUtility.HtmlAttributeEncode(Query.Text) + "\">" +
+				"<input type=hidden name=ReportType value=\"" + HttpUtility.HtmlAttributeEncode(ReportType.Text) + "\">";
 		}
 		private void ScheduleMe_Click(object sender, System.EventArgs e)
 		{
@@ -2463,8 +2493,8 @@ namespace DorteRen.ERP
 		private void CreateGroup_Click(object sender, System.EventArgs e)
 		{
 			this.Response.Write("<HTML><BODY><form name=xfer id=xfer method=post action=CreateGroup.aspx target=\"_blank\">" +
-				"\t<input type=hidden name=ReportName value=\"" +  m_sReportTitle +"\">" +
-        "\t<input type=hidden name=Computers value=\"" +  Computers.Text +"\"></form><script>xfer.submit();</script></BODY></HTML>");
+				"\t<input type=hidden name=ReportName value=\"" +  HttpUtility.HtmlAttributeEncode(m_sReportTitle) +"\">" +
+        "\t<input type=hidden name=Computers value=\"" +  HttpUtility.HtmlAttributeEncode(Computers.Text) +"\"></form><script>xfer.submit();</script></BODY></HTML>");
 		}
 	}
 }
