@@ -26,7 +26,7 @@ namespace DorteRen.ERP
     {
         private ListItemType templateType;
         private int m_iColNum;
-        private static int m_iColAddMax;
+        private int m_iColAddMax;
         private DataSetHelper m_DSHelp;
         public string[] LegendKey = new string[12];
 
@@ -220,7 +220,7 @@ namespace DorteRen.ERP
             }
         }
 
-        static private int m_iLegendIndex = 0;
+        private int m_iLegendIndex = 0;
         private void TemplateControl_DataBinding(object sender, EventArgs e)
         {
             LegendKey[0] = "key_dkred.gif";
@@ -285,7 +285,7 @@ namespace DorteRen.ERP
             }
             if ( m_bDetail )
             {
-                l.Text          = "<a href=\"mp_report_run.aspx?cr=" + m_sCR  + "&Detail=" + HttpUtility.UrlEncode(dr.ItemArray.GetValue(m_iDetailCol).ToString()) + "&CoreServers=" + m_sMultiCore + "\" style=\"text-decoration:none;\">" + l.Text + "</a>";
+                l.Text          = "<a href=\"mp_report_run.aspx?cr=" + HttpUtility.UrlEncode(m_sCR)  + "&Detail=" + HttpUtility.UrlEncode(dr.ItemArray.GetValue(m_iDetailCol).ToString()) + "&CoreServers=" + HttpUtility.UrlEncode(m_sMultiCore) + "\" style=\"text-decoration:none;\">" + l.Text + "</a>";
 
                 // display legend
                 if ( m_iColNum == 0 )
@@ -627,9 +627,10 @@ namespace DorteRen.ERP
                 {
                     if (xmlFile[0].NoDAL)
                     {
-                        if (sWhere.Length > 0)
+                        string pickWhere = ReportAttrPickerCtl1.GetWhere();
+                        if (sWhere.Length > 0 && pickWhere.Length > 0)
                             sWhere += " AND ";
-                        sWhere += ReportAttrPickerCtl1.GetWhere();
+                        sWhere += pickWhere;
                     }
 
                     if (xmlFile[0].ReportPicker3)
@@ -862,7 +863,7 @@ namespace DorteRen.ERP
         private void Page_Load(object sender, System.EventArgs e)
         {
             if (Request.QueryString["cr"] != null)
-                Response.Redirect(String.Format("Report_Wrapper2.aspx?cr={0}", Request.QueryString["cr"]));
+                Response.Redirect(String.Format("Report_Wrapper2.aspx?cr={0}", HttpUtility.UrlEncode(Request.QueryString["cr"])));
         }
         #region Web Form Designer generated code
         override protected void OnInit(EventArgs e)
