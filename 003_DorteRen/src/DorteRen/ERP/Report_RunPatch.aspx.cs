@@ -298,12 +298,15 @@ namespace DorteRen.ERP
 			{
 				m_Ds = new DataSet();
 				m_Ds.Tables.Add(m_Dt);
-				m_Ds.Tables.Add(LoadChildData());
+				m_Ds.Tables.Add(LoadChildData() ?? new DataTable());
 
-				DataColumn parentColumn = m_Ds.Tables[0].Columns["Vul_ID"];
-				DataColumn childColumn = m_Ds.Tables[1].Columns["Vul_ID"];
-				DataRelation relation = new DataRelation("MasterChild", parentColumn, childColumn, false);
-				m_Ds.Relations.Add(relation);
+				DataColumn parentColumn = m_Ds.Tables[0].Columns["Vulnerability ID"];
+				DataColumn childColumn = m_Ds.Tables[1].Columns["Vulnerability ID"];
+				if(parentColumn!=null && childColumn!=null)
+				{
+					DataRelation relation = new DataRelation("MasterChild", parentColumn, childColumn, false);
+					m_Ds.Relations.Add(relation);
+				}
 
 				Grid.DataSource = m_Ds;
 				Grid.DataBind();
@@ -650,6 +653,8 @@ namespace DorteRen.ERP
 				m_Dt.TableName="Master";
 				m_Ds.Tables.Add(m_Dt.Copy());
 				System.Data.DataTable dt = LoadChildData();
+				if(dt==null)
+					dt = new System.Data.DataTable();
 				dt.TableName="Details";
 				m_Ds.Tables.Add(dt.Copy());
 				System.Data.DataColumn parentColumn=m_Ds.Tables[ 0 ].Columns[ "Vulnerability ID" ];
@@ -661,7 +666,7 @@ namespace DorteRen.ERP
 				}
 				string sSaveDirectory="";
 				string sURLDirectory="";
-				if(ConfigurationManager.AppSettings["ReportFileLocation"]!=null)
+				if(ConfigurationManager.AppSettings["ReportUrlLocation"]!=null)
 					sURLDirectory=ConfigurationManager.AppSettings["ReportUrlLocation"];
 				else
 				{
@@ -677,6 +682,7 @@ namespace DorteRen.ERP
 				
 				LogFile l = new LogFile(Server.MapPath("files/error.log"));
 
+				m_sSaveFileName = System.IO.Path.GetFileName(m_sSaveFileName);
 				if (DisplayGraph())
 				{
 					CreateCountsTable("Counts", m_Dt);
@@ -684,9 +690,9 @@ namespace DorteRen.ERP
 					{
 						DataRow dr = m_Dt.Rows[i];
 						GraphLinks +=	"links[" + i.ToString() 
-										+ "]= \"mp_report_run.aspx?cr=" + cr.Text
-										+ "&Detail=" + dr[0].ToString()
-										+ "&CoreServers=" + m_sMultiCore
+										+ "]= \"mp_report_run.aspx?cr=" + HttpUtility.UrlEncode(cr.Text)
+										+ "&Detail=" + HttpUtility.UrlEncode(dr[0].ToString())
+										+ "&CoreServers=" + HttpUtility.UrlEncode(m_sMultiCore)
 										+ "\"\n";
 					}
 					Grid.DataSource = m_Dt;
@@ -915,6 +921,7 @@ Get the <a href=""" + sURLDirectory + m_sSaveFileName + ".csv\">CSV file</a></BO
 					bTotals = true;
 				Report_TemplatePatch p = new Report_TemplatePatch(ListItemType.Item,dt.Columns[i].ColumnName, i, bTotals);
 				p.MultiCore = m_sMultiCore;
+				p.AddMax = m_iSortCols;
 				p.AddCounts = (bool)xmlFile[0]?.AddTotals;
 				if(DisplayGraph())
 				{
@@ -1828,7 +1835,7 @@ Get the <a href=""" + sURLDirectory + m_sSaveFileName + ".csv\">CSV file</a></BO
 			//if we are restricting by OrderIdn, do it on the current orderidn = the underlying tables orderidn
 			try
 			{
-				if(NumberVal.Text.Length>0)
+				if(NumberVal.Text.Length>0 && Regex.IsMatch(NumberOp.Text.Trim(), "^(=|<>|!=|<=|>=|<|>)$"))
 				{
 					if(bOrderBy)
 						sSQL = sSQL.Substring(0,sSQL.IndexOf(" ORDER BY ")) + " AND A1.OrderIdn "  + NumberOp.Text + " (SELECT OrderIdn FROM " + soa.Table + " WHERE SortValue = '" + NumberVal.Text.Replace("'", "''") + "') " + sSQL.Substring(sSQL.IndexOf(" ORDER BY "));
@@ -2389,7 +2396,7 @@ Get the <a href=""" + sURLDirectory + m_sSaveFileName + ".csv\">CSV file</a></BO
 			outputType.Text= soutputType;
 
 			Emails.Text = m_sEmails;
-			EmailFile.Text = soutputType;
+			EmailFile.Text = semailFile;
 			if(!xmlFile[0].DisplayTotals)
 				sShowAll = "YES";
 			ShowAll.Text = sShowAll;
@@ -2457,6 +2464,8 @@ Get the <a href=""" + sURLDirectory + m_sSaveFileName + ".csv\">CSV file</a></BO
 			{
 				if(!xmlFile[0].ShowSpecialSort)
 				{
+					if(!Regex.IsMatch(NumberOp.Text.Trim(), "^(=|<>|!=|<=|>=|<|>)$"))
+						throw(new ArgumentException("Invalid number operator"));
 					s=xmlFile[0].NumberAttribute + " " + NumberOp.Text + @" """ + NumberVal.Text + @"""";
 					if(m_sWhere!=null && m_sWhere.Length>0)
 						m_sWhere=m_sWhere + " AND " + s;
@@ -2598,24 +2607,24 @@ Get the <a href=""" + sURLDirectory + m_sSaveFileName + ".csv\">CSV file</a></BO
 
 		private string BuildPostVals()
 		{
-			return "<input type=hidden name=cr value=\"" + cr.Text +
-				"\"><input type=hidden name=filename value=\"" + filename.Text + 
-				"\"><input type=hidden name=outputType value=\"" + outputType.Text + 
-				"\"><input type=hidden name=outputFormat value=\"" + outputFormat.Text + 
-				"\"><input type=hidden name=Emails value=\"" + Emails.Text + 
-				"\"><input type=hidden name=EmailFile value=\"" + EmailFile.Text + 
-				"\"><input type=hidden name=ShowAll value=\"" + ShowAll.Text + 
-				"\"><input type=hidden name=ReportNum value=\"" + ReportNum.Text + 
-				"\"><input type=hidden name=SELECT value=\"" + SELECT.Text +
-				"\"><input type=hidden name=FROM value=\"" + FROM.Text +
-				"\"><input type=hidden name=WHERE value=\"" + WHERE.Text +
-				"\"><input type=hidden name=ORDERBY value=\"" + ORDERBY.Text +
-				"\"><input type=hidden name=HEADERS value=\"" + HEADERS.Text +
-				"\"><input type=hidden name=TableAlias value=\"" + TableAlias.Text +
-				"\"><input type=hidden name=TableName value=\"" + TableName.Text +
+			return "<input type=hidden name=cr value=\"" + HttpUtility.HtmlAttributeEncode(cr.Text) +
+				"\"><input type=hidden name=filename value=\"" + HttpUtility.HtmlAttributeEncode(filename.Text) + 
+				"\"><input type=hidden name=outputType value=\"" + HttpUtility.HtmlAttributeEncode(outputType.Text) + 
+				"\"><input type=hidden name=outputFormat value=\"" + HttpUtility.HtmlAttributeEncode(outputFormat.Text) + 
+				"\"><input type=hidden name=Emails value=\"" + HttpUtility.HtmlAttributeEncode(Emails.Text) + 
+				"\"><input type=hidden name=EmailFile value=\"" + HttpUtility.HtmlAttributeEncode(EmailFile.Text) + 
+				"\"><input type=hidden name=ShowAll value=\"" + HttpUtility.HtmlAttributeEncode(ShowAll.Text) + 
+				"\"><input type=hidden name=ReportNum value=\"" + HttpUtility.HtmlAttributeEncode(ReportNum.Text) + 
+				"\"><input type=hidden name=SELECT value=\"" + HttpUtility.HtmlAttributeEncode(SELECT.Text) +
+				"\"><input type=hidden name=FROM value=\"" + HttpUtility.HtmlAttributeEncode(FROM.Text) +
+				"\"><input type=hidden name=WHERE value=\"" + HttpUtility.HtmlAttributeEncode(WHERE.Text) +
+				"\"><input type=hidden name=ORDERBY value=\"" + HttpUtility.HtmlAttributeEncode(ORDERBY.Text) +
+				"\"><input type=hidden name=HEADERS value=\"" + HttpUtility.HtmlAttributeEncode(HEADERS.Text) +
+				"\"><input type=hidden name=TableAlias value=\"" + HttpUtility.HtmlAttributeEncode(TableAlias.Text) +
+				"\"><input type=hidden name=TableName value=\"" + HttpUtility.HtmlAttributeEncode(TableName.Text) +
 				"\"><input type=hidden name=URL value=\"" + HttpUtility.UrlEncode(Page.Page.Request.Url.AbsoluteUri) +
-				"\"><input type=hidden name=Query value=\"" + Query.Text +
-				"\"><input type=hidden name=ReportType value=\"" + ReportType.Text + "\">";
+				"\"><input type=hidden name=Query value=\"" + HttpUtility.HtmlAttributeEncode(Query.Text) +
+				"\"><input type=hidden name=ReportType value=\"" + HttpUtility.HtmlAttributeEncode(ReportType.Text) + "\">";
 			}
 
 		private void ScheduleMe_Click(object sender, System.EventArgs e)
@@ -2643,8 +2652,8 @@ Get the <a href=""" + sURLDirectory + m_sSaveFileName + ".csv\">CSV file</a></BO
 			string sSubmitTo = "CreateGroup.aspx";
 			Response.Write("<HTML><BODY>");
 			Response.Write("<form name=xfer id=xfer method=post action=" + sSubmitTo + " target=\"_blank\">");
-			Response.Write("\t<input type=hidden name=ReportName value=\"" + m_sReportTitle + "\">");
-			Response.Write("\t<input type=hidden name=Computers value=\"" + Computers.Text + "\">");
+			Response.Write("\t<input type=hidden name=ReportName value=\"" + HttpUtility.HtmlAttributeEncode(m_sReportTitle) + "\">");
+			Response.Write("\t<input type=hidden name=Computers value=\"" + HttpUtility.HtmlAttributeEncode(Computers.Text) + "\">");
 			Response.Write("</form><script>xfer.submit();</script></BODY></HTML>");
 		}
 	}
