@@ -113,7 +113,7 @@ namespace DorteRen.ERP
         private ListItemType templateType;
 
         private int m_iColNum;
-        private static int m_iColAddMax;
+        private int m_iColAddMax;
 
         private SolneNix.QuabeRex.DataSetHelper m_DSHelp;
 
@@ -204,7 +204,7 @@ namespace DorteRen.ERP
 
         #region Template Control event handler
 
-        private static int x;
+        private int x;
 
         private void TemplateControl_DataBinding(object sender, EventArgs e)
         {
