@@ -64,7 +64,7 @@ namespace DorteRen.Web
 					}
 				}
             
-			} catch {}
+			} catch { throw; }
 			return reportXML.InnerXml;
 		}
 
@@ -76,7 +76,7 @@ namespace DorteRen.Web
 			try {
 				GetConnection();
 
-				string tempFilename = "DashboardTemp";
+				string tempFilename = "DashboardTemp" + Guid.NewGuid().ToString("N");
 
 				// Direkt aufrufen
 				ReportSDatabase rsd = new ReportSDatabase(connectionString);
@@ -116,6 +116,7 @@ namespace DorteRen.Web
 					request.Method = "GET";
 					request.Timeout = -1;
 					response = (HttpWebResponse)request.GetResponse();
+					try {
 
 
 					if (response.StatusCode == HttpStatusCode.OK) {
@@ -129,11 +130,13 @@ namespace DorteRen.Web
 							StreamReader sr = new StreamReader(path);
 							result = sr.ReadToEnd();
 							sr.Close();
+							File.Delete(path);
 						}
 					}
+					} finally { response.Close(); }
 				}
             
-			} catch {}
+			} catch { throw; }
 
 			return result;
 		}
@@ -152,7 +155,7 @@ namespace DorteRen.Web
 					OleDbDataReader rs = cmd.ExecuteReader();
 					while (rs.Read()) {
 						if (result.Length > 0) result += "~";
-						result += string.Format("{0}|{1}", rs[0].ToString(), int.Parse(rs[1].ToString()));
+						result += string.Format("{0}|{1}", rs[0].ToString(), Convert.ToInt32(rs[1]));
 					}
 				}
 			} catch {}
@@ -176,7 +179,7 @@ namespace DorteRen.Web
 					OleDbDataReader rs = cmd.ExecuteReader();
 					while (rs.Read()) {
 						description = rs[0].ToString();
-						percent = int.Parse(rs[1].ToString());
+						percent = Convert.ToInt32(rs[1]);
 
 						result += string.Format("{0}{1}~{2}", split, description, percent);
 						if (split.Length == 0) split = "|";
@@ -227,17 +230,18 @@ namespace DorteRen.Web
 					OleDbDataReader rs = cmd.ExecuteReader();
 					while (rs.Read()) {
 						desc = rs[0].ToString();
-						percent = int.Parse(rs[1].ToString());
+						percent = Convert.ToInt32(rs[1]);
 						break;
 					}
 				}
-			} catch {}
+			} catch { throw; }
 
 			GasGauge gg = new GasGauge(criticalPercent, warningPercent, safePercent);
 			Bitmap result = gg.DrawImage(gaugeWidth, gaugeHeight, percent, desc);
 
 			System.IO.MemoryStream ms = new System.IO.MemoryStream();
 			result.Save(ms, ImageFormat.Png);
+			result.Dispose();
 			return ms.ToArray();
 		}
 
@@ -263,8 +267,9 @@ namespace DorteRen.Web
 					cn.Open();
 					OleDbDataReader rs = cmd.ExecuteReader();
 					while (rs.Read()) {
+						decimal value = decimal.Parse(rs[1].ToString());
 						descs.Add(rs[0].ToString());
-						values.Add(decimal.Parse(rs[1].ToString()));
+						values.Add(value);
 					}
 				}
 			} catch {}
@@ -274,6 +279,7 @@ namespace DorteRen.Web
 
 			System.IO.MemoryStream ms = new System.IO.MemoryStream();
 			result.Save(ms, ImageFormat.Png);
+			result.Dispose();
 			return ms.ToArray();
 		}
 
@@ -366,6 +372,7 @@ namespace DorteRen.Web
 							dataPoint.Y = double.Parse(rs[1].ToString());
 							currentLine.DataPoints.Add(dataPoint);
 						}
+						rs.Close();
 						lc.LineSegments.Add(currentLine);
 					}
 				}
@@ -375,6 +382,7 @@ namespace DorteRen.Web
 
 			System.IO.MemoryStream ms = new System.IO.MemoryStream();
 			result.Save(ms, ImageFormat.Png);
+			result.Dispose();
 			return ms.ToArray();
 		}
 
