@@ -41,7 +41,7 @@ namespace DorteRen.Web
 		// desc is text description "text"
 		public Bitmap DrawImage(int imageWidth, int imageHeight, int percent, string description) {
 
-            if (SafePercent < CriticalPercent) reverseColors = true;
+            reverseColors = SafePercent < CriticalPercent;
 
 			Color basecolor = Color.Transparent;
 			Rectangle rctWorking = new Rectangle(0, 0, workingWidth, workingHeight);
@@ -96,7 +96,7 @@ namespace DorteRen.Web
  					w = scaler2; // dimensions of first rectangle
 
 					if (percent < i) {
-						w = (100 - (i - percent)) * w / 100;
+						w = (scaler3 - (i - percent)) * w / scaler3;
 						i = percent;
 					}
 
@@ -107,13 +107,14 @@ namespace DorteRen.Web
 					Rectangle rctSquare1 = new Rectangle(ex, 10, w, workingHeight - 20);
 					LinearGradientBrush bTest1 = new LinearGradientBrush(rctSquare1, colorStart, cEnd, 0f);
 					grpImage.FillRectangle(bTest1, rctSquare1);
+					bTest1.Dispose();
 
 					if (percent > i) {
                         // the second rectangle of the gas gage
 						i += scaler3;
 						ex = 30 + scaler2; 
 						if (percent < i) {
-							w = (100 - (i - percent)) * w / 100;
+							w = (scaler3 - (i - percent)) * w / scaler3;
 							i = percent;
 						}
 						colorStart = cEnd;
@@ -122,13 +123,14 @@ namespace DorteRen.Web
 						Rectangle rctSquare2 = new Rectangle(ex, 10, w, workingHeight - 20);
 						LinearGradientBrush bTest2 = new LinearGradientBrush(rctSquare2, colorStart, cEnd, 0f);
 						grpImage.FillRectangle(bTest2, rctSquare2);
+						bTest2.Dispose();
 
 						if (percent > i) {
                             // the third rectangle of the gas gage
 							ex = 30 + 2 * scaler2; 
 							i += scaler3;
 							if (percent < i) {
-								w = (100 - (i - percent)) * w / 100;
+								w = (scaler3 - (i - percent)) * w / scaler3;
 								i = percent;
 							}
 							colorStart = cEnd;
@@ -137,6 +139,7 @@ namespace DorteRen.Web
 							Rectangle rctSquare3 = new Rectangle(ex, 10, w, workingHeight - 20);
 							LinearGradientBrush bTest3 = new LinearGradientBrush(rctSquare3, colorStart, cEnd, 0f);
 							grpImage.FillRectangle(bTest3, rctSquare3);
+							bTest3.Dispose();
 
 							if (percent == 100) {  // fill right length with right half of first cirlce
 								ex = workingWidth  - 40;
@@ -145,11 +148,13 @@ namespace DorteRen.Web
 								cEnd = reverseColors ? Color.FromArgb(AlphaChannel, 0xff, 0, 0) : Color.FromArgb(AlphaChannel, 0, 0xff, 0);
 								Rectangle rectGradient1 = new Rectangle(ex, 10, w, workingHeight - 20);
 								LinearGradientBrush brushGradient1 = new LinearGradientBrush(rectGradient1, colorStart, cEnd, 0f);
-								grpImage.FillEllipse(brushGradient, rctRightEllipse);
+								grpImage.FillEllipse(brushGradient1, rctRightEllipse);
+								brushGradient1.Dispose();
 							}
 						}
 					}
 				}
+				brushGradient.Dispose();
 			}
 			// End background image drawing..
 
@@ -168,11 +173,20 @@ namespace DorteRen.Web
             //DPD-01003 use Arial font to get US fonts
 			Font font = new Font("Arial", 11); 
 			grpImage.DrawString(description, font, sb, workingWidth / 2, workingHeight / 2, sf);
-
-			if (workingWidth != imageWidth)
-				bmpImage = ResizeImage(bmpImage, imageWidth, imageHeight);
-
+			font.Dispose();
+			sb.Dispose();
+			sf.Dispose();
+			bduotone.Dispose();
+			pBorder.Dispose();
+			p.Dispose();
 			grpImage.Dispose();
+
+			if (workingWidth != imageWidth) {
+				Bitmap original = bmpImage;
+				bmpImage = ResizeImage(original, imageWidth, imageHeight);
+				original.Dispose();
+			}
+
 			return bmpImage;
 		}
 
@@ -185,6 +199,7 @@ namespace DorteRen.Web
 			if (!File.Exists(path)) {
 				Bitmap bmpImage = DrawImage(imageWidth, imageHeight, percent, "");
 				bmpImage.Save(path);
+				bmpImage.Dispose();
 			}
 
 			return string.Format("{0}{1}{2}", relativePath, shortGuid, ".png");
