@@ -113,12 +113,17 @@ namespace DorteRen.Web
                                             OleDbDataReader dr = cmd.ExecuteReader();
                                             while (dr.Read())
                                             {
+                                                decimal barValue = decimal.Parse(dr[1].ToString());
                                                 barNames.Add(dr[0].ToString());
-                                                barValues.Add(decimal.Parse(dr[1].ToString()));
+                                                barValues.Add(barValue);
                                             }
                                         }
                                     }
-                                    catch { }
+                                    catch (Exception ex)
+                                    {
+                                        Trace.Warn("Dashboard", "Report data could not be loaded: " + reportName, ex);
+                                        boxContents.Append("<div>Some data for this report could not be loaded.</div>");
+                                    }
                                 }
                             }
 
@@ -176,7 +181,11 @@ namespace DorteRen.Web
                                             }
                                         }
                                     }
-                                    catch { }
+                                    catch (Exception ex)
+                                    {
+                                        Trace.Warn("Dashboard", "Report data could not be loaded: " + reportName, ex);
+                                        boxContents.Append("<div>Some data for this report could not be loaded.</div>");
+                                    }
                                 }
                             }
 
@@ -283,7 +292,7 @@ namespace DorteRen.Web
                     OleDbCommand cmd = new OleDbCommand(sql, conn);
                     cmd.CommandTimeout = Int32.MaxValue;
                     conn.Open();
-                    returnValue = (int)cmd.ExecuteScalar();
+                    returnValue = Convert.ToInt32(cmd.ExecuteScalar());
                 }
             }
             catch { }
