@@ -45,12 +45,15 @@ namespace DorteRen.Web
             Graphics g = Graphics.FromImage(gaugeImage);
             Pen transparentPen = new Pen(Color.Transparent);
             g.DrawRectangle(transparentPen, gaugeRect);
+            transparentPen.Dispose();
 
             Bitmap backgroundImage = new Bitmap(HttpContext.Current.Server.MapPath("images/Background.png"));
             g.DrawImage(backgroundImage, new Rectangle(0, 0, backgroundImage.Width, backgroundImage.Height));
+            backgroundImage.Dispose();
 
             Pen backgroundArc = new Pen(Color.FromArgb(AlphaChannel, 0, 0, 0), 18);
             g.DrawArc(backgroundArc, 40, 40, 176, 176, -241, 302);
+            backgroundArc.Dispose();
 
             Color startPoint = reverseColors ? Color.FromArgb(AlphaChannel, 0, 255, 0) : Color.FromArgb(AlphaChannel, 255, 0, 0);
             Color endPoint = EndPointColor(20);
@@ -58,38 +61,51 @@ namespace DorteRen.Web
             LinearGradientBrush gaugeBrush1 = new LinearGradientBrush(new Point(90, 210), new Point(40, 120), startPoint, endPoint);
             Pen gaugeSegment1 = new Pen(gaugeBrush1, 16);
             g.DrawArc(gaugeSegment1, 40, 40, 176, 176, -240, 61);
+            gaugeSegment1.Dispose();
+            gaugeBrush1.Dispose();
 
             startPoint = endPoint;
             endPoint = EndPointColor(40);
             LinearGradientBrush gaugeBrush2 = new LinearGradientBrush(new Point(40, 140), new Point(90, 50), startPoint, endPoint);
             Pen gaugeSegment2 = new Pen(gaugeBrush2, 16);
             g.DrawArc(gaugeSegment2, 40, 40, 176, 176, -180, 61);
+            gaugeSegment2.Dispose();
+            gaugeBrush2.Dispose();
 
             startPoint = endPoint;
             endPoint = EndPointColor(60);
             LinearGradientBrush gaugeBrush3 = new LinearGradientBrush(new Point(78, 58), new Point(180, 56), startPoint, endPoint);
             Pen gaugeSegment3 = new Pen(gaugeBrush3, 16);
             g.DrawArc(gaugeSegment3, 40, 40, 176, 176, -120, 61);
+            gaugeSegment3.Dispose();
+            gaugeBrush3.Dispose();
 
             startPoint = endPoint;
             endPoint = EndPointColor(80);
             LinearGradientBrush gaugeBrush4 = new LinearGradientBrush(new Point(164, 48), new Point(218, 136), startPoint, endPoint);
             Pen gaugeSegment4 = new Pen(gaugeBrush4, 16);
             g.DrawArc(gaugeSegment4, 40, 40, 176, 176, -60, 61);
+            gaugeSegment4.Dispose();
+            gaugeBrush4.Dispose();
 
             startPoint = endPoint;
             endPoint = reverseColors ? Color.FromArgb(AlphaChannel, 255, 0, 0) : Color.FromArgb(AlphaChannel, 0, 255, 0);
             LinearGradientBrush gaugeBrush5 = new LinearGradientBrush(new Point(216, 120), new Point(168, 210), startPoint, endPoint);
             Pen gaugeSegment5 = new Pen(gaugeBrush5, 16);
             g.DrawArc(gaugeSegment5, 40, 40, 176, 176, 0, 60);
+            gaugeSegment5.Dispose();
+            gaugeBrush5.Dispose();
 
             Bitmap needleImage = new Bitmap(HttpContext.Current.Server.MapPath("images/Needle.png"));
             if (percent > 0)
             {
                 float needleAngle = (percent * 300f) / 100;
-                needleImage = RotateImage(needleImage, needleAngle);
+                Bitmap rotatedNeedle = RotateImage(needleImage, needleAngle);
+                needleImage.Dispose();
+                needleImage = rotatedNeedle;
             }
             g.DrawImage(needleImage, new Rectangle(0, 0, needleImage.Width, needleImage.Height));
+            needleImage.Dispose();
 
             if (description.Length > 0)
             {
@@ -100,12 +116,18 @@ namespace DorteRen.Web
                 SolidBrush textBrush = new SolidBrush(Color.Black);
                 Font textFont = new Font("Arial", 11);
                 g.DrawString(description, textFont, textBrush, (128.0F), 190.0F, format);
+                textFont.Dispose();
+                textBrush.Dispose();
+                format.Dispose();
             }
 
+            Bitmap fullImage = gaugeImage;
             if (workingWidth != imageWidth)
                 gaugeImage = ResizeImage(gaugeImage, imageWidth, imageHeight);
 
             g.Dispose();
+            if (gaugeImage != fullImage)
+                fullImage.Dispose();
             return gaugeImage;
         }
 
@@ -121,6 +143,7 @@ namespace DorteRen.Web
             {
                 Bitmap image = DrawImage(imageWidth, imageHeight, percent, "");
                 image.Save(imagePath);
+                image.Dispose();
             }
 
             return string.Format("{0}{1}{2}", requestPath, uniqueID, ".png");
