@@ -70,6 +70,11 @@ namespace DorteRen.Web
 
         private void Groups_SelectedIndexChanged(object sender, System.EventArgs e)
         {
+            if (Groups.SelectedValue.Trim().Length == 0)
+            {
+                Products.Items.Clear();
+                return;
+            }
             ProductGroup group = m_sc.GetProductGroup(Convert.ToInt32(Groups.SelectedValue));
             Products.Items.Clear();
             if (group.Products != null)
