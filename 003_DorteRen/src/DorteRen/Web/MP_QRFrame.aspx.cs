@@ -10,7 +10,7 @@ namespace DorteRen.Web
     {
         private void Page_Load(object sender, System.EventArgs e)
         {
-            if (Request.QueryString["cr"] != null) Response.Redirect($"MP_QRWrapper.aspx?cr={Request.QueryString["cr"]}");
+            if (Request.QueryString["cr"] != null) Response.Redirect($"MP_QRWrapper.aspx?cr={HttpUtility.UrlEncode(Request.QueryString["cr"])}");
         }
 
         #region Web Form Designer generated code
