@@ -81,6 +81,9 @@ namespace DorteRen.Web
             catch (Exception xcpt)
             {
                 string sErrorMessage = xcpt.Message;
+                Information.Text = System.Web.HttpUtility.HtmlEncode(sErrorMessage);
+                Information.Visible = true;
+                return;
             }
             if (xmlFile[0].LSITable.Length == 0)
             {
@@ -184,7 +187,7 @@ namespace DorteRen.Web
 
         private string BuildPostVals()
         {
-            string sBaseURL = this.Page.Page.Request.Url.AbsoluteUri.Substring(0, this.Page.Page.Request.Url.AbsoluteUri.LastIndexOf("/"));
+            string sBaseURL = this.Page.Page.Request.Url.GetLeftPart(UriPartial.Path).Substring(0, this.Page.Page.Request.Url.GetLeftPart(UriPartial.Path).LastIndexOf("/"));
             string sSELECT = "";
             string sFROM = "";
             string sWHERE = "";
