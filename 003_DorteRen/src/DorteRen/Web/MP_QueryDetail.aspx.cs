@@ -48,7 +48,8 @@ namespace DorteRen.Web
 					{
 						for (int i=0; i<columns.Length; i++)
 						{
-							dtbl.Columns[dtbl.Columns.Count - columns.Length + i].ColumnName = columns[i];
+							if (dtbl.Columns.Count - columns.Length + i >= 0 && columns[i].Length > 0)
+								dtbl.Columns[dtbl.Columns.Count - columns.Length + i].ColumnName = columns[i];
 						}
 						if (dtbl.Columns.Count > columns.Length)
 						{
@@ -67,7 +68,7 @@ namespace DorteRen.Web
 				if (m_db.LastError == "")
 					Error.Text = Resources.WebResources.NoDataReturned;
 				else				
-					Error.Text = "Error getting data: " + m_db.LastError + "<p> SQL=" + m_SQL;
+					Error.Text = "Error getting data: " + HttpUtility.HtmlEncode(m_db.LastError) + "<p> SQL=" + HttpUtility.HtmlEncode(m_SQL);
 			}
 		}
 
@@ -111,8 +112,8 @@ namespace DorteRen.Web
 		private string BuildPostVals()
 		{
 			// Get the url by which we're running & strip off the page name
-			string url = Page.Page.Request.Url.AbsoluteUri;
-			string loc = url.Substring(0, Page.Page.Request.Url.AbsoluteUri.LastIndexOf("/") );
+			string url = Page.Page.Request.Url.GetLeftPart(UriPartial.Path);
+			string loc = url.Substring(0, url.LastIndexOf("/") );
 
 			string vals = "<input type=hidden name=URL value=\"" +
 				HttpUtility.UrlEncode(loc + "/MP_QueryDetail.aspx") +
@@ -223,7 +224,8 @@ namespace DorteRen.Web
 			// Unencode it
 			m_SQL = Strings.HexToString(m_SQL);
 			
-			ReportTitle.Text = PageTitle.InnerText = "Details of " + m_Query;
+			PageTitle.InnerText = "Details of " + m_Query;
+			ReportTitle.Text = HttpUtility.HtmlEncode(PageTitle.InnerText);
 		}
 		
 	}
