@@ -119,7 +119,7 @@ namespace DorteRen.Web
                             {
                             }
                         }
-                        FinishMessage.Text = "<span class=success><font size=3>Group " + ReportTitle.Text + " saved.  " + success.ToString() + " computers added to group.</size></span>";
+                        FinishMessage.Text = "<span class=success><font size=3>Group " + HttpUtility.HtmlEncode(ReportTitle.Text) + " saved.  " + success.ToString() + " computers added to group.</size></span>";
                     }
                     else
                         throw( new Exception("Could not create Device Group " + ReportTitle.Text + ".") );
@@ -129,7 +129,7 @@ namespace DorteRen.Web
             }
             catch (Exception exc)
             {
-                FinishMessage.Text = "<span class=fail><font size=3>Error creating group.  Error " + exc.Message + "</font></span>";
+                FinishMessage.Text = "<span class=fail><font size=3>Error creating group.  Error " + HttpUtility.HtmlEncode(exc.Message) + "</font></span>";
             }
 
             FinishMessage.Visible = true;
