@@ -86,7 +86,7 @@ namespace DorteRen.Web
 				{
 					DataRow dr = t.NewRow();
 					ComputerItem item = (ComputerItem)cl.Items[i];
-					dr[0] = "<a href=MP_SummaryReport.aspx?cr=" + m_cr + "&idn=" + item.GetValue("Computer.ID") + ">" + item.GetValue("Computer.\"Display Name\"") + "</a>";
+					dr[0] = "<a href=MP_SummaryReport.aspx?cr=" + HttpUtility.UrlEncode(m_cr) + "&idn=" + item.GetValue("Computer.ID") + ">" + HttpUtility.HtmlEncode(Convert.ToString(item.GetValue("Computer.\"Display Name\""))) + "</a>";
 					dr[1] = item.GetValue("Computer.Network.TCPIP.Address");
 					t.Rows.Add(dr);
 				}
