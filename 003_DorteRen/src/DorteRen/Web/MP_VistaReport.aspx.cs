@@ -483,7 +483,7 @@ namespace DorteRen.Web
                             break;
                         case "Replace":
                             dtSource.Columns["MP_COST"].ColumnName = "Replacement Cost";
-                            TotalCost.Text += "Total Cost For System Replacement: ";
+                            TotalCost.Text = "Total Cost For System Replacement: ";
                             break;
 
                     }
@@ -527,7 +527,7 @@ namespace DorteRen.Web
             string saveFileName="";
 			string serverURL="";
 
-            if (System.Configuration.ConfigurationManager.AppSettings["ReportFileLocation"] != null)
+            if (System.Configuration.ConfigurationManager.AppSettings["ReportUrlLocation"] != null)
 				serverURL = System.Configuration.ConfigurationManager.AppSettings["ReportUrlLocation"];
 			else
 			{
@@ -550,7 +550,7 @@ namespace DorteRen.Web
 				for(int iR = 0; iR < m_Dt.Rows.Count; iR++)
 				{
 					System.Data.DataRow dr = m_Dt.Rows[iR];
-					GraphLinks  += "links[" + iR.ToString() + "]= \"mp_vistareport.aspx?cr=" + cr.Text + "&Detail=" + dr[0].ToString() + "\"\n";
+					GraphLinks  += "links[" + iR.ToString() + "]= \"mp_vistareport.aspx?cr=" + HttpUtility.UrlEncode(cr.Text) + "&Detail=" + HttpUtility.UrlEncode(dr[0].ToString()) + "\"\n";
 				}
                 Grid.DataSource = m_Dt;
                 Grid.DataBind();
@@ -571,6 +571,10 @@ namespace DorteRen.Web
 						"Get the <a href=\"" + serverURL + m_sSaveFileName + ".xls" + "\">Excel file</a>" +
 						"</BODY></HTML>");
 					Response.End();
+				}
+				else
+				{
+					Response.Write("<HTML><BODY>Unable to create the Excel file</BODY></HTML>");
 				}
 	
 			}
@@ -595,7 +599,7 @@ namespace DorteRen.Web
 			}
 			else if (m_eOutputType == OUTPUT_TYPE.CSV)
 			{
-				string sName = saveFileName + m_sSaveFileName + ".csv" ;
+				string sName = saveFileName + System.IO.Path.GetFileName(m_sSaveFileName) + ".csv" ;
                 System.IO.StreamWriter s = new System.IO.StreamWriter(sName);
 				string strCol = "";
 				// Write header
@@ -725,11 +729,12 @@ namespace DorteRen.Web
             if (dt == null)
                 return false;
 
+            DorteRen.Database.Common.ODatabase _connection = null;
             try
             {
                 if (System.IO.File.Exists(sFile))
                     System.IO.File.Delete(sFile);
-                DorteRen.Database.Common.ODatabase _connection = new DorteRen.Database.Common.ODatabase
+                _connection = new DorteRen.Database.Common.ODatabase
                     (String.Format(@"Provider=Microsoft.Jet.OLEDB.4.0;Data Source={0};Extended Properties=""Excel 8.0;HDR=Yes""", sFile), 
                     DorteRen.Database.Common.DATABASETYPE.OLEDB);
                 _connection.Connect();
@@ -752,11 +757,15 @@ namespace DorteRen.Web
                     }
                     _connection.Execute_Statement_Params(strCreate, aParam, aVal);
                 }
-                _connection.Close();
             }
             catch
             {
                 return false;
+            }
+            finally
+            {
+                if (_connection != null)
+                    _connection.Close();
             }
             return true;
         }
@@ -1357,41 +1366,41 @@ namespace DorteRen.Web
 		private string BuildPostVals()
 		{
 			return "<input type=hidden name=cr "
-				+ "value=\"" + cr.Text + "\">"
+				+ "value=\"" + HttpUtility.HtmlEncode(cr.Text) + "\">"
 				+ "<input type=hidden name=filename "
-				+ "value=\"" + filename.Text + "\">"
+				+ "value=\"" + HttpUtility.HtmlEncode(filename.Text) + "\">"
 				+ "<input type=hidden name=outputType "
-				+ "value=\"" + outputType.Text + "\">"
+				+ "value=\"" + HttpUtility.HtmlEncode(outputType.Text) + "\">"
 				+ "<input type=hidden name=outputFormat "
-				+ "value=\"" + outputFormat.Text + "\">"
+				+ "value=\"" + HttpUtility.HtmlEncode(outputFormat.Text) + "\">"
 				+ "<input type=hidden name=Emails "
-				+ "value=\"" + Emails.Text + "\">"
+				+ "value=\"" + HttpUtility.HtmlEncode(Emails.Text) + "\">"
 				+ "<input type=hidden name=EmailFile "
-				+ "value=\"" + EmailFile.Text + "\">"
+				+ "value=\"" + HttpUtility.HtmlEncode(EmailFile.Text) + "\">"
 				+ "<input type=hidden name=ShowAll "
-				+ "value=\"" + ShowAll.Text + "\">"
+				+ "value=\"" + HttpUtility.HtmlEncode(ShowAll.Text) + "\">"
 				+ "<input type=hidden name=ReportNum "
-				+ "value=\"" + ReportNum.Text + "\">"
+				+ "value=\"" + HttpUtility.HtmlEncode(ReportNum.Text) + "\">"
 				+ "<input type=hidden name=SELECT "
-				+ "value=\"" + SELECT.Text + "\">"
+				+ "value=\"" + HttpUtility.HtmlEncode(SELECT.Text) + "\">"
 				+ "<input type=hidden name=FROM "
-				+ "value=\"" + FROM.Text + "\">"
+				+ "value=\"" + HttpUtility.HtmlEncode(FROM.Text) + "\">"
 				+ "<input type=hidden name=WHERE "
-				+ "value=\"" + WHERE.Text + "\">"
+				+ "value=\"" + HttpUtility.HtmlEncode(WHERE.Text) + "\">"
 				+ "<input type=hidden name=ORDERBY "
-				+ "value=\"" + ORDERBY.Text + "\">"
+				+ "value=\"" + HttpUtility.HtmlEncode(ORDERBY.Text) + "\">"
 				+ "<input type=hidden name=HEADERS "
-				+ "value=\"" + HEADERS.Text + "\">"
+				+ "value=\"" + HttpUtility.HtmlEncode(HEADERS.Text) + "\">"
 				+ "<input type=hidden name=TableAlias "
-				+ "value=\"" + TableAlias.Text + "\">"
+				+ "value=\"" + HttpUtility.HtmlEncode(TableAlias.Text) + "\">"
 				+ "<input type=hidden name=TableName "
-				+ "value=\"" + TableName.Text + "\">"
+				+ "value=\"" + HttpUtility.HtmlEncode(TableName.Text) + "\">"
                 + "<input type=hidden name=URL "
                 + "value=\"" + HttpUtility.UrlEncode(((System.Web.UI.Page)this.Page).Request.Url.AbsoluteUri) + "\">"
 				+ "<input type=hidden name=Query "
-				+ "value=\"" + Query.Text + "\">"
+				+ "value=\"" + HttpUtility.HtmlEncode(Query.Text) + "\">"
 				+ "<input type=hidden name=ReportType "
-				+ "value=\"" + ReportType.Text + "\">";
+				+ "value=\"" + HttpUtility.HtmlEncode(ReportType.Text) + "\">";
 		}
 		private void ScheduleMe_Click(object sender, EventArgs e)
 		{
@@ -1508,7 +1517,7 @@ namespace DorteRen.Web
 						sQuery = DecodeValue(item.Items["Query"]);
 						StartDate.Text = DecodeValue(item.Items["StartDate"]);
 						EndDate.Text = DecodeValue(item.Items["EndDate"]);
-						m_sSaveFileName = item.Items["filename"];
+						m_sSaveFileName = System.IO.Path.GetFileName(item.Items["filename"]);
                         
                         soutputType = DecodeValue(item.Items["outputType"]);
 						m_sEmails = DecodeValue(item.Items["Emails"]);
@@ -1561,7 +1570,8 @@ namespace DorteRen.Web
 					m_sTableName2 = SolneNix.Utility.Web.GetDataFromPage(this,"TableName2");
                     ReportType.Text = SolneNix.Utility.Web.GetDataFromPage(this, "ReportType");
 					soutputType = SolneNix.Utility.Web.GetDataFromPage(this,"OutputType");
-					m_sSaveFileName = SolneNix.Utility.Web.GetDataFromPage(this,"FileName");
+					soutputFormat = SolneNix.Utility.Web.GetDataFromPage(this,"OutputFormat");
+					m_sSaveFileName = System.IO.Path.GetFileName(SolneNix.Utility.Web.GetDataFromPage(this,"FileName"));
 				}
 				else
 				{
@@ -1581,6 +1591,7 @@ namespace DorteRen.Web
 					m_sTableName2 = TableName2.Text;
 					scr = cr.Text;
 					soutputType = outputType.Text;
+					soutputFormat = outputFormat.Text;
 				}
 			}
 			m_sCR = scr;
@@ -1654,6 +1665,7 @@ namespace DorteRen.Web
             switch (soutputFormat.ToUpper())
 			{
 				case "GRID":
+					sReport = "GRID";
 					m_eOutputFormat = OUTPUT_FORMAT.GRID;
 					break;
 				default:
@@ -1793,7 +1805,7 @@ namespace DorteRen.Web
 			else
 				m_bShowComputers = false;
 			ReportNum.Text = sreportnum;
-			if (sReport.Length == 0) m_iReportNum = 1;
+			if (sreportnum.Length == 0) m_iReportNum = 1;
 			else
 			{
 				try
@@ -1824,8 +1836,8 @@ namespace DorteRen.Web
 			FROM.Text = m_sFromAdd;
 			WHERE.Text = m_sWhereAdd;
 			ORDERBY.Text = m_sOrderbyAdd;
-			HEADERS.Text = sReport;
-            m_aHeadersAdd = Strings.Split(sReport, "\r\n");
+			HEADERS.Text = sHeaders;
+            m_aHeadersAdd = Strings.Split(sHeaders, "\r\n");
 			TableAlias.Text = m_sTableAlias;
 			TableName.Text = m_sTableName;
 			TableAlias2.Text = m_sTableAlias2;
