@@ -1,5 +1,6 @@
 using System;
 using System.Text;
+using System.Configuration;
 
 namespace DorteRen.Web
 {
@@ -13,6 +14,10 @@ namespace DorteRen.Web
 			if(connectionString == null || connectionString.Length == 0)
 			{
 				connectionString = page.Request.QueryString["connectString"];
+				if (!IsConfiguredConnectionString(connectionString))
+				{
+					connectionString = null;
+				}
 			}
 
 			if (connectionString == null || connectionString.Length == 0)
@@ -29,6 +34,20 @@ namespace DorteRen.Web
                 }
 
 			return connectionString;
+		}
+
+		private static bool IsConfiguredConnectionString(string encoded)
+		{
+			if (string.IsNullOrEmpty(encoded)) return false;
+			string decoded;
+			try { decoded = Base64Decode(encoded); }
+			catch (FormatException) { return false; }
+			if (decoded == DorteRen.Database.LDMS.ConnectionString) return true;
+			foreach (ConnectionStringSettings settings in ConfigurationManager.ConnectionStrings)
+			{
+				if (settings.ConnectionString == decoded) return true;
+			}
+			return false;
 		}
 
 		private static string Base64Decode(string base64EncodedData)
