@@ -286,7 +286,10 @@ namespace DorteRen.Web
                     // get rid of trailing commas if they are there
                     if (sWhere.EndsWith(","))
                         sWhere = sWhere.Substring(0, sWhere.Length - 1);
-                    sWhere += ") ) ";
+                    if (sWhere.EndsWith("("))
+                        sWhere = "";
+                    else
+                        sWhere += ") ) ";
                 }
                 else if (sWhere.Length > 0)
                     sWhere = "( " + sWhere + " )";
