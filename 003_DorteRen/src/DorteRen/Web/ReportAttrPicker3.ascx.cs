@@ -175,6 +175,7 @@ namespace DorteRen.Web
 			}
 			catch
 			{
+				throw;
 			}
 		}
 
@@ -227,7 +228,7 @@ namespace DorteRen.Web
 			{
 				if (ComplianceList.Items[ind].Selected)
 				{
-					complianceList += ComplianceList.Items[ind].Value;
+					complianceList += ComplianceList.Items[ind].Value + ",";
 				}
 			}
 
