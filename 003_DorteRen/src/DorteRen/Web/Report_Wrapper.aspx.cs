@@ -77,6 +77,7 @@ namespace DorteRen.Web
 		string columnName = "";
 		string cacheKeysUsed = "";
 		int baseKeyNumber = 1;
+		static int s_keyRun = (int)DateTime.Now.TimeOfDay.TotalSeconds;
 		
 		bool debugMode = false;
 		string firstHeaderColumn = "";
@@ -104,13 +105,13 @@ namespace DorteRen.Web
 				string tzn = (tz.IsDaylightSavingTime(DateTime.Now)) ? tz.DaylightName : tz.StandardName;
 				DateRun.Text = string.Format("<b>{0}</b> at <b>{1} {2}</b>", DateTime.Now.ToShortDateString(), DateTime.Now.ToShortTimeString(), tzn);
 				if (m_Orgs != null && m_Orgs.Length > 0)
-					OrgsRun.Text = "Organizations: " + m_Orgs;
+					OrgsRun.Text = "Organizations: " + HttpUtility.HtmlEncode(m_Orgs);
 				if (Request.QueryString["debug"] != null)
 					debugMode = true;
 				DateTime dStart = DateTime.Now;
 				if (debugMode)
 					Response.Write(string.Format("<!-- Report Started: {0} -->\r\n\r\n", dStart));
-				baseKeyNumber = (dStart.Hour * 1000000) + (dStart.Minute * 100000) + (dStart.Second * 10000);
+				baseKeyNumber = (System.Threading.Interlocked.Increment(ref s_keyRun) % 214000) * 10000;
 				BuildData();
 				BindData();
 				DateTime dEnd = DateTime.Now;
@@ -126,7 +127,7 @@ namespace DorteRen.Web
 					string sCores = this.m_sMultiCore;
 					if (xmlFile[0].CoreNames.Length > 0)
 						sCores = xmlFile[0].CoreNames;
-					Cores.Text = string.Format("CyviVia Core Servers: <b>{0}</b>", sCores);
+					Cores.Text = string.Format("CyviVia Core Servers: <b>{0}</b>", HttpUtility.HtmlEncode(sCores));
 				}
 				else
 				{
@@ -456,7 +457,7 @@ namespace DorteRen.Web
 					{
 						if (this.scopes == null)
 							BuildScopes();
-						for (int s = 0; s < scopes.Length; s++)
+						for (int s = 0; scopes != null && s < scopes.Length; s++)
 						{
 							if (scopes[s].Type > 1)
 							{
@@ -858,11 +859,11 @@ namespace DorteRen.Web
 								if (xmlFile[i].Field[j].Value.ToUpper() == "TOTAL")
 								{
 								}
-								else if (!(xmlFile[i].Field[j].Value.ToUpper().StartsWith("PERCENT") ||
-									xmlFile[i].Field[j].Value.ToUpper().StartsWith("SUBTRACT") ||
-									xmlFile[i].Field[j].Value.ToUpper().StartsWith("ADD") ||
-									xmlFile[i].Field[j].Value.ToUpper().StartsWith("ABS") ||
-									xmlFile[i].Field[j].Value.ToUpper().StartsWith("VBS")))
+								else if (!(xmlFile[i].Field[j].Value.ToUpper().StartsWith("PERCENT::") ||
+									xmlFile[i].Field[j].Value.ToUpper().StartsWith("SUBTRACT::") ||
+									xmlFile[i].Field[j].Value.ToUpper().StartsWith("ADD::") ||
+									xmlFile[i].Field[j].Value.ToUpper().StartsWith("ABS::") ||
+									xmlFile[i].Field[j].Value.ToUpper().StartsWith("VBS::")))
 								{
 									if (xmlFile[i].Field[j].Value.Length > 0)
 									{
@@ -970,7 +971,7 @@ namespace DorteRen.Web
 				{
 					for (int j = 0;j<xmlFile[i].Field.Length;j++)
 					{
-						if (xmlFile[i].Field[j].Value.ToUpper().StartsWith("VBS"))
+						if (xmlFile[i].Field[j].Value.ToUpper().StartsWith("VBS::"))
 						{
 							m_Dt.Rows[i][j + 1] = GetVBSValue(xmlFile[i].Field[j].Value.ToString());
 						}
@@ -1037,7 +1038,7 @@ namespace DorteRen.Web
 			if (strValue.IndexOf(" %") > 0 && controlType.ToUpper() == "GASGAUGE".ToUpper())
 			{
 				string sNum = StripHtml(strValue);
-				return GetGaugePercent(int.Parse(sNum.Substring(0, sNum.IndexOf(" %"))), fieldElement);
+				return GetGaugePercent((int)Math.Round(decimal.Parse(sNum.Substring(0, sNum.IndexOf(" %")))), fieldElement);
 			}
 			else
 				return strValue;
@@ -1112,10 +1113,10 @@ namespace DorteRen.Web
 				{
 					for (int j = 0;j<xmlFile[i].Field.Length;j++)
 					{
-						if (xmlFile[i].Field[j].Value.ToUpper().StartsWith("PERCENT") ||
-							xmlFile[i].Field[j].Value.ToUpper().StartsWith("ADD") ||
-							xmlFile[i].Field[j].Value.ToUpper().StartsWith("SUBTRACT") ||
-							xmlFile[i].Field[j].Value.ToUpper().StartsWith("ABS"))
+						if (xmlFile[i].Field[j].Value.ToUpper().StartsWith("PERCENT::") ||
+							xmlFile[i].Field[j].Value.ToUpper().StartsWith("ADD::") ||
+							xmlFile[i].Field[j].Value.ToUpper().StartsWith("SUBTRACT::") ||
+							xmlFile[i].Field[j].Value.ToUpper().StartsWith("ABS::"))
 						{
 							m_Dt.Rows[i][j+1] = GetPercentValue(xmlFile[i].Field[j].Value);
 						}
@@ -1327,7 +1328,7 @@ namespace DorteRen.Web
 		{
 			string sPath = "";
 			string sLocation = "";
-			if (System.Configuration.ConfigurationManager.AppSettings["ReportFileLocation"] != null)
+			if (System.Configuration.ConfigurationManager.AppSettings["ReportUrlLocation"] != null)
 				sLocation = System.Configuration.ConfigurationManager.AppSettings["ReportUrlLocation"];
 			else
 			{
@@ -1342,6 +1343,7 @@ namespace DorteRen.Web
 				sPath = System.Configuration.ConfigurationManager.AppSettings["ReportFileLocation"];
 			if (sPath == null || sPath.Length == 0)
 				sPath = Server.MapPath("files") + @"\";
+			m_sSaveFileName = Path.GetFileName(m_sSaveFileName);
 			if (m_eOutputType == SolneNix.Web.Report_Run.OUTPUT_TYPE.EXCEL)
 			{
 				string filename = sPath + m_sSaveFileName + ".xls";
@@ -1410,9 +1412,8 @@ namespace DorteRen.Web
 					
 				col.DataField = m_Dt.Columns[j].ColumnName;
 				string sHeader = m_Dt.Columns[j].ColumnName;
-				int iTest = 0;
-				if (int.TryParse(sHeader.Substring(sHeader.Length-1), out iTest))
-					sHeader = sHeader.Substring(0, sHeader.Length-1);
+				if (m_Dt.Columns[j].Caption != sHeader)
+					sHeader = m_Dt.Columns[j].Caption;
 				col.HeaderText = sHeader;
 				Grid.Columns.Add(col);
 			}
@@ -1436,7 +1437,7 @@ namespace DorteRen.Web
 						int c = 0;
 						while (m_Dt.Columns.Contains(string.Format("{0}{1}", sColumn, c)))
 							c++;
-						m_Dt.Columns.Add(string.Format("{0}{1}", sColumn, c), typeof(System.String));
+						m_Dt.Columns.Add(string.Format("{0}{1}", sColumn, c), typeof(System.String)).Caption = sColumn;
 					}
 					else
 						m_Dt.Columns.Add(sColumn, typeof(System.String));
@@ -1632,13 +1633,15 @@ namespace DorteRen.Web
 				{
 					try
 					{
-						OdbcConnection odbcConnection =
-							new OdbcConnection(QuabeRex.GetConStringUnprotect(connectionString));
-						OdbcCommand odbcCommand = new OdbcCommand(sResult, odbcConnection);
-						odbcCommand.CommandTimeout = int.MaxValue;
-						odbcConnection.Open();
-						string sReturn = odbcCommand.ExecuteScalar().ToString();
-						return sReturn;
+						using (OdbcConnection odbcConnection =
+							new OdbcConnection(QuabeRex.GetConStringUnprotect(connectionString)))
+						using (OdbcCommand odbcCommand = new OdbcCommand(sResult, odbcConnection))
+						{
+							odbcCommand.CommandTimeout = int.MaxValue;
+							odbcConnection.Open();
+							string sReturn = odbcCommand.ExecuteScalar().ToString();
+							return sReturn;
+						}
 					}
 					catch (Exception ex)
 					{
