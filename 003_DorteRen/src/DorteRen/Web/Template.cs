@@ -51,7 +51,7 @@ namespace DorteRen.Web
         set { m_bAddCounts = value; }
     }
 
-    private static int x;
+    private int x;
     private string m_sCR = "";
 
     public Report_Template(ListItemType itemType, String sColName, int iNum, bool bAddLines )
@@ -154,7 +154,7 @@ namespace DorteRen.Web
         if (m_bDetail)
         {
 
-            l.Text = "<a href=\"mp_vistareport.aspx?cr=" + m_sCR + "&Detail=" + HttpUtility.UrlEncode(r.ItemArray.GetValue(m_iDetailCol).ToString()) + "\" style=\"text-decoration:none;\">"+l.Text+"</a>";
+            l.Text = "<a href=\"mp_vistareport.aspx?cr=" + HttpUtility.UrlEncode(m_sCR) + "&Detail=" + HttpUtility.UrlEncode(r.ItemArray.GetValue(m_iDetailCol).ToString()) + "\" style=\"text-decoration:none;\">"+l.Text+"</a>";
             if (m_iColNum == 0)
             {
                 l.Text = "<table><tr><td><img src=\"img/" + this.LegendKey[x] + "\">&nbsp;</td><td>" + l.Text + "</td></tr></table>";
@@ -233,7 +233,7 @@ public class MP_QueryDetail2 : SQLSaveStatePage
 
             string sFilename = "";
             string sPath = "";
-            if (System.Configuration.ConfigurationManager.AppSettings["ReportFileLocation"] != null)
+            if (System.Configuration.ConfigurationManager.AppSettings["ReportUrlLocation"] != null)
                 sPath = System.Configuration.ConfigurationManager.AppSettings["ReportUrlLocation"];
             else
             {
@@ -266,7 +266,7 @@ public class MP_QueryDetail2 : SQLSaveStatePage
                                 + ".fail				{color:red; font-weight:bold; font-size:10pt}\r\n"
                                 + "</style>\r\n"
                                 + "<BODY>\r\n"
-                                + "Get the <a href=\"" + sPath + m_sSaveFileName + ".xls\">Excel file</a></BODY></HTML>");
+                                + "Get the <a href=\"" + sPath + HttpUtility.HtmlAttributeEncode(m_sSaveFileName) + ".xls\">Excel file</a></BODY></HTML>");
                             Response.End();
                         }
                         break;
@@ -284,7 +284,7 @@ public class MP_QueryDetail2 : SQLSaveStatePage
                                 + ".fail				{color:red; font-weight:bold; font-size:10pt}\r\n"
                                 + "</style>\r\n"
                                 + "<BODY>\r\n"
-                                + "Get the <a href=\"" + sPath + m_sSaveFileName + ".xml\">XML file</a></BODY></HTML>");
+                                + "Get the <a href=\"" + sPath + HttpUtility.HtmlAttributeEncode(m_sSaveFileName) + ".xml\">XML file</a></BODY></HTML>");
                             Response.End();
                         }
                         break;
@@ -302,7 +302,7 @@ public class MP_QueryDetail2 : SQLSaveStatePage
                                 + ".fail				{color:red; font-weight:bold; font-size:10pt}\r\n"
                                 + "</style>\r\n"
                                 + "<BODY>\r\n"
-                                + "Get the <a href=\"" + sPath + m_sSaveFileName + ".csv\">CSV file</a></BODY></HTML>");
+                                + "Get the <a href=\"" + sPath + HttpUtility.HtmlAttributeEncode(m_sSaveFileName) + ".csv\">CSV file</a></BODY></HTML>");
                             Response.End();
                         }
                         break;
@@ -323,7 +323,7 @@ public class MP_QueryDetail2 : SQLSaveStatePage
             if (((SolneNix.QuabeRex.QuabeRex)m_db).LastError == "")
                 Error.Text = Resources.WebResources.NoDataReturned;
             else
-                Error.Text = "Error getting data: " + ((SolneNix.QuabeRex.QuabeRex)m_db).LastError + "<p> SQL=" + this.m_SQL;
+                Error.Text = "Error getting data: " + HttpUtility.HtmlEncode(((SolneNix.QuabeRex.QuabeRex)m_db).LastError) + "<p> SQL=" + HttpUtility.HtmlEncode(this.m_SQL);
         }
     }
 
@@ -397,7 +397,7 @@ public class MP_QueryDetail2 : SQLSaveStatePage
 
     private string BuildPostVals()
     {
-        string url = this.Page.Page.Request.Url.AbsoluteUri.Substring(0, this.Page.Page.Request.Url.AbsoluteUri.LastIndexOf("/"));
+        string url = this.Page.Page.Request.Url.GetLeftPart(UriPartial.Path).Substring(0, this.Page.Page.Request.Url.GetLeftPart(UriPartial.Path).LastIndexOf("/"));
 
         string vals = "<input type=hidden name=URL value=\"" + System.Web.HttpUtility.UrlEncode(url + "/MP_QueryDetail2.aspx") + "\">" +
             "<input type=hidden name=Query value=\"" + System.Web.HttpUtility.UrlEncode(this.m_Query) + "\">" +
@@ -469,14 +469,20 @@ public class MP_QueryDetail2 : SQLSaveStatePage
                     this.WhereAdd.Text = WhereAdd;
                     Group = DecodeValue(report.Items["Group"]);
                     sSQL = DecodeValue(report.Items["SQL"]);
-                    this.m_sSaveFileName = report.Items["filename"];
+                    this.m_sSaveFileName = System.IO.Path.GetFileName(report.Items["filename"]);
                     sOutputType = DecodeValue(report.Items["outputType"]);
                 }
                 else
                 {
                     // property null, can't continue
                     Response.Write("The URL is missing from the database.\r\n");
+                    Response.End();
                 }
+            }
+            else
+            {
+                Response.Write("The report is missing from the database.\r\n");
+                Response.End();
             }
         }
         else
@@ -498,7 +504,7 @@ public class MP_QueryDetail2 : SQLSaveStatePage
 
 
                 sOutputType = SolneNix.Utility.Web.GetDataFromPage(this.Page, "OutputType");
-                this.m_sSaveFileName = SolneNix.Utility.Web.GetDataFromPage(this.Page, "FileName");
+                this.m_sSaveFileName = System.IO.Path.GetFileName(SolneNix.Utility.Web.GetDataFromPage(this.Page, "FileName"));
 
                 sWheres = SolneNix.Utility.Web.GetDataFromPage(this, "Wheres");
                 Wheres.Text = sWheres;
@@ -550,7 +556,7 @@ public class MP_QueryDetail2 : SQLSaveStatePage
             this.m_Query = HttpUtility.UrlDecode(this.m_Query);
             SaveMe.Visible = false;
         }
-        this.ReportTitle.Text = this.PageTitle.InnerText = "Details of " + this.m_Query;
+        this.ReportTitle.Text = HttpUtility.HtmlEncode(this.PageTitle.InnerText = "Details of " + this.m_Query);
         this.DateRun.Text = System.DateTime.Now.ToShortDateString();
         m_Cr = cr;
 
