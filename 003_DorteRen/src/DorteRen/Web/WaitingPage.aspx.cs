@@ -119,7 +119,7 @@ namespace DorteRen.Web
 			for (int i=0;i<hiddenFields.Length;i++)
 			{
 				string[] nameVal = hiddenFields[i].Split('|');
-				result += "<input type=hidden name=\"" + nameVal[0]+ "\" value=\"" + nameVal[1] + "\">";
+				result += "<input type=hidden name=\"" + HttpUtility.HtmlAttributeEncode(nameVal[0])+ "\" value=\"" + HttpUtility.HtmlAttributeEncode(nameVal[1]) + "\">";
 			}
 		}
 	}
