@@ -91,10 +91,11 @@ namespace SolneNix.Web
 			}
 
 			i = sCurrent.IndexOf(" ORDER BY ");
+			if (i == -1) return;
 			for (int iCount=0; iCount <= iColumnNum; iCount++)
 			{
 				i = sCurrent.IndexOf(",", i+1);
-				if (i == -1 && iCount < iColumnNum-1) return;
+				if (i == -1 && iCount < iColumnNum) return;
 			}
 			if (i == -1)
 				i = sCurrent.Length;
@@ -121,6 +122,7 @@ namespace SolneNix.Web
 		/// <returns>New SQL statement</returns>
 		public string ReplaceOrderBy(string sCurrent)
 		{
+			if (m_iOrderStart == -1) return sCurrent;
 			return sCurrent.Substring(0, m_iOrderStart) + " " + m_sRepl + sCurrent.Substring(m_iOrderEnd);
 		}
 	}
