@@ -206,7 +206,7 @@ namespace SolneNix.Web
 					sSQL = Utility.Web.GetDataFromPage(this.Page, "SQL");
 					nGroup = Utility.Web.GetDataFromPage(this.Page, "Group");
 					sOutputType = Utility.Web.GetDataFromPage(this.Page, "OutputType");
-					filename = Utility.Web.GetDataFromPage(this.Page, "FileName");
+					filename = Path.GetFileName(Utility.Web.GetDataFromPage(this.Page, "FileName"));
 				}
 			}
 
@@ -347,7 +347,7 @@ namespace SolneNix.Web
 
 			DataTable dt = ((QuabeRex)db).Get_TableValues(SQL);
 
-			if(dt.Rows.Count == 0) 
+			if(dt == null || dt.Rows.Count == 0) 
 			{
 				BuildEmptyFlashChart();
 				FlashChart.InnerHtml = "<span class=fail>There was no data returned by the query.</span>" + FlashChart.InnerHtml;
@@ -390,7 +390,7 @@ namespace SolneNix.Web
 			//	CSV or XML file that is generated.  If ReportFileLocation is not in the web.config it will also build o valid URL.
 
 
-			if(ConfigurationManager.AppSettings["ReportFileLocation"] != null)
+			if(ConfigurationManager.AppSettings["ReportUrlLocation"] != null)
 				sURL = ConfigurationManager.AppSettings["ReportUrlLocation"];
 			else
 			{
@@ -415,7 +415,7 @@ namespace SolneNix.Web
 
 			DataTable dt = ((QuabeRex)db).Get_TableValues(sSQL);
 			
-			if(dt.Rows.Count == 0) 
+			if(dt == null || dt.Rows.Count == 0) 
 			{
 				FlashChart.InnerHtml = "<span class=fail>There was no data returned by the query.</span>";
 				dgDBDR.Visible = false;
@@ -433,6 +433,7 @@ namespace SolneNix.Web
 				Session["MP_DBDR_Filter"] = this.drReportFilter.SelectedValue.ToString();
 			}
 
+			if (dt == null) return;
 			if(sOutputType == "XML") 
 			{
 				DataSet ds = new DataSet();
@@ -452,7 +453,7 @@ namespace SolneNix.Web
 					".fail				{color:red; font-weight:bold; font-size:10pt}\r\n" +
 					"</style>\r\n" +
 					"<BODY>\r\n" +
-					"Get the <a href=\"" + sURL + sFileName + ".XML\">XML file</a>" +
+					"Get the <a href=\"" + sURL + Server.HtmlEncode(sFileName) + ".XML\">XML file</a>" +
 					"</BODY></HTML>");
 
 				Response.End();
@@ -497,7 +498,7 @@ namespace SolneNix.Web
 					".fail				{color:red; font-weight:bold; font-size:10pt}\r\n" +
 					"</style>\r\n" +
 					"<BODY>\r\n" +
-					"Get the <a href=\"" + sURL + sFileName + ".csv\">CSV file</a>" +
+					"Get the <a href=\"" + sURL + Server.HtmlEncode(sFileName) + ".csv\">CSV file</a>" +
 					"</BODY></HTML>");
 
 				Response.End();
