@@ -170,6 +170,8 @@ namespace SolneNix.Web
 				{
 					if (ddlYear.Items.Count == 0)
 						BuildStatics();
+					if (ddlYear.Items.FindByValue(value.ToString()) == null)
+						ddlYear.Items.Add(new System.Web.UI.WebControls.ListItem(value.ToString(), value.ToString()));
 					if (ddlYear.SelectedItem != null)
 					{
 						ddlYear.SelectedItem.Selected = false;
@@ -214,9 +216,10 @@ namespace SolneNix.Web
 			sHeaders = "";
 			sFrom = "";
 			sWhere = "";
+			CheckSQLParts(this.ColName.Text);
 			if (bAddOneDay)
 			{
-				DateTime d = new DateTime(this.Year, this.Month, this.Day);
+				DateTime d = new DateTime(this.Year, this.Month, Math.Min(this.Day, DateTime.DaysInMonth(this.Year, this.Month)));
 				d = d.AddDays(1);
 				sWhere = this.Alias + "." + this.ColName.Text + " " + this.Operation + " '" + d.Year.ToString() + "-" + d.Month.ToString() + "-" + d.Day.ToString() + "' ";
 				return;
@@ -255,9 +258,10 @@ namespace SolneNix.Web
 			sHeaders = "";
 			sFrom = "";
 			sWhere = "";
+			CheckSQLParts(this.ColNameAC.Text);
 			if (bAddOneDay)
 			{
-				DateTime d = new DateTime(this.Year, this.Month, this.Day);
+				DateTime d = new DateTime(this.Year, this.Month, Math.Min(this.Day, DateTime.DaysInMonth(this.Year, this.Month)));
 				d = d.AddDays(1);
 				sWhere = this.Alias + "." + this.ColNameAC.Text + " " + this.Operation + " '" + d.Year.ToString() + "-" + d.Month.ToString() + "-" + d.Day.ToString() + "' ";
 				return;
@@ -342,6 +346,14 @@ namespace SolneNix.Web
 		public string GetDate()
 		{
 			return Year.ToString() + "-" + Month.ToString() + "-" + Day.ToString();
+		}
+
+		private void CheckSQLParts(string sCol)
+		{
+			string sOp = (this.Operation == null) ? "" : this.Operation.Trim();
+			if (Array.IndexOf(new string[] {"=", "<", ">", "<=", ">=", "<>", "!="}, sOp) < 0 ||
+				sCol == null || !System.Text.RegularExpressions.Regex.IsMatch(sCol, "^[A-Za-z_][A-Za-z0-9_]*$"))
+				throw new ArgumentException("Invalid column or operation");
 		}
 	}
 }
