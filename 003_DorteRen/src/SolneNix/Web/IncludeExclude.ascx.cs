@@ -104,7 +104,7 @@ namespace SolneNix.Web
 			{
 				PopulateLists();
 			}
-			else
+			else if (ReportList.SelectedIndex < 0)
 			{
 				SelectReport(m_iReport);
 			}
@@ -428,7 +428,8 @@ namespace SolneNix.Web
 			{
 				int iIncEx = System.Convert.ToInt32(this.ReportList.SelectedItem.Value.ToString());
 
-				if (this.ColName.Text.Length > 0 && this.TableName.Text.Length > 0)
+				if (this.ColName.Text.Length > 0 && this.TableName.Text.Length > 0 &&
+					IsPlainName(this.ColName.Text) && IsPlainName(this.TableName.Text))
 				{
 					if (TableName.Text.ToUpper() == "SCOPE")
 					{
@@ -463,6 +464,11 @@ namespace SolneNix.Web
 			{
 				sWhere = "";
 			}
+		}
+
+		private static bool IsPlainName(string sName)
+		{
+			return System.Text.RegularExpressions.Regex.IsMatch(sName, @"^\w+$");
 		}
 
 		public string GetIncluded()
