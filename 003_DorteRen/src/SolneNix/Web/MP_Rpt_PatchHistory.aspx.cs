@@ -158,6 +158,7 @@ namespace SolneNix.Web
                 throw new ArgumentException("The cr value must be set");
             }
 
+            bool bLoaded = false;
             try
             {
                 try
@@ -178,11 +179,12 @@ namespace SolneNix.Web
                     sFile = Server.MapPath(sFile + ".xml");
                     xmlFile.Load(sFile);
                 }
+                bLoaded = true;
             }
             finally
             {
-                if (xmlFile.Count == 0)
-                    throw new ArgumentException("File " + sFile + ".xml does not contain a valid report.");
+                if (bLoaded && xmlFile.Count == 0)
+                    throw new ArgumentException("File " + cr.Text + ".xml does not contain a valid report.");
             }
         }
         private string DecodeValue(string encodedValue)
@@ -306,6 +308,8 @@ namespace SolneNix.Web
                 arDeptGroup = sDeptGroup.Split(new char[] { ',' });
                 Session["DeptFilter"] = sDeptFilter;
                 Session["IncludeFilter"] = sIncludeFilter;
+                sFileName = System.IO.Path.GetFileName(sFilename);
+                this.sOutputType = sOutputType;
                 DisplayScheduledReport(sSQL);
             }
         }
@@ -668,7 +672,7 @@ namespace SolneNix.Web
             // File system
             string sFilePath = "";
             string sUrlPath = "";
-            if (ConfigurationManager.AppSettings["ReportFileLocation"] != null)
+            if (ConfigurationManager.AppSettings["ReportUrlLocation"] != null)
                 sUrlPath = ConfigurationManager.AppSettings["ReportUrlLocation"];
             else
             {
@@ -684,7 +688,7 @@ namespace SolneNix.Web
                 sFilePath = ConfigurationManager.AppSettings["ReportFileLocation"];
             if (sFilePath == null || sFilePath.Length == 0)
                 sFilePath = Server.MapPath("files") + "\\";
-            sFileName = sFilePath + sFileName;
+            string sFullName = sFilePath + sFileName;
 
             SummaryTable.Visible = !bDetailView;   
             this.TopFrame.Visible = false;
@@ -701,7 +705,7 @@ namespace SolneNix.Web
             if (sds == null || sds.Rows.Count == 0)
             {
                 DG2.Visible = false;
-                Response.Write(string.Format(@"<b>DB Error: {1}</b> <b><Font color=red style='Z-INDEX: 105; LEFT: 8px; POSITION: absolute; TOP: 20px'>DisplayScheduledReport - " + Resources.WebResources.NoDataReturned + " ({0})</font></b>", sSQL, db.LastError));
+                Response.Write(string.Format(@"<b>DB Error: {1}</b> <b><Font color=red style='Z-INDEX: 105; LEFT: 8px; POSITION: absolute; TOP: 20px'>DisplayScheduledReport - " + Resources.WebResources.NoDataReturned + " ({0})</font></b>", Server.HtmlEncode(sSQL), Server.HtmlEncode(System.Convert.ToString(db.LastError))));
             }
             else
             {
@@ -714,25 +718,25 @@ namespace SolneNix.Web
             TotCount.InnerText = iTotTotal.ToString();
             if (sOutputType == "EXCEL")
             {
-                if (SaveAsExcel(sFileName + ".xls", m_Ds, "Scheduled Tasks Report"))
+                if (SaveAsExcel(sFullName + ".xls", m_Ds, "Scheduled Tasks Report"))
                 {
-                    Response.Write("<HTML>\r\n<style type=\"text/css\">body\t\t\t\t{font-family: Verdana, Arial; font-size:10pt; margin-left:10; margin-top:0}\r\n.success\t\t\t{color:green; font-weight:bold; font-size:10pt}\r\n.fail\t\t\t\t{color:red; font-weight:bold; font-size:10pt}\r\n</style>\r\n<BODY>\r\nGet the <a href=\"" + sUrlPath + sFileName + ".xls\">Excel file</a></BODY></HTML>");
+                    Response.Write("<HTML>\r\n<style type=\"text/css\">body\t\t\t\t{font-family: Verdana, Arial; font-size:10pt; margin-left:10; margin-top:0}\r\n.success\t\t\t{color:green; font-weight:bold; font-size:10pt}\r\n.fail\t\t\t\t{color:red; font-weight:bold; font-size:10pt}\r\n</style>\r\n<BODY>\r\nGet the <a href=\"" + sUrlPath + Server.HtmlEncode(sFileName) + ".xls\">Excel file</a></BODY></HTML>");
                     Response.End();
                 }
             }
             else if (sOutputType == "XML")
             {
-                if (SaveAsXml(sFileName + ".xml", m_Ds))
+                if (SaveAsXml(sFullName + ".xml", m_Ds))
                 {
-                    Response.Write("<HTML>\r\n<style type=\"text/css\">body\t\t\t\t{font-family: Verdana, Arial; font-size:10pt; margin-left:10; margin-top:0}\r\n.success\t\t\t{color:green; font-weight:bold; font-size:10pt}\r\n.fail\t\t\t\t{color:red; font-weight:bold; font-size:10pt}\r\n</style>\r\n<BODY>\r\nGet the <a href=\"" + sUrlPath + sFileName + ".xml\">XML file</a></BODY></HTML>");
+                    Response.Write("<HTML>\r\n<style type=\"text/css\">body\t\t\t\t{font-family: Verdana, Arial; font-size:10pt; margin-left:10; margin-top:0}\r\n.success\t\t\t{color:green; font-weight:bold; font-size:10pt}\r\n.fail\t\t\t\t{color:red; font-weight:bold; font-size:10pt}\r\n</style>\r\n<BODY>\r\nGet the <a href=\"" + sUrlPath + Server.HtmlEncode(sFileName) + ".xml\">XML file</a></BODY></HTML>");
                     Response.End();
                 }
             }
             else if (sOutputType == "CSV")
             {
-                if (SaveAsCSV(sFileName + ".csv", m_Ds))
+                if (SaveAsCSV(sFullName + ".csv", m_Ds))
                 {
-                    Response.Write("<HTML>\r\n<style type=\"text/css\">body\t\t\t\t{font-family: Verdana, Arial; font-size:10pt; margin-left:10; margin-top:0}\r\n.success\t\t\t{color:green; font-weight:bold; font-size:10pt}\r\n.fail\t\t\t\t{color:red; font-weight:bold; font-size:10pt}\r\n</style>\r\n<BODY>\r\nGet the <a href=\"" + sUrlPath + sFileName + ".csv\">CSV file</a></BODY></HTML>");
+                    Response.Write("<HTML>\r\n<style type=\"text/css\">body\t\t\t\t{font-family: Verdana, Arial; font-size:10pt; margin-left:10; margin-top:0}\r\n.success\t\t\t{color:green; font-weight:bold; font-size:10pt}\r\n.fail\t\t\t\t{color:red; font-weight:bold; font-size:10pt}\r\n</style>\r\n<BODY>\r\nGet the <a href=\"" + sUrlPath + Server.HtmlEncode(sFileName) + ".csv\">CSV file</a></BODY></HTML>");
                     Response.End();
                 }
             }
@@ -816,6 +820,7 @@ namespace SolneNix.Web
                 {
                     if (sDeptHeaders != "" && i > 0)
                     {
+                        bChange = false;
                         for (int i2 = 0; i2 < arDeptColumns.Length; i2++)
                         {
                             string sCur = dt.Rows[i][arDeptGroup[i2].ToString()].ToString();
@@ -846,6 +851,7 @@ namespace SolneNix.Web
                     dr2["Off"] = OffCnt.ToString();
                     dr2["AlreadyPatched"] = intAlreadyPatched.ToString();
                     dr2["NotApplicable"] = intNotApplicable.ToString();
+                    decSuc = 0; decFail = 0; decOff = 0;
                     try
                     {
                         decSuc = System.Convert.ToDecimal(SuccCnt) / System.Convert.ToDecimal(TotCnt);
@@ -916,7 +922,7 @@ namespace SolneNix.Web
                             FailCnt += System.Convert.ToInt32(dr["CompCnt"].ToString());
                         }
                     }
-                    TotCnt = SuccCnt + FailCnt;
+                    TotCnt = SuccCnt + FailCnt + OffCnt;
                     dr3["Package Name"] = sLastTask.ToString();
                     dr3["Vulnerabilities"] = sVul;
                     dr3["LastRun"] = sLastDate.ToString();
@@ -926,6 +932,7 @@ namespace SolneNix.Web
                     dr3["Off"] = OffCnt.ToString();
                     dr3["AlreadyPatched"] = intAlreadyPatched.ToString();
                     dr3["NotApplicable"] = intNotApplicable.ToString();
+                    decSuc = 0; decFail = 0; decOff = 0;
                     try
                     {
                         decSuc = System.Convert.ToDecimal(SuccCnt) / System.Convert.ToDecimal(TotCnt);
