@@ -365,7 +365,7 @@ public void DoItemUpdate(Object sender, DataGridCommandEventArgs e) {
             try
             {
                 double x = System.Convert.ToDouble(s);
-                return (s);
+                return x.ToString(System.Globalization.CultureInfo.InvariantCulture);
             }
             catch
             {
@@ -692,7 +692,7 @@ public void BindDataGrid()
 			if (dt == null || dt.Rows.Count == 0) 
 			{
 				DG2.Visible = false;
-					Response.Write( string.Format( "<b>DB Error: {1}</b> <b><Font color=red style='Z-INDEX: 105; LEFT: 8px; POSITION: absolute; TOP: 20px'>DisplayScheduledReport - " + Resources.WebResources.NoDataReturned + " ({0})</font></b>", sSQL, readOnlyDb.LastError ));
+					Response.Write( string.Format( "<b>DB Error: {1}</b> <b><Font color=red style='Z-INDEX: 105; LEFT: 8px; POSITION: absolute; TOP: 20px'>DisplayScheduledReport - " + Resources.WebResources.NoDataReturned + " ({0})</font></b>", HttpUtility.HtmlEncode(sSQL), HttpUtility.HtmlEncode(readOnlyDb.LastError) ));
 			}
 			else 
 			{
@@ -711,7 +711,7 @@ public void BindDataGrid()
 
 			string sDestFile="";
 			string sPath = "";
-            if (ConfigurationManager.AppSettings["ReportFileLocation"] != null)
+            if (ConfigurationManager.AppSettings["ReportUrlLocation"] != null)
                 sPath = ConfigurationManager.AppSettings["ReportUrlLocation"];
             else
             {
@@ -723,6 +723,9 @@ public void BindDataGrid()
 
             if (ConfigurationManager.AppSettings["ReportFileLocation"] != null) sDestFile = ConfigurationManager.AppSettings["ReportFileLocation"];
             if (sDestFile == null || sDestFile.Length == 0) sDestFile = Server.MapPath("files") + "\\";
+
+			if (dt == null) return;
+			sFileName = System.IO.Path.GetFileName(sFileName);
 
 			if ( sOutputType == "XML" )
 			{
@@ -791,7 +794,7 @@ public void BindDataGrid()
 					".fail\t\t\t\t{color:red; font-weight:bold; font-size:10pt}\r\n" +
 					"</style>\r\n" +
 					"<BODY>\r\n" +
-					"Get the <a href=\"" + sPath + sFileName + ".xml\">XML file</a>" +
+					"Get the <a href=\"" + sPath + HttpUtility.HtmlEncode(sFileName) + ".xml\">XML file</a>" +
 					"</BODY></HTML>");
 				Response.End();
 			}
@@ -799,6 +802,8 @@ public void BindDataGrid()
 			{
                 string sCsvFilePath = sDestFile + sFileName + ".csv";
 				System.IO.StreamWriter fsCsv = new System.IO.StreamWriter(sCsvFilePath);
+				try
+				{
 				string sColumnNames="";
 
 				if (SummaryTable.Visible==true) 
@@ -848,7 +853,11 @@ public void BindDataGrid()
 					sColumnNames = "";
 				}
 				
-				fsCsv.Close();
+				}
+				finally
+				{
+					fsCsv.Close();
+				}
 
 				Response.Write( "<HTML>\r\n" +
 					"<style type=\"text/css\">body\t\t\t\t{font-family: Verdana, Arial; font-size:10pt; margin-left:10; margin-top:0}\r\n" +
@@ -856,7 +865,7 @@ public void BindDataGrid()
 					".fail\t\t\t\t{color:red; font-weight:bold; font-size:10pt}\r\n" +
 					"</style>\r\n" +
 					"<BODY>\r\n" +
-					"Get the <a href=\"" + sPath + sFileName + ".csv\">CSV file</a>" +
+					"Get the <a href=\"" + sPath + HttpUtility.HtmlEncode(sFileName) + ".csv\">CSV file</a>" +
 					"</BODY></HTML>");
 				Response.End();
 			}
@@ -1076,6 +1085,7 @@ public void BindDataGrid()
 					catch (System.DivideByZeroException)
 					{
 						//Don't do this ever
+						decSuccPercent = 0;
 					}
 
 					try
@@ -1085,6 +1095,7 @@ public void BindDataGrid()
 					catch (System.DivideByZeroException)
 					{
 						//Don't do this ever
+						decFailPercent = 0;
 					}
 					try
 					{
@@ -1093,6 +1104,7 @@ public void BindDataGrid()
 					catch (System.DivideByZeroException)
 					{
 						//Don't do this ever
+						decOffPercent = 0;
 					}
 
 					decSuccRate = decSuccPercent + decOffPercent;
@@ -1253,9 +1265,9 @@ public void BindDataGrid()
 
 			string sSQL = "";
 
-            string sSelect = "MP_ROI.CFG_NAME, MP_ROI.TIME2CREATE, MP_ROI.TIME2INSTALL, LD_TASK.LAST_END, COUNT(LD_TASK_MACHINE.COMPUTER_IDN) AS CompCnt, LD_TASK_MACHINE.MAC_RETCODE";
+            string sSelect = "MP_ROI.CFG_NAME, MP_ROI.TIME2CREATE, MP_ROI.TIME2INSTALL, LD_TASK.LAST_END, COUNT(LD_TASK_MACHINE.COMPUTER_IDN) AS CompCnt, LD_TASK_MACHINE.MAC_STATUS, LD_TASK_MACHINE.MAC_RETCODE";
             string sFrom = "LD_TASK INNER JOIN LD_TASK_CONFIG ON LD_TASK.LD_TASK_CONFIG_IDN = LD_TASK_CONFIG.LD_TASK_CONFIG_IDN INNER JOIN MP_ROI ON LD_TASK_CONFIG.CFG_NAME = MP_ROI.CFG_NAME INNER JOIN LD_TASK_MACHINE ON LD_TASK.LD_TASK_IDN = LD_TASK_MACHINE.LD_TASK_IDN";
-            string sGroupBy = "GROUP BY MP_ROI.CFG_NAME, MP_ROI.TIME2CREATE, MP_ROI.TIME2INSTALL, LD_TASK.LAST_END, LD_TASK_MACHINE.MAC_RETCODE";
+            string sGroupBy = "GROUP BY MP_ROI.CFG_NAME, MP_ROI.TIME2CREATE, MP_ROI.TIME2INSTALL, LD_TASK.LAST_END, LD_TASK_MACHINE.MAC_STATUS, LD_TASK_MACHINE.MAC_RETCODE";
             string sWhere = " WHERE LD_TASK_MACHINE.MAC_STATUS IN (2,3) ";
             string sOrderBy = e.SortExpression.ToString() ;
             string sLastSort = (string) Session["LastSort"];
