@@ -76,6 +76,7 @@ namespace SolneNix.Web
 						// read HTML from report
 						readStream = new StreamReader(webresp.GetResponseStream());
 						string sOut = readStream.ReadToEnd();
+						readStream.Close();
 						webresp.Close();
                         string sFilePath = "";
                         string sURLPath = "";
