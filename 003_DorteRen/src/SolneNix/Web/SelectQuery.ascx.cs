@@ -65,7 +65,12 @@ namespace SolneNix.Web
 				string sItemValue = value.ToString();
 				try
 				{
-					QueryList.Items.FindByValue(sItemValue).Selected=true;
+					ListItem oItem = QueryList.Items.FindByValue(sItemValue);
+					if(oItem != null)
+					{
+						QueryList.ClearSelection();
+						oItem.Selected=true;
+					}
 				}
 				catch
 				{
@@ -79,6 +84,7 @@ namespace SolneNix.Web
 		{
 			// we can't use the global connectSting as it does not consider Assume Cores Reality
 			Session["connectString"] = DorteRen.Database.LDMS.ConnectionString;
+			m_sConn = (string)Session["connectString"];
 			dal.LoadLanguage((string)Session["connectString"], "ENU");
 			dal.OpenQuerySet(m_sConn);
 
