@@ -26,6 +26,7 @@ namespace SolneNix.Web
 		public void SetTime(System.DateTime dt)
 		{
 			int hr = dt.Hour;
+			AMPM.ClearSelection();
 			if(hr>=12)
 			{
 				AMPM.Items.FindByValue("PM").Selected=true;
@@ -39,11 +40,13 @@ namespace SolneNix.Web
 
 			try
 			{
+				Hours.ClearSelection();
 				Hours.Items.FindByValue(hr.ToString()).Selected=true;
 			}
 			catch{}
 			try
 			{
+				Min.ClearSelection();
 				Min.Items.FindByValue(dt.Minute.ToString()).Selected=true;
 			}
 			catch{}
@@ -102,7 +105,9 @@ namespace SolneNix.Web
 			{
 				try
 				{
+					Hours.ClearSelection();
 					Hours.Items.FindByValue(value.ToString()).Selected=true;
+					AMPM.ClearSelection();
 					if(value>=12)
 						AMPM.Items.FindByValue("PM").Selected=true;
 					else
@@ -129,6 +134,7 @@ namespace SolneNix.Web
 			{
 				try
 				{
+					Min.ClearSelection();
 					Min.Items.FindByValue(value.ToString()).Selected=true;
 				}
 				catch
