@@ -15,7 +15,7 @@ namespace SolneNix.Web
 	public class Report_Template : ITemplate
 	{
 		private int m_iColNum;
-        private static int m_iColAddMax;
+        private int m_iColAddMax;
 
 		ListItemType templateType;
 		private string m_sColName = "";
@@ -99,7 +99,7 @@ namespace SolneNix.Web
 
         // the numbered color key images for the report run page
         public string[] LegendKey = new string[12];
-        private static int x;
+        private int x;
 		
 		public void InstantiateIn(System.Web.UI.Control container)
 		{
