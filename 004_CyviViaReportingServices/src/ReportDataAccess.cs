@@ -362,9 +362,9 @@ namespace CyviVia.ReportingServices
 			// generates SQL and then returns the SQL string.
 			displayColumns = (object[])aliasCols;
 			// displayColumns already refers to the same array as aliasCols, so the caller sees the
-			// unique, trimmed aliases. Masks are keyed by query.AliasColumns as stored, not by
-			// these adjusted names.
-			masks = GetMasks(query.AliasColumns, query.DisplayColumns);
+			// unique, trimmed aliases. Masks are keyed by query.AliasColumns as stored (or the
+			// display columns when there are no aliases), not by these adjusted names.
+			masks = GetMasks(query.AliasColumns ?? query.DisplayColumns, query.DisplayColumns);
 			string sql = query.Idal.GetSQLWithAlias(ConnectionString, bnf, ref sortCols, ref aliasCols, ref displayCols, 0);
 
 			return sql;
@@ -408,7 +408,7 @@ namespace CyviVia.ReportingServices
 			// Takes the column names from the previous calls, 
 			// generates SQL and then returns the SQL string.
 			displayColumns = ( object[] ) aliasCols;
-			masks = GetMasks(query.AliasColumns, query.DisplayColumns);
+			masks = GetMasks(query.AliasColumns ?? query.DisplayColumns, query.DisplayColumns);
 			string sql = query.Idal.GetSQLWithAlias(ConnectionString, bnf, ref sortCols, ref aliasCols, ref columns, 0);
 
 			return sql;
