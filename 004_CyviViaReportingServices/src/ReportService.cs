@@ -430,7 +430,11 @@ namespace CyviVia.ReportingServices
             string[] ldmsFiles = Directory.GetFiles(reportPath, "*.ldms");
             foreach (string exportFile in ldmsFiles )
             {
-                ExportableContainer restoreContainer = (ExportableContainer)ExportableContainer.Import(File.OpenRead(exportFile), typeof(ExportableContainer));
+                ExportableContainer restoreContainer;
+                using (FileStream stream = File.OpenRead(exportFile))
+                {
+                    restoreContainer = (ExportableContainer)ExportableContainer.Import(stream, typeof(ExportableContainer));
+                }
                 restoreContainer.SaveToDB(false, DBLoadSaveLevel.LoadSaveTree);
             }
         }
