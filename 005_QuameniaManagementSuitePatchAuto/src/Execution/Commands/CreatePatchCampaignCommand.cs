@@ -63,6 +63,7 @@ namespace Quamenia.ManagementSuite.PatchAutomation.Services.Execution.Commands
         {
             _paRegistryKey = Registry.LocalMachine.OpenSubKey(Constants.PA_FEATURE_REG);
             _interval = _paRegistryKey?.GetValue(Constants.PA_FEATURE_CAMPAIGNS_REG_INTERVAL);
+            _paRegistryKey?.Dispose();
 
             IsForCurrentPatchTuesday = isForCurrentPatchTuesday;
             CalculatedCampaignDate = GetStartDate();
@@ -73,6 +74,7 @@ namespace Quamenia.ManagementSuite.PatchAutomation.Services.Execution.Commands
         {
             _paRegistryKey = Registry.LocalMachine.OpenSubKey(Constants.PA_FEATURE_REG);
             _interval = _paRegistryKey?.GetValue(Constants.PA_FEATURE_CAMPAIGNS_REG_INTERVAL);
+            _paRegistryKey?.Dispose();
 
             IsForCurrentPatchTuesday = (bool)serializationInfo.GetValue("IsForCurrentPatchTuesday", typeof(bool));
             CalculatedCampaignDate = GetStartDate();
@@ -338,7 +340,7 @@ namespace Quamenia.ManagementSuite.PatchAutomation.Services.Execution.Commands
 
                 }
 
-                return IsForCurrentPatchTuesday ? DateTime.Now : DateTime.Now.AddDays(interval);
+                return IsForCurrentPatchTuesday ? DateTime.Now : DateTime.Now.AddMinutes(interval);
             }
 
             var configuration = Receiver.PatchCampaignConfiguration;
