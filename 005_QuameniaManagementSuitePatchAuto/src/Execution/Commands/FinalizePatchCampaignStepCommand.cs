@@ -52,7 +52,6 @@ namespace Quamenia.ManagementSuite.PatchAutomation.Services.Execution.Commands
 				{
 					PatchAutomationLog.Log.Error(string.Format("{0} Successfully created save command instance for NextStep {1} (ID:{2})",
 						typeof(FinalizePatchCampaignStepCommand).Name, ReceiverName, ReceiverId));
-					return CommandStatus.Completed;
 				}
 				else
 				{
