@@ -62,7 +62,7 @@ namespace Quamenia.ManagementSuite.PatchAutomation.Services.Execution.Commands
 			{ 
 				SetScanStatusToAssociatedVulnerabilitiesAndDownloadPatches(stepToBeExecuted.ID, CyviVia.ManagementSuite.PatchBiz.Vulnerability.Statuses.Scanning);
 			}
-			_alertService.AddAlert(AlertType.HasStarted, Common.Common.ReceiverType.PatchStep, ReceiverId);
+			_alertService.AddAlert(AlertType.HasStarted, Common.Common.ReceiverType.PatchStep, stepToBeExecuted.ID);
 			
 			return CommandStatus.Completed;
 		}
