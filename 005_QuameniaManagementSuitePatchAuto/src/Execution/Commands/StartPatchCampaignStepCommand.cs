@@ -160,7 +160,10 @@ namespace Quamenia.ManagementSuite.PatchAutomation.Services.Execution.Commands
                 var patchCampaign = Receiver.PatchCampaign = _patchCampaignService.GetById(Receiver.PatchCampaign.ID, true);
                 patchCampaign.RepairTaskGroup_Idn = repairTaskGroup.ID;
                 patchCampaign.StartDate = PatchCampaignStep.StartDate;
-                _patchCampaignService.Save(Receiver.PatchCampaign as Domain.PatchCampaign.Instance.PatchCampaign);
+                if (!_patchCampaignService.Save(Receiver.PatchCampaign as Domain.PatchCampaign.Instance.PatchCampaign))
+                {
+                    return false;
+                }
             }
 
             return true;
