@@ -47,6 +47,7 @@ namespace Quamenia.ManagementSuite.PatchAutomation.Services.Execution.Commands
         private readonly IEnumerable<PatchCampaignStepVulnerability> stepVulnerabilities;
         private Dictionary<int, List<PatchInstallStatus>> computerPatchInstallStatus = new Dictionary<int, List<PatchInstallStatus>>();
         private List<PatchCampaignStepComputer> computers = new List<PatchCampaignStepComputer>();
+        private bool autofixFailed;
 
         public ValidatePatchCampaignStepCommand(PatchCampaignStep patchCampaignStep)
             : base(patchCampaignStep)
@@ -115,7 +116,7 @@ namespace Quamenia.ManagementSuite.PatchAutomation.Services.Execution.Commands
                     : ChangeStepStatus())
             {
                 PatchAutomationLog.Log.Info($"{nameof(ValidatePatchCampaignStepCommand)} Validate Patch Campaign Step Command successfully completed {Receiver.Name} (ID:{ReceiverId})");
-                return CommandStatus.Success;
+                return autofixFailed ? CommandStatus.Failed : CommandStatus.Success;
             }
 
             PatchAutomationLog.Log.Warn($"{nameof(ValidatePatchCampaignStepCommand)} Validate Patch Campaign Step Command failed for {Receiver.Name} (ID:{ReceiverId})");
@@ -157,6 +158,7 @@ namespace Quamenia.ManagementSuite.PatchAutomation.Services.Execution.Commands
         private void SetVulnerabilitiesAutofix(IPatchCampaignStep patchCampaignStep,
             IEnumerable<PatchCampaignStepVulnerability> passedVulnerabilities)
         {
+            autofixFailed = false;
             if (!passedVulnerabilities.Any())
                 return;
 
@@ -165,6 +167,7 @@ namespace Quamenia.ManagementSuite.PatchAutomation.Services.Execution.Commands
                 if (!_patchCampaignStepVulnerabilityService.SetVulnerabilitiesGlobalAutofix(passedVulnerabilities))
                 {
                     PatchAutomationLog.Log.Warn($"{nameof(ValidatePatchCampaignStepCommand)} Couldn't update vulnerabilities autofix to EnableAutofix after step {patchCampaignStep.Name} (ID:{ReceiverId})");
+                    autofixFailed = true;
                     return;
                 }
                 PatchAutomationLog.Log.Warn($"{nameof(ValidatePatchCampaignStepCommand)} Vulnerabilities autofix set to EnableAutofix after step {patchCampaignStep.Name} (ID:{ReceiverId})");
@@ -174,6 +177,7 @@ namespace Quamenia.ManagementSuite.PatchAutomation.Services.Execution.Commands
                 if (!_patchCampaignStepVulnerabilityService.SetVulnerabilitiesScopedAutofix(passedVulnerabilities, PatchCampaign.PatchCampaignConfiguration.ScopeIDs))
                 {
                     PatchAutomationLog.Log.Warn($"{nameof(ValidatePatchCampaignStepCommand)} Couldn't update vulnerabilities scoped autofix after step {patchCampaignStep.Name} (ID:{ReceiverId})");
+                    autofixFailed = true;
                     return;
                 }
                 PatchAutomationLog.Log.Info($"{nameof(ValidatePatchCampaignStepCommand)} Vulnerabilities scoped autofix set after step {patchCampaignStep.Name} (ID:{ReceiverId})");
