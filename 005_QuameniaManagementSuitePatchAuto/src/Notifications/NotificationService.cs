@@ -98,8 +98,15 @@ namespace Quamenia.ManagementSuite.PatchAutomation.Services.Notifications
                 smtpClient.Credentials = new NetworkCredential(userName, password);
             }
 
-            smtpClient.Send(mailMessage);
-            smtpClient.Dispose();
+            try
+            {
+                smtpClient.Send(mailMessage);
+            }
+            finally
+            {
+                smtpClient.Dispose();
+                mailMessage.Dispose();
+            }
         }
 
         [Obsolete]
