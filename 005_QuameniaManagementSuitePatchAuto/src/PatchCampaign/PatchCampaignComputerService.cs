@@ -225,8 +225,8 @@ namespace Quamenia.ManagementSuite.PatchAutomation.Services.PatchCampaign
 
                 foreach (DataRow dr in dt.Rows)
                 {
-                    if (int.TryParse(dr[0].ToString(), out _))
-                        computerIdns.Add((int)dr[0]);
+                    if (int.TryParse(dr[0].ToString(), out int parsedIdn))
+                        computerIdns.Add(parsedIdn);
                     else
                         displayNames.Add((string)dr[0]);
                 }
