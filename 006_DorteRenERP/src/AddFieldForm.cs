@@ -581,13 +581,13 @@ namespace DorteRen.ERP
 			{
 				if(value==null || value.Length==0)
 					rbEmpty.Checked=true;
-				else if(value.ToUpper().StartsWith("VBS"))
+				else if(value.ToUpper().StartsWith("VBS::"))
 				{
 					rbVbscript.Checked=true;
 					scriptControlCtl21.VBScript=value.Substring("VBS::".Length);
 				}
-				else if(value.ToUpper().StartsWith("ADD") || value.ToUpper().StartsWith("SUBTRACT") ||
-					value.ToUpper().StartsWith("PERCENT") || value.ToUpper().StartsWith("ABS"))
+				else if(value.ToUpper().StartsWith("ADD::") || value.ToUpper().StartsWith("SUBTRACT::") ||
+					value.ToUpper().StartsWith("PERCENT::") || value.ToUpper().StartsWith("ABS::"))
 				{
 					rbOperation.Checked=true;
 					string[] sp=Strings.Split2(value,"::");
@@ -655,6 +655,7 @@ namespace DorteRen.ERP
 			{
 				scriptControlCtl21.VBScript+=form.Field;
 			}
+			form.Dispose();
 			EnableItems();
 		}
 	}	
