@@ -255,6 +255,7 @@ namespace DorteRen.ERP
 					lvItems.Items.Add(li);
 			}
 			frm.Close();
+			frm.Dispose();
 			EnableItems();
 		}
 		private void AddColumn(object sender, System.EventArgs e)
@@ -321,6 +322,7 @@ namespace DorteRen.ERP
 				}
 			}
 			frm.Close();
+			frm.Dispose();
 			EnableItems();
 		}
 		private void DeleteRow(object sender, System.EventArgs e)
@@ -337,13 +339,12 @@ namespace DorteRen.ERP
 			if (m_iColumn >= 0 && m_iColumn <= lvItems.Columns.Count)
 			{
 				lvItems.Columns.RemoveAt(this.m_iColumn);
-				if (m_iColumn < lvItems.Columns.Count)
+				if (m_iColumn <= lvItems.Columns.Count)
 				{
 					for (int i=0;i<lvItems.Items.Count;i++)
 					{
 						RowListViewItem li = (RowListViewItem)lvItems.Items[i];
-						if (res == DialogResult.Yes) 
-							li.RemoveColumn(m_iColumn,true);
+						li.RemoveColumn(m_iColumn,res == DialogResult.Yes);
 					}
 				}
 			}
@@ -397,6 +398,7 @@ namespace DorteRen.ERP
 				r.SubReport = rp;
 			}
 			frm.Close();
+			frm.Dispose();
 			EnableItems();
 		}
 		private void EditColumn(object sender, System.EventArgs e)
@@ -416,6 +418,7 @@ namespace DorteRen.ERP
 				h.Format = frm.CssClass;
 			}
 			frm.Close();
+			frm.Dispose();
 			EnableItems();
 		}
 		private void EditField(object sender, System.EventArgs e)
@@ -436,6 +439,7 @@ namespace DorteRen.ERP
 					new CellListViewSubItem(frm.FieldValue,frm.CssClass);
 			}
 			frm.Close();
+			frm.Dispose();
 			EnableItems();
 		}
 		public string[] GetSections()
