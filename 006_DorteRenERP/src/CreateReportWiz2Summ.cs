@@ -163,6 +163,7 @@ namespace DorteRen.ERP
 			// The dialog is closed here because its Next button only hides it, so ShowDialog
 			// returns with the form still alive.
 			form.Close ( );
+			form.Dispose ( );
 			form					= null;
 			EnableButtons();
 		}
@@ -176,6 +177,7 @@ namespace DorteRen.ERP
 			if ( form.ShowDialog ( ) == DialogResult.OK )
 				item.Report				= form.Report;
 			form.Close ( );
+			form.Dispose ( );
 			form						= null;
 			EnableButtons();
 		}
