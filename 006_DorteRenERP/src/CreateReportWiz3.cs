@@ -213,6 +213,7 @@ namespace DorteRen.ERP
 					Show();
 				}
 				form.Close();
+				form.Dispose();
 		}
 
 		private void btnDelete_Click(object sender, System.EventArgs e)
@@ -371,22 +372,22 @@ namespace DorteRen.ERP
 			{
 				for ( int i = 0; i < fields.Length; i++ )
 				{
-					// An exception skips only the rest of this field, and its row may already be
-					// in the list.
+					// An exception skips only the rest of this field; a row already in the list
+					// is given an empty display name.
+					ListViewItem item	= null;
 					try
 					{
-						ListViewItem item	= lvObjects.Items.Add ( fields[i].Value );
+						item				= lvObjects.Items.Add ( fields[i].Value );
 						// The display name is the header at the same index when it is present and
-						// not blank. A blank header gives the text from the first dot onward. A
-						// missing header gives the text after the first dot with quotes removed,
-						// so "Computer"."Name" shows as Name.
+						// not blank. A blank or missing header gives the text after the first dot
+						// with quotes removed, so "Computer"."Name" shows as Name.
 						if ( headers.Count >= i + 1 )
 						{
 							if ( headers[i] == null ||
 								 headers[i].Name.Trim ( ).Length == 0 )
 							{
 								if ( fields[i].Value.IndexOf ( "." ) > -1 )
-									item.SubItems.Add ( fields[i].Value.Substring (fields[i].Value.IndexOf(".")) );
+									item.SubItems.Add ( fields[i].Value.Substring (fields[i].Value.IndexOf(".")+1).Replace ("\"","") );
 								else
 									item.SubItems.Add ( fields[i].Value );
 							}
@@ -401,7 +402,11 @@ namespace DorteRen.ERP
 								item.SubItems.Add ( fields[i].Value );
 						}
 					}
-					catch{}
+					catch
+					{
+						if ( item != null && item.SubItems.Count < 2 )
+							item.SubItems.Add ( "" );
+					}
 				}
 			}
 			EnableButtons();
