@@ -161,6 +161,7 @@ namespace DorteRen.ERP
 				Show();
 			}
 			frm.Close();
+			frm.Dispose();
 		}
 
 		public override void UpdateForm()
@@ -219,7 +220,7 @@ namespace DorteRen.ERP
 			switch (e.KeyChar)
 			{
 				case '\x1B':
-					cbListViewCombo.Text = lvItem.Text;
+					cbListViewCombo.Text = lvItem.SubItems[1].Text;
 					cbListViewCombo.Visible = false;
 					break;
 				case '\r':
