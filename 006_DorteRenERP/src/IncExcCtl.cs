@@ -209,6 +209,8 @@ namespace DorteRen.ERP
 			// Can't edit windows or attributes
 			if (e.Node.GetType() != typeof(IncExcTreeNode))
 				return;
+			if (e.Label == null)
+				return;
 			IncExcSItem incexc = ((IncExcTreeNode) e.Node).Item;
 			if (!m_Db.ChangeName(incexc.ID,e.Label,incexc.Description))
 				e.CancelEdit = true;
