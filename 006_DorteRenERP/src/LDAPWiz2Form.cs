@@ -53,6 +53,8 @@ namespace DorteRen.ERP
 				if(components != null) {
 					components.Dispose();
 				}
+				if(m_frm != null)
+					m_frm.Dispose();
 			}
 			base.Dispose(disposing);
 		}
