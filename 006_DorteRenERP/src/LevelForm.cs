@@ -68,6 +68,8 @@ namespace DorteRen.ERP
 		/// </summary>
 		private void lvObjects_AfterLabelEdit(object sender, System.Windows.Forms.LabelEditEventArgs e)
 		{
+			if (e.Label == null)
+				return;
 			OrgLevelListViewItem lvi = (OrgLevelListViewItem) lvObjects.Items[e.Item];
 			m_DB.RenameLevel(lvi.Level.ID, e.Label);
 			LoadLevels();
