@@ -193,12 +193,13 @@ namespace DorteRen.ERP
 				else if ( e.Data.GetDataPresent(DataFormats.Text)) 
 				{
 					// Plain text is handed to DragFromOutside; any exception during the drop is
-					// ignored.
+					// reported to the user.
 					DragFromOutside( (string) e.Data.GetData( DataFormats.Text ));
 				}
 			}
-			catch
+			catch (System.Exception ex)
 			{
+				MessageBox.Show(this, ex.Message);
 			}
 		}
 
