@@ -158,14 +158,17 @@ namespace DorteRen.ERP {
 				if (ot != null) {
 					e.CancelEdit = false;
 					tnOrgType.Type = ot;
-				} else
+				} else {
 					tnOrgType.Type.Name = e.Node.Text;
+					e.CancelEdit = true;
+				}
 			} else {
 				bool bOverwrite = false;
 
-				if (AddItemToValues(new ValueTreeNode(e.Label), ref bOverwrite, ((OrgTreeNode)e.Node.Parent).OU.ID))
+				if (AddItemToValues(new ValueTreeNode(e.Label), ref bOverwrite, ((OrgTreeNode)e.Node.Parent).OU.ID)) {
 					m_Db.DeleteValue(e.Node.Text);
-				else
+					((ValueTreeNode)e.Node).Value.ID = QuabeRex.NOT_EXIST;
+				} else
 					e.CancelEdit = true;
 			}
 
@@ -281,7 +284,7 @@ namespace DorteRen.ERP {
 			OverwriteForm of = new OverwriteForm();
 
 			int iMap = m_Db.GetMapIdnForValue(item.Value.Value, m_AttribType);
-			if (iMap != iID && bOverwrite) DeleteNode(iMap, item.Value.Value, ((OrgTreeNode)tvOrg.SelectedNode).OU.OrgType);
+			if (iMap != iID && bOverwrite) DeleteNode(iMap, item.Value.Value, ((OrgTypeTreeNode)GetRootNode(tvOrg.SelectedNode)).Type.ID);
 			if (!m_Db.AddValue(iID, item.Value, bOverwrite)) {
 				bSuccess = false;
 				if (m_Db.LastError == BUDatabase.DUPLICATE_ERROR) {
@@ -294,7 +297,7 @@ namespace DorteRen.ERP {
 						if (!of.Cancelled) {
 
 							bOverwrite = of.Always;
-							DeleteNode(iMap, item.Value.Value, ((OrgTreeNode)tvOrg.SelectedNode).OU.OrgType);
+							DeleteNode(iMap, item.Value.Value, ((OrgTypeTreeNode)GetRootNode(tvOrg.SelectedNode)).Type.ID);
 
 							bSuccess = m_Db.AddValue(iID, item.Value, true);
 						}
@@ -302,6 +305,7 @@ namespace DorteRen.ERP {
 				}
 			}
 
+			of.Dispose();
 			return bSuccess;
 		}
 		private void DeleteNode(int iMap, string sValue, int iOrgType) {
@@ -347,6 +351,7 @@ namespace DorteRen.ERP {
 				for (int iPos = 0; iPos < valitem.Length; iPos++) {
 					m_Db.DeleteValue(valitem[iPos].Value.ID);
 				}
+				RefreshOrgs();
 			}
 		}
 
@@ -488,6 +493,7 @@ namespace DorteRen.ERP {
 					lfLevel.OrgType = ((OrgTypeTreeNode)tnRoot).Type.ID;
 					lfLevel.ShowDialog(Parent);
 					lfLevel.Close();
+					lfLevel.Dispose();
 					RefreshOrgs();
 				}
 			}
@@ -500,6 +506,7 @@ namespace DorteRen.ERP {
 				l.UpdateForm();
 				l.ShowDialog(Parent);
 				l.Close();
+				l.Dispose();
 				RefreshOrgs();
 			}
 			catch (Exception e) {
@@ -512,6 +519,7 @@ namespace DorteRen.ERP {
 				ssf.Database = Database;
 				ssf.ShowDialog(Parent);
 				ssf.Close();
+				ssf.Dispose();
 				RefreshOrgs();
 			}
 			catch (Exception e) {
@@ -630,7 +638,7 @@ namespace DorteRen.ERP {
 			if (tvOrg.SelectedNode.GetType() == typeof(ValueTreeNode))
 				tn = (OrgTreeNode)tvOrg.SelectedNode.Parent;
 			else
-				tn = (OrgTreeNode)tvOrg.SelectedNode;
+				tn = tvOrg.SelectedNode as OrgTreeNode;
 
 			if (tn == null) return;
 
@@ -687,6 +695,8 @@ namespace DorteRen.ERP {
             {
                 Imported = false
             };
+            if (tvOrg.SelectedNode == null && tvOrg.Nodes.Count > 0)
+                tvOrg.SelectedNode = tvOrg.Nodes[0];
             TreeNode tn = tvOrg.SelectedNode;
 			if (tn != null) {
 				if (tvOrg.SelectedNode.GetType() == typeof(ValueTreeNode))
@@ -715,6 +725,10 @@ namespace DorteRen.ERP {
 			if (iID > QuabeRex.NOT_EXIST) {
 				ou.ID = iID;
 				OrgTreeNode tnBU = new OrgTreeNode(ou);
+				if (tn == null) {
+					RefreshOrgs();
+					return;
+				}
 				tn.Nodes.Add(tnBU);
 				tvOrg.Select();
 				tvOrg.SelectedNode = tnBU;
@@ -855,6 +869,7 @@ namespace DorteRen.ERP {
 						MessageBox.Show(Properties.Resources.Could_not_delete_values_for_org + tn.Type.ID.ToString());
 					RefreshOrgs();
 				}
+				caf.Dispose();
 			}
 		}
 		#endregion
