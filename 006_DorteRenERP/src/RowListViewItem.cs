@@ -110,10 +110,10 @@ namespace DorteRen.ERP
 				for (int i = iPos; i < SubItems.Count; i++)
 				{
 					CellListViewSubItem sub = (CellListViewSubItem)SubItems[i];
-					if (sub.Field.StartsWith("PERCENT")
-						|| sub.Field.StartsWith("ADD")
-						|| sub.Field.StartsWith("SUBTRACT")
-						|| sub.Field.StartsWith("ABS"))
+					if (sub.Field.StartsWith("PERCENT::")
+						|| sub.Field.StartsWith("ADD::")
+						|| sub.Field.StartsWith("SUBTRACT::")
+						|| sub.Field.StartsWith("ABS::"))
 					{
 						string[] t = SolneNix.Utility.Strings.Split2(sub.Field, "::");
 						int t4 = Convert.ToInt32(t[3]);
@@ -140,16 +140,17 @@ namespace DorteRen.ERP
 
 		public void RemoveColumn(int iPos, bool bModify)
 		{
+			SubItems.RemoveAt(iPos);
 			if (bModify && iPos < SubItems.Count)
 			{
 				// Dimension Type: PERCENT, ADD, SUBTRACT
 				for (int i = iPos; i < SubItems.Count; i++)
 				{
 					CellListViewSubItem sub = (CellListViewSubItem)SubItems[i];
-					if (sub.Field.StartsWith("PERCENT")
-						|| sub.Field.StartsWith("ADD")
-						|| sub.Field.StartsWith("SUBTRACT")
-						|| sub.Field.StartsWith("ABS"))
+					if (sub.Field.StartsWith("PERCENT::")
+						|| sub.Field.StartsWith("ADD::")
+						|| sub.Field.StartsWith("SUBTRACT::")
+						|| sub.Field.StartsWith("ABS::"))
 					{
 						string[] t = SolneNix.Utility.Strings.Split2(sub.Field, "::");
 						int t4 = Convert.ToInt32(t[3]);
