@@ -186,6 +186,7 @@ namespace DorteRen.ERP
 						scSoftwareCost.SaveConfiguration(obu.GetSettings());
 					}
 					obu.Close();
+					obu.Dispose();
 				}
 				else if(string.Compare(e.Button.ToolTipText, TT_REFRESH)==0)
 				{
@@ -433,7 +434,7 @@ namespace DorteRen.ERP
 		private void pceCostEdit_ProductCostEditCtlDone()
 		{
 			// Reselect parent node
-			if(tvProductTree.SelectedNode.Parent != null)
+			if(tvProductTree.SelectedNode != null && tvProductTree.SelectedNode.Tag is Product && tvProductTree.SelectedNode.Parent != null)
 			{
 				// Setting SelectedNode raises AfterSelect, which reloads the pane; the explicit
 				// reload below also covers a selection that does not change.
