@@ -239,7 +239,8 @@ namespace DorteRen.ERP
                         }
                     }
                 }
-				cmbReports.DropDownWidth = DorteRen.Utility.ComboBoxStuff.GetMaxSize(repNames, cmbReports, CreateGraphics());
+				using (var g = CreateGraphics())
+					cmbReports.DropDownWidth = DorteRen.Utility.ComboBoxStuff.GetMaxSize(repNames, cmbReports, g);
             }
         }
 
@@ -414,7 +415,8 @@ namespace DorteRen.ERP
             AddQueryItemsToComboBox(queryItems);
 
             // Calculate the dropdown width and spill it onto our combo box.
-            this.cbQuery.DropDownWidth = ComboBoxStuff.GetMaxSize(queryItems.Select(query => query.FullName).ToList(), cbQuery, this.CreateGraphics());
+            using (var g = this.CreateGraphics())
+                this.cbQuery.DropDownWidth = ComboBoxStuff.GetMaxSize(queryItems.Select(query => query.FullName).ToList(), cbQuery, g);
         }
 
         private List<QueryItem> CreateQueryItemsFromMPQueries(MPQuery[] acQueries)
@@ -649,6 +651,7 @@ namespace DorteRen.ERP
                 Show();
             }
             frm.Close();
+            frm.Dispose();
         }
 
         private void rbText_CheckedChanged(object sender, EventArgs e)
