@@ -329,6 +329,8 @@ namespace DorteRen.ERP
                         ids.Add(iId.ToString(System.Globalization.CultureInfo.InvariantCulture));
                 }
             }
+            if (ids.Count == 0)
+                return "NULL";
             return string.Join(",", ids.ToArray());
         }
 
@@ -391,7 +393,7 @@ namespace DorteRen.ERP
                 if (incExcType == 1)
                     sQuery += " AND C.Name IN ( SELECT GroupA FROM MPProductGroupA A, MPIncProductGroupA B " +
                                                           "WHERE A.MPProductGroupA_Idn = B.MPProductGroupA_Idn " +
-                                                                "AND B.IncExcIdn = " + iIncExc.ToString() + ") "; 
+                                                                "AND B.Type = 1 AND B.IncExcIdn = " + iIncExc.ToString() + ") "; 
                 else if (incExcType == 2)
                     sQuery += " AND D.Name IN ( SELECT Vendor FROM MPMP_LicSoftwareVendor A, MPIncMP_LicSoftwareVendor B " +
                                                             "WHERE A.MPMP_LicSoftwareVendor_Idn = B.MPMP_LicSoftwareVendor_Idn " +
