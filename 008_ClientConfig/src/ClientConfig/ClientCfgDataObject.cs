@@ -248,7 +248,7 @@ namespace ClientConfig
 
                 // RemoveChild accepts only direct children of the document element. A deeper match
                 // throws, and the catch turns that into false with _tag cleared.
-                for (int i = 0; i < _list.Count; i++)
+                for (int i = _list.Count - 1; i >= 0; i--)
                 {
                     _root.RemoveChild(_list[i]);
                 }
