@@ -422,9 +422,8 @@ namespace ClientConfig
         {
             Log("*** Loading agent configuration information ... *****");
 
-            // The dialog is created before the try, so it is always returned, even when setup
-            // throws. In that case the error goes only to Trace, and the caller receives a dialog
-            // that may lack its panel manager or layout.
+            // The dialog is created before the try. If setup throws, the error is traced and the
+            // exception passes to the caller.
             ldPropertySheetDialog dlgPropSheet = new ldPropertySheetDialog();
             dlgPropSheet.SetSheetTitleImage  (Application.StartupPath + @"\resources\SoftwareDistribution\swdHeader696.bmp");
 
@@ -444,8 +443,8 @@ namespace ClientConfig
             }
             catch (Exception e)
             {
-                // eat exception
                 System.Diagnostics.Trace.WriteLine("Exception loading database row " + e.Message);
+                throw;
             }
 
             Log("*** Finish loading agent configuration information. Opening the properties dialog. *****");
