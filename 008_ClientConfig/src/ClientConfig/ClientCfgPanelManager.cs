@@ -359,6 +359,8 @@ namespace ClientConfig
 		public static string GetCurrentLanguageSetting()
 		{
 			Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"Software\Intel");
+			if (key == null)
+				return null;
 			object curLang = key.GetValue("CurrentLanguage");
 			key.Close();
 			return (curLang != null) ? curLang.ToString() : null;
@@ -516,15 +518,18 @@ namespace ClientConfig
 			}
 			else
 			{
-				RenameXDDConfigFile(config.Name, newname);
+				string oldName = config.Name;
 				config.Name = newname;
 				config.RebuildConfigs = true;
 				retVal = !string.IsNullOrEmpty(config.SaveToDB(false, DBLoadSaveLevel.System));
 				if (!retVal)
 				{
+					config.Name = oldName;
 					if(showui)
 						NameAlreadyExistsMessage();
 				}
+				else
+					RenameXDDConfigFile(oldName, newname);
 			}
 			return retVal;
 		}
@@ -954,13 +959,15 @@ namespace ClientConfig
 			bool result = false;
 			try
 			{
-				Process process  = new Process();
-				process.StartInfo.FileName = System.IO.Path.Combine(DB.SetupPath, "mergeini.exe");
-				process.StartInfo.Arguments = string.Format("\"{0}\" \"{1}\"", dstFile, srcFile);
-				if(process.Start())
+				using (Process process  = new Process())
 				{
-					process.WaitForExit();
-					result = true;
+					process.StartInfo.FileName = System.IO.Path.Combine(DB.SetupPath, "mergeini.exe");
+					process.StartInfo.Arguments = string.Format("\"{0}\" \"{1}\"", dstFile, srcFile);
+					if(process.Start())
+					{
+						process.WaitForExit();
+						result = true;
+					}
 				}
 			}
 			catch (Exception e)
@@ -1102,12 +1109,12 @@ namespace ClientConfig
 
 		public bool CreateIni()
 		{
+			string tmpIni = string.Empty;
 			bool retVal 	= false;
 			try
 			{
 				string origFile = Path.Combine(ClientCfgPanelManager.GetLdlogonPath(), "ntstacfg.ini");
 				string configIni = Path.Combine(ClientCfgPanelManager.GetLdlogonPath(), EConfig.Name + ".ini");
-				string tmpIni = string.Empty;
 				try
 				{
 					tmpIni = Path.GetTempFileName();
@@ -1177,6 +1184,18 @@ namespace ClientConfig
 			{
 				RollingLog.Log("Exception creating INI file, message: {0}", e.Message);
 				retVal = false;
+			}
+			finally
+			{
+				try
+				{
+					if (!string.IsNullOrEmpty(tmpIni) && File.Exists(tmpIni))
+						File.Delete(tmpIni);
+				}
+				catch (Exception e)
+				{
+					RollingLog.Log("unable to delete temp file: {0}, message: {1}", tmpIni, e.Message);
+				}
 			}
 			return retVal;
 		}
@@ -1519,7 +1538,7 @@ namespace ClientConfig
 					else
 					{
 						Log( resources.GetString("ClientConfig.MSIGenError") );
-                        if (AllowMessageBox || CyviVia.ManagementSuite.WinConsole.Global.MainForm.NTUser.OnCore)
+                        if (AllowMessageBox || (CyviVia.ManagementSuite.WinConsole.Global.MainForm != null && CyviVia.ManagementSuite.WinConsole.Global.MainForm.NTUser.OnCore))
                         {
                             UISuppression.ShowMessageBox(resources.GetString("ClientConfig.MSIGenError"),
                                 resources.GetString("Title"),
