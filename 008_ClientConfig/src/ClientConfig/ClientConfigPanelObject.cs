@@ -150,7 +150,7 @@ namespace ClientConfig
 
                 root = settings.DocumentElement;
 
-                for (int index = 0; index < list.Count; index++)
+                for (int index = list.Count - 1; index >= 0; index--)
                 {
                     root.RemoveChild(list[index]);
                 }
@@ -468,9 +468,10 @@ namespace ClientConfig
 
         public static String GetCurrentLanguageSetting()
         {
-            // OpenSubKey returns null when the key is missing, so the key must exist for the next
-            // line to read it.
+            // OpenSubKey returns null when the key is missing, and then no language is stored.
             Microsoft.Win32.RegistryKey rk = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("Software\\Cyvivia\\ManagementSuite");
+            if (rk == null)
+                return null;
             Object langObj = rk.GetValue("CurrentLanguage");
             rk.Close();
             // Returns null when the value is absent; otherwise returns the stored value as text.
