@@ -306,7 +306,8 @@ namespace ClientConfig
                 {
                     // The base class will automatically export the above properties, so they might not all exist.
                     setting.CheckIntervalType = (IntervalTypes)kv.GetIntValue2(DBCache.idb, subkey, "IntervalType");
-                    setting.PullIntervalSeconds = kv.GetIntValue2(DBCache.idb, subkey, "PullIntervalSeconds");
+                    setting.PullInterval = kv.GetIntValue2(DBCache.idb, subkey, "PullIntervalSeconds");
+                    setting.PullIntervalType = IntervalTypes.Seconds;
                 }
                 setting.ShouldRun = Convert.ToBoolean(kv.GetIntValue2(DBCache.idb, subkey, "ShouldRun"));
             }
