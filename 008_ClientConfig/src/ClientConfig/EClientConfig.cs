@@ -921,6 +921,8 @@ namespace ClientConfig
                 {
                     bool webserviceOn = Exportable.SaveViaWebService;
                     Exportable.SaveViaWebService = false;
+                    try
+                    {
                     if ((_previousExportable != null) && (String.Compare(_previousExportable.Name, Name, true) != 0)) // X. True=ignoreCase
                     {
                         if (OSType == OSType.Windows || OSType == OSType.WinServer)
@@ -944,7 +946,11 @@ namespace ClientConfig
                     {
                         RollingLog.Log("Error trying to build config files for agent config: {0}, message: {1}", Name, e.Message);
                     }
+                    }
+                    finally
+                    {
                     Exportable.SaveViaWebService = webserviceOn;
+                    }
                 }
             }
 		}
@@ -1331,6 +1337,7 @@ namespace ClientConfig
 			else
 			{
 				RollingLog.Log("Unable to save this config because the console user does not have rights to all agent settings.");
+				return false;
 			}
 
 			return true;
