@@ -78,7 +78,8 @@ namespace ClientConfig
                                 if (currentLine.StartsWith(FORMNAMETAG))
                                 {
                                     string key = currentLine.Substring(FORMNAMETAG.Length).Trim();
-                                    customDataForms.Add(key, fi.Name);
+                                    if (!customDataForms.ContainsKey(key))
+                                        customDataForms.Add(key, fi.Name);
                                     break;
                                 }
                             }
