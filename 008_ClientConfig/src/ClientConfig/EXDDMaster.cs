@@ -36,10 +36,11 @@ namespace ClientConfig
 
             XmlWriterSettings ws = new XmlWriterSettings();
             ws.Encoding = Encoding.UTF8;
-            XmlWriter writer = XmlWriter.Create(DiscoverySettingsUtil.GetConfigPath() + @"\" + XDDConfigName + ".xml", ws);
-
-            xdoc.WriteTo(writer);
-            writer.Close();
+            using (XmlWriter writer = XmlWriter.Create(DiscoverySettingsUtil.GetConfigPath() + @"\" + XDDConfigName + ".xml", ws))
+            {
+                xdoc.WriteTo(writer);
+                writer.Close();
+            }
         }
     }
 }
