@@ -337,12 +337,15 @@ namespace ClientConfig
 
         public override bool Equals(object obj)
         {
-            return ((CheckedListBoxItem)obj).KEY.ToUpper() == this.KEY.ToUpper();
+            CheckedListBoxItem other = obj as CheckedListBoxItem;
+            if (other == null)
+                return false;
+            return other.KEY.ToUpper() == this.KEY.ToUpper();
         }
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return KEY == null ? 0 : KEY.ToUpper().GetHashCode();
         }
     }
 }
