@@ -113,10 +113,11 @@ namespace ClientConfig
 					if(retNode != null)
 						CronSettings = (CronInventorySettings)Enum.Parse(typeof(CronInventorySettings), retNode.Value, false);
 									
-					// True is set only inside the loop, so a document without this element returns
-					// false even though nothing failed, and the schedule keeps its current value.
+					// A document without this element still returns true, and the schedule keeps
+					// its current value.
 					result = true;
 				}
+				result = true;
 			}
 			catch(Exception)
 			{
