@@ -266,7 +266,6 @@ namespace ClientConfig
             {
                 schedulerItem.MachineLockedState= CyviVia.ManagementSuite.Data.LocalSchedulerItem.MachineLockedStateFlags.NO_USER_LOGGED_ON;
             }
-            schedulerItem.MachineLockedState = CyviVia.ManagementSuite.Data.LocalSchedulerItem.MachineLockedStateFlags.NONE;
             attribute = attributes.GetNamedItem("LoggedInState" + itemIdentifier);
             if (attribute != null)
             {
