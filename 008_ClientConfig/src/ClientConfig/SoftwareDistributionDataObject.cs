@@ -71,6 +71,8 @@ namespace ClientConfig
 			XmlNodeList nodes = settings.GetElementsByTagName(tagName);
 			StreamReader sr = new StreamReader(xmlFilename);
 			XmlTextReader reader = new XmlTextReader(sr);
+			try
+			{
 			reader.XmlResolver = null;
 
 			XmlDocument doc = new XmlDocument();
@@ -89,8 +91,12 @@ namespace ClientConfig
 				}
 			}
 
-			reader.Close();
-			sr.Close();
+			}
+			finally
+			{
+				reader.Close();
+				sr.Close();
+			}
 		}
 
 		public override bool OnLoad(System.Xml.XmlDocument settings)
