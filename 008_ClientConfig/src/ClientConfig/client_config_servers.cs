@@ -191,6 +191,8 @@ namespace ClientConfig
 				XmlAttributeCollection c=n.Attributes;
 				XmlNode name=c.GetNamedItem(ServerDataObject.csName);
 				XmlNode sel=c.GetNamedItem(ServerDataObject.csSelected);
+				if(name==null||sel==null)
+					continue;
 				switch(name.Value.ToLower())
 				{
 					case "rc":
@@ -221,16 +223,16 @@ namespace ClientConfig
 			{
 				XmlAttributeCollection c=l.Item(0).Attributes;
 				XmlNode n=c.GetNamedItem(ServerDataObject.csSpecialOptions);
-				if(n.Value==ServerDataObject.csGatewayClient)
+				if(n!=null&&n.Value==ServerDataObject.csGatewayClient)
 					this._gateway_client=true;
 				else
 				{
 					this._gateway_client=false;
 				}
 				n=c.GetNamedItem(ServerDataObject.csInstallType);
-				if(n.Value==ServerDataObject.csServer)
+				if(n!=null&&n.Value==ServerDataObject.csServer)
 					this._server=true;
-				else
+				else if(n!=null)
 					this._server=false;
 			}
 			l=settings.GetElementsByTagName(ServerDataObject.csComponent);
@@ -303,7 +305,7 @@ namespace ClientConfig
 			foreach(XmlElement n in l)
 			{
 				XmlAttributeCollection c=n.Attributes;
-				string name=c.GetNamedItem(ServerDataObject.csName).Value;
+				string name=n.GetAttribute(ServerDataObject.csName);
 				if(name.ToLower()==ServerInventoryDataObject.csInventory.ToLower())
 				{
 					this.SetAttr(settings,c,ServerInventoryDataObject.csUpdateMethod,(ManualUpdate==true)?ServerInventoryDataObject.csManual:ServerInventoryDataObject.csAuto);
@@ -320,7 +322,7 @@ namespace ClientConfig
 			foreach(XmlElement n in l)
 			{
 				XmlAttributeCollection c=n.Attributes;
-				string name=c.GetNamedItem(ServerDataObject.csName).Value;
+				string name=n.GetAttribute(ServerDataObject.csName);
 				if(name.ToLower()==ServerInventoryDataObject.csInventory.ToLower())
 				{
 					foreach(XmlAttribute attr in c)
@@ -412,7 +414,7 @@ namespace ClientConfig
 			foreach(XmlElement n in l)
 			{
 				XmlAttributeCollection c=n.Attributes;
-				string name=c.GetNamedItem(ServerDataObject.csName).Value;
+				string name=n.GetAttribute(ServerDataObject.csName);
 				if(name.ToLower()==ServerRemoteControlDataObject.csRemoteControl)
 				{
 					this.SetAttr(settings,c,ServerRemoteControlDataObject.csSecurityType,this.SecurityType);
@@ -437,7 +439,7 @@ namespace ClientConfig
 			foreach(XmlElement n in l)
 			{
 				XmlAttributeCollection c=n.Attributes;
-				string name=c.GetNamedItem(ServerDataObject.csName).Value;
+				string name=n.GetAttribute(ServerDataObject.csName);
 				if(name.ToLower()==ServerRemoteControlDataObject.csRemoteControl)
 				{
 					XmlNode attr=c.GetNamedItem(ServerRemoteControlDataObject.csSecurityType);
