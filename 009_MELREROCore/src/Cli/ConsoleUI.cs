@@ -318,8 +318,8 @@ namespace MELRERO.Core.Cli
       lock ( _syncObject )
       {
         Console.SetCursorPosition( 0, 0 );
-        Console.BackgroundColor = _bannerBackgroundColor;
-        Console.ForegroundColor = _bannerForegroundColor;
+        Console.BackgroundColor = BannerBackgroundColor;
+        Console.ForegroundColor = BannerForegroundColor;
         WriteFullLine( ConsoleUIBanner );
         ResetDefaultColors();
       }
