@@ -42,10 +42,13 @@ namespace MELRERO.Core
             var ilGenerator = dynamicGetter.GetILGenerator();
 
             ilGenerator.DeclareLocal(type);
-            ilGenerator.Emit(OpCodes.Ldarg_0);
+            if (!getMethod.IsStatic)
+            {
+                ilGenerator.Emit(OpCodes.Ldarg_0);
+            }
             // A value-type instance arrives boxed, so it is unboxed into the local and its address
             // is loaded, because the getter expects a reference to the value as its this argument.
-            if (type.IsValueType)
+            if (!getMethod.IsStatic && type.IsValueType)
             {
                 ilGenerator.Emit(OpCodes.Unbox_Any, type);
                 ilGenerator.Emit(OpCodes.Stloc_0);
@@ -54,7 +57,7 @@ namespace MELRERO.Core
 
             // A direct call is used when no override can exist; otherwise callvirt dispatches to
             // the instance's override.
-            ilGenerator.Emit(type.IsSealed || getMethod.IsFinal ? OpCodes.Call : OpCodes.Callvirt, getMethod);
+            ilGenerator.Emit(type.IsSealed || getMethod.IsFinal || getMethod.IsStatic ? OpCodes.Call : OpCodes.Callvirt, getMethod);
             if (getMethod.ReturnType.IsValueType)
             {
                 // Value-type results are boxed to match the object return type.
