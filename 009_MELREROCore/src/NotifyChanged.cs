@@ -54,7 +54,8 @@ namespace MELRERO.Core
         {
             if (_raiseAsync)
             {
-                StateChanged?.BeginInvoke(sender, e, null, null);
+                foreach (EventHandler<StateChangedEventArgs<T>> handler in StateChanged?.GetInvocationList() ?? new Delegate[0])
+                    handler.BeginInvoke(sender, e, null, null);
                 return;
             }
             StateChanged?.Invoke(sender, e);
