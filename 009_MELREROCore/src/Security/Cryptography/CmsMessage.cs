@@ -36,6 +36,13 @@ namespace MELRERO.Core.Security.Cryptography {
             var requiredSigners = new X509Certificate2Collection(certificate);
             try {
                 signedMessage.CheckSignature(requiredSigners, true);
+                foreach (SignerInfo signerInfo in signedMessage.SignerInfos) {
+                    var signerCertificate = signerInfo.Certificate;
+                    if (signerCertificate != null && !String.Equals(signerCertificate.Thumbprint, certificate.Thumbprint, StringComparison.OrdinalIgnoreCase)) {
+                        message = null;
+                        return false;
+                    }
+                }
             } catch (CryptographicException) {
                 message = null;
                 return false;
