@@ -438,7 +438,7 @@ namespace DorteRen.Database
     		{
     			if(nd.ForeColor == this.m_oColor)
     			{
-    				if(sObjs.IndexOf(nd.FullPath + "\r\n") > -1)
+    				if(("\n"+sObjs).IndexOf("\n"+nd.FullPath + "\r\n") > -1)
     				{
     					foreach(TreeNode ndN in nd.Nodes)
     					{
@@ -454,7 +454,7 @@ namespace DorteRen.Database
     			}
     			else
     			{
-    				if(sAttr.IndexOf(nd.FullPath + "\r\n") == -1)
+    				if(("\n"+sAttr).IndexOf("\n"+nd.FullPath + "\r\n") == -1)
     				{
     					nd.Checked = true;
     					ExpandParents(nd);
