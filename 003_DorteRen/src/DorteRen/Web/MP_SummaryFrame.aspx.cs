@@ -16,7 +16,7 @@ namespace DorteRen.Web
 		private void Page_Load(object sender, System.EventArgs e)
 		{
             if (Request.QueryString["cr"] != null)
-                Response.Redirect(String.Format("MP_SummaryWrapper.aspx?cr={0}", Request.QueryString["cr"]));
+                Response.Redirect(String.Format("MP_SummaryWrapper.aspx?cr={0}", System.Web.HttpUtility.UrlEncode(Request.QueryString["cr"])));
         }
 
         #region Web Form Designer generated code
