@@ -102,7 +102,7 @@ namespace DorteRen.Web
 
                 //  set UI information
                 ReportTitle.Text = xmlFile.Name;
-                DeviceName.Text = m_db.GetComputerDeviceNameByIdn(m_ComputerIdn);
+                DeviceName.Text = System.Web.HttpUtility.HtmlEncode(m_db.GetComputerDeviceNameByIdn(m_ComputerIdn));
                 ReportDate.Text = DateTime.Now.ToString();
 
                 // build report
