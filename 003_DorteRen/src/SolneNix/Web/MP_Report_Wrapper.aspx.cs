@@ -520,8 +520,9 @@ namespace SolneNix.Web
                 if (xmlFile[0].NoDAL)
                 {
                     postVals = postVals + "<input type=hidden name=PICKWHERE value=\"" + ReportAttrPickerCtl1.GetValues() + "\">";
-                    if (whereClause.Length > 0) whereClause += " AND ";
-                    whereClause += ReportAttrPickerCtl1.GetWhere();
+                    string pickWhere = ReportAttrPickerCtl1.GetWhere();
+                    if (whereClause.Length > 0 && pickWhere.Length > 0) whereClause += " AND ";
+                    whereClause += pickWhere;
                 }
                 else postVals = postVals + "<input type=hidden name=PICKWHERE value=\"" + HttpUtility.UrlEncode(ReportAttrPickerCtl1.GetWhere()) + "\">";
             }
@@ -817,8 +818,9 @@ namespace SolneNix.Web
             {
                 if (xmlFile[0].NoDAL)
                 {
-                    if (whereClause.Length > 0) whereClause += " AND ";
-                    whereClause += ReportAttrPickerCtl1.GetWhere();
+                    string pickWhere = ReportAttrPickerCtl1.GetWhere();
+                    if (whereClause.Length > 0 && pickWhere.Length > 0) whereClause += " AND ";
+                    whereClause += pickWhere;
                 }
                 else resultText.AppendFormat("PICKWHERE|{0}~", HttpUtility.UrlEncode(ReportAttrPickerCtl1.GetWhere()));
             }
