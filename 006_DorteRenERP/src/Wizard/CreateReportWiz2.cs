@@ -108,6 +108,7 @@ namespace DorteRen.ERP
 				Show();
 			}
 			frm.Close();
+			frm.Dispose();
 		}
 	}
 }
