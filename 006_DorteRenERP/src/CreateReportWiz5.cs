@@ -152,6 +152,7 @@ namespace DorteRen.ERP
 				Show();
 			}
 			frm.Close();
+			frm.Dispose();
 		}
 
 		public override void UpdateForm()
