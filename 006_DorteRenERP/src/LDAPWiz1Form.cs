@@ -118,6 +118,7 @@ namespace DorteRen.ERP
 			}
 			AddOn = frm.AddOn;
 			frm.Close();
+			frm.Dispose();
 		}
 		/// <summary>
 		/// The password is stored with EncryptDecrypt.ToSecureString, and the DC comes from the
