@@ -59,6 +59,7 @@ namespace DorteRen.Tests
 			Assert.Equal(new[] { idn }, list.Items.Cast<ComputerItem>().Select(c => c.ID).ToArray());
 			ComputerItem item = (ComputerItem)db.GetComputerData(new[] { "Computer.ID", "Computer.Device Name" }, new[] { idn }).Items[0];
 			Assert.Equal("DBTEST-PC", item.GetValue("Computer.Device Name"));
+			Assert.Equal(idn, ((ComputerItem)db.GetComputerData(new[] { "Computer.ID", "Computer.Device Name" }, new[] { "GUID-DBTEST-PC" }).Items[0]).ID);
 
 			int group = db.CreateDeviceGroup(null, "DBTest group " + idn, 0);
 			Assert.NotEqual(QuabeRex.NOT_EXIST, group);

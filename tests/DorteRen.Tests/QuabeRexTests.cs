@@ -31,6 +31,7 @@ namespace DorteRen.Tests
 			Assert.True(q.RollBackTransaction(), q.LastError);
 			Assert.True(q.BeginTransaction(IsolationLevel.ReadCommitted), q.LastError);
 			q.Execute_Statement("INSERT INTO MP_Configuration (Name, Value) VALUES ('DBTEST3', 'kept')");
+			Assert.Equal("kept", q.Get_SingleValue("SELECT Value FROM MP_Configuration WHERE Name = 'DBTEST3'"));
 			Assert.True(q.CommitTransaction(), q.LastError);
 			Assert.Equal(new[] { "DBTEST1", "DBTEST3" }, q.Get_MultipleValues("SELECT Name FROM MP_Configuration WHERE Name LIKE 'DBTEST%' ORDER BY Name"));
 

@@ -276,6 +276,16 @@ namespace DorteRen.Web.Tests
         {
             string html = PostBack("MP_Rpt_PatchHistory.aspx?cr=112", null, new Dictionary<string, string> { { "btnRun", "Run report" } });
             Assert.Contains("<td>Patch MS26-001</td><td>2</td><td>1</td><td>1</td>", html);
+            Sql("INSERT INTO MP_TaskMachine (Task_Name, Computer_IDN, Vulnerabilities, Last_Start, Last_End, MAC_Status, MAC_RetCode) VALUES ('Patch MS26-001', 3, 'MS26-001', '2026-12-02 10:00', '2026-12-02 10:30', 3, 1110)");
+            try
+            {
+                html = PostBack("MP_Rpt_PatchHistory.aspx?cr=112", null, new Dictionary<string, string> { { "btnRun", "Run report" } });
+                Assert.Contains("<td>Patch MS26-001</td><td>3</td><td>1</td><td>1</td><td>1</td>", html);
+            }
+            finally
+            {
+                Sql("DELETE FROM MP_TaskMachine WHERE Computer_IDN = 3");
+            }
         }
 
         // WEB-13: the ROI and patch history reports need their report definition.

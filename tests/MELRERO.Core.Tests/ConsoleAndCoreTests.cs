@@ -92,6 +92,12 @@ namespace MELRERO.Core.Tests
             notify.State = same;
             notify.State = "b";
             Assert.Equal(1, raised);
+            var both = new CountdownEvent(2);
+            notify.RaiseAsync = true;
+            notify.StateChanged += (s, e) => both.Signal();
+            notify.StateChanged += (s, e) => both.Signal();
+            notify.State = "c";
+            Assert.True(both.Wait(5000));
 
             var args = GenericEventArgs.Create("x", 2, true);
             Assert.Equal(("x", 2, true), (args.Item1, args.Item2, args.Item3));
