@@ -3,11 +3,8 @@ using System.Collections;
 
 namespace DorteRen.Database 
 {
-	/// <summary>
-	/// Summary description for ISMStateChangeCollection.
-	/// </summary>
 	[Serializable]
-	public class ISMStateChangeCollection
+	public class ISMScanPropertyCollection
 	{
 		private ArrayList aEntries;
 		public int Count
@@ -17,92 +14,96 @@ namespace DorteRen.Database
 				return aEntries.Count;
 			}
 		}
-		
-		public void Add(ISMStateChange stateChange)
+		public ArrayList Entries
 		{
-			aEntries.Add(stateChange);
-		}
-		
-		public ISMStateChange Get(int index)
-		{
-			if (aEntries.Count > index)
+			get
 			{
-				return (ISMStateChange)aEntries[index];
+				return aEntries;
+			}
+			set
+			{
+				aEntries = value;
+			}
+		}
+
+		public ISMScanProperty Add(ISMScanProperty newProperty)
+		{
+			ISMScanProperty p;
+			if((p = Exists(newProperty))==null)
+			{
+				aEntries.Add(newProperty);
+				p = newProperty;
+			}
+			for(int i = 0; i < newProperty.Children.Count; i++)
+			{
+				p.Children.Add(newProperty.Children.Get(i));
+			}
+			return p;
+		}
+
+		// sometimes we want to just add regardless of whether it is the same
+		public void AddAlways(ISMScanProperty newProperty)
+		{
+			aEntries.Add(newProperty);
+		}
+
+		public ISMScanProperty Get(int index)
+		{
+			if(aEntries.Count > index)
+			{
+				return (ISMScanProperty)aEntries[index];
 			}
 			return null;
 		}
 
-		public ISMStateChangeCollection()
+		public ISMScanProperty Get(string name)
+		{
+			ISMScanProperty p = new ISMScanProperty(name);
+			return Exists(p);
+		}
+
+		public ISMScanProperty Exists(ISMScanProperty property)
+		{
+			for(int i = 0; i < aEntries.Count; i++)
+			{
+				if(((ISMScanProperty)aEntries[i]).IsSame(property))
+				{
+					return (ISMScanProperty)aEntries[i];
+				}
+			}
+			return null;
+		}
+
+		public ISMScanProperty Parse(string name,  bool createIfNotExists)
+		{
+			// find a property with matching name
+			ISMScanProperty p = Get(name);
+			if(p == null & createIfNotExists)
+			{
+				// create a new one
+				p = new ISMScanProperty(name);
+				// add it to the list
+				Add(p);
+			}
+			return p;
+		}
+		public ISMScanProperty[] GetAll()
+		{
+			ISMScanProperty[] p = new ISMScanProperty[aEntries.Count];
+			for(int i = 0; i < aEntries.Count; i++)
+			{
+				p[i] = (ISMScanProperty)aEntries[i];
+			}
+			return p;
+		}
+		public void Delete(int iPos)
+		{
+			aEntries.RemoveAt(iPos);
+		}
+
+		public ISMScanPropertyCollection()
 		{
 			aEntries = new ArrayList();
-		}
-	}
-
-
-
-	[Serializable]
-	public class ISMStateChange
-	{
-		public enum STATE_CHANGE_TYPE
-		{
-			Changed,New,Deleted
-		}
-    
-    private string sOldValue = "";
-    public string OldValue
-    {
-      get
-      {
-        return sOldValue;
-      }
-      set
-      {
-        sOldValue = value;
-      }
-    }
-    
-    private string sNewValue = "";
-    public string NewValue
-    {
-      get
-      {
-        return sNewValue;
-      }
-      set
-      {
-        sNewValue = value;
-      }
-    }
-    
-    private STATE_CHANGE_TYPE sStateChange;
-    public STATE_CHANGE_TYPE StateChange
-    {
-      get
-      {
-        return sStateChange;
-      }
-      set
-      {
-        sStateChange = value;
-      }
-    }
-    
-    private DateTime dtTimeStamp;
-    public DateTime TimeStamp
-    {
-      get
-      {
-        return dtTimeStamp;
-      }
-      set
-      {
-        dtTimeStamp = value;
-      }
-    }
-
-		public ISMStateChange()
-		{
-			dtTimeStamp = DateTime.Now;
 		}
 	}
 }
