@@ -185,7 +185,7 @@ INSERT INTO SLM_SoftwareLicense (SLM_SoftwareLicense_Idn, Name, PriProdAssociati
     (1, 'Acme Office site licence', 501, 5, 5);
 -- ==================== end of 003_DorteRen / 007_DorteRenERP ====================
 
--- ==================== 003_DorteRen WEB-6..10 (query matrix, device summary, upgrade readiness, dashboard) ====================
+-- ==================== 003_DorteRen (query matrix, device summary, upgrade readiness, dashboard) ====================
 -- Console queries counted by the query (matrix) report 103 and listed by its drill-down; the readiness queries of report 105.
 INSERT INTO Query (Query_Idn, ConsoleUser_Idn, QueryType, Name, Filter, QuerySQL) VALUES
     (11, 1, 0, 'Workstations', '"Computer"."Type" = "Workstation"', 'SELECT A0.Computer_Idn, A0.DeviceName AS "Device Name" FROM Computer A0 WHERE A0.Type = ''Workstation'''),
@@ -238,9 +238,9 @@ INSERT INTO MP_Report (MP_Report_Idn, GUID, Product, SubGroup, Name, Description
      || '<SubReport Name="Operating systems" Type="PieChart" Left="330" Top="0" Width="320" Height="220"><ReportValue Sql="SELECT Name, COUNT(*) FROM Operating_System GROUP BY Name ORDER BY Name" /></SubReport>'
      || '<SubReport Name="Devices with a login (%)" Type="GasGauge" Left="660" Top="0" Width="180" Height="220"><GasGauge CriticalPercent="20" WarningPercent="50" SafePercent="80" Width="160" Height="160" /><ReportValue Sql="SELECT CAST(100 * COUNT(LoginName) / COUNT(*) AS int) FROM Computer" /></SubReport>'
      || '<SubReport Name="Device logins" Type="Report" Left="0" Top="230" Width="840" Height="320" /></Dashboard>', '0');
--- ==================== end of 003_DorteRen WEB-6..10 ====================
+-- ==================== end of 003_DorteRen (query matrix, device summary, upgrade readiness, dashboard) ====================
 
--- ==================== 003_DorteRen (report web site: device groups, add-on log, ROI, patch history; WEB-11..13) ====================
+-- ==================== 003_DorteRen (report web site: device groups, add-on log, ROI, patch history) ====================
 -- Custom group types by name (SingleDatabase.GetGroupTypeNumber): report results become device groups (type 0).
 INSERT INTO CustomGroupTypeEnum (CustomGroupTypeEnum_Idn, Name, Type) VALUES (1, 'Device Group', 0);
 -- Report definitions of the ROI report (hourly rate of an administrator) and the patch task history.
@@ -270,7 +270,7 @@ INSERT INTO MP_TaskMachine (Task_Name, Computer_IDN, Vulnerabilities, Last_Start
 INSERT INTO MP_ComputerPatch (Computer_IDN, Vul_ID, Detected, Patch, PatchDetected, PatchDetectedDate, PatchInstallStatus) VALUES
     (1, 'MS26-001', 1, 'kb5000001.msu', 'Yes', '2026-12-02 10:15', 'Done'),
     (2, 'MS26-001', 1, 'kb5000001.msu', 'No', NULL, 'Failed');
--- ==================== end of 003_DorteRen (WEB-11..13) ====================
+-- ==================== end of 003_DorteRen (report web site: device groups, add-on log, ROI, patch history) ====================
 
 -- ==================== 005_QuameniaManagementSuitePatchAuto (patch-campaign automation) ====================
 -- Agent data of WS-ALPHA and WS-BRAVO (owner, OS type, reboot state), their directory entries, two

@@ -1890,7 +1890,7 @@ ALTER TABLE History ADD COLUMN IF NOT EXISTS Computer_Idn int;
 ALTER TABLE History ADD COLUMN IF NOT EXISTS ChangeDate timestamp;
 -- ==================== end of 002_DorteRen ====================
 
--- ==================== 003_DorteRen (report web site: patch task history, WEB-13) ====================
+-- ==================== 003_DorteRen (report web site: patch task history) ====================
 -- Per task and machine: the patch task's vulnerabilities and outcome (SolneNix.Web.PatchHistory).
 CREATE TABLE MP_TaskMachine (
     Task_Name citext,
@@ -1920,4 +1920,4 @@ CREATE TABLE MP_ComputerPatch (
     PatchInstallStatus citext,
     Updated timestamp
 );
--- ==================== end of 003_DorteRen (WEB-13) ====================
+-- ==================== end of 003_DorteRen (report web site: patch task history) ====================

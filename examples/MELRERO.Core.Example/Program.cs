@@ -1,10 +1,10 @@
 // Runs the core library's jobs on the command line's input:
-//   sort A B ...            natural-order sort (CORE-1)
-//   facts                   machine and user facts (CORE-2)
-//   dns HOST | inrange RANGE IP | increment IP   (CORE-3)
-//   keys NAME | selfsigned SUBJECT | request SUBJECT   (CORE-4)
-//   progress                console progress screen (CORE-5)
-//   async                   async result, change notice, fast property, bag, zeroing (CORE-6)
+//   sort A B ...            natural-order sort
+//   facts                   machine and user facts
+//   dns HOST | inrange RANGE IP | increment IP   DNS lookup, IP range test, IP increment
+//   keys NAME | selfsigned SUBJECT | request SUBJECT   keys and certificates
+//   progress                console progress screen
+//   async                   async result, change notice, fast property, bag, zeroing
 using System;
 using System.Linq;
 using System.Net;

@@ -19,7 +19,7 @@ namespace AgentPortal.Tests
 
 		private static string NewId() { return Guid.NewGuid().ToString("N"); }
 
-		[Fact] // AP-1
+		[Fact]
 		public void Service_under_mono_service_publishes_its_url_answers_and_stops()
 		{
 			string bin = Path.GetDirectoryName(typeof(IAgentPortalBase).Assembly.Location);
@@ -44,7 +44,7 @@ namespace AgentPortal.Tests
 			}
 		}
 
-		[Fact] // AP-2
+		[Fact]
 		public void Run_program_gives_one_output_per_command_line()
 		{
 			string id = NewId();
@@ -64,7 +64,7 @@ namespace AgentPortal.Tests
 			Assert.Equal(Status.failed, _f.Wait(id));
 		}
 
-		[Fact] // AP-3
+		[Fact]
 		public void Snmp_get_reads_the_oid_from_the_device()
 		{
 			string id = NewId();
@@ -73,7 +73,7 @@ namespace AgentPortal.Tests
 			Assert.Equal("\"chassis-standin\"", Portal.GetResult(id)[0]);
 		}
 
-		[Fact] // AP-4
+		[Fact]
 		public void Provider_get_keeps_each_answer_in_its_commands_slot()
 		{
 			string id = NewId();
@@ -84,7 +84,7 @@ namespace AgentPortal.Tests
 			Assert.StartsWith("<ldprov path=\"/system\">", data[1]);
 		}
 
-		[Fact] // AP-5
+		[Fact]
 		public void Drive_threshold_is_set_on_a_listening_agent_and_fails_on_a_silent_host()
 		{
 			string id = NewId();
@@ -100,7 +100,7 @@ namespace AgentPortal.Tests
 			Assert.Contains(">warn=85<", Portal.GetResult(id)[0]);
 		}
 
-		[Fact] // AP-6
+		[Fact]
 		public void Job_control_repeat_change_result_cancel_and_unknown()
 		{
 			string id = NewId();

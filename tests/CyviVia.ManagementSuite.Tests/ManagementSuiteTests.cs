@@ -6,7 +6,7 @@ using Xunit;
 
 public class LicenseManagerTests
 {
-    [Fact] // DB-10: the host's licence manager, as CyviViaKeyCache asks it
+    [Fact] // The host's licence manager, as CyviViaKeyCache asks it
     public void RefusesEveryDataAnalyticsProduct()
     {
         ILicenseManager lm = new LicenseManager();
@@ -104,7 +104,7 @@ public class DalWrapperTests : IDisposable
         return _db.ExecuteDataTableP(sql);
     }
 
-    [Fact] // DB-4: GetComputerListWhere's SQL, by metadata, for a query on an unmodeled attribute
+    [Fact] // GetComputerListWhere's SQL, by metadata, for a query on an unmodeled attribute
     public void SelectsTheComputersTheFilterNames()
     {
         DataTable dt = Run(_owner + " = \"alice\" AND " + _name + " LIKE \"%-" + _tag + "\"", _name, _owner, "Computer.ID");
@@ -139,7 +139,7 @@ public class DalWrapperTests : IDisposable
         Assert.Equal("pc2-" + _tag, dt.Rows[0][0].ToString().Trim());
     }
 
-    [Fact] // DB-4: SingleDatabase.DeleteDevice hands the device to the data-access layer
+    [Fact] // SingleDatabase.DeleteDevice hands the device to the data-access layer
     public void DeleteDevicesRemovesTheComputerAndItsRows()
     {
         object ids = new object[] { _pc1 };

@@ -47,7 +47,7 @@ public class ReportingServicesTests
         File.WriteAllBytes(Path.Combine(CannedFolder, file), stream.ToArray());
     }
 
-    [Fact] // RS-1
+    [Fact]
     public void CreateRenameListAndDeleteReportsInAGroup()
     {
         ReportGroup root = _service.GetReportRootGroups(UserId, new List<int>())[0];
@@ -67,7 +67,7 @@ public class ReportingServicesTests
         group.Delete();
     }
 
-    [Fact] // RS-2
+    [Fact]
     public void AutogeneratesFromASavedQueryAndRunsThroughTheViewer()
     {
         Registry.SetValue(CyviViaConnection.ReportingKey, "User", "ldms");
@@ -88,7 +88,7 @@ public class ReportingServicesTests
         Assert.Contains("Mask=\"" + Interop.IDALLib.IDalClass.DateMask + "\"", Encoding.UTF8.GetString(report.Layout));
     }
 
-    [Fact] // RS-3
+    [Fact]
     public void ExportsSqlResultsToCsvAndAReportToAFile()
     {
         Report report = _service.CreateReport(UserId, "E\"" + _tag, "to export", Layout("e", "select 1"));
@@ -102,7 +102,7 @@ public class ReportingServicesTests
         Assert.Equal(report.Name, ((EReport)file.Items.Single()).Name);
     }
 
-    [Fact] // RS-4
+    [Fact]
     public void ImportsStandardReportsAndRepointsTheirPublishTasks()
     {
         string guid = Guid.NewGuid().ToString();

@@ -3,7 +3,7 @@ using Xunit;
 
 namespace DorteRen.Tests
 {
-	/// <summary>DB-7: add-on rules: add a rule, read it back by name, rename it, delete it.</summary>
+	/// <summary>Add-on rules: add a rule, read it back by name, rename it, delete it.</summary>
 	[Collection("db")]
 	public class AddonTests
 	{

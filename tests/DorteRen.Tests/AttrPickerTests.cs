@@ -4,7 +4,7 @@ using Xunit;
 
 namespace DorteRen.Tests
 {
-	/// <summary>DB-12: the attribute picker on a shown form builds its tree from the metadata and selects an attribute by BNF.</summary>
+	/// <summary>The attribute picker on a shown form builds its tree from the metadata and selects an attribute by BNF.</summary>
 	[Collection("db")]
 	public class AttrPickerTests
 	{

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace DorteRen.Tests
 {
-	/// <summary>DB-8: business units under an org type: add, list, rename, delete.</summary>
+	/// <summary>Business units under an org type: add, list, rename, delete.</summary>
 	[Collection("db")]
 	public class BusinessUnitTests
 	{

@@ -3,7 +3,7 @@ using Xunit;
 
 namespace DorteRen.Tests
 {
-	/// <summary>DB-6: configuration values in MP_Configuration: first set adds, second set updates; console-extender entries.</summary>
+	/// <summary>Configuration values in MP_Configuration: first set adds, second set updates; console-extender entries.</summary>
 	[Collection("db")]
 	public class ConfigurationValueTests
 	{

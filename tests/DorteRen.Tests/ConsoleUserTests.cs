@@ -4,7 +4,7 @@ using Xunit;
 
 namespace DorteRen.Tests
 {
-	/// <summary>DB-5: a console user added with a scope sees exactly that scope.</summary>
+	/// <summary>A console user added with a scope sees exactly that scope.</summary>
 	[Collection("db")]
 	public class ConsoleUserTests
 	{

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace DorteRen.Tests
 {
-	/// <summary>DB-13: a datamart file in the core folder: a table added and saved is found again after reloading.</summary>
+	/// <summary>A datamart file in the core folder: a table added and saved is found again after reloading.</summary>
 	public class DataMartXmlTests
 	{
 		[Fact]

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace DorteRen.Tests
 {
-	/// <summary>DB-13: a saved query file loads back into the database; loading it twice updates one record.</summary>
+	/// <summary>A saved query file loads back into the database; loading it twice updates one record.</summary>
 	[Collection("db")]
 	public class FileTests
 	{

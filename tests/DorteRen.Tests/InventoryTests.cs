@@ -6,7 +6,7 @@ using Xunit;
 
 namespace DorteRen.Tests
 {
-	/// <summary>DB-3 inventory metadata and DB-4 computers, queries and groups.</summary>
+	/// <summary>Inventory metadata, and computers, queries and groups.</summary>
 	[Collection("db")]
 	public class InventoryTests
 	{

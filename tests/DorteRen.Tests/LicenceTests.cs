@@ -5,7 +5,7 @@ using Xunit;
 
 namespace DorteRen.Tests
 {
-	/// <summary>DB-10: every licence entry point refuses when no key exists.</summary>
+	/// <summary>Every licence entry point refuses when no key exists.</summary>
 	[Collection("db")]
 	public class LicenceTests
 	{

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace DorteRen.Tests
 {
-	/// <summary>DB-11: MPEmail sends with the SMTP settings of MP_Configuration (the sample's: 127.0.0.1:587, the sink).</summary>
+	/// <summary>MPEmail sends with the SMTP settings of MP_Configuration (the sample's: 127.0.0.1:587, the sink).</summary>
 	[Collection("db")]
 	public class MailTests
 	{
@@ -22,7 +22,7 @@ namespace DorteRen.Tests
 			{
 				SingleDatabase db = Db.Open();
 				MPEmail mail = new MPEmail(db);
-				string subject = "DB-11 " + Guid.NewGuid().ToString("N");
+				string subject = "MPEmail test " + Guid.NewGuid().ToString("N");
 				mail.To = new System.Collections.Generic.List<string> { "admin@localhost" };
 				mail.Subject = subject;
 				mail.Body = "report";

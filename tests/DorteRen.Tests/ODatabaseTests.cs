@@ -4,7 +4,7 @@ using Xunit;
 
 namespace DorteRen.Tests
 {
-	/// <summary>DB-2: the multi-provider database over OLE DB: parameterised write and read; macro expansion per provider.</summary>
+	/// <summary>The multi-provider database over OLE DB: parameterised write and read; macro expansion per provider.</summary>
 	[Collection("db")]
 	public class ODatabaseTests
 	{

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace DorteRen.Tests
 {
-	/// <summary>DB-1: connect, run SQL with parameters and transactions, detect type and version.</summary>
+	/// <summary>Connect, run SQL with parameters and transactions, detect type and version.</summary>
 	[Collection("db")]
 	public class QuabeRexTests
 	{

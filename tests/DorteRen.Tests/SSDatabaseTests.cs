@@ -5,7 +5,7 @@ using Xunit;
 
 namespace DorteRen.Tests
 {
-	/// <summary>DB-9: software store scripts: add a script, assign a product, check and remove the assignment.</summary>
+	/// <summary>Software store scripts: add a script, assign a product, check and remove the assignment.</summary>
 	[Collection("db")]
 	public class SSDatabaseTests
 	{

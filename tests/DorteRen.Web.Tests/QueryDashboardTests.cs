@@ -10,7 +10,7 @@ using Xunit;
 namespace DorteRen.Web.Tests
 {
     /// <summary>
-    /// Puts the rows of the WEB-6..10 block of database/sample.sql (queries, reports 103-106) back when another
+    /// Puts the rows of the query-matrix and dashboard block of database/sample.sql (queries, reports 103-106) back when another
     /// test took them away; removes none of them afterwards (they are sample rows). The fields and sort of the
     /// queries (tables without a key) go in only when the queries themselves did.
     /// </summary>
@@ -21,8 +21,8 @@ namespace DorteRen.Web.Tests
             string root = AppDomain.CurrentDomain.BaseDirectory;
             while (!File.Exists(Path.Combine(root, "Product.sln"))) root = Path.GetDirectoryName(root);
             Match m = Regex.Match(File.ReadAllText(Path.Combine(root, "database/sample.sql")),
-                @"-- =+ 003_DorteRen WEB-6\.\.10 .*?\n(.*?)-- =+ end of 003_DorteRen WEB-6\.\.10", RegexOptions.Singleline);
-            Assert.True(m.Success, "sample block of WEB-6..10 not found");
+                @"-- =+ 003_DorteRen \(query matrix, .*?\n(.*?)-- =+ end of 003_DorteRen \(query matrix, ", RegexOptions.Singleline);
+            Assert.True(m.Success, "sample block of the query matrix and dashboard not found");
             using (var con = new OdbcConnection("Driver={PostgreSQL Unicode};Server=127.0.0.1;Port=55432;Database=ldms;Uid=ldms;Pwd=ldms"))
             {
                 con.Open();
@@ -69,7 +69,7 @@ namespace DorteRen.Web.Tests
 
         private static string Text(string html) => SiteFixture.Text(html);
 
-        // WEB-6: the query matrix counts each console query's devices, sums the rows into the summary row,
+        // The query matrix counts each console query's devices, sums the rows into the summary row,
         // computes the VBScript cells and draws the gauge cells as PNGs.
         [Fact]
         public void QueryMatrixComputesCells()
@@ -84,14 +84,14 @@ namespace DorteRen.Web.Tests
             Assert.True(IsPng(GetBytes(gauges[0].Groups[1].Value)));
         }
 
-        // WEB-6: without a report id the page says so.
+        // Without a report id the page says so.
         [Fact]
         public void QueryMatrixWithoutReportSaysSo()
         {
             Assert.Contains("The cr value must be set", Get("MP_QueryReport.aspx"));
         }
 
-        // WEB-7: a count's drill-down runs the cell's SQL (hex-coded as the matrix hands it on) and names the columns.
+        // A count's drill-down runs the cell's SQL (hex-coded as the matrix hands it on) and names the columns.
         [Fact]
         public void DrillDownListsCellDevices()
         {
@@ -106,7 +106,7 @@ namespace DorteRen.Web.Tests
             Assert.DoesNotContain("SRV-CORE", detail);
         }
 
-        // WEB-7: the other drill-down runs the report's own detail SQL for the value clicked (a device name).
+        // The other drill-down runs the report's own detail SQL for the value clicked (a device name).
         [Fact]
         public void DrillDownOfReportValue()
         {
@@ -115,7 +115,7 @@ namespace DorteRen.Web.Tests
             Assert.Contains("Device Operating System Version WS-ALPHA Windows 10 Enterprise 10.0.19045", text);
         }
 
-        // WEB-7: SQL the database refuses ends in the page's error message with the SQL.
+        // SQL the database refuses ends in the page's error message with the SQL.
         [Fact]
         public void DrillDownOfBadSqlGivesError()
         {
@@ -125,7 +125,7 @@ namespace DorteRen.Web.Tests
             Assert.Contains("NoSuchTable", detail);
         }
 
-        // WEB-8: searching lists the matching devices, each linking to its summary, which shows its inventory by section.
+        // Searching lists the matching devices, each linking to its summary, which shows its inventory by section.
         [Fact]
         public void DeviceSummaryFromSearch()
         {
@@ -142,7 +142,7 @@ namespace DorteRen.Web.Tests
             Assert.Contains("IP Address 10.0.0.11", text);
         }
 
-        // WEB-8: a search without an attribute, and a device id that is no number, each get their own message.
+        // A search without an attribute, and a device id that is no number, each get their own message.
         [Fact]
         public void DeviceSummaryChecksItsInput()
         {
@@ -150,7 +150,7 @@ namespace DorteRen.Web.Tests
             Assert.Contains("idn cannot be converted to a number.", Get("MP_SummaryReport.aspx?cr=104&idn=abc"));
         }
 
-        // WEB-9: the readiness report counts the devices of its three console queries and prices the replacements.
+        // The readiness report counts the devices of its three console queries and prices the replacements.
         [Fact]
         public void ReadinessCountsAndCost()
         {
@@ -161,7 +161,7 @@ namespace DorteRen.Web.Tests
             Assert.Contains("Total Cost: $800.00", text);
         }
 
-        // WEB-10: the dashboard draws its stored report's charts and gauge as PNG files and embeds the matrix report.
+        // The dashboard draws its stored report's charts and gauge as PNG files and embeds the matrix report.
         [Fact]
         public void DashboardDrawsCharts()
         {
@@ -174,7 +174,7 @@ namespace DorteRen.Web.Tests
                 Assert.True(IsPng(GetBytes(m.Groups[1].Value)));
         }
 
-        // WEB-10: the chart data service answers a SOAP call within the site's session (rows as text, charts as PNG).
+        // The chart data service answers a SOAP call within the site's session (rows as text, charts as PNG).
         [Fact]
         public void ChartServiceAnswersSoap()
         {

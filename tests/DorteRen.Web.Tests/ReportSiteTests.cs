@@ -22,7 +22,7 @@ namespace DorteRen.Web.Tests
 
         private string Post(string page, Dictionary<string, string> form) => m_Site.Post(page, form);
 
-        // WEB-1: the report menu lists the stored reports by category, each linking to its option form.
+        // The report menu lists the stored reports by category, each linking to its option form.
         [Fact]
         public void ReportMenuListsStoredReports()
         {
@@ -32,7 +32,7 @@ namespace DorteRen.Web.Tests
             Assert.Contains("Report_Wrapper_Frame2.aspx?cr=102", html);
         }
 
-        // WEB-2: the option form of a report shows its title and the toolbar's Run button.
+        // The option form of a report shows its title and the toolbar's Run button.
         [Fact]
         public void OptionFormShowsReport()
         {
@@ -41,7 +41,7 @@ namespace DorteRen.Web.Tests
             Assert.Contains("RunLinkButton", html);
         }
 
-        // WEB-2: an unknown report id ends in the page's own error message.
+        // An unknown report id ends in the page's own error message.
         [Fact]
         public void UnknownReportGivesError()
         {
@@ -50,7 +50,7 @@ namespace DorteRen.Web.Tests
             Assert.DoesNotContain("RunLinkButton", html);
         }
 
-        // WEB-3: the waiting page re-posts the options to the report's runner page.
+        // The waiting page re-posts the options to the report's runner page.
         [Fact]
         public void WaitingPagePostsToRunner()
         {
@@ -59,7 +59,7 @@ namespace DorteRen.Web.Tests
             Assert.Contains("name=\"outputFormat\" value=\"GRID\"", html);
         }
 
-        // WEB-4: the runner shows the report's rows, and saves them as CSV for download.
+        // The runner shows the report's rows, and saves them as CSV for download.
         [Fact]
         public void RunnerShowsRowsAndExportsCsv()
         {
@@ -76,7 +76,7 @@ namespace DorteRen.Web.Tests
             }
         }
 
-        // WEB-2: the organisation filter (division Engineering) keeps that division's devices (a UNION of its levels).
+        // The organisation filter (division Engineering) keeps that division's devices (a UNION of its levels).
         [Fact]
         public void OrganisationFilterKeepsItsDevices()
         {
@@ -90,7 +90,7 @@ namespace DorteRen.Web.Tests
             Assert.DoesNotContain("WS-BRAVO", html);
         }
 
-        // WEB-4: a totals report counts the computers of each operating system, and its runner takes its own postbacks.
+        // A totals report counts the computers of each operating system, and its runner takes its own postbacks.
         [Fact]
         public void TotalsReportCountsAndPostsBack()
         {
@@ -100,7 +100,7 @@ namespace DorteRen.Web.Tests
             Assert.Matches("Windows 11 Pro(&nbsp;)+</font></td><td align=.right.><strong>1&nbsp;", html);
         }
 
-        // WEB-4: four CSV exports at the same time each get their file (the runner's log is shared between them).
+        // Four CSV exports at the same time each get their file (the runner's log is shared between them).
         [Fact]
         public void CsvExportsAtOnce()
         {
@@ -110,7 +110,7 @@ namespace DorteRen.Web.Tests
                 Assert.Contains("devices_at_once" + i + ".csv\">CSV file", runs[i].Result);
         }
 
-        // WEB-5 / SLM-1: a report naming a plug-in class, run from its option form, runs it from bin and shows every
+        // A report naming a plug-in class, run from its option form, runs it from bin and shows every
         // product row (the totals format of a report without sort columns keeps them all); the counts follow the rows.
         [Fact]
         public void PluginReportRunsFromBin()

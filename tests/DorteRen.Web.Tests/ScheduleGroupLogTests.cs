@@ -11,7 +11,7 @@ using Xunit;
 
 namespace DorteRen.Web.Tests
 {
-    /// <summary>WEB-11 to WEB-13: saved and scheduled reports mailed by the scheduler, device groups from report
+    /// <summary>Saved and scheduled reports mailed by the scheduler, device groups from report
     /// results, and the add-on log, ROI and patch history reports, through HTTP to the site as the host runs it.</summary>
     [Collection("site")]
     public class ScheduleGroupLogTests
@@ -69,7 +69,7 @@ namespace DorteRen.Web.Tests
                 { "URL", m_Site.BaseUrl + "mp_report_run.aspx" } };
         }
 
-        // WEB-11: a report saved and scheduled from its runner is run by the scheduler, stored and mailed.
+        // A report saved and scheduled from its runner is run by the scheduler, stored and mailed.
         [Fact]
         public void ScheduledReportIsRunAndMailed()
         {
@@ -112,7 +112,7 @@ namespace DorteRen.Web.Tests
             }
         }
 
-        // WEB-11: a script name that leads out of the core's SCRIPTS folder is refused with the page's own message.
+        // A script name that leads out of the core's SCRIPTS folder is refused with the page's own message.
         [Fact]
         public void ScheduleRefusesScriptOutsideFolder()
         {
@@ -130,7 +130,7 @@ namespace DorteRen.Web.Tests
             }
         }
 
-        // WEB-11: the scheduler's page names a missing or unknown report number.
+        // The scheduler's page names a missing or unknown report number.
         [Fact]
         public void ExecNamesMissingReport()
         {
@@ -138,7 +138,7 @@ namespace DorteRen.Web.Tests
             Assert.Contains("does not exist in the database", Get("MP_Report_Exec.aspx?RunReport=987654"));
         }
 
-        // WEB-11: a report saved from its runner is executed through the site's own pages, three times in a row.
+        // A report saved from its runner is executed through the site's own pages, three times in a row.
         [Fact]
         public void SavedReportExecutesRepeatedly()
         {
@@ -159,7 +159,7 @@ namespace DorteRen.Web.Tests
             }
         }
 
-        // WEB-11 / ERP-4: the sample saved report (of report 3), run by the scheduler's page, writes report 3's rows.
+        // The sample saved report (of report 3), run by the scheduler's page, writes report 3's rows.
         [Fact]
         public void SampleSavedReportWritesItsRows()
         {
@@ -181,7 +181,7 @@ namespace DorteRen.Web.Tests
             }
         }
 
-        // WEB-11: the runner's Save and Schedule buttons open the save and schedule page with the runner's address.
+        // The runner's Save and Schedule buttons open the save and schedule page with the runner's address.
         [Fact]
         public void RunnerButtonsOpenSaveAndSchedule()
         {
@@ -194,7 +194,7 @@ namespace DorteRen.Web.Tests
             }
         }
 
-        // WEB-12: the computers a report lists become a device group under the public device groups (the runner's button).
+        // The computers a report lists become a device group under the public device groups (the runner's button).
         [Fact]
         public void ReportComputersBecomeDeviceGroup()
         {
@@ -220,7 +220,7 @@ namespace DorteRen.Web.Tests
             }
         }
 
-        // WEB-12: a report without computers makes no group.
+        // A report without computers makes no group.
         [Fact]
         public void GroupNeedsComputers()
         {
@@ -231,7 +231,7 @@ namespace DorteRen.Web.Tests
             Assert.Empty(Rows("SELECT CustomGroup_Idn FROM CustomGroup WHERE Name = ?", name));
         }
 
-        // WEB-13: the add-on log report counts the roll-up entries per day; a day's details list its entries.
+        // The add-on log report counts the roll-up entries per day; a day's details list its entries.
         [Fact]
         public void AddOnLogCountsPerDay()
         {
@@ -242,7 +242,7 @@ namespace DorteRen.Web.Tests
             Assert.DoesNotContain("11/03/2026 08:00:00", html);
         }
 
-        // WEB-13: the ROI report: two installs of 20 minutes less 30 minutes to build the package, at 50 an hour.
+        // The ROI report: two installs of 20 minutes less 30 minutes to build the package, at 50 an hour.
         [Fact]
         public void RoiTotalsSavings()
         {
@@ -252,7 +252,7 @@ namespace DorteRen.Web.Tests
             Assert.Matches("id=\"TotalSavings\">[^<]*500", html);
         }
 
-        // WEB-13: a package's times are edited in the ROI report; a time that is not a number counts as 0.
+        // A package's times are edited in the ROI report; a time that is not a number counts as 0.
         [Fact]
         public void RoiPackageTimeEdit()
         {
@@ -270,7 +270,7 @@ namespace DorteRen.Web.Tests
             }
         }
 
-        // WEB-13: the patch task history shows each task's outcome over its machines.
+        // The patch task history shows each task's outcome over its machines.
         [Fact]
         public void PatchHistoryShowsTaskOutcome()
         {
@@ -288,7 +288,7 @@ namespace DorteRen.Web.Tests
             }
         }
 
-        // WEB-13: the ROI and patch history reports need their report definition.
+        // The ROI and patch history reports need their report definition.
         [Fact]
         public void ReportsNeedDefinition()
         {

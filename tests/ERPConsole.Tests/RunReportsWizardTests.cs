@@ -171,7 +171,7 @@ namespace ERPConsole.Tests
 		}
 
 		/// <summary>
-		/// ERP-2/ERP-3 as a user does them: a text report made with the wizard (no name first, which the wizard
+		/// Run Reports and the report wizard as a user does them: a text report made with the wizard (no name first, which the wizard
 		/// refuses with its message; two columns, a where clause, a sort) appears under Reports\User; run (the web
 		/// console's URL asked for once; no product key: the licence message); settings; exported to XML, imported
 		/// under a new name with a sample page, run (the sample page goes to the browser); renamed through the
@@ -453,7 +453,7 @@ namespace ERPConsole.Tests
 			}
 		}
 
-		/// <summary>ERP-2: a group made inside another group and named there stays inside it.</summary>
+		/// <summary>A group made inside another group and named there stays inside it.</summary>
 		[Fact]
 		public void NestedGroupKeepsItsParent()
 		{
@@ -480,7 +480,7 @@ namespace ERPConsole.Tests
 			}
 		}
 
-		/// <summary>ERP-2/ERP-3: the sample report "Devices by type" is copied through the wizard, and the copy edited.</summary>
+		/// <summary>The sample report "Devices by type" is copied through the wizard, and the copy edited.</summary>
 		[Fact]
 		public void SampleReportIsCopiedAndEdited()
 		{
@@ -533,7 +533,7 @@ namespace ERPConsole.Tests
 			}
 		}
 
-		/// <summary>ERP-3: a line added in the where-clause dialog (Computer.Type = Server) builds SQL on the Build SQL button; the console stays up.</summary>
+		/// <summary>A line added in the where-clause dialog (Computer.Type = Server) builds SQL on the Build SQL button; the console stays up.</summary>
 		[Fact]
 		public void WhereClauseFromTheDialogBuildsSql()
 		{

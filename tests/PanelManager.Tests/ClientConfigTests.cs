@@ -51,7 +51,7 @@ namespace PanelManager.Tests
         }
 
         [Fact]
-        public void CC1_SavedWindowsConfigurationReadsBackWithItsInventorySchedule()
+        public void SavedWindowsConfigurationReadsBackWithItsInventorySchedule()
         {
             string name = NewName("CCWin");
             ClientCfgPanelManager pm = NewConfiguration(OSType.Windows, name);
@@ -67,7 +67,7 @@ namespace PanelManager.Tests
         }
 
         [Fact]
-        public void CC2_WindowsInstallFilesCarryTheScheduleAndOnlyUnlicensedProducts()
+        public void WindowsInstallFilesCarryTheScheduleAndOnlyUnlicensedProducts()
         {
             string name = NewName("CCWinFiles");
             ClientCfgPanelManager pm = NewConfiguration(OSType.Windows, name);
@@ -96,7 +96,7 @@ namespace PanelManager.Tests
         }
 
         [Fact]
-        public void CC3_LinuxConfigurationWritesIniAndScriptWithTheSchedule()
+        public void LinuxConfigurationWritesIniAndScriptWithTheSchedule()
         {
             string name = NewName("CCLinux");
             ClientCfgPanelManager pm = NewConfiguration(OSType.Linux, name);
@@ -114,7 +114,7 @@ namespace PanelManager.Tests
         }
 
         [Fact]
-        public void CC4_MacConfigurationStampsItsSettingsIntoTheAgentImage()
+        public void MacConfigurationStampsItsSettingsIntoTheAgentImage()
         {
             string name = NewName("CCMac");
             MacClientCfgPanelManager pm = (MacClientCfgPanelManager)NewConfiguration(OSType.Macintosh, name);
@@ -154,7 +154,7 @@ namespace PanelManager.Tests
         }
 
         [Fact]
-        public void CC5_DefaultConfigurationsExistAndRebuild()
+        public void DefaultConfigurationsExistAndRebuild()
         {
             foreach (OSType os in Enum.GetValues(typeof(OSType)))
             {
@@ -178,7 +178,7 @@ namespace PanelManager.Tests
         }
 
         [Fact]
-        public void CC6_CatalogueDevicesRenameAndDelete()
+        public void CatalogueDevicesRenameAndDelete()
         {
             string name = NewName("CCCat");
             Assert.True(NewConfiguration(OSType.Linux, name).OnOk(null, true));
@@ -207,7 +207,7 @@ namespace PanelManager.Tests
         }
 
         [Fact]
-        public void CC6_RenameToANameInUseIsRefusedAndChangesNothing()
+        public void RenameToANameInUseIsRefusedAndChangesNothing()
         {
             string name = NewName("CCTaken"), taken = name + "L";
             Assert.True(NewConfiguration(OSType.Windows, name).OnOk(null, true));
@@ -224,7 +224,7 @@ namespace PanelManager.Tests
         }
 
         [Fact]
-        public void CC7_AgentWatcherAndPortalSettingsAreStored()
+        public void AgentWatcherAndPortalSettingsAreStored()
         {
             string watcherName = NewName("CCWatch");
             AgentWatcherSettings watcher = new AgentWatcherSettings();

@@ -56,7 +56,7 @@ namespace PanelManager.Tests
         }
 
         [Fact]
-        public void CC6_ExportedConfigurationImportsUnderAnotherNameWithThisCoresName()
+        public void ExportedConfigurationImportsUnderAnotherNameWithThisCoresName()
         {
             string name = NewName("CCExp");
             EClientConfig config = SaveLinuxConfiguration(name);
@@ -81,7 +81,7 @@ namespace PanelManager.Tests
         }
 
         [Fact]
-        public void CC6_SyncedConfigurationStaysDefaultOnACoreWhereItIsTheDefault()
+        public void SyncedConfigurationStaysDefaultOnACoreWhereItIsTheDefault()
         {
             string name = NewName("CCSync");
             MemoryStream stream = Export(SaveLinuxConfiguration(name));
@@ -99,7 +99,7 @@ namespace PanelManager.Tests
         }
 
         [Fact]
-        public void CC7_InventoryScanCommandLineFollowsTheScanOptions()
+        public void InventoryScanCommandLineFollowsTheScanOptions()
         {
             Assert.Equal(" /NOUI /NOCD /SYNC /NODL /PT- /F /W=30",
                 InventorySettingsBehavior.GetLDIScanCommandLine(true, true, false, InventorySettingsBehavior.SoftwareScanOption.ForceSoftwareScan, true, true, 30));
@@ -108,7 +108,7 @@ namespace PanelManager.Tests
         }
 
         [Fact]
-        public void CC7_RegistryValueDefinitionTakesTheConfiguredValueAndChecksItsRange()
+        public void RegistryValueDefinitionTakesTheConfiguredValueAndChecksItsRange()
         {
             XmlDocument definitions = new XmlDocument();
             definitions.LoadXml("<configuration>" +
@@ -130,7 +130,7 @@ namespace PanelManager.Tests
         }
 
         [Fact]
-        public void CC7_CoreFileListsComeFromTheLdlogonShare()
+        public void CoreFileListsComeFromTheLdlogonShare()
         {
             string form = NewName("CCForm");
             string ldlogon = ClientCfgPanelManager.GetLdlogonPath();
@@ -149,7 +149,7 @@ namespace PanelManager.Tests
         }
 
         [Fact]
-        public void CC7_IniParserAddsNumberedKeysAndListsSections()
+        public void IniParserAddsNumberedKeysAndListsSections()
         {
             string ini = Path.Combine(Path.GetTempPath(), NewName("CCIni") + ".ini");
             INIParser parser = new INIParser(ini, "Files");

@@ -116,7 +116,7 @@ namespace Quamenia.ManagementSuite.PatchAutomation.Services.Tests
             DBCache.db.ExecuteNonQueryP("UPDATE LD_TASK_MACHINE SET MAC_RETCODE = 0 WHERE LD_TASK_IDN = ?", taskId);
 
         [Fact]
-        public void PA1_template_is_created_paused_resumed_and_deleted_and_a_refused_command_says_why()
+        public void Template_is_created_paused_resumed_and_deleted_and_a_refused_command_says_why()
         {
             var template = NewTemplate("PA1 template", 30, (SampleCore.ComputerA, TimeSpan.FromHours(1)));
 
@@ -146,7 +146,7 @@ namespace Quamenia.ManagementSuite.PatchAutomation.Services.Tests
         }
 
         [Fact]
-        public void PA2_PA3_campaign_runs_both_steps_through_deploy_validate_approve_and_finalizes()
+        public void Campaign_runs_both_steps_through_deploy_validate_approve_and_finalizes()
         {
             var template = NewTemplate("PA2 template", 0, (SampleCore.ComputerA, TimeSpan.FromHours(1)), (SampleCore.ComputerB, TimeSpan.FromHours(1)));
             _factory.CreatePatchCampaignTemplateCommand(template, CommandType.Create);
@@ -198,7 +198,7 @@ namespace Quamenia.ManagementSuite.PatchAutomation.Services.Tests
         }
 
         [Fact]
-        public void PA2_manual_start_of_a_campaign_whose_due_step_never_ran_starts_the_step()
+        public void Manual_start_of_a_campaign_whose_due_step_never_ran_starts_the_step()
         {
             var template = NewTemplate("PA2 manual start template", 0, (SampleCore.ComputerA, TimeSpan.FromHours(1)));
             template.PatchCampaignConfiguration.AutomaticallyAddContent = false;
@@ -224,7 +224,7 @@ namespace Quamenia.ManagementSuite.PatchAutomation.Services.Tests
         }
 
         [Fact]
-        public void PA2_pause_holds_the_waiting_step_of_a_running_campaign_until_it_is_started_again()
+        public void Pause_holds_the_waiting_step_of_a_running_campaign_until_it_is_started_again()
         {
             var template = NewTemplate("PA2 pause template", 0, (SampleCore.ComputerA, TimeSpan.FromHours(1)), (SampleCore.ComputerB, TimeSpan.FromHours(1)));
             _factory.CreatePatchCampaignTemplateCommand(template, CommandType.Create);
@@ -255,7 +255,7 @@ namespace Quamenia.ManagementSuite.PatchAutomation.Services.Tests
         }
 
         [Fact]
-        public void PA1_edit_replaces_the_running_campaign_with_one_that_starts()
+        public void Edit_replaces_the_running_campaign_with_one_that_starts()
         {
             var template = NewTemplate("PA1 edit template", 0, (SampleCore.ComputerA, TimeSpan.FromHours(1)));
             _factory.CreatePatchCampaignTemplateCommand(template, CommandType.Create);
@@ -276,7 +276,7 @@ namespace Quamenia.ManagementSuite.PatchAutomation.Services.Tests
         }
 
         [Fact]
-        public void PA4_vulnerabilities_of_a_running_step_and_of_all_active_steps_are_processed()
+        public void Vulnerabilities_of_a_running_step_and_of_all_active_steps_are_processed()
         {
             var template = NewTemplate("PA4 template", 0, (SampleCore.ComputerA, TimeSpan.FromDays(1)));
             _factory.CreatePatchCampaignTemplateCommand(template, CommandType.Create);
@@ -300,7 +300,7 @@ namespace Quamenia.ManagementSuite.PatchAutomation.Services.Tests
         }
 
         [Fact]
-        public void PA5_dispatcher_run_waits_for_a_commands_start_time_processes_active_steps_and_stops_on_signal()
+        public void Dispatcher_run_waits_for_a_commands_start_time_processes_active_steps_and_stops_on_signal()
         {
             var template = NewTemplate("PA5 template", 30, (SampleCore.ComputerA, TimeSpan.FromHours(1)));
             DateTime startTime = DateTime.Now.AddSeconds(2);
@@ -327,7 +327,7 @@ namespace Quamenia.ManagementSuite.PatchAutomation.Services.Tests
         }
 
         [Fact]
-        public void PA6_console_views_show_the_campaign_steps_devices_vulnerabilities_and_affected_computers()
+        public void Console_views_show_the_campaign_steps_devices_vulnerabilities_and_affected_computers()
         {
             var template = NewTemplate("PA6 template", 0, (SampleCore.ComputerA, TimeSpan.FromDays(1)));
             _factory.CreatePatchCampaignTemplateCommand(template, CommandType.Create);
@@ -353,7 +353,7 @@ namespace Quamenia.ManagementSuite.PatchAutomation.Services.Tests
         }
 
         [Fact]
-        public void PA6_lookups_resolve_targets_keep_filters_check_rights_and_send_mail()
+        public void Lookups_resolve_targets_keep_filters_check_rights_and_send_mail()
         {
             var targets = new ETargets { Name = "PA6 targets" };
             targets.Add(ETargets.Machine, SampleCore.ComputerA, "pa-test-a");

@@ -149,7 +149,6 @@ namespace DorteRen.Database
 						if (SA.Table.ToUpper () == "UNMODELEDDATA") sTemp = sTemp + " AND METAOBJATTRRELATIONS_IDN = " + SA.RelIdn;
 						sTemp += ") ";
 					}
-					// Issue #5726.
 					else if (HasLike && !LikeHasPercent)					// Some users may enter % or * so we'll allow that.
 						sTemp = sTemp + " " + AddUnicodeN (bIsOracle) + "'%" + EscapeValue (SubValue (Value)) + "%'";
 					else if (String.Compare (Operator, "IN", true) == 0 || Value.IndexOf ("GETDATE(", StringComparison.CurrentCultureIgnoreCase) == 0)

@@ -1901,7 +1901,6 @@ Get the <a href=""" + sURLDirectory + m_sSaveFileName + ".csv\">CSV file</a></BO
 						if(sa!=null && sa.RelIdn!=QuabeRex.NOT_EXIST)
 						{
 							//check for a union first
-							//#2736
 							if(sSQL.IndexOf(" UNION ")>-1)
 							{
 								//we cannot do any special sorts with union, so tell next step the script doesn't have any order idns
