@@ -24,7 +24,7 @@ namespace Quamenia.ManagementSuite.PatchAutomation.Services.PatchCampaign
         public List<Int32> LoadComputerIdnsFromTask(int taskId)
         {
             List<Int32> result = new List<Int32>();
-            var dataTable = ((CyviVia.ManagementSuite.Database.Database)DBCache.db).ExecuteDataTableP(@"SELECT COMPUTER_IDN FROM LD_TASK_MACHINE WITH(NOLOCK) WHERE LD_TASK_IDN = ? ORDER BY COMPUTER_IDN", taskId);
+            var dataTable = DBCache.db.ExecuteDataTableP(@"SELECT COMPUTER_IDN FROM LD_TASK_MACHINE WITH(NOLOCK) WHERE LD_TASK_IDN = ? ORDER BY COMPUTER_IDN", taskId);
                                                                                                                                                                                                 
             foreach (System.Data.DataRow row in dataTable.Rows)
             {
@@ -39,7 +39,7 @@ namespace Quamenia.ManagementSuite.PatchAutomation.Services.PatchCampaign
             var query = "SELECT COUNT(COMPUTER_IDN) FROM PatchCampaignStepComputer WITH(NOLOCK) WHERE PatchCampaignStep_Idn = ?";
 
             // Execute the query and return the count
-            int count = ((CyviVia.ManagementSuite.Database.Database)DBCache.db).ExecuteScalarP(query, 0, new object[] { patchCampaignStepId });
+            int count = DBCache.db.ExecuteScalarP(query, 0, new object[] { patchCampaignStepId });
             return count;
         }
 

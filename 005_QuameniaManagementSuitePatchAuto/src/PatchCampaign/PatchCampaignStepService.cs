@@ -104,7 +104,7 @@ namespace Quamenia.ManagementSuite.PatchAutomation.Services.PatchCampaign
                     inner join PatchCampaignStepVulnerability pc WITH(NOLOCK)  on pcc.patchcampaignstepvulnerability_idn = pc.patchcampaignstepvulnerability_idn 
                     WHERE patchCampaignStep_Idn = {patchCampaignStep.ID}";
 
-                var db = (CyviVia.ManagementSuite.Database.Database)DBCache.db;
+                var db = DBCache.db;
                 
                 var dataTable = db.ExecuteDataTable(query);
 

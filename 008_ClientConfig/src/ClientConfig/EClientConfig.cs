@@ -1090,7 +1090,7 @@ namespace ClientConfig
 		private void RemoveDefaultValueForOSType()
 		{
 			string sql = "Update ClientConfig SET DefaultConfig = ?, Revision = Revision + 1, LastSavedDate = #CURRENT_DATE#, LastSavedBy = ? WHERE DefaultConfig = ? AND OsType = ? AND ClientConfig_Idn != ?";
-			((Database)DBCache.db).ExecuteNonQueryP( sql, 0, EClientConfig.CurrentUserName, 1, (int)OSType, ID );
+			DBCache.db.ExecuteNonQueryP( sql, 0, EClientConfig.CurrentUserName, 1, (int)OSType, ID );
 		}
 
 		/// <summary>
@@ -1099,7 +1099,7 @@ namespace ClientConfig
 		internal void ResaveSettings()
 		{
 			if (ID <= 0) return;
-			((Database)DBCache.db).ExecuteUpdate("ClientConfig", "Settings", Settings, ID );
+			DBCache.db.ExecuteUpdate("ClientConfig", "Settings", Settings, ID );
 		}
 
     /// <summary>
@@ -1208,7 +1208,7 @@ namespace ClientConfig
 			AuditLDMS.Add(
 				LastSavedBy,
 				String.IsNullOrEmpty(RemoteConsole) ? Environment.MachineName : RemoteConsole,
-				"Agent Configuration", "Delete Configuration", configName, ((Database)DBCache.db).CoreName);
+				"Agent Configuration", "Delete Configuration", configName, DBCache.db.CoreName);
 
 			ClientCfgPanelManager.DeleteConfigurationFiles(Name);
 		}
@@ -1219,7 +1219,7 @@ namespace ClientConfig
 		public static int GetClientConfigIdn(string configname)
 		{
 			string sql = "SELECT * FROM ClientConfig WHERE Name = ?";
-			DataTable dt = ((Database)DBCache.db).ExecuteDataTableP(sql, configname);
+			DataTable dt = DBCache.db.ExecuteDataTableP(sql, configname);
 
 			if (null != dt)
 			{
@@ -1537,7 +1537,7 @@ namespace ClientConfig
 				if (auditEventSubOps.Contains("<NewValue>") == false)
 					auditEventSubOps = "";
 
-				AuditLDMS.Add(LastSavedBy, String.IsNullOrEmpty(RemoteConsole) ? Environment.MachineName : RemoteConsole, "Agent Configuration", auditEvent, Name, oldCfgName, newCfgName, auditEventSubOps, ((Database)DBCache.db).CoreName);
+				AuditLDMS.Add(LastSavedBy, String.IsNullOrEmpty(RemoteConsole) ? Environment.MachineName : RemoteConsole, "Agent Configuration", auditEvent, Name, oldCfgName, newCfgName, auditEventSubOps, DBCache.db.CoreName);
 			}
 		}
 

@@ -231,7 +231,7 @@ namespace ClientConfig
                     return true;
                 }
 
-                if (!((CyviVia.ManagementSuite.Database.Database)DBCache.db).IsCore)
+                if (!DBCache.db.IsCore)
                 {
                     RollingLog.Log("Registry information indicated we are not the core, so we will not validate certificate");
                         return true;
