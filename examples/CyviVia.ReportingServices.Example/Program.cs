@@ -129,7 +129,7 @@ class Program
     {
         string layout = "<Report Name=\"" + name + "\"><Sql>" + System.Security.SecurityElement.Escape(sql) + "</Sql></Report>";
         ExportableContainer container = new ExportableContainer();
-        container.Items.Add(new EReport { Guid = guid, Name = name, Description = "Standard report", OwnerID = 1, IsCanned = true, Layout = Encoding.UTF8.GetBytes(layout) });
+        container.Items.Add(new EReport { Guid = guid, Name = name, Description = "Standard report", OwnerID = DBConsoleUser.PublicUserIdn, IsCanned = true, Layout = Encoding.UTF8.GetBytes(layout) });
         MemoryStream stream = new MemoryStream();
         container.Export(stream);
         File.WriteAllBytes(path, stream.ToArray());

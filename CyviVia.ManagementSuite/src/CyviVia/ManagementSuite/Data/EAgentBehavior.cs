@@ -25,7 +25,7 @@ namespace CyviVia.ManagementSuite.Data
                 if (!string.IsNullOrEmpty(GetDefaultBehaviorID(t.Key)))
                     continue;
                 AgentBehavior b = (AgentBehavior)New(t.Value);
-                b.OwnerID = 1;
+                b.OwnerID = DBConsoleUser.PublicUserIdn;
                 b.SaveToDB(false, DBLoadSaveLevel.System);
             }
         }

@@ -52,7 +52,7 @@ namespace CyviVia.ManagementSuite.Data
             if (root != null)
                 return root;
             DataRow user = DBCache.db.ExecuteRowP("select UserName from ConsoleUser where ConsoleUser_Idn = ?", ownerId);
-            string name = ownerId == -1 ? "All" : ownerId == 1 ? "Public" : user != null ? Convert.ToString(user[0]) : ownerId.ToString();
+            string name = ownerId == -1 ? "All" : ownerId == DBConsoleUser.PublicUserIdn ? "Public" : user != null ? Convert.ToString(user[0]) : ownerId.ToString();
             int id = DBCache.db.ExecuteInsert("CustomGroup", new[] { "Name", "Type", "ConsoleUser_Idn", "ReadOnly" }, new object[] { name, (int)type, ownerId, 0 });
             return Find(id);
         }

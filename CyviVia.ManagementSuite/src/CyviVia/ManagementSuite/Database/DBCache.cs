@@ -23,6 +23,6 @@ namespace CyviVia.ManagementSuite.Database
         }
 
         /// <summary>ConsoleUser_Idn of the console user; 1 (public) until a user is set.</summary>
-        public static int CurrentUserIdn = 1;
+        public static int CurrentUserIdn = Data.DBConsoleUser.PublicUserIdn;
     }
 }
