@@ -177,16 +177,16 @@ namespace DorteRen.ERP
 			{
 				if(string.Compare(e.Button.ToolTipText , TT_SETTINGS)==0)
 				{
-					SoftwareCostSettingsForm obu = new SoftwareCostSettingsForm();
-					obu.LoadSettings(scSoftwareCost.GetConfiguration());
-					obu.ShowDialog();
+					SoftwareCostSettingsForm settingsForm = new SoftwareCostSettingsForm();
+					settingsForm.LoadSettings(scSoftwareCost.GetConfiguration());
+					settingsForm.ShowDialog();
 					// The configuration is saved only when the settings form reports OK.
-					if(obu.OK)
+					if(settingsForm.OK)
 					{
-						scSoftwareCost.SaveConfiguration(obu.GetSettings());
+						scSoftwareCost.SaveConfiguration(settingsForm.GetSettings());
 					}
-					obu.Close();
-					obu.Dispose();
+					settingsForm.Close();
+					settingsForm.Dispose();
 				}
 				else if(string.Compare(e.Button.ToolTipText, TT_REFRESH)==0)
 				{

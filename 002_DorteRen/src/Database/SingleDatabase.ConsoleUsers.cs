@@ -256,10 +256,8 @@ namespace DorteRen.Database
             if (iResult == QuabeRex.NOT_EXIST)
                 return iResult;
 
-            {
-                string sCUQuery = "UPDATE ConsoleUser SET " + (iZoned != 0 ? "Zoned = " + iZoned.ToString() + ", " : "") + "LastLogin = ?, Groups = ? WHERE ConsoleUser_Idn = " + iResult.ToString();
-                Execute_Param(sCUQuery, new string[] { "LastLogin", "Groups" }, new object[] { dtLastLogin, sGroups });
-            }
+            string sCUQuery = "UPDATE ConsoleUser SET " + (iZoned != 0 ? "Zoned = " + iZoned.ToString() + ", " : "") + "LastLogin = ?, Groups = ? WHERE ConsoleUser_Idn = " + iResult.ToString();
+            Execute_Param(sCUQuery, new string[] { "LastLogin", "Groups" }, new object[] { dtLastLogin, sGroups });
 
             return iResult;
         }

@@ -8,8 +8,7 @@ namespace SolneNix.QuabeRex
         /// <summary>A table named sTableName holding each distinct value of sFieldName in the view, in the view's order.</summary>
         public DataTable SelectDistinct(string sTableName, DataView source, string sFieldName)
         {
-            DataTable dt = source.ToTable(sTableName, true, sFieldName);
-            return dt;
+            return source.ToTable(sTableName, true, sFieldName);
         }
     }
 }
