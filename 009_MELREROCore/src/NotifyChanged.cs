@@ -1,6 +1,6 @@
 /*
  * Holds a reference and raises StateChanged with the new value each time State is set to a
- * different instance, either inline or through the delegate's BeginInvoke when RaiseAsync is true.
+ * different instance, either inline or through each handler's BeginInvoke when RaiseAsync is true.
  */
 using System;
 

@@ -189,8 +189,8 @@ namespace DorteRen.Database
 
 		#region constants
 		/// <summary>
-		/// Ten seconds in milliseconds, used as SmtpClient.Timeout and also passed to the CDO
-		/// connection-timeout field.
+		/// Ten seconds in milliseconds, used as SmtpClient.Timeout; the CDO connection-timeout
+		/// field gets it in seconds.
 		/// </summary>
 		const int Timeout = 10*1000;
 		#endregion

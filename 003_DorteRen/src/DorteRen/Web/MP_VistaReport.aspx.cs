@@ -905,6 +905,7 @@ namespace DorteRen.Web
 
                 // add the item template, set number and counts
                 Report_Template item_template = new Report_Template(ListItemType.Item, dt.Columns[i].ColumnName, i, totals);
+                item_template.AddMax = m_iSortCols;
                 item_template.AddCounts = xmlFile[0].AddTotals;
                 if (DisplayGraph())
                 {

@@ -14,7 +14,7 @@ namespace DorteRen.Web
 
     private ListItemType templateType;
     private bool m_bAddLines = false;
-    private static int m_iColAddMax;
+    private int m_iColAddMax;
     private MP_VistaReport m_Run = null;
     public string[] LegendKey = new string[12];
     public MP_VistaReport Report

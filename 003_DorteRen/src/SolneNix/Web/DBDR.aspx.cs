@@ -387,7 +387,7 @@ namespace SolneNix.Web
 			//	The \files must be there for the report to save the XML,CSV
 			
 			//	In the web.config is a setting called ReportURLLocation that will be used to build the HTML output to link to a
-			//	CSV or XML file that is generated.  If ReportFileLocation is not in the web.config it will also build o valid URL.
+			//	CSV or XML file that is generated.  If ReportURLLocation is not in the web.config it will also build o valid URL.
 
 
 			if(ConfigurationManager.AppSettings["ReportUrlLocation"] != null)
