@@ -450,18 +450,7 @@ namespace DorteRen.Database
 					s = DefaultObjects;
 				else
 					s = DefaultAttributes;
-				int i= ("\n"+s).IndexOf("\n"+nd.FullPath+"\r\n");
-				if(i>-1)
-				{
-					if(i==0) // If starts at 0 then there can't be a '\n'
-						nd.Checked = false;
-					else if(s[i-1]=='\n')
-						nd.Checked = false;
-					else
-						nd.Checked = true;
-				}
-				else
-					nd.Checked=true;
+				nd.Checked = !IsListed(s, nd.FullPath);
 				return (nd.Checked == false);
 			}
 			return false;

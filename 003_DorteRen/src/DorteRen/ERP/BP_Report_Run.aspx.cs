@@ -706,7 +706,7 @@ namespace DorteRen.ERP
 			}
 			return sOut;
 		}
-		private string SafeNumberOp(string sOp)
+		internal static string SafeNumberOp(string sOp)
 		{
 			string s = (sOp==null) ? "" : sOp.Trim();
 			switch(s)

@@ -2463,9 +2463,7 @@ Get the <a href=""" + sURLDirectory + m_sSaveFileName + ".csv\">CSV file</a></BO
 			{
 				if(!xmlFile[0].ShowSpecialSort)
 				{
-					if(!Regex.IsMatch(NumberOp.Text.Trim(), "^(=|<>|!=|<=|>=|<|>)$"))
-						throw(new ArgumentException("Invalid number operator"));
-					s=xmlFile[0].NumberAttribute + " " + NumberOp.Text + @" """ + NumberVal.Text + @"""";
+					s=xmlFile[0].NumberAttribute + " " + Report_Run2.SafeNumberOp(NumberOp.Text) + @" """ + NumberVal.Text + @"""";
 					if(m_sWhere!=null && m_sWhere.Length>0)
 						m_sWhere=m_sWhere + " AND " + s;
 					else

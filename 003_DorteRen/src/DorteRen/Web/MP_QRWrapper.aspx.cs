@@ -187,7 +187,8 @@ namespace DorteRen.Web
 
         private string BuildPostVals()
         {
-            string sBaseURL = this.Page.Page.Request.Url.GetLeftPart(UriPartial.Path).Substring(0, this.Page.Page.Request.Url.GetLeftPart(UriPartial.Path).LastIndexOf("/"));
+            string sBaseURL = this.Page.Page.Request.Url.GetLeftPart(UriPartial.Path);
+            sBaseURL = sBaseURL.Substring(0, sBaseURL.LastIndexOf("/"));
             string sSELECT = "";
             string sFROM = "";
             string sWHERE = "";

@@ -397,7 +397,8 @@ public class MP_QueryDetail2 : SQLSaveStatePage
 
     private string BuildPostVals()
     {
-        string url = this.Page.Page.Request.Url.GetLeftPart(UriPartial.Path).Substring(0, this.Page.Page.Request.Url.GetLeftPart(UriPartial.Path).LastIndexOf("/"));
+        string url = this.Page.Page.Request.Url.GetLeftPart(UriPartial.Path);
+        url = url.Substring(0, url.LastIndexOf("/"));
 
         string vals = "<input type=hidden name=URL value=\"" + System.Web.HttpUtility.UrlEncode(url + "/MP_QueryDetail2.aspx") + "\">" +
             "<input type=hidden name=Query value=\"" + System.Web.HttpUtility.UrlEncode(this.m_Query) + "\">" +
