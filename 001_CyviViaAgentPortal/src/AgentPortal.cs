@@ -299,7 +299,7 @@ namespace CyviVia.AgentPortal
 					}
 					localStreamReader.Close();
 					localProcess.WaitForExit();
-					bSuccess=(localProcess.ExitCode==0);
+					bSuccess=bSuccess && (localProcess.ExitCode==0);
 					i++;
 				}
 				catch(Exception ex)

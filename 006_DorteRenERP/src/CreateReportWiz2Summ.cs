@@ -216,15 +216,23 @@ namespace DorteRen.ERP
 			string	rep				= Report.GetReport();
 
 			// Deleting first makes the save replace a stored report with the same product,
-			// subgroup and name.
+			// subgroup and name; in one transaction, so a failed save keeps the stored report.
+			Database.BeginTransaction ();
 			Database.DeleteReport ( Report.Product, Report.SubGroup, Report.Name );
 			// On failure the message includes Database.LastError and the page stays open; only a
 			// successful save calls base.GoToNext.
 			if ( !Database.AddReport ( Report.Product, Report.SubGroup, Report.Name, 
 				Report.Description, "MP_SummaryFrame.aspx?cr=[ID]", "", "SUMMARY", rep, true ))
-				MessageBox.Show ( DorteRen.ERP.Properties.Resources.Could_not_save_report_Error + Database.LastError, DorteRen.ERP.Properties.Resources.Error );
+			{
+				string error = Database.LastError;
+				Database.RollBackTransaction ();
+				MessageBox.Show ( DorteRen.ERP.Properties.Resources.Could_not_save_report_Error + error, DorteRen.ERP.Properties.Resources.Error );
+			}
 			else
+			{
+				Database.CommitTransaction ();
 				base.GoToNext ();
+			}
 		}
 	}
 }

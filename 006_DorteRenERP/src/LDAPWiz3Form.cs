@@ -265,8 +265,8 @@ namespace DorteRen.ERP
 				}
 			}
 
-			// Delete any org units that were not existing in the last import
-			if (!m_DB.DeleteOldImported(dtLastImport, LDAPWiz0.OrgTypeID))
+			// Delete any org units that were not existing in the last import, unless it was cancelled
+			if (!WizardForm.m_bCancelled && !m_DB.DeleteOldImported(dtLastImport, LDAPWiz0.OrgTypeID))
 				SetText(Properties.Resources.Could_not_delete_mappings_that);
 
 			// Add the default mappings to the ldap config

@@ -123,7 +123,7 @@ namespace DorteRen.ERP
 					ReportSSListViewItem lv = (ReportSSListViewItem)e.Data.GetData(typeof(ReportSSListViewItem));
 					if (lv.Item.Product.ToUpper() == USER2.ToUpper())
 					{
-						if (m_Db.ChangeReportSubGroup(lv.Item.ID, nd.FullPath.Substring(USERPATH.Length+1)))
+						if (m_Db.ChangeReportSubGroup(lv.Item.ID, nd.FullPath.Length > USERPATH.Length ? nd.FullPath.Substring(USERPATH.Length+1) : ""))
 							RefreshList();
 						else
 							MessageBox.Show(DorteRen.ERP.Properties.Resources.Could_not_move_report + m_Db.LastError);
@@ -587,7 +587,7 @@ namespace DorteRen.ERP
 						if (ri.Product != USER2)
 						{
 							ri.Product = USER2;
-							if (m_CopyNd != null)
+							if (m_CopyNd != null && m_CopyNd.FullPath.Length > USERPATH.Length)
 								ri.SubGroup = m_CopyNd.FullPath.Substring(USERPATH.Length+1);
 							else
 								ri.SubGroup = "";

@@ -54,6 +54,11 @@ namespace AgentPortal.Tests
 			Assert.Contains("PING 127.0.0.1", data[0]);
 			Assert.DoesNotContain("localhost", data[0]);
 			Assert.Contains("PING localhost", data[1]);
+
+			// a command that fails fails the request, though the last one succeeds
+			id = NewId();
+			Portal.Request(id, Action.RunProgram, "ping.exe", new[] { "-n 1 nohost.invalid", "-n 1 localhost" }, false);
+			Assert.Equal(Status.failed, _f.Wait(id));
 		}
 
 		[Fact]

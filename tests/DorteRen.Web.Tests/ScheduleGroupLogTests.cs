@@ -148,14 +148,14 @@ namespace DorteRen.Web.Tests
             try
             {
                 for (int i = 0; i < 3; i++)
-                    Assert.Contains(name + ".htm", PostBack("MP_Report_Schedule.aspx", save, new Dictionary<string, string> {
-                        { "ReportName", name }, { "FileName", name }, { "Submit", "Save" } }));
-                Assert.Contains("WS-ALPHA", File.ReadAllText(Path.Combine(m_Site.Root, "003_DorteRen/site/files", name + ".htm")));
+                    Assert.Contains(name + "_&lt;b&gt;.htm", PostBack("MP_Report_Schedule.aspx", save, new Dictionary<string, string> {
+                        { "ReportName", name }, { "FileName", name + "_<b>" }, { "Submit", "Save" } }));
+                Assert.Contains("WS-ALPHA", File.ReadAllText(Path.Combine(m_Site.Root, "003_DorteRen/site/files", name + "_<b>.htm")));
             }
             finally
             {
                 Sql("DELETE FROM MP_ReportList WHERE ReportName = ?", name);
-                File.Delete(Path.Combine(m_Site.Root, "003_DorteRen/site/files", name + ".htm"));
+                File.Delete(Path.Combine(m_Site.Root, "003_DorteRen/site/files", name + "_<b>.htm"));
             }
         }
 
@@ -240,6 +240,27 @@ namespace DorteRen.Web.Tests
             string html = PostBack("DBDR.aspx", null, run, new Dictionary<string, string> { { "__EVENTTARGET", "dgDBDR$ctl01$ctl00" } });
             Assert.Contains("11/02/2026 08:00:00</td></tr></table></td><td>12</td>", html);
             Assert.DoesNotContain("11/03/2026 08:00:00", html);
+        }
+
+        // A DBDR report saved from its page, run as the scheduler runs it (RunReport, Scheduled=Yes), writes its rows.
+        [Fact]
+        public void SavedDbdrReportWritesItsRows()
+        {
+            string name = "dbdr_" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            string file = Path.Combine(m_Site.Root, "003_DorteRen/site/files", name + ".htm");
+            try
+            {
+                string html = m_Site.Submit(PostBack("DBDR.aspx", null, new Dictionary<string, string> { { "btnRun", "Run report" } },
+                    new Dictionary<string, string> { { "btnSave", "Save" } }));
+                Assert.Contains(name + ".htm", m_Site.PostBackFrom("MP_Report_Schedule.aspx", html, new Dictionary<string, string> {
+                    { "ReportName", name }, { "FileName", name }, { "Submit", "Save" } }));
+                Assert.Contains("11/02/2026", File.ReadAllText(file));
+            }
+            finally
+            {
+                Sql("DELETE FROM MP_ReportList WHERE ReportName = ?", name);
+                File.Delete(file);
+            }
         }
 
         // The ROI report: two installs of 20 minutes less 30 minutes to build the package, at 50 an hour.

@@ -42,6 +42,8 @@ namespace DorteRen.ERP
 		{
 			Report.URL = RUNURL;
 			Report.Type = Report[0].Type.ToString();
+			// In one transaction, so a failed save keeps the stored report.
+			Database.BeginTransaction();
 			Database.DeleteReport(Report.Product, Report.SubGroup, Report.Name);
 			// A stored report given a new name on page 2 is replaced, not kept beside the renamed one.
 			if (CreateReportWiz2.EditedID > 0)
@@ -49,9 +51,12 @@ namespace DorteRen.ERP
 			if (!Database.AddReport(Report.Product, Report.SubGroup, Report.Name, Report.Description,
 				RUNURL, "", Report.Type, Report.GetReport()))
 			{
-				MessageBox.Show(Properties.Resources.Could_not_save_report_Error + Database.LastError, Properties.Resources.Error);
+				string error = Database.LastError;
+				Database.RollBackTransaction();
+				MessageBox.Show(Properties.Resources.Could_not_save_report_Error + error, Properties.Resources.Error);
 				return;
 			}
+			Database.CommitTransaction();
 			if (chkRun.Checked)
 				RunReportsCtl.PreviewReport = Database.GetReport(Report.Name);
 			base.GoToNext();

@@ -133,7 +133,7 @@ namespace DorteRen.Web
 
         public string Draw(int imageWidth, int imageHeight, int percent)
         {
-            string uniqueID = "zz" + Guid.NewGuid().ToString().Replace("-", "");
+            string uniqueID = string.Format("zz{0}x{1}_{2}_{3}_{4}_{5}_{6}", imageWidth, imageHeight, percent, CriticalPercent, WarningPercent, SafePercent, AlphaChannel);
             string imagePath = "";
 
             string requestPath = "images/";

@@ -186,6 +186,8 @@ namespace SolneNix.Web
 					if(ri.URL.Length > 0) 
 					{
 						sScheduled = DecodeValue(ri.Items["Scheduled"]);
+						if (sScheduled == null || sScheduled.Length == 0)
+							sScheduled = Utility.Web.GetDataFromPage(this.Page, "Scheduled");
 						nGroup = DecodeValue(ri.Items["Group"]);
 						sSQL = DecodeValue(ri.Items["SQL"]);
 						filename = ri.Items["filename"];

@@ -648,7 +648,7 @@ public class Report_Schedule : System.Web.UI.Page
 						default: url = url + "." + sType; break;
 					}
 					
-					Response.Write("<span class=success>" + string.Format(Resources.WebResources.ReportSavedAs, sReportName) + "<a href=\"" + url + "\">" + url + "</a> .</span>");
+					Response.Write("<span class=success>" + string.Format(Resources.WebResources.ReportSavedAs, sReportName) + "<a href=\"" + HttpUtility.HtmlEncode(url) + "\">" + HttpUtility.HtmlEncode(url) + "</a> .</span>");
 				}
 				else
 					Response.Write("<span class=fail>" + Resources.WebResources.CouldNotSaveReport + "</span><br>");
