@@ -167,6 +167,21 @@ namespace ERPConsole.Tests
 					Assert.Equal(LocalDirectory.USER, Get<TextBox>(next, "txtUser").Text);
 					Assert.False(Get<CheckBox>(next, "chkAnon").Checked);
 					Assert.Equal("DC=erp,DC=local", next.AddOn.Server.DC);
+
+					// Syncs that Cancel stops as they run (twice) keep the units they did not reach.
+					for (int i = 0; i < 2; i++)
+						using (LDAPWiz3Form w = new LDAPWiz3Form { AddOn = next.AddOn })
+						{
+							w.Show();
+							Press(w, "Cancel");
+							Button sync = Get<Button>(w, "btnSync");
+							sync.PerformClick();
+							for (DateTime end = DateTime.Now.AddSeconds(30); !sync.Enabled && DateTime.Now < end; System.Threading.Thread.Sleep(20))
+								Application.DoEvents();
+						}
+					OrgType ot = m_DB.GetOrgType(ORGTYPE);
+					Assert.Equal(new[] { "Engineering", "Sales" }, m_DB.GetChildBUs(ot.ID, 0).Select(u => u.Name).ToArray());
+					Assert.Single(m_DB.GetChildBUs(ot.ID, m_DB.GetChildBUs(ot.ID, 0)[1].ID));
 				}
 			}
 			finally

@@ -506,7 +506,7 @@ public class Report_Schedule : System.Web.UI.Page
 				}
 				catch
 				{
-					Response.Write("<span class=fail>" + Resources.WebResources.CouldNotDeleteOld + " " + sNewScript + "</span><br>");
+					Response.Write("<span class=fail>" + Resources.WebResources.CouldNotDeleteOld + " " + HttpUtility.HtmlEncode(sNewScript) + "</span><br>");
 					return;
 				}
 			}
@@ -514,7 +514,7 @@ public class Report_Schedule : System.Web.UI.Page
 			// See if any files (matches) are present
 			if (System.IO.File.Exists(sNewScript))
 			{
-				Response.Write("<span class=fail>" + Resources.WebResources.CouldNotDeleteOldFile + " " + sNewScript + "</span><br>");
+				Response.Write("<span class=fail>" + Resources.WebResources.CouldNotDeleteOldFile + " " + HttpUtility.HtmlEncode(sNewScript) + "</span><br>");
 				return;
 			}
 
@@ -532,7 +532,7 @@ public class Report_Schedule : System.Web.UI.Page
 			}
 			catch
 			{
-				Response.Write("<span class=fail>" + Resources.WebResources.CouldNotCreate + " " + sNewScript + "</span><br>");
+				Response.Write("<span class=fail>" + Resources.WebResources.CouldNotCreate + " " + HttpUtility.HtmlEncode(sNewScript) + "</span><br>");
 				return;
 
 			}
