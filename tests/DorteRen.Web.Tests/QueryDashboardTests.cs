@@ -79,11 +79,12 @@ namespace DorteRen.Web.Tests
             Assert.Contains("Devices 4 3 75 %", text);
             Assert.Contains("Workstations 3 2", text);
             Assert.Contains("submitform('Workstations+with+a+login'", html);
-            MatchCollection gauges = Regex.Matches(html, "<img src=\"(images/zz\\w+\\.png)\"");
+            string gauge = "<img src=\"(images/zz\\w+\\.png)\"";
+            MatchCollection gauges = Regex.Matches(html, gauge);
             Assert.Equal(2, gauges.Count);
             Assert.True(IsPng(GetBytes(gauges[0].Groups[1].Value)));
             // a gauge drawn again is the same file, not one more in the images folder
-            Assert.Equal(gauges[0].Groups[1].Value, Regex.Match(Get("MP_QueryReport.aspx?cr=103"), "<img src=\"(images/zz\\w+\\.png)\"").Groups[1].Value);
+            Assert.Equal(gauges[0].Groups[1].Value, Regex.Match(Get("MP_QueryReport.aspx?cr=103"), gauge).Groups[1].Value);
         }
 
         // Without a report id the page says so.

@@ -106,6 +106,16 @@ namespace ERPConsole.Tests
 			return Press(w, "Next");
 		}
 
+		/// <summary>Presses the sync page's Sync and waits (30 s at most) until its sync has ended; answers whether it did.</summary>
+		private static bool Sync(LDAPWiz3Form w)
+		{
+			Button sync = Get<Button>(w, "btnSync");
+			sync.PerformClick();
+			for (DateTime end = DateTime.Now.AddSeconds(30); !sync.Enabled && DateTime.Now < end; System.Threading.Thread.Sleep(20))
+				Application.DoEvents();
+			return sync.Enabled;
+		}
+
 		private void Cleanup()
 		{
 			foreach (Timer t in s_Timers)
@@ -174,10 +184,7 @@ namespace ERPConsole.Tests
 						{
 							w.Show();
 							Press(w, "Cancel");
-							Button sync = Get<Button>(w, "btnSync");
-							sync.PerformClick();
-							for (DateTime end = DateTime.Now.AddSeconds(30); !sync.Enabled && DateTime.Now < end; System.Threading.Thread.Sleep(20))
-								Application.DoEvents();
+							Sync(w);
 						}
 					OrgType ot = m_DB.GetOrgType(ORGTYPE);
 					Assert.Equal(new[] { "Engineering", "Sales" }, m_DB.GetChildBUs(ot.ID, 0).Select(u => u.Name).ToArray());
@@ -278,11 +285,7 @@ namespace ERPConsole.Tests
 			using (LDAPWiz3Form w = new LDAPWiz3Form { AddOn = addOn })
 			{
 				w.Show();
-				Button sync = Get<Button>(w, "btnSync");
-				sync.PerformClick();
-				for (DateTime end = DateTime.Now.AddSeconds(30); !sync.Enabled && DateTime.Now < end; System.Threading.Thread.Sleep(20))
-					Application.DoEvents();
-				Assert.True(sync.Enabled);
+				Assert.True(Sync(w));
 				Assert.True(Get<Button>(w, "Next").Enabled);
 				Assert.Equal("Error: No Such Object.", Get<TextBox>(w, "txtMessages").Text.Trim());
 			}

@@ -373,14 +373,16 @@ namespace ERPConsole.Tests
 					tree.SelectedNode = user;
 					user.Expand();
 					TreeNode target = user.Nodes.Cast<TreeNode>().Single(n => n.Text == group);
+					void Drop(TreeNode node)
+					{
+						System.Drawing.Point p = tree.PointToScreen(new System.Drawing.Point(node.Bounds.X + 2, node.Bounds.Y + 2));
+						typeof(Control).GetMethod("OnDragDrop", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(tree,
+							new object[] { new DragEventArgs(new DataObject(Find(list, report)), 0, p.X, p.Y, DragDropEffects.All, DragDropEffects.All) });
+					}
 					// dropped on the User folder itself, the report stays at its top
-					System.Drawing.Point p = tree.PointToScreen(new System.Drawing.Point(user.Bounds.X + 2, user.Bounds.Y + 2));
-					typeof(Control).GetMethod("OnDragDrop", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(tree,
-						new object[] { new DragEventArgs(new DataObject(Find(list, report)), 0, p.X, p.Y, DragDropEffects.All, DragDropEffects.All) });
+					Drop(user);
 					Assert.Equal("", db.GetReport(report).SubGroup);
-					p = tree.PointToScreen(new System.Drawing.Point(target.Bounds.X + 2, target.Bounds.Y + 2));
-					typeof(Control).GetMethod("OnDragDrop", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(tree,
-						new object[] { new DragEventArgs(new DataObject(Find(list, report)), 0, p.X, p.Y, DragDropEffects.All, DragDropEffects.All) });
+					Drop(target);
 					Assert.Equal(group, db.GetReport(report).SubGroup);
 
 					tree.SelectedNode = target;
