@@ -145,6 +145,7 @@ namespace DorteRen.ERP
 		private void btnSync_Click(object sender, System.EventArgs e)
 		{
 			Next.Enabled = txtMessages.Enabled = btnSync.Enabled = false;
+			WizardForm.m_bCancelled = false;
 
 			// Any thread past Unstarted has already run, so it is replaced by a fresh background
 			// thread set up the same way; the controls disabled above stay off until ExecuteConfig

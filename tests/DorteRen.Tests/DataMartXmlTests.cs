@@ -20,7 +20,7 @@ namespace DorteRen.Tests
 			XmlElement table = dm.CreateTable("DBTestTable", "test", true, false, "DBTest Thing", "Computer", "Computer", 1, "", false);
 			dm.AddColumn(ref table, "Colour", "Colour", "Varchar", 32, false, true);
 			Assert.True(dm.Add(table));
-			dm.Save();
+			Assert.True(dm.Save());
 
 			LDDataMartXML back = new LDDataMartXML(name);
 			XmlNode found = back.FindTable("DBTest Thing", "Computer");
@@ -29,6 +29,14 @@ namespace DorteRen.Tests
 			Assert.Null(back.FindTable("DBTest Thing", "Other"));
 			Assert.True(back.DeleteTable("DBTest Thing", "Computer"));
 			File.Delete(path);
+
+			// A save that cannot write its file says so.
+			string folder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "dbtest_datamart");
+			Directory.CreateDirectory(folder);
+			File.WriteAllText(Path.Combine(folder, name), "<schema>\r\n</schema>");
+			LDDataMartXML gone = new LDDataMartXML(Path.Combine(folder, name), true);
+			Directory.Delete(folder, true);
+			Assert.False(gone.Save());
 		}
 	}
 }

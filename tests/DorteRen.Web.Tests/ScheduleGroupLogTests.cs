@@ -69,7 +69,7 @@ namespace DorteRen.Web.Tests
                 { "URL", m_Site.BaseUrl + "mp_report_run.aspx" } };
         }
 
-        // A report saved and scheduled from its runner is run by the scheduler, stored and mailed.
+        // A report saved and scheduled from its runner is run by the scheduler, stored and mailed; as CSV, the file is attached.
         [Fact]
         public void ScheduledReportIsRunAndMailed()
         {
@@ -83,6 +83,10 @@ namespace DorteRen.Web.Tests
                 string html = PostBack("MP_Report_Schedule.aspx", ScheduleForm(), new Dictionary<string, string> {
                     { "ReportName", name }, { "FileName", name }, { "EmailTo", name + "@localhost" }, { "Submit", "Save" } });
                 Assert.Contains("Report Scheduled", html);
+                string csv = name + "_csv";
+                Assert.Contains("Report Scheduled", PostBack("MP_Report_Schedule.aspx", ScheduleForm(), new Dictionary<string, string> {
+                    { "ReportName", csv }, { "FileName", csv }, { "Format", "CSV" }, { "EmailType", "File" },
+                    { "EmailTo", csv + "@localhost" }, { "EmailSubjectTextBox", "Devices & types = " + csv }, { "Submit", "Save" } }));
                 Assert.Contains("MP_Report_Exec.ASPX?RunReport=", File.ReadAllText(Path.Combine(site, "SCRIPTS", name + ".INI")));
 
                 Run("mono", "stubs/ScriptScheduler/bin/Debug/net48/ScriptScheduler.exe 003_DorteRen/site stubs/bin --once");
@@ -91,6 +95,10 @@ namespace DorteRen.Web.Tests
                     .Where(f => File.ReadAllText(f).Contains("To: " + name + "@localhost")).ToArray();
                 Assert.Single(mails);
                 Assert.Contains("Devices by type", File.ReadAllText(mails[0]));
+                string mail = Directory.GetFiles(Path.Combine(m_Site.Root, "run/mail"), "*.eml").Select(File.ReadAllText).Single(m => m.Contains("To: " + csv + "@localhost"));
+                Assert.Contains("Subject: Devices & types = " + csv, mail);
+                Assert.Contains("WS-ALPHA", File.ReadAllText(Path.Combine(site, "files", csv + ".csv")));
+                Assert.Contains("name=" + csv + ".csv", mail, StringComparison.OrdinalIgnoreCase);
                 Assert.Equal(new[] { "2|" }, Rows("SELECT TASK_STATUS FROM LD_TASK WHERE TASK_NAME = ?", name + ".INI"));
 
                 // The scheduler's page also takes the number posted, not in its URL.
@@ -103,12 +111,16 @@ namespace DorteRen.Web.Tests
             finally
             {
                 if (!sink) Run("bash", "scripts/smtpsink.sh stop");
-                Sql("DELETE FROM LD_TASK_MACHINE WHERE LD_TASK_IDN IN (SELECT LD_TASK_IDN FROM LD_TASK WHERE TASK_NAME = ?)", name + ".INI");
-                Sql("DELETE FROM LD_TASK WHERE TASK_NAME = ?", name + ".INI");
-                Sql("DELETE FROM LD_TASK_CONFIG WHERE CFG_NAME = ?", name + ".INI");
-                Sql("DELETE FROM MP_ReportList WHERE ReportName = ?", name);
-                File.Delete(Path.Combine(site, "SCRIPTS", name + ".INI"));
-                File.Delete(Path.Combine(site, "files", name + ".htm"));
+                foreach (string n in new[] { name, name + "_csv" })
+                {
+                    Sql("DELETE FROM LD_TASK_MACHINE WHERE LD_TASK_IDN IN (SELECT LD_TASK_IDN FROM LD_TASK WHERE TASK_NAME = ?)", n + ".INI");
+                    Sql("DELETE FROM LD_TASK WHERE TASK_NAME = ?", n + ".INI");
+                    Sql("DELETE FROM LD_TASK_CONFIG WHERE CFG_NAME = ?", n + ".INI");
+                    Sql("DELETE FROM MP_ReportList WHERE ReportName = ?", n);
+                    File.Delete(Path.Combine(site, "SCRIPTS", n + ".INI"));
+                    foreach (string ext in new[] { ".htm", ".csv", ".log" })
+                        File.Delete(Path.Combine(site, "files", n + ext));
+                }
             }
         }
 

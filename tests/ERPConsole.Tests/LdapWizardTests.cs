@@ -106,11 +106,12 @@ namespace ERPConsole.Tests
 			return Press(w, "Next");
 		}
 
-		/// <summary>Presses the sync page's Sync and waits (30 s at most) until its sync has ended; answers whether it did.</summary>
-		private static bool Sync(LDAPWiz3Form w)
+		/// <summary>Presses the sync page's Sync (and Cancel while it runs, if asked) and waits (30 s at most) until its sync has ended; answers whether it did.</summary>
+		private static bool Sync(LDAPWiz3Form w, bool cancel = false)
 		{
 			Button sync = Get<Button>(w, "btnSync");
 			sync.PerformClick();
+			if (cancel) Press(w, "Cancel");
 			for (DateTime end = DateTime.Now.AddSeconds(30); !sync.Enabled && DateTime.Now < end; System.Threading.Thread.Sleep(20))
 				Application.DoEvents();
 			return sync.Enabled;
@@ -183,12 +184,19 @@ namespace ERPConsole.Tests
 						using (LDAPWiz3Form w = new LDAPWiz3Form { AddOn = next.AddOn })
 						{
 							w.Show();
-							Press(w, "Cancel");
+							Sync(w, true);
+							if (i == 0) continue;
+							OrgType ot = m_DB.GetOrgType(ORGTYPE);
+							Assert.Equal(new[] { "Engineering", "Sales" }, m_DB.GetChildBUs(ot.ID, 0).Select(u => u.Name).ToArray());
+							Assert.Single(m_DB.GetChildBUs(ot.ID, m_DB.GetChildBUs(ot.ID, 0)[1].ID));
+
+							// Sync pressed again after the cancelled one runs in full.
 							Sync(w);
+							string text = Get<TextBox>(w, "txtMessages").Text;
+							text = text.Substring(0, text.IndexOf(new System.Resources.ResourceManager("DorteRen.ERP.Properties.Resources", typeof(OrgCtl).Assembly).GetString("Cancelled_by_user")));
+							Assert.Contains("Engineering", text);
+							Assert.Contains("Boston.Sales", text);
 						}
-					OrgType ot = m_DB.GetOrgType(ORGTYPE);
-					Assert.Equal(new[] { "Engineering", "Sales" }, m_DB.GetChildBUs(ot.ID, 0).Select(u => u.Name).ToArray());
-					Assert.Single(m_DB.GetChildBUs(ot.ID, m_DB.GetChildBUs(ot.ID, 0)[1].ID));
 				}
 			}
 			finally

@@ -404,7 +404,8 @@ namespace ClientConfig
             {
                 KeyValue kv = new KeyValue();
 
-                ArrayList allNames = AllConfigurationNames;
+                // Read here, not through AllConfigurationNames, so a failed read fails the save instead of storing this name alone.
+                ArrayList allNames = new ArrayList(kv.GetStringArrayValue2(DBCache.idb, keyValueApplicationName, "SavedSettings"));
 
                 if (!allNames.Contains(Name))
                 {

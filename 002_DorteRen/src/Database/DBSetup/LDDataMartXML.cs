@@ -229,7 +229,7 @@ namespace DorteRen.Database.DBSetup
             return xml;
         }
 
-        public void Save()
+        public bool Save()
         {
             try{
                 XmlTextWriter xmlDest = new XmlTextWriter(m_FileName, System.Text.Encoding.UTF8);
@@ -238,7 +238,10 @@ namespace DorteRen.Database.DBSetup
                 }finally{
                     xmlDest.Close();
                 }
-            }catch{}
+                return true;
+            }catch{
+                return false;
+            }
         }
 
         public XmlNode FindColumnInsert(XmlNode xmlNew)

@@ -285,11 +285,11 @@ public class Report_Schedule : System.Web.UI.Page
 			Description.Text = oReport.Description;
 			URL.Text = HttpUtility.UrlDecode(oReport.URL);
 
-			EmailTo.Text = oReport.Items["EmailTo"];
-			EmailCc.Text = oReport.Items["EmailCc"];
-			EmailBcc.Text = oReport.Items["EmailBcc"];
-			EmailSubjectTextBox.Text = oReport.Items["EmailSubject"];
-			EmailBodyTextBox.Text = oReport.Items["EmailBody"];
+			EmailTo.Text = HttpUtility.UrlDecode(oReport.Items["EmailTo"]);
+			EmailCc.Text = HttpUtility.UrlDecode(oReport.Items["EmailCc"]);
+			EmailBcc.Text = HttpUtility.UrlDecode(oReport.Items["EmailBcc"]);
+			EmailSubjectTextBox.Text = HttpUtility.UrlDecode(oReport.Items["EmailSubject"]);
+			EmailBodyTextBox.Text = HttpUtility.UrlDecode(oReport.Items["EmailBody"]);
 
 			sApp = oReport.Items["EmailType"];
 			switch (sApp.ToUpper())
@@ -429,6 +429,11 @@ public class Report_Schedule : System.Web.UI.Page
 		string sReportName="";
 		if (UpdateReport.Checked)
 		{
+			if (ReportList.SelectedItem == null)
+			{
+				Response.Write("<span class=fail>" + Resources.WebResources.CouldNotSaveReport + "</span><br>");
+				return;
+			}
 			sReportName = ReportList.SelectedItem.Text;
 			try
 			{
@@ -450,11 +455,11 @@ public class Report_Schedule : System.Web.UI.Page
 			if (EXCEL.Checked) sOpt = ReplaceValue(sOpt, "outputType", "EXCEL");
 
 		sOpt = ReplaceValue(sOpt, "filename", FileName.Text);
-		sOpt = ReplaceValue(sOpt, "EmailTo", EmailTo.Text);
-		sOpt = ReplaceValue(sOpt, "EmailCc", EmailCc.Text);
-		sOpt = ReplaceValue(sOpt, "EmailBcc", EmailBcc.Text);
-        sOpt = ReplaceValue(sOpt, "EmailSubject", EmailSubjectTextBox.Text);
-		sOpt = ReplaceValue(sOpt, "EmailBody", EmailBodyTextBox.Text);
+		sOpt = ReplaceValue(sOpt, "EmailTo", HttpUtility.UrlEncode(EmailTo.Text));
+		sOpt = ReplaceValue(sOpt, "EmailCc", HttpUtility.UrlEncode(EmailCc.Text));
+		sOpt = ReplaceValue(sOpt, "EmailBcc", HttpUtility.UrlEncode(EmailBcc.Text));
+        sOpt = ReplaceValue(sOpt, "EmailSubject", HttpUtility.UrlEncode(EmailSubjectTextBox.Text));
+		sOpt = ReplaceValue(sOpt, "EmailBody", HttpUtility.UrlEncode(EmailBodyTextBox.Text));
 		sOpt = ReplaceValue(sOpt, "FilterColumn", FilterColumnHiddenField.Value);
 		sOpt = ReplaceValue(sOpt, "FilterValue", FilterValueHiddenField.Value);
 
