@@ -91,11 +91,10 @@ namespace DorteRen.Web.Tests
 
                 Run("mono", "stubs/ScriptScheduler/bin/Debug/net48/ScriptScheduler.exe 003_DorteRen/site stubs/bin --once");
                 Assert.Contains("WS-ALPHA", File.ReadAllText(Path.Combine(site, "files", name + ".htm")));
-                string[] mails = Directory.GetFiles(Path.Combine(m_Site.Root, "run/mail"), "*.eml")
-                    .Where(f => File.ReadAllText(f).Contains("To: " + name + "@localhost")).ToArray();
-                Assert.Single(mails);
-                Assert.Contains("Devices by type", File.ReadAllText(mails[0]));
-                string mail = Directory.GetFiles(Path.Combine(m_Site.Root, "run/mail"), "*.eml").Select(File.ReadAllText).Single(m => m.Contains("To: " + csv + "@localhost"));
+                string Mail(string to) => Assert.Single(Directory.GetFiles(Path.Combine(m_Site.Root, "run/mail"), "*.eml").Select(File.ReadAllText),
+                    m => m.Contains("To: " + to + "@localhost"));
+                Assert.Contains("Devices by type", Mail(name));
+                string mail = Mail(csv);
                 Assert.Contains("Subject: Devices & types = " + csv, mail);
                 Assert.Contains("WS-ALPHA", File.ReadAllText(Path.Combine(site, "files", csv + ".csv")));
                 Assert.Contains("name=" + csv + ".csv", mail, StringComparison.OrdinalIgnoreCase);

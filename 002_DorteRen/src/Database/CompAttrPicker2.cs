@@ -596,15 +596,7 @@ namespace DorteRen.Database
 		}
 		private bool IsListed(string s, string sPath)
 		{
-			string sFind = sPath + "\r\n";
-			int i = s.IndexOf(sFind);
-			while(i > -1)
-			{
-				if(i == 0 || s[i-1] == '\n')
-					return true;
-				i = s.IndexOf(sFind, i + 1);
-			}
-			return false;
+			return ("\n"+s).IndexOf("\n"+sPath+"\r\n") > -1;
 		}
 		private string GetAllBNFs(bool bAttr)
 		{
